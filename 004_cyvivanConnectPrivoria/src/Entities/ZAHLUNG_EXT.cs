@@ -1,0 +1,17 @@
+using ServiceStack;
+using ServiceStack.DataAnnotations;
+using ServiceStack.Model;
+using cyvivan.Connect.ServiceModel.Privoria;
+
+namespace cyvivan.Connect.Privoria.Entities
+{
+	/// <summary>
+	/// Links a payment to an optional third party through zahlung_id and drittanbieter_id.
+	/// </summary>
+	public class ZAHLUNG_EXT
+	{
+		[Required]
+		public int zahlung_id { get; set; }
+		public int? drittanbieter_id { get; set; }
+	}
+}

@@ -1,0 +1,42 @@
+using FluentMigrator;
+
+namespace cyvivan.Connect.Privoria.Migrations
+{
+    /// <summary>
+    /// Add OptionalItems column to att
+    /// </summary>
+    [Migration(62, "Add att optional items")]
+    public class M62_AddAttOptionalItems : Migration
+    {
+        /// <summary>
+        /// Upgrade the schema.
+        /// </summary>
+        /// <remarks>
+        /// If you need to upgrade your base schema you can use the <see cref="Migration.Execute"/>
+        /// methods which are exposed in the <see cref="Migration"/> class to perform SQL against your
+        /// database.
+        /// </remarks>
+        public override void Up()
+        {
+            // AsString with int.MaxValue requests the largest text type each database offers; the
+            // column is nullable, so existing rows stay valid.
+            Alter.Table("ITEM_ATTS")
+                .AddColumn("OptionalItems").AsString(int.MaxValue).Nullable();
+        }
+
+        /// <summary>
+        /// Downgrade the schema to the previous version.
+        /// </summary>
+        /// <remarks>
+        /// If you don't need to downgrade your schema you can leave this method empty. Note that
+        /// you should never delete a table or a column in the downgrade because third party
+        /// extensions may depend on that particular table, for example a custom field extension
+        /// may have custom fields of that table.
+        /// </remarks>
+        public override void Down()
+        {
+            // Down drops the column, and any stored optional item data is lost.
+            Delete.Column("OptionalItems").FromTable("ITEM_ATTS");
+        }
+    }
+}

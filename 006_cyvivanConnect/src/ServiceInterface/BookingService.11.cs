@@ -1,0 +1,7 @@
+namespace cyvivan.Connect.ServiceInterface
+{
+    public partial class BookingService
+        : ServiceBase
+    {
+    }
+}

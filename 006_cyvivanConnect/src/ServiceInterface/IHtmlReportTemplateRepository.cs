@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using cyvivan.Connect.ServiceModel;
+using cyvivan.Connect.ServiceModel.Messages;
+
+namespace cyvivan.Connect.ServiceInterface
+{
+    public interface IHtmlReportTemplateRepository
+    {
+        /// <summary>
+        /// Uses the de-DE culture unless another is given.
+        /// </summary>
+        string GetHtmlContent(string templateName, string culture = "de-DE");
+        List<MailReport> GetAllReports();
+        void SetHtmlContent(string name, string content);
+        void DeleteReport(string name);
+    }
+}

@@ -1,0 +1,13 @@
+using cyvivan.Connect.ServiceModel;
+using cyvivan.Connect.ServiceModel.Messages;
+
+namespace cyvivan.Connect.ServiceInterface
+{
+    public interface ILocalNotificationProcessor : INotificationProcessor
+    {
+        /// <summary>
+        /// Sends a chat message built from the request as an internal notification.
+        /// </summary>
+        void SendInternalNotification(SendInternalChatMessage req);
+    }
+}

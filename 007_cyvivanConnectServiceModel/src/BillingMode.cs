@@ -1,0 +1,18 @@
+using System.Runtime.Serialization;
+
+namespace cyvivan.Connect.ServiceModel
+{
+    /// <summary>
+    /// ConfirmAndMail is the zero value, and thus what an unset field holds.
+    /// </summary>
+    [DataContract]
+    public enum BillingMode
+    {
+        [EnumMember]
+        ConfirmAndMail,
+        [EnumMember]
+        ConfirmAndExecute,
+        [EnumMember]
+        Mail
+    }
+}

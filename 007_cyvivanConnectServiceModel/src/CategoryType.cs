@@ -1,0 +1,13 @@
+namespace cyvivan.Connect.ServiceModel
+{
+    /// <summary>
+    /// A plain enum without DataContract. None is zero, so an uninitialized field holds None.
+    /// </summary>
+    public enum CategoryType
+    {
+        None,
+        Theme,
+        Extra,
+        Qualification,
+    }
+}

@@ -1,0 +1,24 @@
+using System.Runtime.Serialization;
+
+namespace cyvivan.Connect.ServiceModel
+{
+    /// <summary>
+    /// Local is the zero value, and thus what an unset field holds.
+    /// </summary>
+    [DataContract]
+    public enum DbTransactionScope
+    {
+        [EnumMember]
+        Local,
+
+        [EnumMember]
+        Medium,
+
+        [EnumMember]
+        Global,
+
+        [EnumMember]
+        Skip
+    }
+    
+}

@@ -1,0 +1,7 @@
+namespace cyvivan.Connect.ServiceModel
+{
+    /// <summary>
+    /// A plain enum without DataContract. None is zero, so an uninitialized field holds None.
+    /// </summary>
+    public enum DynamicDataArea { None, UserAccount, Booking, Course, Lecturer, Organization, CourseContent }
+}

@@ -1,0 +1,24 @@
+using System.Runtime.Serialization;
+
+namespace cyvivan.Connect.ServiceModel
+{
+    /// <summary>
+    /// None is the zero value, and thus what an unset field holds.
+    /// </summary>
+    [DataContract]
+    public enum ExecutionState
+    {
+        [EnumMember]
+        None,
+        [EnumMember]
+        TookPlace,
+        [EnumMember]
+        TimeDifference,
+        [EnumMember]
+        Cancelled,
+        [EnumMember]
+        Additional,
+        [EnumMember]
+        Substitute
+    }
+}

@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+
+namespace cyvivan.Connect.ServiceModel
+{
+    /// <summary>
+    /// None is the zero value, and thus what an unset field holds.
+    /// </summary>
+    [DataContract]
+    public enum ExternalAuthProviderType
+    {
+        [EnumMember]
+        None,
+        [EnumMember]
+        SolriliaInfo
+    }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace cyvivan.Connect.ServiceModel
+{
+	[DataContract]
+	public class GetUserAccountResponse : ResponseBase
+	{
+		[DataMember]
+		public UserAccount UserAccount { get; set; }
+	}
+}

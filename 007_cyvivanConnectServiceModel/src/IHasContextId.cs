@@ -1,0 +1,9 @@
+namespace cyvivan.Connect.ServiceModel;
+
+/// <summary>
+/// Read-only context id.
+/// </summary>
+public interface IHasContextId
+{
+    string Sid { get; }
+}

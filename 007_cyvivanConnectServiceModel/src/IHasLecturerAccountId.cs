@@ -1,0 +1,9 @@
+namespace cyvivan.Connect.ServiceModel;
+
+/// <summary>
+/// Account id of the lecturer.
+/// </summary>
+public interface IHasLecturerAccountId
+{
+    GlobalId LecturerAccountId { get; }
+}

@@ -1,0 +1,9 @@
+namespace cyvivan.Connect.ServiceModel;
+
+/// <summary>
+/// Id of the owning object.
+/// </summary>
+public interface IHasOwnerId
+{
+    GlobalId OwnerId { get; }
+}

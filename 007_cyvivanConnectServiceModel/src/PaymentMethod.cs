@@ -1,0 +1,27 @@
+using System.Runtime.Serialization;
+namespace cyvivan.Connect.ServiceModel;
+
+/// <summary>
+/// inconsistent covers mixed or conflicting methods; names are lowercase on the wire.
+/// </summary>
+[DataContract]
+public enum PaymentMethod
+{
+    [EnumMember]
+    none,
+
+    [EnumMember]
+    debit,
+
+    [EnumMember]
+    banktransfer,
+
+    [EnumMember]
+    epayment,
+
+    [EnumMember]
+    cash,
+
+    [EnumMember]
+    inconsistent,
+}

@@ -1,0 +1,17 @@
+namespace cyvivan.Connect.ServiceModel
+{
+    /// <summary>
+    /// Names are lowercase and double as type keys.
+    /// </summary>
+    public enum ReportFilterDataType
+    {
+        unspecified,
+        varchar,
+        date,
+        numeric,
+        boolean,
+        category,
+        lecturer,
+        combobox
+    }
+}

@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+namespace cyvivan.Connect.ServiceModel;
+
+/// <summary>
+/// Explicit values keep stored numbers stable.
+/// </summary>
+[DataContract]
+public enum TargetSystemEnum
+{
+    [EnumMember] LISSY = 0,
+    [EnumMember] Privoria = 1,
+}
