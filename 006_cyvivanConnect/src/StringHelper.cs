@@ -16,7 +16,6 @@ namespace cyvivan.Connect
     public static class StringHelper
     {
 
-        private const string Key = "KEY_PLACEHOLDER";
         private const int MaxRecursion = 10;
         private static readonly byte[] RVF_DEFAULT_HEX_PRE = {
             0x2d, 0x38, 0x20, 0x31, 0x20, 0x33, 0x20, 0x31, 0xd, 0xa, 0x2d, 0x39, 0x20, 0x32, 0x20, 0x30, 0x20, 0x30, 0x20, 0x32, 0x20, 0x30, 0x20, 0x31, 0xd, 0xa, 0xd, 0xa, 0xba,
@@ -1052,52 +1051,12 @@ namespace cyvivan.Connect
 
         public static string Encrypt(this string input)
         {
-            if (string.IsNullOrEmpty(input))
-            {
-                return input;
-            }
-
-            var arrayInput = new UnicodeEncoding().GetBytes(input);
-            var pdb = new PasswordDeriveBytes(Key,
-                Encoding.ASCII.GetBytes("SALT_PLACEHOLDER"));
-            var r = Rijndael.Create();
-            r.Key = pdb.GetBytes(32);
-            r.IV = pdb.GetBytes(16);
-            using (var ms = new MemoryStream())
-            using (var cs = new CryptoStream(ms, r.CreateEncryptor(), CryptoStreamMode.Write))
-            {
-                cs.Write(arrayInput, 0, arrayInput.Length);
-                cs.Close();
-                var arrayOutput = ms.ToArray();
-                ms.Close();
-                var result = Convert.ToBase64String(arrayOutput);
-                return result;
-            }
+            return EncryptionHelper.EncryptString(input);
         }
 
         public static string Decrypt(this string input)
         {
-            if (string.IsNullOrEmpty(input))
-            {
-                return input;
-            }
-
-            var arrayInput = Convert.FromBase64String(input);
-            var pdb = new PasswordDeriveBytes(Key,
-                Encoding.ASCII.GetBytes("SALT_PLACEHOLDER"));
-            using (var ms = new MemoryStream())
-            {
-                var r = Rijndael.Create();
-                r.Key = pdb.GetBytes(32);
-                r.IV = pdb.GetBytes(16);
-                using (var cs = new CryptoStream(ms, r.CreateDecryptor(), CryptoStreamMode.Write))
-                {
-                    cs.Write(arrayInput, 0, arrayInput.Length);
-                    cs.Close();
-                    var result = new UnicodeEncoding().GetString(ms.ToArray());
-                    return result;
-                }
-            }
+            return EncryptionHelper.DecryptString(input);
         }
 
         public static IList<string> ParseArguments(this string input)

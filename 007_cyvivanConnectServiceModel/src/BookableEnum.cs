@@ -74,5 +74,17 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         ExternalPartner = 12,
 
+        /// <summary>
+        /// Booked online as a request that the course administration confirms
+        /// </summary>
+        [EnumMember]
+        OnlineByExternalRequest = 13,
+
+        /// <summary>
+        /// Booked online as a request, paid online
+        /// </summary>
+        [EnumMember]
+        OnlineByExternalRequestAndOnlinePayment = 14,
+
     }
 }

@@ -68,7 +68,7 @@ namespace cyvivan.Connect.ServiceModel
         {
             switch (bookableEnum)
             {
-                case BookableEnum.Online:
+                case BookableEnum.Bookable:
                 case BookableEnum.OnlineByExternalRequest:
                 case BookableEnum.OnlineByExternalRequestAndOnlinePayment:
                 case BookableEnum.OnlyProspectiveBuyer:

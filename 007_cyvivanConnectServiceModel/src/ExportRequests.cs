@@ -46,7 +46,7 @@ namespace cyvivan.Connect.ServiceModel
     [Api("Request for full contact export")]
     [Route("/contacts/export/full")]
     [DataContract]
-    [MqRequest("etc", asyncExecution: false, timeoutMilliseconds: 15000, increasedPriority: 5)]
+    [MqRequest("etc", durable: false, ttl: 15000, prefetchCount: 5)]
     public class FullContactExport : ContactExportRequestBase
     {
     }
@@ -57,7 +57,7 @@ namespace cyvivan.Connect.ServiceModel
     [Api("Request for full contact export")]
     [Route("/contacts/export/diff")]
     [DataContract]
-    [MqRequest("etc", asyncExecution: false, timeoutMilliseconds: 15000, increasedPriority: 5)]
+    [MqRequest("etc", durable: false, ttl: 15000, prefetchCount: 5)]
     public class DiffContactExport : ContactExportRequestBase
     {
     }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ServiceStack;
 using cyvivan.Courses;
-using DataMember = System.Runtime.Serialization.DataMemberAttribute;
 
 #endregion
 

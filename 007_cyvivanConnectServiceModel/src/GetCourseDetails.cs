@@ -16,7 +16,7 @@ namespace cyvivan.Connect.ServiceModel
 	[Route("/course/details/{CourseId}")]
     [DataContract]
     [Api("Request course details for single course")]
-    [MqRequest("course", false, 60000, priority: 5)]
+    [MqRequest("course", false, 60000, prefetchCount: 5)]
     public class GetCourseDetails : RequestBase<GetCourseDetailsResponse>
     {
         #region ModelInterface

@@ -3,7 +3,6 @@
 using System.Runtime.Serialization;
 using ServiceStack;
 using cyvivan.Courses;
-using DataMember = System.Runtime.Serialization.DataMemberAttribute;
 
 #endregion
 

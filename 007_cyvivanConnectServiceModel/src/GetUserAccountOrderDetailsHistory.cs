@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ServiceStack;
 using cyvivan.Connect.Model;
-using DataMember = System.Runtime.Serialization.DataMemberAttribute;
 
 #endregion
 

@@ -69,7 +69,7 @@ namespace cyvivan.Connect.ServiceModel
         /// <param name="filter"></param>
         public void SetDbChangeAction(
             [AspMvcValue] bool removeDeletedEntries,
-            [NotNull] Func<ITrackChanges, DbChangeAction> getNewChangeValue, [CanBeNull] Func<ITrackChanges, bool> filter = null)
+            [JetBrains.Annotations.NotNull] Func<ITrackChanges, DbChangeAction> getNewChangeValue, [CanBeNull] Func<ITrackChanges, bool> filter = null)
         {
             if (filter == null || filter(this))
             {

@@ -10,7 +10,7 @@ namespace cyvivan.Connect.ServiceModel
     [Api("Request report")]
     [Route("/useraccounts/reports/{ReportId}")]
     [DataContract]
-    [MqRequest("reports", asyncExecution: false, timeoutMilliseconds: 60000, increasedPriority: 5)]
+    [MqRequest("reports", durable: false, ttl: 60000, prefetchCount: 5)]
     public class GetReport : AuthenticatedRequest<GetReportResponse>
     {
         /// <summary>
@@ -35,7 +35,7 @@ namespace cyvivan.Connect.ServiceModel
     [Api("Request list of available reports")]
     [Route("/useraccounts/reports")]
     [DataContract]
-    [MqRequest("reports", asyncExecution: false, timeoutMilliseconds: 60000, increasedPriority: 5)]
+    [MqRequest("reports", durable: false, ttl: 60000, prefetchCount: 5)]
     public class GetAvailableReports : AuthenticatedRequest<GetAvailableReportsResponse>
     {
         [DataMember]
@@ -54,7 +54,7 @@ namespace cyvivan.Connect.ServiceModel
     /// </summary>
     [Api("Print report for given course and lecturer")]
     [DataContract]
-    [MqRequest("reports", asyncExecution: false, timeoutMilliseconds: 60000, increasedPriority: 5)]
+    [MqRequest("reports", durable: false, ttl: 60000, prefetchCount: 5)]
     public class PrintLecturerReport : AuthenticatedRequest<PrintReportResponse>
     {
         [DataMember]
@@ -76,7 +76,7 @@ namespace cyvivan.Connect.ServiceModel
     /// </summary>
     [Api("Print report for given filters.")]
     [DataContract]
-    [MqRequest("reports", asyncExecution:false, timeoutMilliseconds:60000, increasedPriority:5)]
+    [MqRequest("reports", durable: false, ttl: 60000, prefetchCount: 5)]
     public class PrintReport : AuthenticatedRequest<PrintReportResponse>
     {
         [DataMember]

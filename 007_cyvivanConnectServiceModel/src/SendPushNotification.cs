@@ -5,10 +5,6 @@ using ServiceStack;
 using ServiceStack.DataAnnotations;
 using ServiceStack.Model;
 using cyvivan.Connect.ServiceModel;
-using Alias = ServiceStack.DataAnnotations.AliasAttribute;
-using AutoIncrement = ServiceStack.DataAnnotations.AutoIncrementAttribute;
-using CustomField = ServiceStack.DataAnnotations.CustomFieldAttribute;
-using Ignore = ServiceStack.DataAnnotations.IgnoreAttribute;
 
 namespace cyvivan.Connect.ServiceModel
 {

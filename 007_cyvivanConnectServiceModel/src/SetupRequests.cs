@@ -290,7 +290,7 @@ namespace cyvivan.Connect.ServiceModel {
     /// </summary>
     [Api("Get erroneous orders (default: of last month)")]
     [Route("/admin/errors/orders")]
-    [MqRequest("maintenance", priority: 25)]
+    [MqRequest("maintenance", prefetchCount: 25)]
     [DataContract]
     public class GetErroneousOrders : RequestBase<GetErroneousOrdersResponse>
     {

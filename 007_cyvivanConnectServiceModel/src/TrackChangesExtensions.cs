@@ -223,7 +223,7 @@ namespace cyvivan.Connect.ServiceModel
                     routingKey += ".PersonList.deleted";
             }
 
-            return routingKey.NotNullOrEmpty();
+            return !routingKey.IsNullOrEmpty();
         }
     }
 }
