@@ -17,8 +17,8 @@ namespace weltanex.SqlTranslator
         FunctionTranslator ft = new FunctionTranslator();
         string owner = string.Empty;
         /// <summary>
-        /// Maps alias to full table name. A NameValueCollection joins repeated keys with commas, so
-        /// an alias seen in several statements accumulates values.
+        /// Maps alias to full table name. The last table seen under an alias wins (Add would join
+        /// repeated keys with commas).
         /// </summary>
         NameValueCollection aliases = new NameValueCollection();
         Dictionary<string, int> aliasCount = new Dictionary<string, int>();
@@ -235,7 +235,7 @@ namespace weltanex.SqlTranslator
                         if (node.children.Count > 0)
                         {
                             // save table names with aliases
-                            aliases.Add(node.children[0].NodeValue, node.NodeValue);
+                            aliases[node.children[0].NodeValue] = node.NodeValue;
                         }
 
                         // SYSCOLUMNS is mapped to a view named SYSCOLUMNSVIEW. The whole name is
