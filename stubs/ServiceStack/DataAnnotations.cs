@@ -75,4 +75,29 @@ namespace ServiceStack.DataAnnotations
         public DescriptionAttribute(string description) { Description = description; }
         public string Description { get; set; }
     }
+
+    /// <summary>Column length (named by the native-types export list).</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    public class StringLengthAttribute : Attribute
+    {
+        public StringLengthAttribute(int maximumLength) { MaximumLength = maximumLength; }
+        public int MaximumLength { get; set; }
+    }
+
+    /// <summary>Column default (named by the native-types export list).</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    public class DefaultAttribute : Attribute
+    {
+        public DefaultAttribute(object value) { Value = value; }
+        public object Value { get; set; }
+    }
+
+    /// <summary>A name/value note on a type or member (named by the native-types export list).</summary>
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public class MetaAttribute : Attribute
+    {
+        public MetaAttribute(string name, string value) { Name = name; Value = value; }
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
 }

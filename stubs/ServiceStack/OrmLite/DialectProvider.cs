@@ -1,0 +1,337 @@
+// Stand-in for ServiceStack.OrmLite: the dialect provider base that the project's SQL Server and Oracle
+// providers derive from. Connections are MySqlConnector connections to MariaDB (see SqlServerDialect.cs,
+// OracleDialect.cs); values pass through the virtual hooks SetParameterValues<T> -> SetParameterValue<T>,
+// InsertAndGetLastInsertId<T>, SetDbValue -> ConvertDbValue and GetQuotedValue.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using MySqlConnector;
+using ServiceStack.Text;
+
+namespace ServiceStack.OrmLite
+{
+    public interface INamingStrategy
+    {
+        string GetTableName(string name);
+        string GetTableName(ModelDefinition modelDef);
+        string GetColumnName(string name);
+    }
+
+    internal sealed class OrmLiteNamingStrategy : INamingStrategy
+    {
+        public string GetTableName(string name) => name;
+        public string GetTableName(ModelDefinition modelDef) => modelDef.ModelName;
+        public string GetColumnName(string name) => name;
+    }
+
+    public interface IOrmLiteDialectProvider
+    {
+        string ParamString { get; set; }
+        INamingStrategy NamingStrategy { get; set; }
+        IStringSerializer StringSerializer { get; set; }
+
+        /// <summary>A new, closed MySqlConnector connection for the connection string.</summary>
+        IDbConnection CreateConnection(string connectionString);
+        /// <summary>Prepares a freshly opened connection (session sql_mode).</summary>
+        void InitConnection(IDbConnection dbConn);
+        /// <summary>The command text MariaDB runs for the given SQL (see SqlRewriter).</summary>
+        string RewriteSql(string sql);
+        /// <summary>Checks a scalar result; raises the database error MariaDB reports as a plain value.</summary>
+        object CheckScalarResult(string sql, object result);
+
+        string GetQuotedTableName(ModelDefinition modelDef);
+        string GetQuotedColumnName(string columnName);
+        string GetQuotedValue(string paramValue);
+        string GetQuotedValue(object value, Type fieldType);
+        string SanitizeFieldNameForParamName(string fieldName);
+        bool InsertsAutoIncrementColumns { get; }
+
+        object ConvertDbValue(object value, Type type);
+        void SetDbValue(FieldDefinition fieldDef, IDataReader reader, int colIndex, object instance);
+        object GetParamValue(object value, Type fieldType);
+        void SetParameterValues<T>(IDbCommand dbCmd, object obj);
+        void SetParameterValue<T>(FieldDefinition fieldDef, IDataParameter p, object obj);
+        long InsertAndGetLastInsertId<T>(IDbCommand dbCmd);
+    }
+
+    public abstract class OrmLiteDialectProviderBase<TDialect> : IOrmLiteDialectProvider
+        where TDialect : IOrmLiteDialectProvider
+    {
+        /// <summary>Column type of byte[] fields in DDL.</summary>
+        public string BlobColumnDefinition = "BLOB";
+
+        public string ParamString { get; set; } = "@";
+        public INamingStrategy NamingStrategy { get; set; } = new OrmLiteNamingStrategy();
+        public IStringSerializer StringSerializer { get; set; } = new JsvStringSerializer();
+
+        /// <summary>The MariaDB sql_mode of this dialect's sessions.</summary>
+        protected abstract string SqlMode { get; }
+
+        public virtual IDbConnection CreateConnection(string connectionString)
+        {
+            var builder = new MySqlConnectionStringBuilder(connectionString)
+            {
+                // Commands made by callers need not carry the OrmLiteConnection's transaction.
+                IgnoreCommandTransaction = true,
+                // Backslashes are plain characters in SQL Server and Oracle literals (see InitConnection).
+                NoBackslashEscapes = true,
+            };
+            return new MySqlConnection(builder.ConnectionString);
+        }
+
+        public virtual void InitConnection(IDbConnection dbConn)
+        {
+            using (var cmd = dbConn.CreateCommand())
+            {
+                cmd.CommandText = $"SET SESSION sql_mode='{SqlMode},NO_BACKSLASH_ESCAPES,STRICT_TRANS_TABLES'";
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        public abstract string RewriteSql(string sql);
+
+        public virtual object CheckScalarResult(string sql, object result) => result;
+
+        public virtual bool InsertsAutoIncrementColumns => false;
+
+        protected static ModelDefinition GetModel(Type modelType) => ModelDefinition.For(modelType);
+
+        /// <summary>The columns of the model by their parameter name (case-insensitive).</summary>
+        public virtual Dictionary<string, FieldDefinition> GetFieldDefinitionMap(ModelDefinition modelDef)
+        {
+            var map = new Dictionary<string, FieldDefinition>(StringComparer.OrdinalIgnoreCase);
+            foreach (var f in modelDef.FieldDefinitions)
+                map[SanitizeFieldNameForParamName(f.FieldName)] = f;
+            return map;
+        }
+
+        public virtual string SanitizeFieldNameForParamName(string fieldName) =>
+            Regex.Replace(fieldName ?? "", @"[^\w]", "");
+
+        public virtual string GetQuotedName(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
+
+        public virtual string GetQuotedTableName(ModelDefinition modelDef)
+        {
+            var table = GetQuotedName(NamingStrategy.GetTableName(modelDef));
+            return modelDef.Schema == null ? table : GetQuotedName(modelDef.Schema) + "." + table;
+        }
+
+        public virtual string GetQuotedColumnName(string columnName) => GetQuotedName(NamingStrategy.GetColumnName(columnName));
+
+        // ---- values written into SQL text (SqlExpression, SqlFmt) ----
+
+        public virtual string GetQuotedValue(string paramValue) => "'" + paramValue.Replace("'", "''") + "'";
+
+        public virtual string GetQuotedValue(object value, Type fieldType)
+        {
+            if (value == null || value is DBNull) return "NULL";
+            var type = Nullable.GetUnderlyingType(fieldType) ?? fieldType;
+            if (type.IsEnum && !(value is Enum) && IsInteger(value)) value = Enum.ToObject(type, value);
+            switch (value)
+            {
+                case string s: return GetQuotedValue(s);
+                case char c: return GetQuotedValue(c.ToString());
+                case bool b: return b ? "1" : "0";
+                case Guid g: return GetQuotedValue(g.ToString());
+                case DateTime d: return GetQuotedValue(d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
+                case DateTimeOffset d: return GetQuotedValue(d.UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
+                case TimeSpan t: return GetQuotedValue(t.ToString("c", CultureInfo.InvariantCulture));
+                case byte[] bytes: return "X'" + BitConverter.ToString(bytes).Replace("-", "") + "'";
+                case Type t: return GetQuotedValue(AssemblyUtils.ToTypeString(t));
+                case Enum e: return IsFlags(e.GetType()) ? Convert.ToInt64(e).ToString(CultureInfo.InvariantCulture) : GetQuotedValue(e.ToString());
+                case IFormattable f when value.GetType().IsPrimitive || value is decimal: return f.ToString(null, CultureInfo.InvariantCulture);
+            }
+            return GetQuotedValue(StringSerializer.SerializeToString(value));
+        }
+
+        // ---- values bound as parameters ----
+
+        /// <summary>The parameter value for a field value: enums by name, types by name, complex values as JSV text.</summary>
+        public virtual object GetParamValue(object value, Type fieldType)
+        {
+            if (value == null) return DBNull.Value;
+            switch (value)
+            {
+                case string _: case bool _: case DateTime _: case DateTimeOffset _: case TimeSpan _: case Guid _: case byte[] _: case decimal _:
+                    return value;
+                case char c: return c.ToString();
+                case Type t: return AssemblyUtils.ToTypeString(t);
+                case Enum e: return IsFlags(e.GetType()) ? (object)Convert.ToInt64(e) : e.ToString();
+            }
+            if (value.GetType().IsPrimitive) return value;
+            return StringSerializer.SerializeToString(value);
+        }
+
+        /// <summary>Binds every parameter of the command from the model's field of the same name.</summary>
+        public virtual void SetParameterValues<T>(IDbCommand dbCmd, object obj)
+        {
+            var fieldMap = GetFieldDefinitionMap(GetModel(typeof(T)));
+            foreach (IDataParameter p in dbCmd.Parameters)
+            {
+                if (fieldMap.TryGetValue(this.ToFieldName(p.ParameterName), out var fieldDef))
+                    SetParameterValue<T>(fieldDef, p, obj);
+            }
+        }
+
+        public virtual void SetParameterValue<T>(FieldDefinition fieldDef, IDataParameter p, object obj)
+        {
+            p.Value = GetParamValue(fieldDef.GetValue(obj), fieldDef.FieldType);
+        }
+
+        /// <summary>Runs the INSERT command and returns the id the database gave the new row.</summary>
+        public abstract long InsertAndGetLastInsertId<T>(IDbCommand dbCmd);
+
+        // ---- values read from a reader ----
+
+        public virtual void SetDbValue(FieldDefinition fieldDef, IDataReader reader, int colIndex, object instance)
+        {
+            if (OrmLiteUtils.HandledDbNullValue(fieldDef, reader, colIndex, instance)) return;
+            fieldDef.SetValueFn(instance, ConvertDbValue(reader.GetValue(colIndex), fieldDef.FieldType));
+        }
+
+        public virtual object ConvertDbValue(object value, Type type)
+        {
+            if (value == null || value is DBNull) return null;
+            var target = Nullable.GetUnderlyingType(type) ?? type;
+            if (target.IsInstanceOfType(value)) return value;
+            if (target == typeof(string))
+                return value is byte[] bytes ? Encoding.UTF8.GetString(bytes) : Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (target.IsEnum)
+                return value is string name ? Enum.Parse(target, name, true) : Enum.ToObject(target, Convert.ToInt64(value));
+            if (target == typeof(Type)) return AssemblyUtils.FindType(value.ToString());
+            if (target == typeof(Guid)) return value is byte[] raw ? new Guid(raw) : new Guid(value.ToString());
+            if (target == typeof(bool))
+                return value is string str ? str == "1" || str.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+            if (target == typeof(char)) return value.ToString().FirstOrDefault();
+            if (target == typeof(DateTimeOffset)) return new DateTimeOffset(Convert.ToDateTime(value, CultureInfo.InvariantCulture));
+            if (target == typeof(TimeSpan)) return value is string ts ? TimeSpan.Parse(ts, CultureInfo.InvariantCulture) : TimeSpan.FromTicks(Convert.ToInt64(value));
+            if (value is string text && !(value is IConvertible && typeof(IConvertible).IsAssignableFrom(target)))
+                return StringSerializer.DeserializeFromString(text, target);
+            if (value is byte[] blob && !typeof(IConvertible).IsAssignableFrom(target))
+                return StringSerializer.DeserializeFromString(Encoding.UTF8.GetString(blob), target);
+            return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+        }
+
+        private static bool IsInteger(object value) =>
+            value is int || value is long || value is short || value is byte || value is sbyte || value is ushort || value is uint || value is ulong;
+
+        private static bool IsFlags(Type enumType) => enumType.IsDefined(typeof(FlagsAttribute), false);
+    }
+
+    public static class OrmLiteDialectProviderExtensions
+    {
+        public static string GetParam(this IOrmLiteDialectProvider dialect, string name) => dialect.ParamString + name;
+
+        /// <summary>The field name of a parameter name: without the dialect's (or any) parameter prefix.</summary>
+        public static string ToFieldName(this IOrmLiteDialectProvider dialect, string paramName) =>
+            paramName != null && paramName.StartsWith(dialect.ParamString, StringComparison.Ordinal)
+                ? paramName.Substring(dialect.ParamString.Length)
+                : paramName?.TrimStart('@', ':', '?');
+    }
+
+    /// <summary>
+    /// The one place where given SQL is rewritten for MariaDB: only constructs that MariaDB lacks in the
+    /// dialect's sql_mode. String literals, quoted names and comments are left alone.
+    /// </summary>
+    internal static class SqlRewriter
+    {
+        private static readonly Regex Top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+(TOP\s*(\(\s*(\d+)\s*\)|(\d+)))", RegexOptions.IgnoreCase);
+        private static readonly Regex IsNull = new Regex(@"\bISNULL(\s*\()", RegexOptions.IgnoreCase);
+        private static readonly Regex ColonParam = new Regex(@"(?<![:\w]):([A-Za-z_]\w*)");
+        private static readonly Regex DbmsRandom = new Regex(@"\bdbms_random\.value\b", RegexOptions.IgnoreCase);
+
+        /// <summary>SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL.</summary>
+        public static string ForSqlServer(string sql)
+        {
+            var masked = Mask(sql, true);
+            var edits = new List<(int At, int Remove, string Insert)>();
+            foreach (Match m in Top.Matches(masked))
+            {
+                var top = m.Groups[2];
+                edits.Add((top.Index, top.Length, ""));
+                edits.Add((ScopeEnd(masked, m.Index), 0, " LIMIT " + (m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value)));
+            }
+            foreach (Match m in IsNull.Matches(masked))
+                edits.Add((m.Index, 6, "IFNULL"));
+            return Apply(sql, edits);
+        }
+
+        /// <summary>Oracle: :name parameters become @name (MySqlConnector binds only @name); dbms_random.value becomes RAND().</summary>
+        public static string ForOracle(string sql)
+        {
+            var masked = Mask(sql, false);
+            var edits = new List<(int At, int Remove, string Insert)>();
+            foreach (Match m in ColonParam.Matches(masked))
+                edits.Add((m.Index, 1, "@"));
+            foreach (Match m in DbmsRandom.Matches(masked))
+                edits.Add((m.Index, m.Length, "RAND()"));
+            return Apply(sql, edits);
+        }
+
+        private static string Apply(string sql, List<(int At, int Remove, string Insert)> edits)
+        {
+            if (edits.Count == 0) return sql;
+            var sb = new StringBuilder(sql);
+            foreach (var e in edits.OrderByDescending(e => e.At))
+            {
+                sb.Remove(e.At, e.Remove);
+                sb.Insert(e.At, e.Insert);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>Where the statement that starts at 'from' ends: its closing parenthesis, or the end (before a trailing ';').</summary>
+        private static int ScopeEnd(string masked, int from)
+        {
+            var depth = 0;
+            for (var i = from; i < masked.Length; i++)
+            {
+                if (masked[i] == '(') depth++;
+                else if (masked[i] == ')' && --depth < 0) return i;
+            }
+            var end = masked.Length;
+            while (end > from && (char.IsWhiteSpace(masked[end - 1]) || masked[end - 1] == ';')) end--;
+            return end;
+        }
+
+        /// <summary>The SQL with literals, quoted names and comments blanked out (same length).</summary>
+        private static string Mask(string sql, bool brackets)
+        {
+            var chars = sql.ToCharArray();
+            var i = 0;
+            while (i < chars.Length)
+            {
+                var c = chars[i];
+                int end;
+                if (c == '\'' || c == '"' || c == '`') end = CloseQuote(sql, i, c);
+                else if (c == '[' && brackets) end = CloseQuote(sql, i, ']');
+                else if (c == '-' && i + 1 < sql.Length && sql[i + 1] == '-') { end = sql.IndexOf('\n', i); if (end < 0) end = sql.Length; }
+                else if (c == '/' && i + 1 < sql.Length && sql[i + 1] == '*') { end = sql.IndexOf("*/", i + 2, StringComparison.Ordinal); end = end < 0 ? sql.Length : end + 2; }
+                else { i++; continue; }
+                for (var j = i; j < end; j++) chars[j] = ' ';
+                i = end;
+            }
+            return new string(chars);
+        }
+
+        private static int CloseQuote(string sql, int start, char close)
+        {
+            var i = start + 1;
+            while (i < sql.Length)
+            {
+                if (sql[i] == close)
+                {
+                    if (i + 1 < sql.Length && sql[i + 1] == close && close != ']') { i += 2; continue; }
+                    return i + 1;
+                }
+                i++;
+            }
+            return sql.Length;
+        }
+    }
+}
