@@ -43,24 +43,17 @@ namespace ServiceStack.OrmLite
             return $"SELECT {string.Join(", ", modelDef.FieldDefinitions.Select(f => table + "." + dialect.GetQuotedColumnName(f.FieldName)))} FROM {table}";
         }
 
-        /// <summary>" WHERE pk IN (@id0, ...)" with its parameter values.</summary>
-        internal static string WhereIdIn(IOrmLiteDialectProvider dialect, FieldDefinition pk, IEnumerable ids, Dictionary<string, object> args)
+        /// <summary>" WHERE col IN (...)" with each id written by the dialect's GetQuotedValue for its own type; null if there are none.</summary>
+        internal static string WhereIdIn(IOrmLiteDialectProvider dialect, FieldDefinition col, IEnumerable ids)
         {
-            var names = new List<string>();
-            foreach (var id in ids)
-            {
-                var name = dialect.GetParam("id" + names.Count);
-                args[name] = id;
-                names.Add(name);
-            }
-            return $" WHERE {dialect.GetQuotedColumnName(pk.FieldName)} IN ({(names.Count == 0 ? "NULL" : string.Join(", ", names))})";
+            var values = ids.Cast<object>().Select(id => dialect.GetQuotedValue(id, id?.GetType() ?? col.FieldType)).ToList();
+            return values.Count == 0 ? null : $" WHERE {dialect.GetQuotedColumnName(col.FieldName)} IN ({string.Join(", ", values)})";
         }
 
         public static T SingleById<T>(this IDbConnection dbConn, object idValue)
         {
-            var args = new Dictionary<string, object>();
-            var where = WhereIdIn(dbConn.GetDialectProvider(), ModelDefinition<T>.Definition.PrimaryKey, new[] { idValue }, args);
-            return dbConn.ExecList<T>(dbConn.SelectSql<T>(where), args).FirstOrDefault();
+            var where = WhereIdIn(dbConn.GetDialectProvider(), ModelDefinition<T>.Definition.PrimaryKey, new[] { idValue });
+            return dbConn.ExecList<T>(dbConn.SelectSql<T>(where)).FirstOrDefault();
         }
 
         public static T Single<T>(this IDbConnection dbConn, string sql, object anonType = null) => dbConn.ExecList<T>(sql, anonType).FirstOrDefault();
@@ -71,9 +64,8 @@ namespace ServiceStack.OrmLite
 
         public static List<T> SelectByIds<T>(this IDbConnection dbConn, IEnumerable idValues)
         {
-            var args = new Dictionary<string, object>();
-            var where = WhereIdIn(dbConn.GetDialectProvider(), ModelDefinition<T>.Definition.PrimaryKey, idValues, args);
-            return args.Count == 0 ? new List<T>() : dbConn.ExecList<T>(dbConn.SelectSql<T>(where), args);
+            var where = WhereIdIn(dbConn.GetDialectProvider(), ModelDefinition<T>.Definition.PrimaryKey, idValues);
+            return where == null ? new List<T>() : dbConn.ExecList<T>(dbConn.SelectSql<T>(where));
         }
 
         public static List<T> SqlList<T>(this IDbConnection dbConn, string sql, object anonType = null) => dbConn.ExecList<T>(sql, anonType);
@@ -125,11 +117,10 @@ namespace ServiceStack.OrmLite
                 var childDef = ModelDefinition.For(childType);
                 var fk = childDef.GetForeignKeyTo(modelDef);
                 if (fk == null) continue;
-                var args = new Dictionary<string, object>();
                 var ids = parents.Select(p => modelDef.PrimaryKey.GetValue(p)).Distinct().ToList();
                 var sql = SelectSql(db.GetDialectProvider(), childDef)
-                          + WhereIdIn(db.GetDialectProvider(), fk, ids, args);
-                var children = ((IEnumerable)ExecListMethod.MakeGenericMethod(childType).Invoke(null, new object[] { db, sql, args })).Cast<object>()
+                          + WhereIdIn(db.GetDialectProvider(), fk, ids);
+                var children = ((IEnumerable)ExecListMethod.MakeGenericMethod(childType).Invoke(null, new object[] { db, sql, null })).Cast<object>()
                     .ToLookup(c => Convert.ToString(fk.GetValue(c), System.Globalization.CultureInfo.InvariantCulture));
                 foreach (var parent in parents)
                 {

@@ -112,10 +112,8 @@ namespace ServiceStack.OrmLite
         {
             var dialect = dbConn.GetDialectProvider();
             var modelDef = ModelDefinition<T>.Definition;
-            var args = new Dictionary<string, object>();
-            var where = OrmLiteReadApi.WhereIdIn(dialect, modelDef.PrimaryKey, idValues, args);
-            if (args.Count == 0) return 0;
-            return dbConn.ExecuteNonQuery($"DELETE FROM {dialect.GetQuotedTableName(modelDef)}{where}", args);
+            var where = OrmLiteReadApi.WhereIdIn(dialect, modelDef.PrimaryKey, idValues);
+            return where == null ? 0 : dbConn.ExecuteNonQuery($"DELETE FROM {dialect.GetQuotedTableName(modelDef)}{where}");
         }
 
         public static int ExecuteSql(this IDbConnection dbConn, string sql) => dbConn.ExecuteNonQuery(sql);
