@@ -242,7 +242,7 @@ namespace ServiceStack.OrmLite
     {
         private static readonly Regex Top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+(TOP\s*(\(\s*(\d+)\s*\)|(\d+)))", RegexOptions.IgnoreCase);
         private static readonly Regex IsNull = new Regex(@"\bISNULL(\s*\()", RegexOptions.IgnoreCase);
-        private static readonly Regex ColonParam = new Regex(@"(?<![:\w]):([A-Za-z_]\w*)");
+        private static readonly Regex ColonParam = new Regex(@"(?<![:\w]):(\w+)");
         private static readonly Regex DbmsRandom = new Regex(@"\bdbms_random\.value\b", RegexOptions.IgnoreCase);
 
         /// <summary>SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL.</summary>

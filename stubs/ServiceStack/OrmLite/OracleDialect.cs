@@ -12,7 +12,7 @@ namespace ServiceStack.OrmLite.Oracle
     {
         private static readonly Regex CurrVal = new Regex(@"^\s*SELECT\s+([\w$#.""]+)\.CURRVAL\s+FROM\s+dual\s*;?\s*$", RegexOptions.IgnoreCase);
 
-        /// <summary>Names that are quoted even when names are not quoted.</summary>
+        /// <summary>Oracle's reserved words, which Oracle needs quoted. MariaDB gets every name quoted (names stay case-insensitive there).</summary>
         protected List<string> ReservedNames = new List<string>
         {
             "ACCESS", "ADD", "ALL", "ALTER", "AND", "ANY", "AS", "ASC", "AUDIT", "BETWEEN", "BY", "CHAR", "CHECK", "CLUSTER",
@@ -26,11 +26,8 @@ namespace ServiceStack.OrmLite.Oracle
             "VALIDATE", "VALUES", "VARCHAR", "VARCHAR2", "VIEW", "WHENEVER", "WHERE", "WITH",
         };
 
-        private readonly bool _quoteNames;
-
         public OracleOrmLiteDialectProvider(bool compactGuid, bool quoteNames, string clientProvider = "Oracle.DataAccess.Client")
         {
-            _quoteNames = quoteNames;
             ClientProvider = clientProvider;
             ParamString = ":";
         }
@@ -43,12 +40,6 @@ namespace ServiceStack.OrmLite.Oracle
         public override bool InsertsAutoIncrementColumns => true;
 
         public override string RewriteSql(string sql) => SqlRewriter.ForOracle(sql);
-
-        /// <summary>Names are quoted when asked for or reserved; MariaDB names are case-insensitive either way.</summary>
-        public override string GetQuotedName(string name) =>
-            _quoteNames || ReservedNames.Contains(name.ToUpperInvariant()) || !Regex.IsMatch(name, @"^[A-Za-z_][\w$#]*$")
-                ? base.GetQuotedName(name)
-                : name;
 
         /// <summary>The sequence of an auto-increment column: the given one, else {table}_{field}_GEN.</summary>
         public virtual string Sequence(string modelName, string fieldName, string sequence) =>
