@@ -1,6 +1,5 @@
 using System;
 using FluentMigrator;
-using FluentMigrator.Runner.Resolvers;
 
 namespace cyvivan.Connect.LISSY.Migrations
 {

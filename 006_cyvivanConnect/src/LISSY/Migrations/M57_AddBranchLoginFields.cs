@@ -3,7 +3,6 @@ using FluentMigrator;
 using FluentMigrator.Expressions;
 using FluentMigrator.Runner;
 using FluentMigrator.Runner.Generators;
-using FluentMigrator.Runner.Generators.Oracle;
 
 namespace cyvivan.Connect.LISSY.Migrations
 {

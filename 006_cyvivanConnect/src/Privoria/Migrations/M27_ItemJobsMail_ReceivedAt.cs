@@ -13,13 +13,13 @@ namespace cyvivan.Connect.Privoria.Migrations
         {
             // Nullable, so mails already in the table count as not yet received.
             Alter.Table("ITEM_JOBS_MAIL")
-                .AddColumn(nameof(ItemsJobsMailEntry.ReceivedAt)).AsDateTime().Nullable();
+                .AddColumn(nameof(ServiceModel.SendEmail.ReceivedAt)).AsDateTime().Nullable();
         }
 
         /// <inheritdoc />
         public override void Down()
         {
-            Delete.Column(nameof(ItemsJobsMailEntry.ReceivedAt))
+            Delete.Column(nameof(ServiceModel.SendEmail.ReceivedAt))
                 .FromTable("ITEM_JOBS_MAIL");
         }
      }

@@ -36,6 +36,14 @@ public static class MigrationExtensions
 
 		return syntax;
 	}
+
+	/// <summary>
+	/// Adds the column with its type, then the option where the dictionary maps it.
+	/// </summary>
+	public static ICreateTableColumnOptionOrWithColumnSyntax WithOptional(this ICreateTableWithColumnSyntax expr, string name, Func<ICreateTableColumnAsTypeSyntax, ICreateTableColumnOptionOrWithColumnSyntax> columnType, ColumnOptions option, Dictionary<ColumnOptions, Func<ICreateTableColumnOptionOrWithColumnSyntax, ICreateTableColumnOptionOrWithColumnSyntax>> optionsDic)
+	{
+		return columnType(expr.WithColumn(name)).WithOptional(option, optionsDic);
+	}
 }
 
 public abstract class CyvivanConnectMigrationBase : FluentMigrator.Migration
