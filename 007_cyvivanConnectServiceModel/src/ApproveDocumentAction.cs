@@ -4,5 +4,5 @@ namespace cyvivan.Connect.ServiceModel
     /// A plain enum without DataContract. None is the zero value, so an uninitialized field holds
     /// None.
     /// </summary>
-    public enum ApproveDocumentAction { None, ConfirmContract, DenyContract, Approve }
+    public enum ApproveDocumentAction { None, ConfirmContract, DenyContract, Approve, Rework }
 }

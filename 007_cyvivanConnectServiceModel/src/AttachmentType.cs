@@ -23,6 +23,8 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         ll2excel_ctx,
         [EnumMember]
-        ll2excel_list
+        ll2excel_list,
+        [EnumMember]
+        Report
     }
 }

@@ -13,6 +13,10 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         OverwriteMain,
         [EnumMember]
-        AppendOnly
+        AppendOnly,
+        [EnumMember]
+        BankingAccountPerCustomer,
+        [EnumMember]
+        Ignore
     }
 }

@@ -14,6 +14,8 @@ namespace cyvivan.Connect.ServiceModel
         NormalRegistration,
         [EnumMember]
         DowngradToProspectiveBuyer,
+        [EnumMember]
+        BooksOnly,
 
     }
 }

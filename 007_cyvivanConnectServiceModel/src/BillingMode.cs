@@ -13,6 +13,14 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         ConfirmAndExecute,
         [EnumMember]
-        Mail
+        Mail,
+        [EnumMember]
+        Both,
+        [EnumMember]
+        BillNow,
+        [EnumMember]
+        OnRequestOnly,
+        [EnumMember]
+        ReceiptOnly
     }
 }

@@ -15,6 +15,10 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         NotBillable,
         [EnumMember]
-        Pending
+        Pending,
+        [EnumMember]
+        Error,
+        [EnumMember]
+        Modified
     }
 }

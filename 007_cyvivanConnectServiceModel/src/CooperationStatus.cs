@@ -18,6 +18,12 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         External,
         [EnumMember]
-        Ignore
+        Ignore,
+        [EnumMember]
+        Active,
+        [EnumMember]
+        Master,
+        [EnumMember]
+        Slave
     }
 }

@@ -17,6 +17,10 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         PlanningReadOnly,
         [EnumMember]
-        All
+        All,
+        [EnumMember]
+        PlanningWrite,
+        [EnumMember]
+        PlanningPersonalLecturer
     }
 }

@@ -42,6 +42,12 @@ namespace cyvivan.Connect.ServiceModel
         /// Course occurs in self-learning modus
         /// </summary>
         [EnumMember]
-        SelfLearning = 7
+        SelfLearning = 7,
+
+        /// <summary>
+        /// Course occurs as a webinar
+        /// </summary>
+        [EnumMember]
+        Webinar = 8
     }
 }

@@ -22,5 +22,22 @@ namespace cyvivan.Connect.ServiceModel
         delete,
         [EnumMember]
         deleted,
+        /// <summary>
+        /// Removes the image from its owner; without image data it becomes a delete.
+        /// </summary>
+        [EnumMember]
+        RemoveOwnerRelation,
+        /// <summary>
+        /// Replaces the image data; unlike update it needs data.
+        /// </summary>
+        [EnumMember]
+        BlobUpdate,
+        [EnumMember]
+        MarkForAnonymization,
+        /// <summary>
+        /// A read-only person that was not written.
+        /// </summary>
+        [EnumMember]
+        Read,
     }
 }

@@ -18,7 +18,40 @@ namespace cyvivan.Connect.ServiceModel
         Global,
 
         [EnumMember]
-        Skip
+        Skip,
+
+        [EnumMember]
+        Commit,
+
+        [EnumMember]
+        Rollback,
+
+        [EnumMember]
+        CommitInnerScope,
+
+        [EnumMember]
+        RollbackInnerScope,
+
+        [EnumMember]
+        Nested,
+
+        [EnumMember]
+        RequireNew,
+
+        [EnumMember]
+        Write,
+
+        [EnumMember]
+        NewWriteTransaction,
+
+        [EnumMember]
+        Person,
+
+        [EnumMember]
+        Extended,
+
+        [EnumMember]
+        PerSession
     }
     
 }

@@ -15,6 +15,16 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         Oracle,
         [EnumMember]
-        OracleManaged
+        OracleManaged,
+        [EnumMember]
+        Privoria49,
+        [EnumMember]
+        OracleUnicode,
+        [EnumMember]
+        Postgres,
+        [EnumMember]
+        MySql,
+        [EnumMember]
+        MariaDb
     }
 }

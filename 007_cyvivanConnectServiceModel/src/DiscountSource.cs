@@ -4,5 +4,5 @@ namespace cyvivan.Connect.ServiceModel
     /// PersonDefault is zero and None is 2, so an uninitialized field reads PersonDefault, not
     /// None.
     /// </summary>
-    public enum DiscountSource { PersonDefault, CoursePromotion, None, PersonCourseSpecific, Registration }
+    public enum DiscountSource { PersonDefault, CoursePromotion, None, PersonCourseSpecific, Registration, Gratis }
 }

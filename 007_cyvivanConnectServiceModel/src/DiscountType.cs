@@ -13,7 +13,9 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         absolute,
         [EnumMember]
-        relative
+        relative,
+        [EnumMember]
+        Restrictive
     }
     
 }

@@ -6,7 +6,9 @@ namespace cyvivan.Connect.ServiceModel
     public enum EmailMatchStrategyEnum {
         Empty,
         All,
-        None
+        None,
+        Properties,
+        SameHouseAlwaysProperties
     }
 
 }

@@ -4,7 +4,7 @@ namespace cyvivan.Connect.ServiceModel
 {
     /// <summary>
     /// Declaration order differs from the values: Unknown 0, Approved 1, Rejected 2, Accepted 3,
-    /// Authorized 4.
+    /// Authorized 4, then Pending 5 and Incoming 6.
     /// </summary>
     [DataContract]
     public enum EpaymentTransactionState
@@ -18,6 +18,10 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         Rejected = 2,
         [EnumMember]
-        Accepted = 3
+        Accepted = 3,
+        [EnumMember]
+        Pending = 5,
+        [EnumMember]
+        Incoming = 6
     }
 }

@@ -28,6 +28,18 @@ namespace cyvivan.Connect.ServiceModel
 
         [EnumMember]
         DiffImage = 5,
+
+        [EnumMember]
+        SpecializedUpdateNotUpdatedCourses = 6,
+
+        [EnumMember]
+        Api = 7,
+
+        [EnumMember]
+        Immediate = 8,
+
+        [EnumMember]
+        Slave = 9,
     }
     
 }

@@ -65,6 +65,24 @@ namespace cyvivan.Connect.ServiceModel
         /// If fee is a variation fee
         /// </summary>
         [EnumMember]
-        Variation = 2048
+        Variation = 2048,
+
+        /// <summary>
+        /// Only due when paying by credit card
+        /// </summary>
+        [EnumMember]
+        Overbooking = 4096,
+
+        /// <summary>
+        /// If the booking has children (fees for further children)
+        /// </summary>
+        [EnumMember]
+        WhenHasChildren = 8192,
+
+        /// <summary>
+        /// If the booking has several children
+        /// </summary>
+        [EnumMember]
+        WhenHasManyChildren = 16384
     }
 }

@@ -14,5 +14,17 @@ public enum MandateType
     Recurring,
 
     [EnumMember]
-    OneOff
+    OneOff,
+
+    [EnumMember]
+    DirectDebit,
+
+    [EnumMember]
+    InvoiceRecipient,
+
+    [EnumMember]
+    Course,
+
+    [EnumMember]
+    DD2
 }

@@ -14,5 +14,11 @@ public enum MultipleRegistrationsOwnerMode
     Company,
 
     [EnumMember]
-    CompanyIncludeChild
+    CompanyIncludeChild,
+
+    [EnumMember]
+    UserAccountHolder,
+
+    [EnumMember]
+    AttendeeHolder
 }

@@ -59,5 +59,50 @@ public enum OrderDetailType
     CourseSeriesSet = 12289,
 
     [EnumMember]
-    CourseSeriesSingle = 20481
+    CourseSeriesSingle = 20481,
+
+    /// <summary>
+    /// Each type below has a bit of its own, plus bit 0 where it is a course or coupon line.
+    /// </summary>
+    [EnumMember]
+    CouponRedemption = 2049, // 2^11 + 1
+
+    [EnumMember]
+    UnitCourse = 32769, // 2^15 + 1
+
+    [EnumMember]
+    CourseSet = 65537, // 2^16 + 1
+
+    [EnumMember]
+    CourseMix = 131073, // 2^17 + 1
+
+    [EnumMember]
+    MainModule = 262145, // 2^18 + 1
+
+    [EnumMember]
+    PackageMainModule = 524289, // 2^19 + 1
+
+    [EnumMember]
+    Module = 1048577, // 2^20 + 1
+
+    [EnumMember]
+    ModuleRepeat = 2097153, // 2^21 + 1
+
+    [EnumMember]
+    CourseSubscription = 4194305, // 2^22 + 1
+
+    [EnumMember]
+    CombinedOrder = 8388609, // 2^23 + 1
+
+    [EnumMember]
+    ExternalOrder = 16777217, // 2^24 + 1
+
+    [EnumMember]
+    Option = 128, // 2^7
+
+    [EnumMember]
+    Invoice = 33554432, // 2^25
+
+    [EnumMember]
+    CreditNote = 67108864 // 2^26
 }

@@ -10,6 +10,8 @@ namespace cyvivan.Connect.ServiceModel
         Venue,
         Organization,
         Unknown,
-        Attendee
+        Attendee,
+        Payer,
+        Contact
     }
 }

@@ -11,5 +11,11 @@ public enum ParentChildMode
     Default,
 
     [EnumMember]
-    Single
+    Single,
+
+    [EnumMember]
+    Legacy,
+
+    [EnumMember]
+    ParentHasChild
 }

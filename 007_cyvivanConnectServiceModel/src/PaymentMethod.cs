@@ -24,4 +24,13 @@ public enum PaymentMethod
 
     [EnumMember]
     inconsistent,
+
+    [EnumMember]
+    CreditCard,
+
+    [EnumMember]
+    Prepayment,
+
+    [EnumMember]
+    Accountant,
 }

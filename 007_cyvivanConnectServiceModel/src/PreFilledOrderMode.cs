@@ -17,5 +17,8 @@ public enum PreFilledOrderMode
     ConditionalCourseLookup,
 
     [EnumMember]
-    Reregistration
+    Reregistration,
+
+    [EnumMember]
+    WaitingList
 }

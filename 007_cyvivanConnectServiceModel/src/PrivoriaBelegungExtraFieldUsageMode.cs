@@ -14,5 +14,8 @@ public enum PrivoriaBelegungExtraFieldUsageMode
     Tan,
 
     [EnumMember]
-    BookingType
+    BookingType,
+
+    [EnumMember]
+    Other
 }

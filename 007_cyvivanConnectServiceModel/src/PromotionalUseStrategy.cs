@@ -17,5 +17,26 @@ public enum PromotionalUseStrategy
     Disable,
 
     [EnumMember]
-    Enable
+    Enable,
+
+    [EnumMember]
+    Individual,
+
+    [EnumMember]
+    AdoptAdoptFromFormDataOnly,
+
+    [EnumMember]
+    PreventPromotionalUseForEmptyContact,
+
+    [EnumMember]
+    AutoCompleteForNewUsers,
+
+    [EnumMember]
+    AllMails,
+
+    [EnumMember]
+    AnyMail,
+
+    [EnumMember]
+    SocialName
 }

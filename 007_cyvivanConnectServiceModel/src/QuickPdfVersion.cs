@@ -6,6 +6,8 @@ namespace cyvivan.Connect.ServiceModel
     public enum QuickPdfVersion
     {
         V13,
-        V11
+        V11,
+        Quick2008,
+        Win32
     }
 }

@@ -35,5 +35,38 @@ public enum RegistrationLevel
     ChangePerson = 9,
 
     [EnumMember]
-    Virtual = 10
+    Virtual = 10,
+
+    [EnumMember]
+    Inactive,
+
+    [EnumMember]
+    Prebooked,
+
+    [EnumMember]
+    Invoiced,
+
+    [EnumMember]
+    UnwantedParticipant,
+
+    [EnumMember]
+    ManuallySet,
+
+    [EnumMember]
+    SaleDone,
+
+    [EnumMember]
+    MinimumAttendance,
+
+    [EnumMember]
+    Attended,
+
+    [EnumMember]
+    Basic,
+
+    [EnumMember]
+    Institution,
+
+    [EnumMember]
+    Contact
 }

@@ -44,5 +44,65 @@ public enum RegistrationMode
     Pair,
 
     [EnumMember]
-    Child
+    Child,
+
+    [EnumMember]
+    Waiting,
+
+    [EnumMember]
+    Online,
+
+    [EnumMember]
+    Automated,
+
+    [EnumMember]
+    Correction,
+
+    [EnumMember]
+    CorrectionWaitingList,
+
+    [EnumMember]
+    Kiosk,
+
+    [EnumMember]
+    ShoppingCart,
+
+    [EnumMember]
+    MultiParentChild,
+
+    [EnumMember]
+    ParticipantMode,
+
+    [EnumMember]
+    CYVIVAN,
+
+    [EnumMember]
+    Extern,
+
+    [EnumMember]
+    VHSsOnlyFamiliesEvent,
+
+    [EnumMember]
+    CYVIVANOnlyCyviVan2OnlyFamiliesEvent,
+
+    [EnumMember]
+    Einzelreservierung,
+
+    [EnumMember]
+    Wishing,
+
+    [EnumMember]
+    ApplicationOnly,
+
+    [EnumMember]
+    OpenEnrollment,
+
+    [EnumMember]
+    SubscribeOffer,
+
+    [EnumMember]
+    ApplyWithMandatoryReservation,
+
+    [EnumMember]
+    ApplyWithOptionalReservation
 }

@@ -12,6 +12,12 @@ namespace cyvivan.Connect.ServiceModel
         boolean,
         category,
         lecturer,
-        combobox
+        combobox,
+        Decimal,
+        Money,
+        IntegerList,
+        TextList,
+        DateList,
+        LessonId
     }
 }

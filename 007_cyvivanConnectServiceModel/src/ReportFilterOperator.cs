@@ -28,5 +28,6 @@ namespace cyvivan.Connect.ServiceModel
         // array operators
         isIn,
         notIn,
+        nocheck,
     }
 }

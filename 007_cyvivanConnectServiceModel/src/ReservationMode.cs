@@ -32,5 +32,11 @@ public enum ReservationMode
     ConfirmationImplicit = 7, // Normal, if data base setting 'semiautomatic' is set
 
     [EnumMember]
-    RegistrationCancellation = 8
+    RegistrationCancellation = 8,
+
+    [EnumMember]
+    ConfirmationAccessCode,
+
+    [EnumMember]
+    Capacity
 }

@@ -11,5 +11,8 @@ public enum SendCondition
     None,
 
     [EnumMember]
-    HasOutstandingPayments
+    HasOutstandingPayments,
+
+    [EnumMember]
+    OrderUnchanged
 }

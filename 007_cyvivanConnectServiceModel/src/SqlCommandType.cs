@@ -23,5 +23,11 @@ public enum SqlCommandType
     /// Variable uses bit 16 alone.
     /// </summary>
     [EnumMember]
-    Variable = 16
+    Variable = 16,
+
+    /// <summary>
+    /// Trigger = 1 + 8, a non-query like Prescript and Postscript.
+    /// </summary>
+    [EnumMember]
+    Trigger = 9
 }

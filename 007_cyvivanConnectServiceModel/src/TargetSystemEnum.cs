@@ -9,4 +9,7 @@ public enum TargetSystemEnum
 {
     [EnumMember] LISSY = 0,
     [EnumMember] Privoria = 1,
+    [EnumMember] DEMO = 2,
+    [EnumMember] cyvivanLernportal = 3,
+    [EnumMember] Xaver = 4,
 }

@@ -17,5 +17,14 @@ public enum UpdateType
     Test,
 
     [EnumMember]
-    Complete
+    Complete,
+
+    [EnumMember]
+    Service_localOnly,
+
+    [EnumMember]
+    Both_localOnly,
+
+    [EnumMember]
+    Both
 }

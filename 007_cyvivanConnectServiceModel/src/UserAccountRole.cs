@@ -47,5 +47,68 @@ public enum UserAccountRole
     /// All sets bits 0 to 15, so it includes every role above.
     /// </summary>
     [EnumMember]
-    All = 65535 // 0xFFFF (65535)
+    All = 65535, // 0xFFFF (65535)
+
+    [EnumMember]
+    CustomLogin = 128, // 2^7
+
+    [EnumMember]
+    Hp = 512, // 2^9
+
+    [EnumMember]
+    Instructor = 1024, // 2^10
+
+    [EnumMember]
+    Accounting = 2048, // 2^11
+
+    [EnumMember]
+    QMTQProject = 8192, // 2^13
+
+    [EnumMember]
+    Functionary = 16384, // 2^14
+
+    [EnumMember]
+    DataEntry = 32768, // 2^15
+
+    /// <summary>
+    /// Roles from 2^16 on lie outside All (0xFFFF).
+    /// </summary>
+    [EnumMember]
+    Partner = 65536, // 2^16
+
+    [EnumMember]
+    ApiUser = 131072, // 2^17
+
+    [EnumMember]
+    IntegrationService = 262144, // 2^18
+
+    [EnumMember]
+    CourseValidator = 524288, // 2^19
+
+    [EnumMember]
+    System = 1048576, // 2^20
+
+    [EnumMember]
+    Backoffice = 2097152, // 2^21
+
+    [EnumMember]
+    PortalUser = 4194304, // 2^22
+
+    [EnumMember]
+    Manager = 8388608, // 2^23
+
+    [EnumMember]
+    Teamster = 16777216, // 2^24
+
+    [EnumMember]
+    Editor = 33554432, // 2^25
+
+    [EnumMember]
+    Owner = 67108864, // 2^26
+
+    [EnumMember]
+    UserManagement = 134217728, // 2^27
+
+    [EnumMember]
+    ServiceManagement = 268435456 // 2^28
 }

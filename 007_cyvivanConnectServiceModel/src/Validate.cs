@@ -302,6 +302,24 @@ namespace cyvivan.Connect.ServiceModel
 
         [EnumMember]
         CourseNotCancelableTerms,
+
+        [EnumMember]
+        NotEnoughFreePartnerSeats,
+
+        [EnumMember]
+        BankAccountIdNotInList,
+
+        [EnumMember]
+        ReservationConfirmationPersonNotFound,
+
+        [EnumMember]
+        OrderRegistrationModeNotMatched,
+
+        [EnumMember]
+        CustomConditionNotMatched,
+
+        [EnumMember]
+        MeetingMinimumParticipantsLimitNotReached,
     }
 
     /// <summary>
@@ -328,11 +346,12 @@ namespace cyvivan.Connect.ServiceModel
         [EnumMember]
         RequireAttachmentValidation = 1 << 2 | RequireAttachment,
         /// <summary>
-        /// IgnoreAddressValidation is 16. Bit 8 is left unassigned, so the next new option can take
-        /// it without changing existing values.
+        /// IgnoreAddressValidation is 16. Bit 8 went to Passthrough, which is declared after it.
         /// </summary>
         [EnumMember]
-        IgnoreAddressValidation = 1 << 4
+        IgnoreAddressValidation = 1 << 4,
+        [EnumMember]
+        Passthrough = 1 << 3
     }
 
     /// <summary>
