@@ -303,7 +303,7 @@ namespace cyvivan.Connect.Privoria
                                 if (ci.Value == oldUsername && !ci.IsDeleted())
                                 {
                                     ci.Value = login.UserName;
-                                    ci.DbChangeAction = userAccountPerson.DbChangeAction = DbChangeAction.Updated;
+                                    ci.DbChangeAction = userAccountPerson.DbChangeAction = DbChangeAction.update;
                                 }
                             }
                         }
@@ -394,7 +394,7 @@ namespace cyvivan.Connect.Privoria
 
             switch (link.DbChangeAction)
             {
-                case DbChangeAction.New:
+                case DbChangeAction.insert:
                     var rel = new BEZIEHUNG
                     {
                         TYP1 = PrivoriaEntityTypeCode,
@@ -432,10 +432,10 @@ namespace cyvivan.Connect.Privoria
                     }
                     link.Id = dbContext.Connection.Insert(rel, selectIdentity: true).ToString();
 
-                    link.DbChangeAction = DbChangeAction.Created;
+                    link.DbChangeAction = DbChangeAction.inserted;
                     break;
 
-                case DbChangeAction.Deleted:
+                case DbChangeAction.delete:
                     if (link.Id.ToInt() > 0)
                     {
                         var userNr = userAccount.Id.LocalId.ToInt();
@@ -446,7 +446,7 @@ namespace cyvivan.Connect.Privoria
                         {
                             dbContext.Connection.DeleteById<BEZIEHUNG>(link.Id);
                         }
-                        link.DbChangeAction = DbChangeAction.Removed;
+                        link.DbChangeAction = DbChangeAction.deleted;
                     }
                     break;
 
@@ -460,7 +460,7 @@ namespace cyvivan.Connect.Privoria
             TPrivoriaEntity teiln = default(TPrivoriaEntity);
             // A new person has no row yet, so teiln stays null and is created inside
             // persistPerson.
-            if (person.DbChangeAction != DbChangeAction.New)
+            if (person.DbChangeAction != DbChangeAction.insert)
             {
                 teiln = dbContext.Connection.SingleById<TPrivoriaEntity>(person.Id.LocalId);
             }
@@ -477,13 +477,13 @@ namespace cyvivan.Connect.Privoria
             if (person.Readonly)
             {
                 log.Debug($"Person {person} is readonly and therefore will not saved.");
-                person.DbChangeAction = DbChangeAction.Unspecified;
+                person.DbChangeAction = DbChangeAction.none;
                 return teiln; //early exit. 
             }
 
             switch (person.DbChangeAction)
             {
-                case DbChangeAction.New:
+                case DbChangeAction.insert:
                     var tempId = person.Id;
                     teiln = CreateEntity(dbContext, false, person);
                     PopulatePrivoriaEntityWithPerson(teiln, person, options);
@@ -497,19 +497,19 @@ namespace cyvivan.Connect.Privoria
                     user.ChangePersonId(tempId, State.GlobalizePersonId(teiln.NR));
 
                     person.Number = teiln.NR.ToString();
-                    person.DbChangeAction = DbChangeAction.Created;
+                    person.DbChangeAction = DbChangeAction.inserted;
                     break;
 
-                case DbChangeAction.Updated:
+                case DbChangeAction.update:
                     PopulatePrivoriaEntityWithPerson(teiln, person, options);
-                    person.DbChangeAction = DbChangeAction.Unchanged;
+                    person.DbChangeAction = DbChangeAction.none;
                     dbContext.Connection.Update(teiln);
                     break;
 
-                case DbChangeAction.Unchanged:
+                case DbChangeAction.none:
                     break;
 
-                case DbChangeAction.Deleted:
+                case DbChangeAction.delete:
                     break;
             }
 
@@ -544,10 +544,10 @@ namespace cyvivan.Connect.Privoria
             // These display fields are set again after the contacts are saved, so they reflect the
             // final first non-empty values. This uses a limit of 100 characters, while
             // PopulatePrivoriaEntityWithPerson uses 50 for phone numbers.
-            teiln.EMAIL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.Email, 1), 100, false);
-            teiln.TEL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.Phone, 1), 100, false);
-            teiln.TEL2_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.Phone, 2), 100, false);
-            teiln.MOBIL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.Mobile, 1), 100, false);
+            teiln.EMAIL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.email, 1), 100, false);
+            teiln.TEL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.phone, 1), 100, false);
+            teiln.TEL2_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.phone, 2), 100, false);
+            teiln.MOBIL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.mobil, 1), 100, false);
             OnPersonWrite(dbContext, user, person, options);
 
             return teiln;
@@ -556,13 +556,13 @@ namespace cyvivan.Connect.Privoria
         protected void persistContactEntry(IOrmLiteDbContext dbContext, TPerson person, ContactEntry komEntry)
         {
             // An update without a stored id is treated as an insert.
-            if (komEntry.DbChangeAction == DbChangeAction.Updated && komEntry.Id.ToInt() == 0)
-                komEntry.DbChangeAction = DbChangeAction.New;
+            if (komEntry.DbChangeAction == DbChangeAction.update && komEntry.Id.ToInt() == 0)
+                komEntry.DbChangeAction = DbChangeAction.insert;
 
-            if (komEntry.DbChangeAction == DbChangeAction.New || komEntry.DbChangeAction == DbChangeAction.Updated)
+            if (komEntry.DbChangeAction == DbChangeAction.insert || komEntry.DbChangeAction == DbChangeAction.update)
             {
                 // update existing entry
-                if (komEntry.DbChangeAction == DbChangeAction.Updated)
+                if (komEntry.DbChangeAction == DbChangeAction.update)
                 {
                     if (!komEntry.Id.IsNullOrEmpty())
                     {
@@ -580,15 +580,15 @@ namespace cyvivan.Connect.Privoria
                                     break;
 
                                 case PromotionalUseStrategy.None:
-                                case PromotionalUseStrategy.Mixed:
-                                case PromotionalUseStrategy.All:
+                                case PromotionalUseStrategy.Ignore:
+                                case PromotionalUseStrategy.Enable:
                                 default:
                                     // ignore this settings
                                     break;
                             }
                             ke.Sort = komEntry.SortIndex;
                             dbContext.Connection.Update(ke);
-                            komEntry.DbChangeAction = DbChangeAction.Unchanged;
+                            komEntry.DbChangeAction = DbChangeAction.none;
                             return;
                         }
                     }
@@ -603,19 +603,19 @@ namespace cyvivan.Connect.Privoria
                 {
                     switch (komEntry.Type)
                     {
-                        case ContactEntryType.Phone:
+                        case ContactEntryType.phone:
                             komEntry.Label = GlobalInfos.CommLabels.Phone1;
                             break;
-                        case ContactEntryType.Fax:
+                        case ContactEntryType.fax:
                             komEntry.Label = GlobalInfos.CommLabels.Fax;
                             break;
-                        case ContactEntryType.Mobile:
+                        case ContactEntryType.mobil:
                             komEntry.Label = GlobalInfos.CommLabels.Mobile;
                             break;
-                        case ContactEntryType.Email:
+                        case ContactEntryType.email:
                             komEntry.Label = GlobalInfos.CommLabels.Email;
                             break;
-                        case ContactEntryType.Web:
+                        case ContactEntryType.web:
                             komEntry.Label = GlobalInfos.CommLabels.Web;
                             break;
                     }
@@ -642,7 +642,7 @@ namespace cyvivan.Connect.Privoria
                         newK.Druck = komEntry.PromotionalUse ? "J" : "N";
                         break;
 
-                    case PromotionalUseStrategy.All:
+                    case PromotionalUseStrategy.Enable:
                         newK.Druck = "J";
                         break;
 
@@ -650,17 +650,17 @@ namespace cyvivan.Connect.Privoria
                         newK.Druck = "N";
                         break;
 
-                    case PromotionalUseStrategy.Mixed:
+                    case PromotionalUseStrategy.Ignore:
                         break;
                 }
 
                 dbContext.Connection.Insert(newK);
                 komEntry.Id = newK.ID.ToString();
-                komEntry.DbChangeAction = DbChangeAction.Created;
+                komEntry.DbChangeAction = DbChangeAction.inserted;
                 return;
             }
 
-            if (komEntry.DbChangeAction == DbChangeAction.Deleted)
+            if (komEntry.DbChangeAction == DbChangeAction.delete)
             {
                 var existingEntry = dbContext.Connection.SingleById<KOMMUNIKATION>(komEntry.Id);
                 // Only rows belonging to this person are deleted, but the entry is marked Removed
@@ -669,7 +669,7 @@ namespace cyvivan.Connect.Privoria
                 {
                     dbContext.Connection.DeleteById<KOMMUNIKATION>(komEntry.Id);
                 }
-                komEntry.DbChangeAction = DbChangeAction.Removed;
+                komEntry.DbChangeAction = DbChangeAction.deleted;
             }
         }
 
@@ -696,18 +696,18 @@ namespace cyvivan.Connect.Privoria
             newTeilnehm.BERUF = string.Empty;
             newTeilnehm.BIC = string.Empty;
             newTeilnehm.BLZ = string.Empty;
-            newTeilnehm.EMAIL_ANZEIGE = person.GetContactValue(ContactEntryType.Email) ?? string.Empty;
-            newTeilnehm.FAX_ANZEIGE = person.GetContactValue(ContactEntryType.Fax) ?? string.Empty;
+            newTeilnehm.EMAIL_ANZEIGE = person.GetContactValue(ContactEntryType.email) ?? string.Empty;
+            newTeilnehm.FAX_ANZEIGE = person.GetContactValue(ContactEntryType.fax) ?? string.Empty;
             newTeilnehm.IBAN = string.Empty;
             newTeilnehm.KONTO = string.Empty;
-            newTeilnehm.MOBIL_ANZEIGE = person.GetContactValue(ContactEntryType.Mobile) ?? string.Empty;
+            newTeilnehm.MOBIL_ANZEIGE = person.GetContactValue(ContactEntryType.mobil) ?? string.Empty;
             newTeilnehm.NAME = UserAccountMapping.Truncate(person.LastName, 35, false);
             newTeilnehm.NAME_TITEL = UserAccountMapping.Truncate(person.Title, 35, false);
             newTeilnehm.NATION = string.Empty;
             newTeilnehm.ORT = string.Empty;
             newTeilnehm.STRASSE = string.Empty;
-            newTeilnehm.TEL_ANZEIGE = person.GetContactValue(ContactEntryType.Phone) ?? string.Empty;
-            newTeilnehm.TEL2_ANZEIGE = person.GetContactValue(ContactEntryType.Phone, 2) ?? string.Empty;
+            newTeilnehm.TEL_ANZEIGE = person.GetContactValue(ContactEntryType.phone) ?? string.Empty;
+            newTeilnehm.TEL2_ANZEIGE = person.GetContactValue(ContactEntryType.phone, 2) ?? string.Empty;
             newTeilnehm.VORNAME = UserAccountMapping.Truncate(person.FirstName, 35, false);
             newTeilnehm.ZUSATZ = string.Empty;
             newTeilnehm.ZUSATZ2 = string.Empty;
@@ -759,7 +759,7 @@ namespace cyvivan.Connect.Privoria
 
             switch (bankAccount.DbChangeAction)
             {
-                case DbChangeAction.New:
+                case DbChangeAction.insert:
                     bool isNewMain = false;
                     // A new bank can only take over the main slot when an lfd 1 bank already
                     // exists, the account person is its holder, the mode is not CreateOnly, and
@@ -767,7 +767,7 @@ namespace cyvivan.Connect.Privoria
                     var existingMainBank = dbbanken.FirstOrDefault(b => b.lfd.GetValueOrDefault() == 1 && !b.IsSame(bankAccount));
                     if (existingMainBank != null
                         && userAccount.GetUserAccountPerson().IsAccountHolder(bankAccount)
-                        && ConfigurationManager.Settings.BookingOptions.BankHandlingMode != BankHandlingMode.CreateOnly)
+                        && ConfigurationManager.Settings.BookingOptions.BankHandlingMode != BankHandlingMode.AppendOnly)
                     {
                         var result = dbContext.CanReplaceBankAccount(existingMainBank, ConfigurationManager.Settings.BookingOptions.DebitPaymentMethod.WithDefault(string.Empty));
                         if (!result.Valid)
@@ -790,7 +790,7 @@ namespace cyvivan.Connect.Privoria
                         {
                             // bank exists, but maybe another user has it (sammelbank)
                             PopulateBankAccount(dbContext, bankAccount, existingBank);
-                            bankAccount.DbChangeAction = DbChangeAction.Created;
+                            bankAccount.DbChangeAction = DbChangeAction.inserted;
                         }
                         else //reactivate bank
                         {
@@ -807,7 +807,7 @@ namespace cyvivan.Connect.Privoria
                             }
 
                             dbContext.Connection.Update(existingBank);
-                            bankAccount.DbChangeAction = DbChangeAction.Created;
+                            bankAccount.DbChangeAction = DbChangeAction.inserted;
                             bankAccount.Id = existingBank.id.ToString();
                             bankAccount.SortIndex = existingBank.lfd ?? 1;
                         }
@@ -869,7 +869,7 @@ namespace cyvivan.Connect.Privoria
                             syncBankToTeiln(dbContext, newBankAccount, acountHolderTeiln);
                         }
 
-                        bankAccount.DbChangeAction = DbChangeAction.Created;
+                        bankAccount.DbChangeAction = DbChangeAction.inserted;
 
                         // add account holder link if not self-bank (link is needed to detect bank in CanReplaceBankAccount query above)
                         if (accountHolder.Id.LocalId.ToInt() > 0 && !userAccount.IsAccountHolder(bankAccount))
@@ -903,7 +903,7 @@ namespace cyvivan.Connect.Privoria
 
                     break;
 
-                case DbChangeAction.Updated:
+                case DbChangeAction.update:
                     if (existingBank == null)
                     {
                         throw new NotFoundException("Bank not found. Create bank record first!");
@@ -930,11 +930,11 @@ namespace cyvivan.Connect.Privoria
                     }
 
                     dbContext.Connection.Update(existingBank);
-                    bankAccount.DbChangeAction = DbChangeAction.Unchanged;
+                    bankAccount.DbChangeAction = DbChangeAction.none;
                     syncBankToTeiln(dbContext, existingBank, acountHolderTeiln);
                     break;
 
-                case DbChangeAction.Deleted:
+                case DbChangeAction.delete:
 
                     // deaktivieren
                     if (existingBank == null)
@@ -970,7 +970,7 @@ namespace cyvivan.Connect.Privoria
                             if (userAccount.BankAccounts.TryGetFirstOrDefault(x => x.Id.ToInt() == newMainBank.id, out var acc))
                             {
                                 acc.SortIndex = newMainBank.lfd ?? 0;
-                                acc.DbChangeAction = DbChangeAction.Unchanged;
+                                acc.DbChangeAction = DbChangeAction.none;
                             }
 
                             // muss in die teilnm tabelle überschrieben werden
@@ -992,7 +992,7 @@ namespace cyvivan.Connect.Privoria
                                 if (userAccount.BankAccounts.TryGetFirstOrDefault(x => x.Id.ToInt() == lastBank.id, out var acc2))
                                 {
                                     acc2.SortIndex = lastBank.lfd ?? 1;
-                                    acc2.DbChangeAction = DbChangeAction.Unchanged;
+                                    acc2.DbChangeAction = DbChangeAction.none;
                                 }
                             }
                         }
@@ -1002,7 +1002,7 @@ namespace cyvivan.Connect.Privoria
                     existingBank.ls_bis = DateTime.Now;
                     existingBank.bemerkung = NOTE_BANK_DEACTIVATED;
                     dbContext.Connection.Update(existingBank);
-                    bankAccount.DbChangeAction = DbChangeAction.Removed;
+                    bankAccount.DbChangeAction = DbChangeAction.deleted;
                     break;
             }
 
@@ -1042,15 +1042,15 @@ namespace cyvivan.Connect.Privoria
                 throw new ArgumentException("newMainBank must be saved first.");
             }
 
-            if (ConfigurationManager.Settings.BookingOptions.BankHandlingMode == BankHandlingMode.CreateOnly)
+            if (ConfigurationManager.Settings.BookingOptions.BankHandlingMode == BankHandlingMode.AppendOnly)
             {
-                return new ValidationResult(false, $"{nameof(BankHandlingMode)} '{BankHandlingMode.CreateOnly}' does not change main bank account");
+                return new ValidationResult(false, $"{nameof(BankHandlingMode)} '{BankHandlingMode.AppendOnly}' does not change main bank account");
             }
 
             // Only the user's own banks can become the main bank.
             if (user.Id == newMainBank.AccountHolderId)
             {
-                if (ConfigurationManager.Settings.BookingOptions.BankHandlingMode == BankHandlingMode.All)
+                if (ConfigurationManager.Settings.BookingOptions.BankHandlingMode == BankHandlingMode.OverwriteMain)
                 {
                     var sqlOldMainBank = dbContext.Connection
                         .From<STAMMBV>()
@@ -1194,10 +1194,10 @@ namespace cyvivan.Connect.Privoria
             teilOrDoz.SetGenderAndSalutation(person, GlobalInfos);
             teilOrDoz.NAME_TITEL = UserAccountMapping.Truncate(person.Title, 35, false);
 
-            teilOrDoz.TEL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.Phone, 1), 50, false);
-            teilOrDoz.EMAIL_ANZEIGE= UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.Email, 1), 100, false);
-            teilOrDoz.MOBIL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.Mobile, 1), 50, false);
-            teilOrDoz.FAX_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.Fax, 1), 50, false);
+            teilOrDoz.TEL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.phone, 1), 50, false);
+            teilOrDoz.EMAIL_ANZEIGE= UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.email, 1), 100, false);
+            teilOrDoz.MOBIL_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.mobil, 1), 50, false);
+            teilOrDoz.FAX_ANZEIGE = UserAccountMapping.Truncate(person.GetNonEmptyContactValue(ContactEntryType.fax, 1), 50, false);
         }
 
         public BankAccount ToBankAccount(IOrmLiteDbContext dbContext, STAMMBV s)

@@ -56,11 +56,11 @@ namespace cyvivan.Connect.Privoria
         {
             if (bankAccount.NotExpired())
             {
-                return new ValidationResult(false, $"Main bank not set because '{nameof(BankHandlingMode)}' is set to '{BankHandlingMode.Replace}' and the current mainbank is not expired");
+                return new ValidationResult(false, $"Main bank not set because '{nameof(BankHandlingMode)}' is set to '{BankHandlingMode.OverwriteMain}' and the current mainbank is not expired");
             }
             if (dbContext.MainBankAccountHasOpenFees(bankAccount.id, bankAccount.nr.Value, debitPaymentShortCode))
             {
-                return new ValidationResult(false, $"Main bank not set because '{nameof(BankHandlingMode)}' is set to '{BankHandlingMode.Replace}' and the current mainbank is still in use despite its expiration");
+                return new ValidationResult(false, $"Main bank not set because '{nameof(BankHandlingMode)}' is set to '{BankHandlingMode.OverwriteMain}' and the current mainbank is still in use despite its expiration");
             }
             return new ValidationResult(true);
         }

@@ -95,7 +95,7 @@ namespace cyvivan.Connect.Privoria
         {
             if (!odCtx.IsPrivoriaV5)
             {
-                var isDirectDebit = odCtx.Order.PaymentDetails?.PaymentMethod == PaymentMethod.Direct_Debit;
+                var isDirectDebit = odCtx.Order.PaymentDetails?.PaymentMethod == PaymentMethod.debit;
                 if (isDirectDebit && isFirstBeleg
                     && (attCtx.DifferentAccountHolder || ConfigurationManager.Settings.BookingOptions.SaveBankAccountToRegistration)
                     && (!odCtx.ExplicitlyLinked || attCtx.IsExplicitlyLinkedPayer))
@@ -123,7 +123,7 @@ namespace cyvivan.Connect.Privoria
                     }
                     belegung.KONTO_INH = odCtx.Order.BankAccountHolderPerson.ToAccountHolderStringWithNr();
                 }
-                else if (isFirstBeleg && attCtx.SubPerson && odCtx.Order.PaymentDetails != null && odCtx.Order.PaymentDetails.PaymentMethod != PaymentMethod.Direct_Debit
+                else if (isFirstBeleg && attCtx.SubPerson && odCtx.Order.PaymentDetails != null && odCtx.Order.PaymentDetails.PaymentMethod != PaymentMethod.debit
                     && (!odCtx.ExplicitlyLinked || attCtx.IsExplicitlyLinkedPayer))
                 {
                     // Non-debit orders for another person store the billing recipient in
@@ -303,7 +303,7 @@ namespace cyvivan.Connect.Privoria
             var order = odInfo.Order;
             var orderDetail = odInfo.OrderDetail;
 
-            if (order.PaymentDetails?.PaymentMethod == PaymentMethod.Direct_Debit)
+            if (order.PaymentDetails?.PaymentMethod == PaymentMethod.debit)
             {
                 // && binds tighter than ||. The account holder counts as different when the
                 // attendee (not linked) or the payer (linked) does not own the account, or when
@@ -332,7 +332,7 @@ namespace cyvivan.Connect.Privoria
             ctx.IsExplicitlyLinkedPayer = odCtx.ExplicitlyLinked && attendee.PersonId == odCtx.ExplicitlyLinkedPayerId;
             // Only assigned attendees book their own fees, and never the main module of a course.
             // When fees are aggregated on a linked payer, only that payer books them.
-            ctx.HandlesOwnFees = attendee.RegistrationLevel == RegistrationLevel.Assigned
+            ctx.HandlesOwnFees = attendee.RegistrationLevel == RegistrationLevel.Normal
                 && (!orderDetail.IsMainModule || orderDetail.Type != CourseType.Course)
                 && (!(odCtx.ExplicitlyLinked && odCtx.HasAggregatedFees) || ctx.IsExplicitlyLinkedPayer);
 
@@ -361,7 +361,7 @@ namespace cyvivan.Connect.Privoria
                 // A restrictive discount with no source, or with the user's default discount as
                 // its source, is booked as a manual discount. Every other discount is booked as a
                 // regular fee followed by a negative reduction.
-                if (attendee.Fees.AppliedDiscount.DiscountDetails.Type == DiscountType.Restrictive && attendee.DiscountSource.IsIn(default(DiscountSource), DiscountSource.UserDefaultDiscount))
+                if (attendee.Fees.AppliedDiscount.DiscountDetails.Type == DiscountType.Restrictive && attendee.DiscountSource.IsIn(default(DiscountSource), DiscountSource.PersonDefault))
                 {
                     // manual discount => book as one Discount
 
@@ -484,7 +484,7 @@ namespace cyvivan.Connect.Privoria
                     OrmLiteOrderRepositoryBase<BELEGUNG>.log.Error($"XML Anmeldung für Benutzer(abw) {internalOrder.UserAccount} zu Kurs {odInfo.OrderDetail.Course} konnte nicht angelegt werden.", ex);
                     internalOrder.AddProtocol("XML Anmeldung", $"XML Anmeldung für Benutzer(abw) {internalOrder.UserAccount} zu Kurs {odInfo.OrderDetail.Course} konnte nicht angelegt werden.",
                         translationKey: "error.booking.xml.course", recipient: ProtocolRecipient.All);
-                    odInfo.OrderDetail.BookingStatus = BookingStatus.Error;
+                    odInfo.OrderDetail.BookingStatus = BookingStatus.Failed;
                 }
             }
             return xmlOrders;
@@ -503,7 +503,7 @@ namespace cyvivan.Connect.Privoria
                 if (!xml.IsNullOrEmptyAfterTrim())
                 {
                     var timestamp = DateTimeExtensions.GetCurrentUnixTimestampMillis();
-                    var filePath = PathProvider.GetPath($"{timestamp}.xml", PathStrategy.File, "ConfirmationOrder", ConfigurationManager.Settings.BookingOptions.OrderXmlDirectory ?? "OrdersXml");
+                    var filePath = PathProvider.GetPath($"{timestamp}.xml", PathStrategy.None, "ConfirmationOrder", ConfigurationManager.Settings.BookingOptions.OrderXmlDirectory ?? "OrdersXml");
 
                     try
                     {
@@ -546,7 +546,7 @@ namespace cyvivan.Connect.Privoria
                 case PrivoriaBelegungExtraFieldUsageMode.Tan:
                     return tan;
 
-                case PrivoriaBelegungExtraFieldUsageMode.AccountType:
+                case PrivoriaBelegungExtraFieldUsageMode.BookingType:
                     return isGuest ? "Gast" : "User";
 
                 case PrivoriaBelegungExtraFieldUsageMode.Other:
@@ -879,16 +879,16 @@ namespace cyvivan.Connect.Privoria
         {
             switch (ConfigurationManager.Settings.BookingOptions.EpaymentAccountNumberHandlingStrategy)
             {
-                case EpaymentAccountNumberHandlingStrategyEnum.ForceEpaymentDefault:
+                case EpaymentAccountNumberHandlingStrategyEnum.Config:
                     return this.GetDefaultEpayKontoNr(order);
-                case EpaymentAccountNumberHandlingStrategyEnum.FallbackToEpaymentDefault:
+                case EpaymentAccountNumberHandlingStrategyEnum.ConfigOrExisting:
                     return StringHelper.WithDefault(this.GetDefaultEpayKontoNr(order), soll.KONTO);
-                case EpaymentAccountNumberHandlingStrategyEnum.UseSollBookingAccountNr:
+                case EpaymentAccountNumberHandlingStrategyEnum.Existing:
                     return soll.KONTO;
-                case EpaymentAccountNumberHandlingStrategyEnum.PreferSollBookingAccountNr:
+                case EpaymentAccountNumberHandlingStrategyEnum.ExistingOrConfig:
                     return StringHelper.WithDefault(soll.KONTO, this.GetDefaultEpayKontoNr(order));
                 default:
-                case EpaymentAccountNumberHandlingStrategyEnum.LeaveEmpty:
+                case EpaymentAccountNumberHandlingStrategyEnum.Empty:
                     return string.Empty;
             }
         }
@@ -928,7 +928,7 @@ namespace cyvivan.Connect.Privoria
                         dbContext.Connection.Update(belegung);
 
                         // Update account holder, payer and receipt number on the open debit entries
-                        if (internalOrder.PaymentDetails?.PaymentMethod == PaymentMethod.Direct_Debit && attCtx.DifferentAccountHolder
+                        if (internalOrder.PaymentDetails?.PaymentMethod == PaymentMethod.debit && attCtx.DifferentAccountHolder
                             || oldBelegnr != belegung.BELEGNR
                             || isPrivoriaV5)
                         {
@@ -948,7 +948,7 @@ namespace cyvivan.Connect.Privoria
                                 if (isPrivoriaV5)
                                 {
                                     zahlung.zpf = (internalOrder.BillingRecipientPerson ?? internalOrder.UserAccountPerson).Id.LocalId.ToInt();
-                                    zahlung.bankid = internalOrder.PaymentDetails?.PaymentMethod == PaymentMethod.Direct_Debit ? (int.TryParse(internalOrder.PaymentDetails?.BankAccountId, out var bid) ? bid : 0) : 0;
+                                    zahlung.bankid = internalOrder.PaymentDetails?.PaymentMethod == PaymentMethod.debit ? (int.TryParse(internalOrder.PaymentDetails?.BankAccountId, out var bid) ? bid : 0) : 0;
                                 }
                                 zahlung.BELEG = defaultBelegnr;
                                 dbContext.Connection.Update(zahlung);
@@ -1187,7 +1187,7 @@ namespace cyvivan.Connect.Privoria
             {
                 KNR = courseId,
                 TNR = vendor.PersonId.Value,
-                STATUS_1 = CourseMapping.ToStatus1(RegistrationLevel.Assigned),
+                STATUS_1 = CourseMapping.ToStatus1(RegistrationLevel.Normal),
                 FIRMA = vendor.PersonId.Value,
                 BEMERKUNG = ("Mehrfachanmeldung; cyvivanKOOP Anmeldung von " + vendor.VendorName).Truncate(255),
                 NURONLINE = online ? "W" : "F",
@@ -1377,11 +1377,11 @@ namespace cyvivan.Connect.Privoria
 
             // Terms start as free of charge. The optional script "05-CancellationTerms" may change
             // them. Fees are computed only when it sets WithoutCost.
-            orderDetail.CancellationTerms = new OrderDetailCancellationTerms { CancellationMode = CancellationMode.Free };
+            orderDetail.CancellationTerms = new OrderDetailCancellationTerms { CancellationMode = CancellationMode.Withdrawable };
             var customTermsProcessor = ConfigurationManager.GetCompiledScript<ICustomCancellationTermsProcessor>("05-CancellationTerms");
             customTermsProcessor?.ProcessOrderDetail(order, orderDetail, otherUsersHaveBookedTogether);
 
-            if (orderDetail.CancellationTerms.CancellationMode == CancellationMode.WithoutCost)
+            if (orderDetail.CancellationTerms.CancellationMode == CancellationMode.Withdrawable)
             {
                 orderDetail.CancellationTerms.CancellationFee = CalculateTotalCancellationFees(dbContext, orderDetail, anms);
             }
@@ -1697,7 +1697,7 @@ namespace cyvivan.Connect.Privoria
             var bankAccountId = zahlungen?.FirstOrDefault(z => (z.bankid != null && z.bankid > 0))?.bankid?.ToString();
             
             // A null STATUS_1 means waiting. Virtual summaries always get level Virtual.
-            var registrationLevel = !isVirtual ? b.STATUS_1 != null ? CourseMapping.ToRegistrationLevel(b.STATUS_1) : RegistrationLevel.Waiting : RegistrationLevel.Virtual;
+            var registrationLevel = !isVirtual ? b.STATUS_1 != null ? CourseMapping.ToRegistrationLevel(b.STATUS_1) : RegistrationLevel.WaitingList : RegistrationLevel.Virtual;
             
             var att = new AttendeeSummary
             {
@@ -1742,7 +1742,7 @@ namespace cyvivan.Connect.Privoria
                     return false;
                 }
 
-                if (c.Type == DiscountType.Fixed)
+                if (c.Type == DiscountType.absolute)
                 {
                     originalAmount = e.BETRAG.GetValueOrDefault() + c.Rate;
                     reduction = originalAmount - e.BETRAG.GetValueOrDefault();

@@ -123,7 +123,7 @@ namespace cyvivan.Connect.Privoria
                 Secret = w.Token,
                 SecretExpireDate = w.TokenExpired,
                 MailVerified = w.Verified,
-                Roles = new List<UserAccountRole> { UserAccountRole.SchoolAdministration },
+                Roles = new List<UserAccountRole> { UserAccountRole.Branch },
             };
         }
         /// <summary>
@@ -233,7 +233,7 @@ namespace cyvivan.Connect.Privoria
                     new ContactEntry
                     {
                         Value=staffer.EMAIL,
-                        Type=ContactEntryType.Email,
+                        Type=ContactEntryType.email,
                     }
                 },
             };

@@ -49,11 +49,11 @@ namespace cyvivan.Connect.Privoria
             // Disabled discounts take precedence over the course-start setting. The registration
             // date is the fallback.
             if (this.ConfigurationManager.Settings.BookingOptions.DisableDicounts)
-                course.DiscountEvalDateMode = DiscountMode.NoDicounts; //No Discounts at all
+                course.DiscountEvalDateMode = DiscountMode.Disabled; //No Discounts at all
             else if (this.GlobalInfos.GetDiscountEvalUseCourseStart())
-                course.DiscountEvalDateMode = DiscountMode.CourseStartDate; //Discounts based on the course start date
+                course.DiscountEvalDateMode = DiscountMode.EvalAtCourseStart; //Discounts based on the course start date
             else
-                course.DiscountEvalDateMode = DiscountMode.RegistrationDate; //Discounts based on the registration time
+                course.DiscountEvalDateMode = DiscountMode.EvalAtCurrentDate; //Discounts based on the registration time
 
             if (!string.IsNullOrEmpty(course.SearchItemText))
             {
@@ -295,7 +295,7 @@ namespace cyvivan.Connect.Privoria
                     BreakTime = (int)courseDate.PAUSE.Value,
                     Note = courseDate.TEXT,
                     VenueDescription = courseDate.ORT,
-                    DbChangeAction = DbChangeAction.None
+                    DbChangeAction = DbChangeAction.none
                 });
             }
 
@@ -320,22 +320,22 @@ namespace cyvivan.Connect.Privoria
             var step = GetCoursePlanningStep(dbContext, courseId, ConfigurationManager.Settings.CourseRequestOptions.PlanningCompletedStateCode.WithDefault("PlanungOK"));
             if (step != null && step.Eintragam.HasValue2())
             {
-                return CoursePlanningState.Completed;
+                return CoursePlanningState.Finished;
             }
             
             step = GetCoursePlanningStep(dbContext, courseId, ConfigurationManager.Settings.CourseRequestOptions.PlanningRequestStateCode.WithDefault("vonDoz"));
             if (step != null && step.Eintragam.HasValue2())
             {
-                return CoursePlanningState.RequestSent;
+                return CoursePlanningState.ResponseRecieved;
             }
 
             step = GetCoursePlanningStep(dbContext, courseId, ConfigurationManager.Settings.CourseRequestOptions.PlanningEnabledStateCode.WithDefault("anDoz"));
             if (step != null && step.Eintragam.HasValue2())
             {
-                return CoursePlanningState.EnableKursleiterPortal;
+                return CoursePlanningState.Enabled;
             }
 
-            return CoursePlanningState.NotSet;
+            return CoursePlanningState.None;
         }
 
         /// <summary>
@@ -346,7 +346,7 @@ namespace cyvivan.Connect.Privoria
         {
             switch (planningState)
             {
-                case CoursePlanningState.NotSet:
+                case CoursePlanningState.None:
                     dbContext.ChangeWorkflowStep(courseId.LocalId,
                         ConfigurationManager.Settings.CourseRequestOptions.PlanningCompletedStateCode.WithDefault("PlanungOK"),
                         false);
@@ -357,7 +357,7 @@ namespace cyvivan.Connect.Privoria
                         ConfigurationManager.Settings.CourseRequestOptions.PlanningEnabledStateCode.WithDefault("anDoz"),
                         false);
                     break;
-                case CoursePlanningState.EnableKursleiterPortal:
+                case CoursePlanningState.Enabled:
                     dbContext.ChangeWorkflowStep(courseId.LocalId,
                         ConfigurationManager.Settings.CourseRequestOptions.PlanningCompletedStateCode.WithDefault("PlanungOK"),
                         false);
@@ -369,7 +369,7 @@ namespace cyvivan.Connect.Privoria
                         true,
                         $"Planungsschritt wurde durch einen Mitarbeiter gesetzt über das cyvivan.Portal gesetzt.");
                     break;
-                case CoursePlanningState.RequestSent:
+                case CoursePlanningState.ResponseRecieved:
                     dbContext.ChangeWorkflowStep(courseId.LocalId,
                         ConfigurationManager.Settings.CourseRequestOptions.PlanningCompletedStateCode.WithDefault("PlanungOK"),
                         false);
@@ -378,7 +378,7 @@ namespace cyvivan.Connect.Privoria
                         true,
                         $"Planungsschritt wurde durch einen Mitarbeiter gesetzt über das cyvivan.Portal gesetzt.");
                     break;
-                case CoursePlanningState.Completed:
+                case CoursePlanningState.Finished:
                     dbContext.ChangeWorkflowStep(courseId.LocalId,
                         ConfigurationManager.Settings.CourseRequestOptions.PlanningCompletedStateCode.WithDefault("PlanungOK"),
                         true,
@@ -410,18 +410,18 @@ namespace cyvivan.Connect.Privoria
                 // Deletions run before additions and are limited to rows of this course, so a
                 // foreign id is not deleted. Only rows actually removed are marked Deleted.
                 foreach (var deletedDate in newCourse.Dates
-                    .SafeWhere(d => d.DbChangeAction == DbChangeAction.Delete && d.Id > 0))
+                    .SafeWhere(d => d.DbChangeAction == DbChangeAction.delete && d.Id > 0))
                 {
                     int deletedDateId = deletedDate.Id;
                     int deletedCount = dbContext.Connection.Delete<KURSTAGE>(kt => kt.ID == deletedDateId && kt.KNR == existingCourse.NR);
                     if (deletedCount > 0)
                     {
-                        deletedDate.DbChangeAction = DbChangeAction.Deleted;
+                        deletedDate.DbChangeAction = DbChangeAction.deleted;
                     }
                 }
 
                 foreach (var addedDate in newCourse.Dates
-                    .SafeWhere(d => d.DbChangeAction == DbChangeAction.Add && d.Id <= 0))
+                    .SafeWhere(d => d.DbChangeAction == DbChangeAction.insert && d.Id <= 0))
                 {
                     var entity = new KURSTAGE()
                     {
@@ -441,12 +441,12 @@ namespace cyvivan.Connect.Privoria
                     Privoria.Entities.CourseMapping.PopulateFromCourseDate(entity, addedDate);
                     dbContext.Connection.Insert<KURSTAGE>(entity);
                     addedDate.Id = entity.ID;
-                    addedDate.DbChangeAction = DbChangeAction.Added;
+                    addedDate.DbChangeAction = DbChangeAction.inserted;
                 }
                 // Start and end are recalculated from the dates only when a row was really added
                 // or deleted; otherwise the submitted StartDate and EndDate are used. DAUER
                 // becomes the number of entries in Dates.
-                if (newCourse.Dates.Any(d => d.DbChangeAction == DbChangeAction.Added || d.DbChangeAction == DbChangeAction.Deleted))
+                if (newCourse.Dates.Any(d => d.DbChangeAction == DbChangeAction.inserted || d.DbChangeAction == DbChangeAction.deleted))
                 {
                     miniDate = newCourse.Dates.Min(x => x.StartDate);
                     maxiDate = newCourse.Dates.Max(x => x.EndDate);
@@ -483,7 +483,7 @@ namespace cyvivan.Connect.Privoria
             KURSTAGE newEntity = null;
             int durationAddedTage = 0;
             short minutenAddedTage = 0;
-            foreach (var addedDate in allTageAngepasst.Where(b => b.DbChangeAction == DbChangeAction.Add && b.ExecutionState.IsIn(ExecutionState.Additional, ExecutionState.ShortNotice) ))
+            foreach (var addedDate in allTageAngepasst.Where(b => b.DbChangeAction == DbChangeAction.insert && b.ExecutionState.IsIn(ExecutionState.Additional, ExecutionState.Substitute) ))
             {
                 if (newEntity == null)
                 {
@@ -495,7 +495,7 @@ namespace cyvivan.Connect.Privoria
 
                 if (newEntity != null)
                 {
-                    string changeType = addedDate.ExecutionState == ExecutionState.ShortNotice ? "Vertretung" : "Zusatz";
+                    string changeType = addedDate.ExecutionState == ExecutionState.Substitute ? "Vertretung" : "Zusatz";
                     // The same object is inserted again for each added date, so a fresh ID is
                     // assigned each time. Fields not set by PopulateFromCourseDate carry over from
                     // the template row.
@@ -511,7 +511,7 @@ namespace cyvivan.Connect.Privoria
                     minutenAddedTage = (short)(minutenAddedTage + newEntity.MINUTEN.Value);
                 }
             }
-            foreach (var cKurstag in allTageAngepasst.Where(b => b.DbChangeAction == DbChangeAction.Delete && b.ExecutionState == ExecutionState.Cancelled))
+            foreach (var cKurstag in allTageAngepasst.Where(b => b.DbChangeAction == DbChangeAction.delete && b.ExecutionState == ExecutionState.Cancelled))
             {
                 var kurstag = dbContext.Connection.SingleById<KURSTAGE>(cKurstag.Id);
                 if (kurstag != null && kurstag.KNR == billableCourse.CourseId.LocalId)
@@ -527,7 +527,7 @@ namespace cyvivan.Connect.Privoria
                     minutenAddedTage = (short)(minutenAddedTage - (kurstag.MINUTEN ?? 0));
                 }
             }
-            foreach (var updatedDate in allTageAngepasst.Where(b => b.DbChangeAction == DbChangeAction.Update && b.ExecutionState == ExecutionState.ModifiedRegularDate) )
+            foreach (var updatedDate in allTageAngepasst.Where(b => b.DbChangeAction == DbChangeAction.update && b.ExecutionState == ExecutionState.TimeDifference) )
             {
                 var kurstag = dbContext.Connection.SingleById<KURSTAGE>(updatedDate.Id);
                 if (kurstag != null && kurstag.KNR == billableCourse.CourseId.LocalId)
@@ -633,7 +633,7 @@ namespace cyvivan.Connect.Privoria
                 }
             }
 
-            s_log.Info($"Kursabrechnung - Kurstage/Kurse/Dozkurs angepasst. Änderung Kurstage (Neu/Aufall/Geändert) {allTageAngepasst.Count(d => d.ExecutionState.IsIn(ExecutionState.Additional, ExecutionState.ShortNotice))}/{allTageAngepasst.Count(d => d.ExecutionState== ExecutionState.Cancelled)}/{allTageAngepasst.Count(d => d.DbChangeAction== DbChangeAction.Update)}. Die Tage haben sich um {durationAddedTage} geändert. Die UE haben sich um {minNeu:0.##} geändert.");
+            s_log.Info($"Kursabrechnung - Kurstage/Kurse/Dozkurs angepasst. Änderung Kurstage (Neu/Aufall/Geändert) {allTageAngepasst.Count(d => d.ExecutionState.IsIn(ExecutionState.Additional, ExecutionState.Substitute))}/{allTageAngepasst.Count(d => d.ExecutionState== ExecutionState.Cancelled)}/{allTageAngepasst.Count(d => d.DbChangeAction== DbChangeAction.update)}. Die Tage haben sich um {durationAddedTage} geändert. Die UE haben sich um {minNeu:0.##} geändert.");
         }
 
         private int getOrCreateCoopLecturer(IOrmLiteDbContext dbContext, string vendorId, string masterVendorName)
@@ -699,7 +699,7 @@ namespace cyvivan.Connect.Privoria
                     CourseId = courseId.LocalId,
                     PersonId = beleg.TNR ?? 0,
                     RegistrationId = beleg.Id,
-                    RegistrationLevel = beleg.STATUS_1 == "A" ? RegistrationLevel.Active : RegistrationLevel.Cancellation,
+                    RegistrationLevel = beleg.STATUS_1 == "A" ? RegistrationLevel.Normal : RegistrationLevel.Cancelled,
                 };
                 dbContext.Connection.Save(cp);
             }

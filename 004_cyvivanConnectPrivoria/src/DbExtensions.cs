@@ -60,7 +60,7 @@ namespace cyvivan.Connect.Privoria
 
             // On Oracle the GEN_-prefixed name is passed to the SEQ_{0} template, so the sequence
             // queried is SEQ_GEN_<model>.
-            if (dbContext.DbType.IsIn<DbTypeEnum>(DbTypeEnum.Oracle11, DbTypeEnum.Oracle12))
+            if (dbContext.DbType.IsIn<DbTypeEnum>(DbTypeEnum.Oracle, DbTypeEnum.OracleManaged))
             {
                 return dbContext.Connection.SqlScalar<TId>(ORACLE_SEQ_NEXTVAL.Fmt(seqName));
             }
@@ -128,7 +128,7 @@ namespace cyvivan.Connect.Privoria
 
             // On Oracle each id comes from its own nextval call, so the ids are ascending but not
             // necessarily contiguous.
-            if (dbContext.DbType.IsIn<DbTypeEnum>(DbTypeEnum.Oracle11, DbTypeEnum.Oracle12))
+            if (dbContext.DbType.IsIn<DbTypeEnum>(DbTypeEnum.Oracle, DbTypeEnum.OracleManaged))
             {
                 for (int i = 0; i < count; i++)
                 {
@@ -288,10 +288,10 @@ namespace cyvivan.Connect.Privoria
         {
             switch (configurationManager.Settings.TargetSystemOptions.DbType)
             {
-                case DbTypeEnum.Mssql2012:
+                case DbTypeEnum.MSSQL:
                     return dbContext.Connection.SqlScalar<int>("SELECT dbo.angemeldet_anz(@knr)", new { knr = courseId });
-                case DbTypeEnum.Oracle11:
-                case DbTypeEnum.Oracle12:
+                case DbTypeEnum.Oracle:
+                case DbTypeEnum.OracleManaged:
                     // Oracle needs the :name parameter prefix and a FROM DUAL clause for a scalar
                     // function call.
                     return dbContext.Connection.SqlScalar<int>("SELECT angemeldet_anz(:knr) FROM DUAL", new { knr = courseId });
@@ -309,10 +309,10 @@ namespace cyvivan.Connect.Privoria
         {
             switch (configurationManager.Settings.TargetSystemOptions.DbType)
             {
-                case DbTypeEnum.Mssql2012:
+                case DbTypeEnum.MSSQL:
                     return dbContext.Connection.SqlScalar<int>("SELECT dbo.angemeldet_wart(@knr)", new { knr = courseId });
-                case DbTypeEnum.Oracle11:
-                case DbTypeEnum.Oracle12:
+                case DbTypeEnum.Oracle:
+                case DbTypeEnum.OracleManaged:
                     return dbContext.Connection.SqlScalar<int>("SELECT angemeldet_wart(:knr) FROM DUAL", new { knr = courseId });
                 default:
                     throw new NotSupportedException();

@@ -82,11 +82,11 @@ namespace cyvivan.Connect.Privoria
         public List<DocumentFile> ListDocuments(IOrmLiteDbContext dbContext, OwnerType ownerType, GlobalId ownerId, GlobalId contextId, List<UserAccountRole> userAccountRoles, int months = 12, string group = null)
         {
             var q = dbContext.Connection.From<DAT_DOC>();
-            if (ownerType == OwnerType.Course && userAccountRoles.Any(r => r.IsIn(UserAccountRole.Accounting, UserAccountRole.Administration)))
+            if (ownerType == OwnerType.Course && userAccountRoles.Any(r => r.IsIn(UserAccountRole.Accounting, UserAccountRole.Admin)))
             {
                 q = q.Where(d => d.Typ == "D_K" && d.Knr == ownerId.LocalId);
             }
-            else if (ownerType == OwnerType.Lecturer && userAccountRoles.Any(r => r.IsIn(UserAccountRole.Accounting, UserAccountRole.Administration)))
+            else if (ownerType == OwnerType.Lecturer && userAccountRoles.Any(r => r.IsIn(UserAccountRole.Accounting, UserAccountRole.Admin)))
             {
                 q = q.Where(d => d.Typ == "D_D" && d.Nr == ownerId.LocalId);
                 if (contextId.IsCourseId())
@@ -95,7 +95,7 @@ namespace cyvivan.Connect.Privoria
                     q = q.And(d => d.Knr == localCourseId);
                 }
             }
-            else if (ownerType == OwnerType.Participant && userAccountRoles.Any(r => r == UserAccountRole.QMTQProject))
+            else if (ownerType == OwnerType.Attendee && userAccountRoles.Any(r => r == UserAccountRole.QMTQProject))
             {
                 q = q.Where(d => d.Typ == "D_T" && d.Nr == ownerId.LocalId);
             }
@@ -240,7 +240,7 @@ namespace cyvivan.Connect.Privoria
                         record.Knr = request.ContextId.LocalId;
                     }
                 }
-                else if (request.OwnerType == OwnerType.Participant)
+                else if (request.OwnerType == OwnerType.Attendee)
                 {
                     record.ansprechid = -1;
                     record.Nr = request.OwnerId.LocalId;
@@ -263,7 +263,7 @@ namespace cyvivan.Connect.Privoria
         public GlobalId SaveLecturerDocument(IOrmLiteDbContext dbContext, InternalReport report, GlobalId courseId, GlobalId lecturerId, string tmpPath, bool tmp = false)
         {
             var fileName = PathHelper.ClearFileName($"{report.Name}-{courseId.LocalId}-{lecturerId.LocalId}-{DateTime.Now:yyyy_MM_dd_HHmmss}", "") + Path.GetExtension(tmpPath);
-            var writePath = _pathProvider.GetPath(fileName, PathStrategy.DateHierarchy, null,
+            var writePath = _pathProvider.GetPath(fileName, PathStrategy.GroupByMonth, null,
                 _baseDir, "D_D", lecturerId.LocalId, report.GetReportGroupKey());
             var writeDir = Path.GetDirectoryName(writePath);
             s_log.Debug($"Archive '{report}' to '{writePath}'");
@@ -377,7 +377,7 @@ namespace cyvivan.Connect.Privoria
                         }
 
                         long affectedRows = 0;
-                        if (request.ActionKind == ApproveDocumentAction.Accept)
+                        if (request.ActionKind == ApproveDocumentAction.Approve)
                         {
                             record.Beschreibung += " - Angenommen";
                             affectedRows = dbContext.Connection.UpdateOnly<DOZ_KURS>(new DOZ_KURS(false)

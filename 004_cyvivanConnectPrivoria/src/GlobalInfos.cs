@@ -326,8 +326,8 @@ namespace cyvivan.Connect.Privoria
 				var notPresentNotExcusedReasonAlias = db.Connection.Single<Anw_Hl_Gruende>(anw => anw.Entschuldigt == "W")?.Status;
 
 				if (!string.IsNullOrWhiteSpace(presentReasonAlias)) attReasonDic.Add(AttendanceType.Present, presentReasonAlias);
-				if (!string.IsNullOrWhiteSpace(notPresentExcusedReasonAlias)) attReasonDic.Add(AttendanceType.NotPresent, notPresentExcusedReasonAlias);
-				if (!string.IsNullOrWhiteSpace(notPresentNotExcusedReasonAlias)) attReasonDic.Add(AttendanceType.NotPresentNotExcused, notPresentNotExcusedReasonAlias);
+				if (!string.IsNullOrWhiteSpace(notPresentExcusedReasonAlias)) attReasonDic.Add(AttendanceType.AbsentExcused, notPresentExcusedReasonAlias);
+				if (!string.IsNullOrWhiteSpace(notPresentNotExcusedReasonAlias)) attReasonDic.Add(AttendanceType.Absent, notPresentNotExcusedReasonAlias);
 
 				// Assigning through the property setter replaces the whole dictionary, so readers
 				// see either the old set or the new one, never a partly filled one.
@@ -366,7 +366,7 @@ namespace cyvivan.Connect.Privoria
 
 					return attendanceReasonPresent;
 
-				case AttendanceType.NotPresent:
+				case AttendanceType.AbsentExcused:
 					var attendanceReasonNotPresent = new AttendanceReason
 					{
 						Code = "U",
@@ -388,7 +388,7 @@ namespace cyvivan.Connect.Privoria
 
 					return attendanceReasonNotPresent;
 
-				case AttendanceType.NotPresentNotExcused:
+				case AttendanceType.Absent:
 
 					var attendanceReasonNotPresentNotExcused = new AttendanceReason
 					{

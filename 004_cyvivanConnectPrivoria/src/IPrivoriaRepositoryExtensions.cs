@@ -28,17 +28,17 @@ namespace cyvivan.Connect.Privoria
 			{
 				// Direct debit counts only when the bank account is not empty; otherwise it drops
 				// through and ends at the fallback code.
-				if (pd.PaymentMethod == PaymentMethod.SEPADirectDebit && !bank.IsEmpty())
+				if (pd.PaymentMethod == PaymentMethod.debit && !bank.IsEmpty())
 				{
 					if (bookingOptions.DebitPaymentMethod.IsNullOrEmpty()) { return ""; }
 					return bookingOptions.DebitPaymentMethod;
 				}
-				else if (pd.PaymentMethod == PaymentMethod.BankTransfer)
+				else if (pd.PaymentMethod == PaymentMethod.banktransfer)
 				{
 					if (bookingOptions.BankTransferPaymentMethod.IsNullOrEmpty()) return "Ü";
 					return bookingOptions.BankTransferPaymentMethod;
 				}
-				else if (pd.PaymentMethod == PaymentMethod.Epayment)
+				else if (pd.PaymentMethod == PaymentMethod.epayment)
 				{
 					if (bookingOptions.EpaymentPaymentMethod.IsNullOrEmpty())
 						return "PP";
@@ -68,27 +68,27 @@ namespace cyvivan.Connect.Privoria
 		{
 			if (zahlart.IsNullOrEmpty())
 			{
-				return PaymentMethod.BankTransfer;
+				return PaymentMethod.banktransfer;
 			}
 			else if (StringHelper.In(zahlart, "L", bookingOptions.DebitPaymentMethod))
 			{
-				return PaymentMethod.SEPADirectDebit;
+				return PaymentMethod.debit;
 			}
 			else if (StringHelper.In(zahlart, "Ü", bookingOptions.BankTransferPaymentMethod))
 			{
-				return PaymentMethod.BankTransfer;
+				return PaymentMethod.banktransfer;
 			}
 			else if (StringHelper.In(zahlart, "B"))
 			{
-				return PaymentMethod.Offline;
+				return PaymentMethod.cash;
 			}
 			else if (StringHelper.In(zahlart, "P", "PP", bookingOptions.EpaymentPaymentMethod))
 			{
-				return PaymentMethod.Epayment;
+				return PaymentMethod.epayment;
 			}
 			// Any code matching none of the lists, such as a fallback code set to some other
 			// letter, reads as Unkown.
-			return PaymentMethod.Unkown;
+			return PaymentMethod.none;
 
 		}
 
@@ -99,7 +99,7 @@ namespace cyvivan.Connect.Privoria
 		/// </summary>
 		public static String GetDefaultBelegnr(this IPrivoriaRepository repo, InternalOrder internalOrder)
 		{
-			if (internalOrder.PaymentDetails != null && internalOrder.PaymentDetails.PaymentMethod == PaymentMethod.Epayment && !repo.ConfigurationManager.Settings.BookingOptions.EpaymentReceiptText.IsNullOrEmpty())
+			if (internalOrder.PaymentDetails != null && internalOrder.PaymentDetails.PaymentMethod == PaymentMethod.epayment && !repo.ConfigurationManager.Settings.BookingOptions.EpaymentReceiptText.IsNullOrEmpty())
 			{
 				return repo.ConfigurationManager.Settings.BookingOptions.EpaymentReceiptText;
 			}
@@ -108,7 +108,7 @@ namespace cyvivan.Connect.Privoria
 
 		public static string GetDefaultEpayKontoNr(this IPrivoriaRepository repo, InternalOrder internalOrder)
 		{
-			if (internalOrder.PaymentDetails != null && internalOrder.PaymentDetails.PaymentMethod == PaymentMethod.Epayment && !repo.ConfigurationManager.Settings.BookingOptions.EpaymentAccountNumber.IsNullOrEmpty())
+			if (internalOrder.PaymentDetails != null && internalOrder.PaymentDetails.PaymentMethod == PaymentMethod.epayment && !repo.ConfigurationManager.Settings.BookingOptions.EpaymentAccountNumber.IsNullOrEmpty())
 			{
 				return repo.ConfigurationManager.Settings.BookingOptions.EpaymentAccountNumber;
 			}

@@ -74,19 +74,19 @@ namespace cyvivan.Connect.Privoria
             // below.
             switch(data.DbChangeAction)
             {
-                case DbChangeAction.Create:
+                case DbChangeAction.insert:
                     populateOnInsert(foto, number, data);
-                    data.DbChangeAction = DbChangeAction.InsertSucceeded;
+                    data.DbChangeAction = DbChangeAction.inserted;
                     break;
 
-                case DbChangeAction.Update:
+                case DbChangeAction.update:
                     populateOnUpdate(foto, number, data);
-                    data.DbChangeAction = DbChangeAction.UpdateSucceeded;
+                    data.DbChangeAction = DbChangeAction.updated;
                     break;
 
-                case DbChangeAction.Delete:
+                case DbChangeAction.delete:
                     populateOnDelete(foto, number, data);
-                    data.DbChangeAction = DbChangeAction.DeleteSucceeded;
+                    data.DbChangeAction = DbChangeAction.deleted;
                     break;
             }
 

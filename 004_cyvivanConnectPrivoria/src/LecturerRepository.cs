@@ -48,10 +48,10 @@ namespace cyvivan.Connect.Privoria
 
             switch (ConfigurationManager.Settings.LecturerAccountOptions.PrivoriaVitaMapping)
             {
-                case PrivoriaDozVitaMapping.COPY_TO_DOZENTEN_PROFIL:
+                case PrivoriaDozVitaMapping.Profil:
                     doz.PROFIL = person.Vita;
                     break;
-                case PrivoriaDozVitaMapping.SAVE_TO_DOZENTEN_INFOSTREAM:
+                case PrivoriaDozVitaMapping.Info:
                     doz.INFO = person.Vita;
                     doz.Infostream = person.Vita.ToRVFBytes();
                     break;
@@ -70,10 +70,10 @@ namespace cyvivan.Connect.Privoria
 
             switch (ConfigurationManager.Settings.LecturerAccountOptions.PrivoriaVitaMapping)
             {
-                case PrivoriaDozVitaMapping.COPY_TO_DOZENTEN_PROFIL:
+                case PrivoriaDozVitaMapping.Profil:
                     person.Vita = doz.PROFIL;
                     break;
-                case PrivoriaDozVitaMapping.SAVE_TO_DOZENTEN_INFOSTREAM:
+                case PrivoriaDozVitaMapping.Info:
                     person.Vita = doz.INFO;
                     break;
             }
@@ -305,7 +305,7 @@ namespace cyvivan.Connect.Privoria
             {
                 // The pending-changes flag is loaded only in Pending save mode, so it keeps its
                 // default in every other mode.
-                if(ConfigurationManager.Settings.LecturerAccountOptions.PublicDataSaveMode == SaveMode.Pending)
+                if(ConfigurationManager.Settings.LecturerAccountOptions.PublicDataSaveMode == SaveMode.Moderated)
                 {
                     userAccount.HasPendingProfileChanges = HasPendingProfileChanges(DbContext, userAccountId);
                 }
@@ -364,7 +364,7 @@ namespace cyvivan.Connect.Privoria
             {
                 // A named constraint template may add a raw SQL condition. A template that is
                 // empty or only whitespace adds nothing.
-                var template = ConfigurationManager.SqlTemplates.GetQuery("Lecturers", courseConstraintTemplate, SqlCommandType.Constraint);
+                var template = ConfigurationManager.SqlTemplates.GetQuery("Lecturers", courseConstraintTemplate, SqlCommandType.Query);
                 if(!template.Statement.IsNullOrEmptyAfterTrim())
                 {
                     // The planning state codes fall back to "anDoz", "vonDoz" and "PlanungOK" when
@@ -461,8 +461,8 @@ namespace cyvivan.Connect.Privoria
                 var lecturerAssignments = CourseRepository.GetLecturerAssignments(dbContext, assignmentIds);
 
                 var existingConfirmations = ConfirmationRepository.GetConfirmationsByDataContextIds(dbContext,
-                    ConfirmationContextType.LecturerCourseCompensation, assignmentIds,
-                    new List<ConfirmationState> {ConfirmationState.Pending, ConfirmationState.BillingError});
+                    ConfirmationContextType.BillableCourse, assignmentIds,
+                    new List<ConfirmationState> {ConfirmationState.Pending, ConfirmationState.Error});
 
                 // This has to run before the grouping below. It swaps in the dates stored with
                 // pending or failed confirmations, which prevents a course that is already
@@ -499,7 +499,7 @@ namespace cyvivan.Connect.Privoria
                         billableCourse.BillableDates.ForEach(bd =>
                         {
                             // Absent dates are billed as zero time and zero units.
-                            if(bd.ExecutionState == ExecutionState.Absent)
+                            if(bd.ExecutionState == ExecutionState.Cancelled)
                             {
                                 bd.LessonTime = 0;
                                 bd.BreakTime = 0;
@@ -550,7 +550,7 @@ namespace cyvivan.Connect.Privoria
                 var confirmedData = c.DataContextObject;
                 if(confirmedData is BillableCourse confirmedBillableCourse)
                 {
-                    if(c.State.IsIn(ConfirmationState.Pending, ConfirmationState.BillingError))
+                    if(c.State.IsIn(ConfirmationState.Pending, ConfirmationState.Error))
                     {
                         //...assign all already stacked (=persisted) dates in this data context to the same course
                         confirmedBillableCourse.BillableDates.ForEach(bd =>
@@ -569,10 +569,10 @@ namespace cyvivan.Connect.Privoria
                                 bd.Id == cd.Id && bd.Id > 0)); //remove all already stacked
                         confirmedBillableCourse.BillableDates.ForEach(bd =>
                             bd.BillingState =
-                                BillingState.Ready); //actually a "None"-State but display on FE as "Ready"
+                                BillingState.Billable); //actually a "None"-State but display on FE as "Ready"
                         coursesDates.AddRange(confirmedBillableCourse.BillableDates);
                     }
-                    else if(c.State == ConfirmationState.BillingError)
+                    else if(c.State == ConfirmationState.Error)
                     {
                         coursesDates.RemoveAll(cd =>
                             confirmedBillableCourse.BillableDates.Any(bd =>
@@ -670,7 +670,7 @@ namespace cyvivan.Connect.Privoria
                     SavePrivacyPolicy(dbContext, user.Id, user.Agreements.PrivacyPolicy.Value);
                 }
 
-                user.Agreements.DbChangeAction = DbChangeAction.Committed;
+                user.Agreements.DbChangeAction = DbChangeAction.updated;
             }
         }
 

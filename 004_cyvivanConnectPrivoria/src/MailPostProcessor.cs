@@ -104,7 +104,7 @@ namespace cyvivan.Connect.Privoria
                 // Summary billing names only the course; partial billing appends the period, e.g.
                 // "Honorar Teilabrechnung: 123 - 01.02 bis 28.02", dropping " bis ..." when
                 // BillingTo is empty.
-                if (dataContext.BillableCourse.CourseBillingMode == CourseBillingMode.Summary)
+                if (dataContext.BillableCourse.CourseBillingMode == CourseBillingMode.Complete)
                 {
                     item.Beschreibung = "Honorar Abrechnung: " + dataContext.CourseId.LocalId;
                 }
@@ -144,7 +144,7 @@ namespace cyvivan.Connect.Privoria
                         // A non-blank FileNameTemplate replaces the original file name in both the
                         // copied file and the stored record.
                         var fn = attachment.FileNameTemplate.IsNullOrEmptyAfterTrim() ? Path.GetFileName(attachment.Path) : attachment.FileNameTemplate;
-                        var newPath = PathProvider.GetPath(fn, PathStrategy.DatabasePath, null, path, "D_D", dataContext.Lecturer.Id.LocalId, "Abrechnung");
+                        var newPath = PathProvider.GetPath(fn, PathStrategy.None, null, path, "D_D", dataContext.Lecturer.Id.LocalId, "Abrechnung");
 
 
                         var dir = Path.GetDirectoryName(newPath);
@@ -170,7 +170,7 @@ namespace cyvivan.Connect.Privoria
 
 
 
-                        if (dataContext.BillableCourse.CourseBillingMode == CourseBillingMode.Summary)
+                        if (dataContext.BillableCourse.CourseBillingMode == CourseBillingMode.Complete)
                         {
                             item.Beschreibung = "Honorar Abrechnung: " + dataContext.CourseId.LocalId;
                         }

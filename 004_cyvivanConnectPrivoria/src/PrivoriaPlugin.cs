@@ -246,10 +246,10 @@ namespace cyvivan.Connect.Privoria
             if (sys != null)
             {
                 bool anyTakeOver =
-                    settings.BookingOptions.PrivoriaFreeField1Usage != PrivoriaBelegungExtraFieldUsageMode.Unused ||
-                    settings.BookingOptions.PrivoriaFreeField2Usage != PrivoriaBelegungExtraFieldUsageMode.Unused ||
-                    settings.BookingOptions.PrivoriaFreeField3Usage != PrivoriaBelegungExtraFieldUsageMode.Unused ||
-                    settings.BookingOptions.PrivoriaFreeField4Usage != PrivoriaBelegungExtraFieldUsageMode.Unused;
+                    settings.BookingOptions.PrivoriaFreeField1Usage != PrivoriaBelegungExtraFieldUsageMode.None ||
+                    settings.BookingOptions.PrivoriaFreeField2Usage != PrivoriaBelegungExtraFieldUsageMode.None ||
+                    settings.BookingOptions.PrivoriaFreeField3Usage != PrivoriaBelegungExtraFieldUsageMode.None ||
+                    settings.BookingOptions.PrivoriaFreeField4Usage != PrivoriaBelegungExtraFieldUsageMode.None;
 
                 if (anyTakeOver)
                 {
@@ -307,12 +307,12 @@ namespace cyvivan.Connect.Privoria
         {
             switch (mode)
             {
-                case PrivoriaBelegungExtraFieldUsageMode.InternetTanTake when string.IsNullOrEmpty(currentLabel):
+                case PrivoriaBelegungExtraFieldUsageMode.Tan when string.IsNullOrEmpty(currentLabel):
                     labelSetter("Internet-TAN");
                     typeSetter("T");
                     return true;
 
-                case PrivoriaBelegungExtraFieldUsageMode.InternetModeTake when string.IsNullOrEmpty(currentLabel):
+                case PrivoriaBelegungExtraFieldUsageMode.BookingType when string.IsNullOrEmpty(currentLabel):
                     labelSetter("Internet-Modus");
                     typeSetter("T");
                     return true;

@@ -34,7 +34,7 @@ namespace cyvivan.Connect.Privoria
 
 		protected override void AddFallbackCourseIdFilter(WhereClauseSqlBuilder whereClauseBuilder, string courseId)
 		{
-			whereClauseBuilder.AddSql(new ReportFilter { Name = "Kurs-Nr.", Operator = ReportFilterOperator.Matches, Value = courseId }, " and KURSE.NR = " + _sqlDialectHelper.ParamPrefix + "0", courseId);
+			whereClauseBuilder.AddSql(new ReportFilter { Name = "Kurs-Nr.", Operator = ReportFilterOperator.equals, Value = courseId }, " and KURSE.NR = " + _sqlDialectHelper.ParamPrefix + "0", courseId);
 		}
 
 		protected override WhereClauseInfo PrepareWhereClauseLecturer(InternalReport report, string courseId, string lecturerId)
@@ -42,23 +42,23 @@ namespace cyvivan.Connect.Privoria
 			var whereClauseBuilder = CreateWhereBuilder();
 
 			// lecturer
-			if (!whereClauseBuilder.TryAddMatchingFilterByName(report, FILTER_COL_LECTURER_ID, lecturerId, ReportFilterOperator.Equals, false))
+			if (!whereClauseBuilder.TryAddMatchingFilterByName(report, FILTER_COL_LECTURER_ID, lecturerId, ReportFilterOperator.equals, false))
 			{
 				// Column linking the report to DOZ_KURS: the lecturer-type filter's field, else
 				// the KURS_ID filter's field, else KURSE.NR.
-				var columnNameForLecturerFilter = StringHelper.WithDefault(report.TryFindMatchingFilterByType(ReportFilterDataType.LecturerFilterType)?.FieldName, () => StringHelper.WithDefault(report.TryFindMatchingFilter(FILTER_COL_COURSE_ID, true)?.FieldName, "KURSE.NR"));
+				var columnNameForLecturerFilter = StringHelper.WithDefault(report.TryFindMatchingFilterByType(ReportFilterDataType.lecturer)?.FieldName, () => StringHelper.WithDefault(report.TryFindMatchingFilter(FILTER_COL_COURSE_ID, true)?.FieldName, "KURSE.NR"));
 				// Used only when the report has no DOZENT_ID filter. The column name is escaped
 				// because it is concatenated into the SQL, and lecturerId is passed as an int
 				// parameter.
-				whereClauseBuilder.AddSql(new ReportFilter { Name = "D2K-Check", Operator = ReportFilterOperator.Matches, Value = "" }, " and exists (select 1 from DOZ_KURS d2k where d2k.KURS = " + this._sqlDialectHelper.Escape(columnNameForLecturerFilter, report.UseSqlTranslator) + " and d2k.DOZENT=" + _sqlDialectHelper.ParamPrefix + "0 )", lecturerId.ToInt());
+				whereClauseBuilder.AddSql(new ReportFilter { Name = "D2K-Check", Operator = ReportFilterOperator.equals, Value = "" }, " and exists (select 1 from DOZ_KURS d2k where d2k.KURS = " + this._sqlDialectHelper.Escape(columnNameForLecturerFilter, report.UseSqlTranslator) + " and d2k.DOZENT=" + _sqlDialectHelper.ParamPrefix + "0 )", lecturerId.ToInt());
 			}
 
 			// course  
-			if (!string.IsNullOrEmpty(courseId) && !whereClauseBuilder.TryAddMatchingFilterByName(report, FILTER_COL_COURSE_ID, courseId, ReportFilterOperator.Equals, false))
+			if (!string.IsNullOrEmpty(courseId) && !whereClauseBuilder.TryAddMatchingFilterByName(report, FILTER_COL_COURSE_ID, courseId, ReportFilterOperator.equals, false))
 			{
 				// Reached only for a non-empty courseId that the report's own KURS_ID filter could
 				// not take.
-				whereClauseBuilder.AddSql(new ReportFilter { Name = "Kurs-Nr.", Operator = ReportFilterOperator.Matches, Value = courseId }, " and KURSE.NR = " + _sqlDialectHelper.ParamPrefix + "0", courseId);
+				whereClauseBuilder.AddSql(new ReportFilter { Name = "Kurs-Nr.", Operator = ReportFilterOperator.equals, Value = courseId }, " and KURSE.NR = " + _sqlDialectHelper.ParamPrefix + "0", courseId);
 			}
 
 			return whereClauseBuilder.Build();

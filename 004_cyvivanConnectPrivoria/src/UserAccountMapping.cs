@@ -81,16 +81,16 @@ namespace cyvivan.Connect.Privoria
 
     public static ContactEntryType ToCommunicationType(this string art)
     {
-      if (String.IsNullOrEmpty(art)) return ContactEntryType.Unknown;
+      if (String.IsNullOrEmpty(art)) return ContactEntryType.unknown;
 
       switch (art.Trim().ToUpper())
       {
-        case "T": return ContactEntryType.PhoneNumber;
-        case "M": return ContactEntryType.MobilePhoneNumber;
-        case "F": return ContactEntryType.FaxNumber;
-        case "E": return ContactEntryType.EMailAddress;
-        case "W": return ContactEntryType.WebSite;
-        default: return ContactEntryType.Unknown;
+        case "T": return ContactEntryType.phone;
+        case "M": return ContactEntryType.mobil;
+        case "F": return ContactEntryType.fax;
+        case "E": return ContactEntryType.email;
+        case "W": return ContactEntryType.web;
+        default: return ContactEntryType.unknown;
       }
     }
 
@@ -98,10 +98,10 @@ namespace cyvivan.Connect.Privoria
     {
       switch (type)
       {
-        case ContactEntryType.EMailAddress: return "E";
-        case ContactEntryType.FaxNumber: return "F";
-        case ContactEntryType.MobilePhoneNumber: return "M";
-        case ContactEntryType.PhoneNumber: return "T";
+        case ContactEntryType.email: return "E";
+        case ContactEntryType.fax: return "F";
+        case ContactEntryType.mobil: return "M";
+        case ContactEntryType.phone: return "T";
         // WebSite has no code here, so it maps to an empty string and does not round-trip with
         // ToCommunicationType.
         default: return "";

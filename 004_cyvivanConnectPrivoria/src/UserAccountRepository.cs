@@ -72,7 +72,7 @@ namespace cyvivan.Connect.Privoria
             // Oracle and OCI use the second filter, which lowercases the stored login in the
             // query. Every other database type uses the first filter, which compares the column
             // directly.
-            if (ConfigurationManager.Settings.TargetSystemOptions.DbType.IsIn(DbTypeEnum.Oracle, DbTypeEnum.Oci) && filterOracle != null)
+            if (ConfigurationManager.Settings.TargetSystemOptions.DbType.IsIn(DbTypeEnum.Oracle, DbTypeEnum.OracleManaged) && filterOracle != null)
             {
                 webUser = db.Single(db.From<WEB_WBLOGINS>().Where(filterOracle));
             }
@@ -183,7 +183,7 @@ namespace cyvivan.Connect.Privoria
                 Secret = w.item_secret,
                 SecretExpireDate = w.item_expiredate,
                 MailVerified = w.item_verifiedMail,
-                Roles = new List<UserAccountRole> { UserAccountRole.ExternalUser }
+                Roles = new List<UserAccountRole> { UserAccountRole.User }
             };
         }
 
@@ -267,13 +267,13 @@ namespace cyvivan.Connect.Privoria
             };
 
             //Kontaktdaten
-            if (!string.IsNullOrWhiteSpace(req.Phone)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.Phone, Value = req.Phone, SortIndex = 1, DbChangeAction = DbChangeAction.insert });
-            if (!string.IsNullOrWhiteSpace(req.Mobile)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.Mobile, Value = req.Mobile, SortIndex = 3, DbChangeAction = DbChangeAction.insert });
-            if (!string.IsNullOrWhiteSpace(req.Fax)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.Fax, Value = req.Fax, SortIndex = 4, DbChangeAction = DbChangeAction.insert });
+            if (!string.IsNullOrWhiteSpace(req.Phone)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.phone, Value = req.Phone, SortIndex = 1, DbChangeAction = DbChangeAction.insert });
+            if (!string.IsNullOrWhiteSpace(req.Mobile)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.mobil, Value = req.Mobile, SortIndex = 3, DbChangeAction = DbChangeAction.insert });
+            if (!string.IsNullOrWhiteSpace(req.Fax)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.fax, Value = req.Fax, SortIndex = 4, DbChangeAction = DbChangeAction.insert });
             // The email contact comes from Email if that is a valid address. Otherwise the user
             // name is used if it is a valid address, and otherwise no email entry is added.
             var emailAddress = req.Email.IsValidEmail() ? req.Email : (req.UserName.IsValidEmail() ? req.UserName : null);
-            if (!string.IsNullOrWhiteSpace(emailAddress)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.Email, Value = emailAddress, SortIndex = 5, DbChangeAction = DbChangeAction.insert });
+            if (!string.IsNullOrWhiteSpace(emailAddress)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.email, Value = emailAddress, SortIndex = 5, DbChangeAction = DbChangeAction.insert });
 
             //Person persistieren
             var teilnehmer = CreateAndPopulatePerson(dbContext, person);
@@ -559,7 +559,7 @@ namespace cyvivan.Connect.Privoria
         /// Die bestehenden Personen der Datenbank, die als Dubletten in Frage kommen,
         /// mit ihren Kontaktdaten und Beziehungen.
         /// </returns>
-        public List<PersonSearchResult> GetPersonCandidates(IOrmLiteDbContext dbContext, SearchPersons person, PersonSearchMode mode = PersonSearchMode.Default)
+        public List<PersonSearchResult> GetPersonCandidates(IOrmLiteDbContext dbContext, SearchPersons person, PersonSearchMode mode = PersonSearchMode.Guest)
         {
             log.DebugFormat("Search for existing person records for '{0}'", person);
 
@@ -575,7 +575,7 @@ namespace cyvivan.Connect.Privoria
                 SEARCHSTRING = person.SearchString.SafeTrim()
             };
 
-            var template_id = mode == PersonSearchMode.Staff ? "StaffSearchPerson" : "SearchPerson";
+            var template_id = mode == PersonSearchMode.Branch ? "StaffSearchPerson" : "SearchPerson";
             var command = ConfigurationManager.SqlTemplates.GetQuery("SearchPerson", template_id, SqlCommandType.Query);
 
             parameters["SEARCH_COLUMN"] = ModelDefinition<TEILNEHM>.Definition.FieldDefinitions.Select(x => string.IsNullOrEmpty(x.Alias) ? x.Name : x.Alias).ConcatStrings(", ");
@@ -590,8 +590,8 @@ namespace cyvivan.Connect.Privoria
                 return new PersonSearchResult { Person = cp };
             }).ToDictionary(c => c.Person.Id.LocalId, c => c);
 
-            var template_id_subselect = mode == PersonSearchMode.Staff ? "StaffSearchPersonContactInformation" : "SearchPersonContactInformation";
-            var template_id_subselect_relations = mode == PersonSearchMode.Staff ? "StaffSearchPersonSubselect" : "SearchPersonSubselect";
+            var template_id_subselect = mode == PersonSearchMode.Branch ? "StaffSearchPersonContactInformation" : "SearchPersonContactInformation";
+            var template_id_subselect_relations = mode == PersonSearchMode.Branch ? "StaffSearchPersonSubselect" : "SearchPersonSubselect";
 
             var command2 = ConfigurationManager.SqlTemplates.GetQuery("SearchPerson", template_id_subselect, SqlCommandType.Query);
             parameters["SEARCH_COLUMN"] = "NR";
@@ -967,7 +967,7 @@ namespace cyvivan.Connect.Privoria
 
             // The archive file name is the current time followed by the document id, for example
             // "20240131_0915_42.pdf".
-            attachment.FullPath = PathProvider.GetPath(string.Format("{0:yyyyMMdd_HHmm_}{1}.pdf", DateTime.Now, docId), PathStrategy.Archive, "Attachment",
+            attachment.FullPath = PathProvider.GetPath(string.Format("{0:yyyyMMdd_HHmm_}{1}.pdf", DateTime.Now, docId), PathStrategy.None, "Attachment",
                 new[] { StringHelper.WithDefault(ConfigurationManager.Settings.BookingOptions.AttachmentDirectory, "AttachmentsArchive") });
 
             var anhang = new emailanhang { FilePath = attachment.FullPath, EmailId = (int)docId };
@@ -985,8 +985,8 @@ namespace cyvivan.Connect.Privoria
             teiln.BUNDESLAND = UserAccountMapping.Truncate(person.State, 25, false);
             MapDateOfBirth2Privoria(teiln, person.DateOfBirth, options?.AllowDeleteOfDateOfBirth);
 
-            if (person.Survey != SurveyEnum.undefined && ConfigurationManager.Settings.UserAccountOptions.SurveyPermissionMapping == SurveyPermissionMapping.KRIT1)
-                teiln.KRIT1 = person.Survey == SurveyEnum.all ? "ja" : "nein";
+            if (person.Survey != SurveyEnum.None && ConfigurationManager.Settings.UserAccountOptions.SurveyPermissionMapping == SurveyPermissionMapping.PrivoriaTnKrit1)
+                teiln.KRIT1 = person.Survey == SurveyEnum.Allowed ? "ja" : "nein";
 
             // With BarredByTeilKz set, the barred state comes from KZ_TEXT and anm_sperre is left
             // alone. A null Barred writes an empty value.
@@ -998,13 +998,13 @@ namespace cyvivan.Connect.Privoria
                 teiln.PERS_NR = person.DebtorNumber;
 
             teiln.KZ_TEXT = UserAccountMapping.Truncate(person.BarredDueTo, 60, false);
-            teiln.FIRMA_TEL = UserAccountMapping.Truncate(person.GetContactValue(x => x.Type == ContactEntryType.Phone && x.Label == "Dienstlich", 1), 35, false);
+            teiln.FIRMA_TEL = UserAccountMapping.Truncate(person.GetContactValue(x => x.Type == ContactEntryType.phone && x.Label == "Dienstlich", 1), 35, false);
             teiln.sprache = UserAccountMapping.Truncate(person.Language, 50, false);
             teiln.STAATSANG = UserAccountMapping.Truncate(person.Nationality, 50, false);
 
             if (!person.PlaceOfBirth.IsNullOrEmpty()) teiln.GEBURTSORT = person.PlaceOfBirth;
             if (!person.CountryOfBirth.IsNullOrEmpty()) teiln.GEBURTSLAND = person.CountryOfBirth;
-            if (!person.NativeLanguage.IsNullOrEmpty() && ConfigurationManager.Settings.UserAccountOptions.NativeLanguageMapping == NativeLanguageMapping.MF_MUTTERSPR)
+            if (!person.NativeLanguage.IsNullOrEmpty() && ConfigurationManager.Settings.UserAccountOptions.NativeLanguageMapping == NativeLanguageMapping.PrivoriaMfMutterspr)
                 teiln.MF_MUTTERSPR = person.NativeLanguage;
 
             // Discount fields are written when the person has a discount, or cleared when deletion
@@ -1063,7 +1063,7 @@ namespace cyvivan.Connect.Privoria
             person.CountryOfBirth = teiln.GEBURTSLAND;
             person.PlaceOfBirth = teiln.GEBURTSORT;
 
-            if (ConfigurationManager.Settings.UserAccountOptions.NativeLanguageMapping == NativeLanguageMapping.MF_MUTTERSPR)
+            if (ConfigurationManager.Settings.UserAccountOptions.NativeLanguageMapping == NativeLanguageMapping.PrivoriaMfMutterspr)
                 person.NativeLanguage = teiln.MF_MUTTERSPR;
 
             //Geburtsdatum
@@ -1080,10 +1080,10 @@ namespace cyvivan.Connect.Privoria
             }
 
             //Umfrage
-            if (!teiln.KRIT1.IsNullOrEmpty() && ConfigurationManager.Settings.UserAccountOptions.SurveyPermissionMapping == SurveyPermissionMapping.KRIT1)
-                person.Survey = teiln.KRIT1.EqualsIgnoreCase("ja") ? SurveyEnum.all : SurveyEnum.none;
+            if (!teiln.KRIT1.IsNullOrEmpty() && ConfigurationManager.Settings.UserAccountOptions.SurveyPermissionMapping == SurveyPermissionMapping.PrivoriaTnKrit1)
+                person.Survey = teiln.KRIT1.EqualsIgnoreCase("ja") ? SurveyEnum.Allowed : SurveyEnum.NotAllowed;
             else
-                person.Survey = SurveyEnum.undefined;
+                person.Survey = SurveyEnum.None;
 
             //Ermäßigung
             if (DiscountDetailsRepository.TryGetDiscountByNameOrId(dbContext, teiln.ERM_GRUND?.ToString(), out var discount))
@@ -1300,7 +1300,7 @@ namespace cyvivan.Connect.Privoria
                     case PromotionalUseStrategy.AllMails:
                     case PromotionalUseStrategy.AnyMail:
                         //Die Newsletter-Erlaubnis wird erteilt, sobald eine E-Mail-Adresse vorhanden ist.
-                        if (person.ContactInformation.Any(e => e.Type == ContactEntryType.Email))
+                        if (person.ContactInformation.Any(e => e.Type == ContactEntryType.email))
                         {
                             teiln.Newsl_Erlaubt = "J";
                             teiln.Newsl_Bemerk = "Erteilt während Internetanmeldung";
@@ -1312,7 +1312,7 @@ namespace cyvivan.Connect.Privoria
                         return true;
                     case PromotionalUseStrategy.SocialName:
                         //The newsletter authorization(poe) is taken from the promotional use flag of an email address.
-                        if (person.ContactInformation.Any(e => e.Type == ContactEntryType.Email && e.PromotionalUse))
+                        if (person.ContactInformation.Any(e => e.Type == ContactEntryType.email && e.PromotionalUse))
                         {
                             teiln.Newsl_Erlaubt = "J";
                             teiln.Newsl_Bemerk = "Erteilt während Internetanmeldung";
@@ -1357,10 +1357,10 @@ namespace cyvivan.Connect.Privoria
         #endregion
         public void SaveSurvey(IOrmLiteDbContext dbContext, Person person, SurveyEnum value)
         {
-            if (ConfigurationManager.Settings.UserAccountOptions.SurveyPermissionMapping == SurveyPermissionMapping.KRIT1)
-                if (value == SurveyEnum.all || value == SurveyEnum.none)
+            if (ConfigurationManager.Settings.UserAccountOptions.SurveyPermissionMapping == SurveyPermissionMapping.PrivoriaTnKrit1)
+                if (value == SurveyEnum.Allowed || value == SurveyEnum.NotAllowed)
                     dbContext.Connection.UpdateOnly(
-                        new TEILNEHM { KRIT1 = value == SurveyEnum.all ? "ja" : "nein" },
+                        new TEILNEHM { KRIT1 = value == SurveyEnum.Allowed ? "ja" : "nein" },
                         p => p.KRIT1,
                         p => p.NR == person.Id.LocalId.ToInt());
         }

@@ -388,7 +388,7 @@ namespace cyvivan.Connect.LISSY
                                 if(contactEntry.Value == oldUsername && !contactEntry.IsDeleted())
                                 {
                                     contactEntry.Value = login.UserName;
-                                    contactEntry.DbChangeAction = userPerson.DbChangeAction = DbChangeAction.Update;
+                                    contactEntry.DbChangeAction = userPerson.DbChangeAction = DbChangeAction.update;
                                 }
                             }
                         }
@@ -447,7 +447,7 @@ namespace cyvivan.Connect.LISSY
 
             switch (bankAccount.DbChangeAction)
             {
-                case DbChangeAction.Delete:
+                case DbChangeAction.delete:
 
                     var konto = dbContext.Connection.SingleById<Bankkonten>(bankAccount.Id);
 
@@ -501,10 +501,10 @@ namespace cyvivan.Connect.LISSY
                         dbContext.Connection.Delete<BANKKONTEN2ADR>(x => x.ADRESSEN_ID == StringHelper.ToInt(user.Id.LocalId) && x.BANKKONTEN_ID == konto.Id);
                     }
 
-                    bankAccount.DbChangeAction = DbChangeAction.Deleted;
+                    bankAccount.DbChangeAction = DbChangeAction.deleted;
                     break;
 
-                case DbChangeAction.Create: //Anlage
+                case DbChangeAction.insert: //Anlage
 
                     if (bankAccount.AccountHolderId.IsEmpty())
                     {
@@ -528,7 +528,7 @@ namespace cyvivan.Connect.LISSY
                         mandatsArt: (int)Mandat.MandatsArt.Lastschrift);
 
                     bankAccount.Id = bankInfo.Konto.Id.ToString();
-                    bankAccount.DbChangeAction = DbChangeAction.Update;
+                    bankAccount.DbChangeAction = DbChangeAction.update;
                     bankAccount.SortIndex = bankInfo.SortIndex.GetValueOrDefault(0);
 
                     if (user.Id != bankAccount.AccountHolderId)
@@ -546,13 +546,13 @@ namespace cyvivan.Connect.LISSY
 
                     break;
 
-                case DbChangeAction.Update:
+                case DbChangeAction.update:
 
                     var dbAcc = dbContext.Connection.SingleById<Bankkonten>(bankAccount.Id);
                     PopulateWithBankAccount(dbAcc, bankAccount);
                     dbContext.Connection.Update<Bankkonten>(dbAcc);
 
-                    bankAccount.DbChangeAction = DbChangeAction.Updated;
+                    bankAccount.DbChangeAction = DbChangeAction.updated;
                     break;
             }
 
@@ -571,9 +571,9 @@ namespace cyvivan.Connect.LISSY
             if (newMainBank == null) { throw new ArgumentException(nameof(newMainBank)); }
             if (newMainBank.Id.IsNullOrEmpty() || newMainBank.Id == "0") { throw new ArgumentException(nameof(newMainBank) + " must be saved first."); }
 
-            if (ConfigurationManager.Settings.BookingOptions.BankHandlingMode == BankHandlingMode.BankAccountPerCourseAllowed)
+            if (ConfigurationManager.Settings.BookingOptions.BankHandlingMode == BankHandlingMode.AppendOnly)
             {
-                return new ValidationResult(false, $"{nameof(BankHandlingMode)} '{BankHandlingMode.BankAccountPerCourseAllowed}' does not change main bank account");
+                return new ValidationResult(false, $"{nameof(BankHandlingMode)} '{BankHandlingMode.AppendOnly}' does not change main bank account");
             }
             else if (user.Id == newMainBank.AccountHolderId)
             {
@@ -634,14 +634,14 @@ namespace cyvivan.Connect.LISSY
 
             switch (person.DbChangeAction)
             {
-                case DbChangeAction.Create:
+                case DbChangeAction.insert:
                     CreateAdressRecord(dbContext, user, person, options);
-                    person.DbChangeAction = DbChangeAction.Created;
+                    person.DbChangeAction = DbChangeAction.inserted;
                     break;
 
-                case DbChangeAction.Update:
+                case DbChangeAction.update:
                     UpdateAdressRecord(dbContext, person, ConfigurationManager.Settings.UserAccountOptions.PromotionalUseStrategy, options);
-                    person.DbChangeAction = DbChangeAction.Updated;
+                    person.DbChangeAction = DbChangeAction.updated;
                     break;
 
                 case DbChangeAction.Read:
@@ -652,10 +652,10 @@ namespace cyvivan.Connect.LISSY
                     }
 
                     break;
-                case DbChangeAction.Updated:
+                case DbChangeAction.updated:
                     break;
 
-                case DbChangeAction.Delete:
+                case DbChangeAction.delete:
                     break;
             }
 
@@ -755,7 +755,7 @@ namespace cyvivan.Connect.LISSY
 
                 if (user.Agreements.Newsletter.HasValue)
                 {
-                    SqlCommand setNewsletter = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "SetNewsletter", SqlCommandType.Save);
+                    SqlCommand setNewsletter = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "SetNewsletter", SqlCommandType.Query);
 
                     if (setNewsletter != null && !StringHelper.IsNullOrEmptyAfterTrim(setNewsletter.Statement))
                     {
@@ -767,17 +767,17 @@ namespace cyvivan.Connect.LISSY
                     }
                 }
                 
-                user.Agreements.DbChangeAction = DbChangeAction.Updated;
+                user.Agreements.DbChangeAction = DbChangeAction.updated;
             }
         }
 
         public void SaveSurvey(IOrmLiteDbContext dbContext, Person person, SurveyEnum value)
         {
-            var setSurvey = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "SetSurvey", SqlCommandType.Save);
+            var setSurvey = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "SetSurvey", SqlCommandType.Query);
 
             if (setSurvey != null && !setSurvey.Statement.IsNullOrEmpty())
             {
-                var surveyValue = value == SurveyEnum.InCourse ? "J" : "N";
+                var surveyValue = value == SurveyEnum.Allowed ? "J" : "N";
                 dbContext.Connection.ExecuteNonQuery(setSurvey.Statement, new { txId = StringHelper.ToInt(person.Id.LocalId), value = surveyValue });
             }
         }
@@ -788,7 +788,7 @@ namespace cyvivan.Connect.LISSY
 
             switch (linkedPerson.DbChangeAction)
             {
-                case DbChangeAction.Create:
+                case DbChangeAction.insert:
                     var userAdr = new ADR2ADR
                     {
                         ADR1_ID = StringHelper.ToInt(userAccount.Id.LocalId),
@@ -797,11 +797,11 @@ namespace cyvivan.Connect.LISSY
                     };
 
                     linkedPerson.Id = dbContext.Connection.Insert(userAdr, true).ToString();
-                    linkedPerson.DbChangeAction = DbChangeAction.Created;
+                    linkedPerson.DbChangeAction = DbChangeAction.inserted;
                     break;
-                case DbChangeAction.Delete:
+                case DbChangeAction.delete:
                     dbContext.Connection.DeleteById<ADR2ADR>(linkedPerson.Id);
-                    linkedPerson.DbChangeAction = DbChangeAction.Deleted;
+                    linkedPerson.DbChangeAction = DbChangeAction.deleted;
                     break;
 
                 // no update
@@ -814,7 +814,7 @@ namespace cyvivan.Connect.LISSY
 
             switch (recipient.DbChangeAction)
             {
-                case DbChangeAction.Create:
+                case DbChangeAction.insert:
                     var userAdr = new ADR2ADR
                     {
                         ADR1_ID = StringHelper.ToInt(userAccount.Id.LocalId),
@@ -823,11 +823,11 @@ namespace cyvivan.Connect.LISSY
                     };
 
                     recipient.Id = dbContext.Connection.Insert(userAdr, true).ToString();
-                    recipient.DbChangeAction = DbChangeAction.Created;
+                    recipient.DbChangeAction = DbChangeAction.inserted;
                     break;
-                case DbChangeAction.Delete:
+                case DbChangeAction.delete:
                     dbContext.Connection.DeleteById<ADR2ADR>(recipient.Id);
-                    recipient.DbChangeAction = DbChangeAction.Deleted;
+                    recipient.DbChangeAction = DbChangeAction.deleted;
                     break;
             }
         }
@@ -914,7 +914,7 @@ namespace cyvivan.Connect.LISSY
 
                 if(mandat != null )
                 { 
-                    ba.MandateType = mandat.Anmeld_ID.HasValue && mandat.Anmeld_ID > 0 ? MandateType.Course : MandateType.Single;
+                    ba.MandateType = mandat.Anmeld_ID.HasValue && mandat.Anmeld_ID > 0 ? MandateType.Course : MandateType.OneOff;
                     ba.MandateInternalId = mandat.Id.ToString();
                     ba.MandateId = mandat.Referenz;
                     ba.MandateDtOfSgntr = mandat.Ausstellungsdatum;
@@ -971,7 +971,7 @@ namespace cyvivan.Connect.LISSY
 
                 if (adr.FIRMA_ID.HasValue && adr.FIRMA_ID.Value > 0)
                 {
-                    wl.Roles.Add(UserAccountRole.Company);
+                    wl.Roles.Add(UserAccountRole.Organization);
                     wl.UserAccountId = State.GlobalizeOrganizationId(adr.Id);
                 }
                 else if (adr.DOZENT_ID.HasValue && adr.DOZENT_ID.Value > 0)
@@ -981,12 +981,12 @@ namespace cyvivan.Connect.LISSY
 
                     if (adr.TEILN_ID.HasValue && adr.TEILN_ID.Value > 0)
                     {
-                        wl.Roles.Add(UserAccountRole.Participant);
+                        wl.Roles.Add(UserAccountRole.User);
                     }
                 }
                 else if (adr.TEILN_ID.HasValue && adr.TEILN_ID.Value > 0)
                 {
-                    wl.Roles.Add(UserAccountRole.Participant);
+                    wl.Roles.Add(UserAccountRole.User);
                 }
 
                 if(wl.UserAccountId.IsEmpty())

@@ -221,7 +221,7 @@ namespace cyvivan.Connect.LISSY
                 // im ersten Zyklus der Schleife prüfen ob Springerrabatt gewählt wurde
                 bool checkReduction = idx == 0 && anmeldenParams.DiscountDetails != null;
 
-                using (var tx = db.BeginTransaction(DbTransactionScope.Transaction))
+                using (var tx = db.BeginTransaction(DbTransactionScope.Local))
                 {
                     // In seat-reservation mode, interested persons also occupy places when
                     // checking capacity.
@@ -301,7 +301,7 @@ namespace cyvivan.Connect.LISSY
 
                             // A still-valid percentage discount without a fee template is recorded
                             // on the registration as its justification group.
-                            if (checkReduction && anmeldenParams.DiscountDetails.Type == DiscountType.Percental && !anmeldenParams.DiscountDetails.IsDiscountExpired(DateTime.Now))
+                            if (checkReduction && anmeldenParams.DiscountDetails.Type == DiscountType.relative && !anmeldenParams.DiscountDetails.IsDiscountExpired(DateTime.Now))
                             {
                                 var feeGroup = anmeldenParams.DiscountDetails.FeeTemplateId ?? 0;
                                 if (feeGroup == 0)
@@ -668,14 +668,14 @@ namespace cyvivan.Connect.LISSY
             ERTRAG2ANMELD target = null;
             if (discountAllowed && discountDetails != null && discountDetails.Rate > 0)
             {
-                if (discountDetails.Type == DiscountType.Absolute || (discountDetails.Type == DiscountType.Percental && discountE2kTemplate != null))
+                if (discountDetails.Type == DiscountType.absolute || (discountDetails.Type == DiscountType.relative && discountE2kTemplate != null))
                 {
                     target = (ERTRAG2ANMELD)e2a.Clone();
                     target.ClearPayment("Ermäßigung für " + feeName);
 
                     target.Id = db.GetNextId(1);
 
-                    if (discountDetails.Type == DiscountType.Absolute)
+                    if (discountDetails.Type == DiscountType.absolute)
                     {
                         // An absolute discount never exceeds the line total. For example, a total
                         // of 80 with a rate of 100 gives PREIS -80 and EBAS 1.
@@ -685,7 +685,7 @@ namespace cyvivan.Connect.LISSY
                         target.ERMGRUPPE = null;
                         target.ERMSATZ = null;
                     }
-                    else if (discountDetails.Type == DiscountType.Percental)
+                    else if (discountDetails.Type == DiscountType.relative)
                     {
                         // The percentage credit is based on the unit price and keeps the EBAS of
                         // the cloned line. For example, rate 10 on PREIS 80 gives -8 per unit.
@@ -703,7 +703,7 @@ namespace cyvivan.Connect.LISSY
                     }
 
                 }
-                else if (discountDetails.Type == DiscountType.Percental)
+                else if (discountDetails.Type == DiscountType.relative)
                 {
                     // In-place reduction: rate 10 on PREIS 80 leaves 72. The rate and
                     // justification are recorded on the line.
@@ -765,7 +765,7 @@ namespace cyvivan.Connect.LISSY
             int cs = kingFaktor;
             var course = db.Connection.SingleById<KURS>(anm.KURS_ID);
 
-            using (var tx = db.BeginTransaction(DbTransactionScope.Transaction))
+            using (var tx = db.BeginTransaction(DbTransactionScope.Local))
             {
                 // don't add PAR2ANM records on cancellation/removal
                 db.Connection.Delete<PAR2ANM>(x => x.ANMELD_ID == anm.Id);

@@ -187,7 +187,7 @@ namespace cyvivan.Connect.LISSY
                             dbContext.PayWithCredits(anmeld, course.PERIODE + ", " + course.KNR + " " + course.TITEL1, new Buch2AnmeldExtensions.CouponCreditSource(dbContext.Connection.SingleById<Entities.GUTSCHEIN>(coupon.Id.ToInt()).GUTHABEN_ANMELD_ID), e2aDetail);
 
                             // Mark Protocol
-                            order.AddProtocol(ServiceInterface.Localization.Coupon.CouponRedeemedHeader, string.Format(ServiceInterface.Localization.Coupon.CouponRedeemedBody, coupon.Number, orderDetail.Course, coupon.RemainingCredit), "booking.coupon.redeemed", ProtocolRecipient.Customer);
+                            order.AddProtocol(ServiceInterface.Localization.Coupon.CouponRedeemedHeader, string.Format(ServiceInterface.Localization.Coupon.CouponRedeemedBody, coupon.Number, orderDetail.Course, coupon.RemainingCredit), "booking.coupon.redeemed", ProtocolRecipient.User);
 
                             // Update Coupon values
                             coupon.RemainingCredit -= e2aDetail.Ertrag2Anmeld.Summe();

@@ -17,7 +17,7 @@ namespace cyvivan.Connect.LISSY
 			target.Cancelled = src.STATUS != "geplant";
 
 			// Web publication values are reset to fixed defaults here, not read from the course.
-			target.Bookable = BookableEnum.FromLegacyWeb;
+			target.Bookable = BookableEnum.Bookable;
 			target.BookableFrom = null;
 			target.BookableTo = null;
 			target.Visible = true;
@@ -96,7 +96,7 @@ namespace cyvivan.Connect.LISSY
 			web.anzeige_bis = src.VisibleTo;
 			// Only FromLegacyWeb enables web booking; every other Bookable value writes "not
 			// bookable".
-			web.anmeldung = (src.Bookable == BookableEnum.FromLegacyWeb).ToJN();
+			web.anmeldung = (src.Bookable == BookableEnum.Bookable).ToJN();
 			web.anmeldung_ab = src.BookableFrom;
 			web.anmeldung_bis = src.BookableTo;
 			web.termintext = src.CustomDatesText;

@@ -29,11 +29,11 @@ namespace cyvivan.Connect.LISSY
             // LISSY: Rabatt aussetzen
             if (ConfigurationManager.Settings.BookingOptions.DisableDicounts)
             {
-                course.DiscountEvalDateMode = DiscountMode.Disable;
+                course.DiscountEvalDateMode = DiscountMode.Disabled;
             }
             else
             {
-                course.DiscountEvalDateMode = DiscountMode.CourseStartDate;
+                course.DiscountEvalDateMode = DiscountMode.EvalAtCourseStart;
             }
 
             // The base processing runs after the discount mode is set, so it sees the chosen mode.
@@ -92,11 +92,11 @@ namespace cyvivan.Connect.LISSY
         /// </summary>
         private static DynamicDataMetaData<CourseDetails> GetDynamicFieldsMetaData(IConfigurationManager configManager)
         {
-            var dynamicFieldMeta = configManager.Shared.GetDynamicDataMeta(DynamicDataArea.Courses).Where(x => x.MskId.IsIn(7)).ToArray();
+            var dynamicFieldMeta = configManager.Shared.GetDynamicDataMeta(DynamicDataArea.Course).Where(x => x.MskId.IsIn(7)).ToArray();
 
             return new DynamicDataMetaData<CourseDetails>
             {
-                Area = DynamicDataArea.Courses,
+                Area = DynamicDataArea.Course,
                 Columns = dynamicFieldMeta,
                 SqlSelect = "select KURS.KURS_ID as CourseId, {0} from [KURS] left outer join [WEB] on [KURS].[KURS_ID] = [WEB].[SID] {1} where [KURS].[KURS_ID] in (@CourseId)",
                 SqlDynamicFieldsJoinColumn = "KURS.KURS_ID",
@@ -120,7 +120,7 @@ namespace cyvivan.Connect.LISSY
 
             return new DynamicDataMetaData<CourseDetails>
             {
-                Area = DynamicDataArea.Courses,
+                Area = DynamicDataArea.Course,
                 Columns = dynamicFieldMeta,
                 SqlSelect = "select KURS.KURS_ID as CourseId, {0} from [KURS] left outer join [INHALT] on [KURS].[KURS_ID] = [INHALT].[SID] left outer join [NOTIZ] on [KURS].[KURS_ID] = [NOTIZ].[SID] left outer join [WEB] on [KURS].[KURS_ID] = [WEB].[SID] {1} where [KURS].[KURS_ID] in (@CourseId)",
                 SqlDynamicFieldsJoinColumn = "KURS.KURS_ID",
@@ -501,7 +501,7 @@ namespace cyvivan.Connect.LISSY
                     EndDate = date.END?.Date,
                     EndTime = default(DateTime).Add(date.END?.TimeOfDay ?? TimeSpan.Zero),
                     BreakTime = date.PAUSE ?? 0,
-                    DbChangeAction = DbChangeAction.Ignore
+                    DbChangeAction = DbChangeAction.none
                 });
             }
             return result;

@@ -211,7 +211,7 @@ namespace cyvivan.Connect.LISSY
                 throw new NotFoundException("Vertrag wurde nicht unter der DokumentenId " + request.DocumentId.LocalId + " gefunden");
             string courseName = "";
             string statusMsg = "";
-            if (request.ActionKind == ApproveDocumentAction.Accept || request.ActionKind == ApproveDocumentAction.Reject)
+            if (request.ActionKind == ApproveDocumentAction.Approve || request.ActionKind == ApproveDocumentAction.DenyContract)
             {
 
                 if (!request.OwnerId.IsEmpty())
@@ -230,7 +230,7 @@ namespace cyvivan.Connect.LISSY
                             var leiter = WvHelper.GetFbLeiterMail(dbContext, courseId.LocalId);
                             if (StringHelper.IsValidEmail(leiter))
                                 result.HpmMailTo = leiter;
-                            if (request.ActionKind == ApproveDocumentAction.Accept)
+                            if (request.ActionKind == ApproveDocumentAction.Approve)
                             {
                                 //Vertrag annehmen
                                 statusMsg = "- Vertrag angenommen";
@@ -270,7 +270,7 @@ namespace cyvivan.Connect.LISSY
                                 }
 
                             }
-                            else if (request.ActionKind == ApproveDocumentAction.Reject)
+                            else if (request.ActionKind == ApproveDocumentAction.DenyContract)
                             {
                                 //Vertrag ablehnen
                                 statusMsg = "- Vertrag abgelehnt";

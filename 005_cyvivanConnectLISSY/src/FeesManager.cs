@@ -656,7 +656,7 @@ namespace cyvivan.Connect.LISSY {
             // An existing percentage is first reversed: at 20 percent, 80 becomes 80 * 100 / 80 =
             // 100, then the new rate is applied. Rates of 100 or more are not reversed, to avoid
             // dividing by zero.
-            if(ermTyp == DiscountType.REBATE_PERCENTAGE) {
+            if(ermTyp == DiscountType.relative) {
                 if(e2a.ERMSATZ != null && e2a.ERMSATZ>0 && e2a.ERMSATZ < 100) {
                     e2a.PREIS = e2a.PREIS * (100m / (100m - e2a.ERMSATZ));
                 }
@@ -670,7 +670,7 @@ namespace cyvivan.Connect.LISSY {
                 e2a.ERMSATZ = null;
                 return;
             }
-            else if(ermTyp == DiscountType.REBATE_ABSOLUTE) {
+            else if(ermTyp == DiscountType.absolute) {
                 // Absolute discounts are spread over EBAS units: a discount of 30 on EBAS 3
                 // changes PREIS by 10.
                 if(e2a.ERMSATZ != null && e2a.ERMSATZ > 0) {
@@ -716,7 +716,7 @@ namespace cyvivan.Connect.LISSY {
                 return null;
             }
 
-            if (discountType == DiscountType.REBATE_ABSOLUTE) {
+            if (discountType == DiscountType.absolute) {
                 if (isCompany) {
                     return db.Connection.Single<AbsErmGruppenInfo>("select [RBGRUPPEN].BEZ as ERMGRUPPE, [ERTRAG2FIRMERM].ERTRAG_ID as ERTRAG_ID, [ERTRAG2FIRMERM].BETRAG as BETRAG " +
                                                         "from [ERTRAG2FIRMERM] inner join [RBGRUPPEN] on [RBGRUPPEN].[RBGRUPPEN_ID] = [ERTRAG2FIRMERM].[RBGRUPPEN_ID] " +
@@ -727,7 +727,7 @@ namespace cyvivan.Connect.LISSY {
                                                     "where ERTRAG2TEILERM.ERTRAG_ID=@eid and ERMGRUPPEN.BEZ=@ermGruppe", new {eid = ertragId.GetValueOrDefault(0), ermGruppe = discountName})?.BETRAG;
             }
 
-            if (discountType == DiscountType.REBATE_PERCENTAGE) {
+            if (discountType == DiscountType.relative) {
                 return isCompany ? db.Connection.Single<RBGRUPPEN>(x => x.BEZ == discountName)?.SATZ : db.Connection.Single<ERMGRUPPEN>(x => x.BEZ == discountName)?.SATZ;
             }
 

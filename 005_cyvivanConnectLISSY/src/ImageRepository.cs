@@ -34,7 +34,7 @@ namespace cyvivan.Connect.LISSY {
                     } else {
                         log.WarnFormat("File {0} could not be found at {1}", img.ImageId, filepath);
                     }
-                } else if (img.ImageData.IsNullOrEmpty() && !img.ImageData64.IsNullOrEmpty() && img.DbChangeAction != DbChangeAction.Delete) {
+                } else if (img.ImageData.IsNullOrEmpty() && !img.ImageData64.IsNullOrEmpty() && img.DbChangeAction != DbChangeAction.delete) {
                     img.ImageData = Convert.FromBase64String(img.ImageData64);
                     img.ImageData64 = null;
                 }
@@ -68,7 +68,7 @@ namespace cyvivan.Connect.LISSY {
 
         private void SaveImageToObject(IOrmLiteDbContext dbContext, ImageContainer data) {
             switch (data.DbChangeAction) {
-                case DbChangeAction.Inserted: {
+                case DbChangeAction.insert: {
                     var sid = data.SID.LocalId.ToInt();
                     int aId; int eId;
                     switch (data.OwnerType) {
@@ -94,10 +94,10 @@ namespace cyvivan.Connect.LISSY {
 
                     data.ImageId = newObject.Id.ToString();
                     data.GlobalId = State.GlobalizeImageId(data.ImageId);
-                    data.DbChangeAction = DbChangeAction.Created;
+                    data.DbChangeAction = DbChangeAction.inserted;
                 }
                     break;
-                case DbChangeAction.Updated: {
+                case DbChangeAction.update: {
                     var iid = data.ImageId.IsNullOrEmptyAfterTrim() ? data.GlobalId.LocalId : data.ImageId;
 
                     var img = dbContext.Connection.SingleById<OBJECT>(iid.ToInt());
@@ -105,14 +105,14 @@ namespace cyvivan.Connect.LISSY {
                     img.ROWID = Guid.NewGuid();
                     dbContext.Connection.Update(img);
 
-                    data.DbChangeAction = DbChangeAction.Modified;
+                    data.DbChangeAction = DbChangeAction.updated;
                 }
                     break;
-                case DbChangeAction.Delete: {
+                case DbChangeAction.delete: {
                     var iid = data.ImageId.IsNullOrEmptyAfterTrim() ? data.GlobalId.LocalId : data.ImageId;
 
                     dbContext.Connection.DeleteById<OBJECT>(iid.ToInt());
-                    data.DbChangeAction = DbChangeAction.Deleted;
+                    data.DbChangeAction = DbChangeAction.deleted;
                 }
                     break;
                 default:
@@ -174,7 +174,7 @@ namespace cyvivan.Connect.LISSY {
             var oleDir = getOleDir(data.TenantId, tenantMappings);
 
             switch (data.DbChangeAction) {
-                case DbChangeAction.Inserted: {
+                case DbChangeAction.insert: {
                     var dir = Path.Combine("WEB", data.OwnerType.ToString().ToUpper());
                     var f = PathHelper.ClearFileName(data.Title, "") + data.FileExtension.WithDefault(".jpg");
                     var fn = Path.Combine(dir, f);
@@ -192,10 +192,10 @@ namespace cyvivan.Connect.LISSY {
 
                     data.ImageId = newObject.Id.ToString();
                     data.GlobalId = State.GlobalizeImageId(data.ImageId);
-                    data.DbChangeAction = DbChangeAction.Created;
+                    data.DbChangeAction = DbChangeAction.inserted;
                 }
                     break;
-                case DbChangeAction.Updated: {
+                case DbChangeAction.update: {
                     var iid = data.ImageId.IsNullOrEmptyAfterTrim() ? data.GlobalId.LocalId : data.ImageId;
 
                     var img = dbContext.Connection.SingleById<OLELOG>(iid.ToInt());
@@ -207,10 +207,10 @@ namespace cyvivan.Connect.LISSY {
                     img.ROWID = Guid.NewGuid();
 
                     dbContext.Connection.Update(img);
-                    data.DbChangeAction = DbChangeAction.Modified;
+                    data.DbChangeAction = DbChangeAction.updated;
                 }
                     break;
-                case DbChangeAction.Delete: {
+                case DbChangeAction.delete: {
                     var iid = data.ImageId.IsNullOrEmptyAfterTrim() ? data.GlobalId.LocalId : data.ImageId;
                     var img = dbContext.Connection.SingleById<OLELOG>(iid.ToInt());
                     img.ThrowIfNull($"OLELEOG entry {iid} could not be found.");
@@ -224,7 +224,7 @@ namespace cyvivan.Connect.LISSY {
                         log.Warn($"Could not delete file!", e);
                     }
 
-                    data.DbChangeAction = DbChangeAction.Deleted;
+                    data.DbChangeAction = DbChangeAction.deleted;
                 }
                     break;
                 default:

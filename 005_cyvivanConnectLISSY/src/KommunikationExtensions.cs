@@ -123,7 +123,7 @@ namespace cyvivan.Connect.LISSY
                 case PromotionalUseStrategy.Ignore:
                     newPromotionalUse = null;
                     return false;
-                case PromotionalUseStrategy.AdoptWebUse:
+                case PromotionalUseStrategy.Individual:
                     // A null web flag counts as false, which leads to "N".
                     if (webPromotionalUse.GetValueOrDefault() && string.IsNullOrWhiteSpace(value))
                     {
@@ -145,7 +145,7 @@ namespace cyvivan.Connect.LISSY
                         newPromotionalUse = "N";
                         return true;
                     }
-                case PromotionalUseStrategy.NeverPromote:
+                case PromotionalUseStrategy.Disable:
                     newPromotionalUse = "N";
                     return true;
                 default:

@@ -121,7 +121,7 @@ namespace cyvivan.Connect.LISSY
             var userAccount = GetAccountById(DbContext, lecturerId, requiredLogin);
             // Pending profile changes are only computed in OnApproval mode and otherwise keep
             // their default.
-            if (userAccount != null && ConfigurationManager.Settings.LecturerAccountOptions.PublicDataSaveMode == SaveMode.OnApproval)
+            if (userAccount != null && ConfigurationManager.Settings.LecturerAccountOptions.PublicDataSaveMode == SaveMode.Moderated)
                 userAccount.HasPendingProfileChanges = HasPendingProfileChanges(DbContext, lecturerId);
             return userAccount;
         }
@@ -137,17 +137,17 @@ namespace cyvivan.Connect.LISSY
             // a DOZENT_ID, and any other mapping value leaves Vita unset.
             switch (ConfigurationManager.Settings.LecturerAccountOptions.LissyDozVitaMapping)
             {
-                case LissyDozVitaMapping.DozNotizPlan:
+                case LissyDozVitaMapping.NotizPlain:
                     if (ad.DOZENT_ID.GetValueOrDefault(0) > 0)
                     person.Vita =
                         dbContext.GetNotizPlain(ad.DOZENT_ID.Value);
                     break;
-                case LissyDozVitaMapping.DozNotizRtf:
+                case LissyDozVitaMapping.NotizRtf:
                     if (ad.DOZENT_ID.GetValueOrDefault(0) > 0)
                         person.Vita =
                             dbContext.GetNotizRtf(ad.DOZENT_ID.Value);
                     break;
-                case LissyDozVitaMapping.DozWebtext:
+                case LissyDozVitaMapping.Webtext:
                     if (ad.DOZENT_ID.GetValueOrDefault(0) > 0)
                         person.Vita =
                             dbContext.GetWebtext(ad.DOZENT_ID.Value);
@@ -189,13 +189,13 @@ namespace cyvivan.Connect.LISSY
                 {
                     switch (ConfigurationManager.Settings.LecturerAccountOptions.LissyDozVitaMapping)
                     {
-                        case LissyDozVitaMapping.DozNotizPlan:
+                        case LissyDozVitaMapping.NotizPlain:
                             dbContext.SetNotizPlain(ad.DOZENT_ID.Value, person.Vita);
                             break;
-                        case LissyDozVitaMapping.DozNotizRtf:
+                        case LissyDozVitaMapping.NotizRtf:
                             dbContext.SetNotizRtf(ad.DOZENT_ID.Value, person.Vita);
                             break;
-                        case LissyDozVitaMapping.DozWebtext:
+                        case LissyDozVitaMapping.Webtext:
                             dbContext.SetWebtext(ad.DOZENT_ID.Value, person.Vita);
                             break;
                     }
@@ -250,7 +250,7 @@ namespace cyvivan.Connect.LISSY
             if (!string.IsNullOrWhiteSpace(courseConstraintTemplate))
             {
                 var lecturersCommand =
-                    ConfigurationManager.SqlTemplates.GetQuery("Lecturers", courseConstraintTemplate, SqlCommandType.Constraint);
+                    ConfigurationManager.SqlTemplates.GetQuery("Lecturers", courseConstraintTemplate, SqlCommandType.Query);
                 if(!lecturersCommand.Statement.IsNullOrEmptyAfterTrim())
                 {
                     // Templates may reference the planning status variable, which falls back to
@@ -333,8 +333,8 @@ namespace cyvivan.Connect.LISSY
         {
             return new DynamicDataMetaData<ADRESSEN>
             {
-                Area = DynamicDataArea.User,
-                Columns = ConfigurationManager.Shared.GetDynamicDataMeta(DynamicDataArea.Customers).Where(
+                Area = DynamicDataArea.UserAccount,
+                Columns = ConfigurationManager.Shared.GetDynamicDataMeta(DynamicDataArea.UserAccount).Where(
                     x => x.MskId.IsIn((int)MskContext.Adress, (int)MskContext.Lecturer)).ToArray(),
                 SqlSelect = $"select {{0}} from [ADRESSEN] left outer join [DOZENTEN] on [ADRESSEN].[DOZENT_ID] = [DOZENTEN].[DOZENT_ID] {{1}} where [ADRESSEN].[ADRESSEN_ID] = @id",
                 SqlDynamicFieldsJoinColumn = "[ADRESSEN].[ADRESSEN_ID]",

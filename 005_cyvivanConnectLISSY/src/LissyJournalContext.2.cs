@@ -68,15 +68,15 @@ namespace cyvivan.Connect.LISSY
         {
             switch (level)
             {
-                case RegistrationLevel.Paid:
+                case RegistrationLevel.Normal:
                     return orderDetailType.HasFlag(OrderDetailType.Invoice | OrderDetailType.CreditNote) ? "Ausgestellt" : "Angemeldet";
-                case RegistrationLevel.Waiting:
+                case RegistrationLevel.WaitingList:
                     return "Warteliste";
-                case RegistrationLevel.Interest:
+                case RegistrationLevel.ProspectiveBuyer:
                     return "Interessentenliste";
                 case RegistrationLevel.Reservation:
                     return "Angemeldet";
-                case RegistrationLevel.Processed:
+                case RegistrationLevel.Cancelled:
                     return orderDetailType.HasFlag(OrderDetailType.Invoice | OrderDetailType.CreditNote) ? "Storniert" : "Abgemeldet";
                 default:
                     throw new NotSupportedException($"RegistrationLevel {level} currently not supported!");
@@ -86,7 +86,7 @@ namespace cyvivan.Connect.LISSY
         public static short ToDigitalTyp(this CourseExecutionType type)
         {
             switch (type) {
-                case CourseExecutionType.Conference: return 0;
+                case CourseExecutionType.Presence: return 0;
                 case CourseExecutionType.Webinar: // fall through
                 case CourseExecutionType.Blended: return 2;
                 case CourseExecutionType.Online: return 1;
@@ -103,24 +103,24 @@ namespace cyvivan.Connect.LISSY
                     if (od.IsReservationRequest())
                         return RegistrationLevel.Reservation;
                     else
-                        return RegistrationLevel.Paid;
+                        return RegistrationLevel.Normal;
                 case "Reservierung":
                     return RegistrationLevel.Reservation;
                 case "Warteliste":
-                    return RegistrationLevel.Waiting;
+                    return RegistrationLevel.WaitingList;
                 case "Interessentenliste":
                     if (od.IsReservation())
                         return RegistrationLevel.Reservation;
                     else
-                        return RegistrationLevel.Interest;
+                        return RegistrationLevel.ProspectiveBuyer;
                 case "Abgemeldet":
                 case "von Warteliste gelöscht":
                 case "von Interessentenliste gelöscht":
-                    return RegistrationLevel.Processed;
+                    return RegistrationLevel.Cancelled;
                 case "Ausgestellt":
-                    return RegistrationLevel.Paid;
+                    return RegistrationLevel.Normal;
                 case "Storniert":
-                    return RegistrationLevel.Processed;
+                    return RegistrationLevel.Cancelled;
                 default:
                     if (strict)
                         throw new NotSupportedException($"RegistrationLevel {status} currently not supported!");
@@ -164,10 +164,10 @@ namespace cyvivan.Connect.LISSY
         {
             switch (pm)
             {
-                case PaymentMethod.DirectDebit: return new ZahlformContainer("Abbuchung"); // == 1;
-                case PaymentMethod.Cash: return new ZahlformContainer("Barzahlung"); // == 4;
-                case PaymentMethod.BankTransfer: return new ZahlformContainer("Überweisung"); // == 2;
-                case PaymentMethod.Epayment: return new ZahlformContainer("Epayment"); // == 3;
+                case PaymentMethod.debit: return new ZahlformContainer("Abbuchung"); // == 1;
+                case PaymentMethod.cash: return new ZahlformContainer("Barzahlung"); // == 4;
+                case PaymentMethod.banktransfer: return new ZahlformContainer("Überweisung"); // == 2;
+                case PaymentMethod.epayment: return new ZahlformContainer("Epayment"); // == 3;
                 default: return new ZahlformContainer("");
             }
         }
@@ -175,11 +175,11 @@ namespace cyvivan.Connect.LISSY
         {
             switch (zahlform)
             {
-                case "Abbuchung": return PaymentMethod.DirectDebit; // "Abbuchung" => 1
-                case "Barzahlung": if (neuform == "Epayment") return PaymentMethod.Epayment; else return PaymentMethod.Cash; // "Barzahlung" => 4
-                case "Epayment": return PaymentMethod.Epayment; // "Epayment" => 3
-                case "Überweisung": return PaymentMethod.BankTransfer; // "Überweisung" => 2
-                default: return PaymentMethod.Unknown;
+                case "Abbuchung": return PaymentMethod.debit; // "Abbuchung" => 1
+                case "Barzahlung": if (neuform == "Epayment") return PaymentMethod.epayment; else return PaymentMethod.cash; // "Barzahlung" => 4
+                case "Epayment": return PaymentMethod.epayment; // "Epayment" => 3
+                case "Überweisung": return PaymentMethod.banktransfer; // "Überweisung" => 2
+                default: return PaymentMethod.none;
             }
         }
 

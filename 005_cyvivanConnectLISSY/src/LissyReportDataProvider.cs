@@ -61,7 +61,7 @@ namespace cyvivan.Connect.LISSY
             return false;
         }
         protected override void AddFallbackCourseIdFilter(WhereClauseSqlBuilder whereClauseBuilder, string courseId) =>
-            whereClauseBuilder.AddSql(new ReportFilter() { Name = "Kurs-Id", Operator = ReportFilterOperator.Equal, Value = courseId }, $" and KURSE.KURS_ID = {_sqlDialectHelper.ParamPrefix}0", courseId.ToInt());
+            whereClauseBuilder.AddSql(new ReportFilter() { Name = "Kurs-Id", Operator = ReportFilterOperator.equals, Value = courseId }, $" and KURSE.KURS_ID = {_sqlDialectHelper.ParamPrefix}0", courseId.ToInt());
         protected override WhereClauseInfo PrepareWhereClauseDataContext(InternalReport report, IMailContext dataContext)
         {
             var builder = CreateWhereBuilder();
@@ -70,7 +70,7 @@ namespace cyvivan.Connect.LISSY
                 if (!builder.TryAddMatchingFilterByName(report, COL_NAME_ANMELD_ID, registrationContext.InternalId.ToInt()))
                 {
                     s_log.DebugFormat("Could not find report filter '{0}'. Falling back to: '{1}'.", COL_NAME_ANMELD_ID, "ANMELDUNG.ANMELD_ID");
-                    builder.AddSql(new ReportFilter() { Name = "Anmeld-Id", Operator = ReportFilterOperator.Equal, Value = registrationContext.InternalId }, $" and ANMELDUNG.ANMELD_ID = {_sqlDialectHelper.ParamPrefix}0 ", registrationContext.InternalId.ToInt());
+                    builder.AddSql(new ReportFilter() { Name = "Anmeld-Id", Operator = ReportFilterOperator.equals, Value = registrationContext.InternalId }, $" and ANMELDUNG.ANMELD_ID = {_sqlDialectHelper.ParamPrefix}0 ", registrationContext.InternalId.ToInt());
                 }
                 builder.AddParam(COL_NAME_ANMELD_ID, registrationContext.InternalId);
                 builder.AddParam("ANM_ID", registrationContext.InternalId);
@@ -85,12 +85,12 @@ namespace cyvivan.Connect.LISSY
                 if (!builder.TryAddMatchingFilterByName(report, COL_NAME_KURS_ID, attendantConfirmationContext.OrderDetail.CourseId.ToInt()))
                 {
                     s_log.DebugFormat("Could not find report filter 'KURS_ID'. Falling back to 'ANMELDUNG.KURS_ID'.");
-                    builder.AddSql(new ReportFilter() { Name = "Kurs-Id", Operator = ReportFilterOperator.Equal, Value = attendantConfirmationContext.OrderDetail.CourseId.LocalId }, $" and ANMELDUNG.KURS_ID = {_sqlDialectHelper.ParamPrefix}0 ", attendantConfirmationContext.OrderDetail.CourseId.LocalId.ToInt());
+                    builder.AddSql(new ReportFilter() { Name = "Kurs-Id", Operator = ReportFilterOperator.equals, Value = attendantConfirmationContext.OrderDetail.CourseId.LocalId }, $" and ANMELDUNG.KURS_ID = {_sqlDialectHelper.ParamPrefix}0 ", attendantConfirmationContext.OrderDetail.CourseId.LocalId.ToInt());
                 }
                 if (!builder.TryAddMatchingFilterByName(report, "TEILN_ID", attendantConfirmationContext.Attendant.PersonId.LocalId.ToInt()))
                 {
                     s_log.Debug($"Could not find report filter 'TEILN_ID'. Falling back to 'ANMELDUNG.TEILN_ID'.");
-                    builder.AddSql(new ReportFilter() { Name = "Teiln-Id", Operator = ReportFilterOperator.Equal, Value = attendantConfirmationContext.Attendant.PersonId.LocalId }, $" and ANMELDUNG.TEILN_ID = {_sqlDialectHelper.ParamPrefix}0 ", attendantConfirmationContext.Attendant.PersonId.LocalId.ToInt());
+                    builder.AddSql(new ReportFilter() { Name = "Teiln-Id", Operator = ReportFilterOperator.equals, Value = attendantConfirmationContext.Attendant.PersonId.LocalId }, $" and ANMELDUNG.TEILN_ID = {_sqlDialectHelper.ParamPrefix}0 ", attendantConfirmationContext.Attendant.PersonId.LocalId.ToInt());
                 }
                 builder.TryAddMatchingFilterByName(report, "TAN", attendantConfirmationContext.Order.Tan);
                 builder.TryAddMatchingFilterByName(report, "ORDER_ID", attendantConfirmationContext.Order.Id);
@@ -101,7 +101,7 @@ namespace cyvivan.Connect.LISSY
                 if (builder.TryAddMatchingFilterByName(report, COL_NAME_KURS_ID, orderDetailsConfirmationContext.OrderDetail.CourseId.ToInt()) == false)
                 {
                     s_log.Debug($"Could not find report filter 'KURS_ID'. Falling back to 'ANMELDUNG.KURS_ID'.");
-                    builder.AddSql(new ReportFilter() { Name = "Kurs-Id", Operator = ReportFilterOperator.Equal, Value = orderDetailsConfirmationContext.OrderDetail.CourseId.LocalId }, $" and ANMELDUNG.KURS_ID = {_sqlDialectHelper.ParamPrefix}0 ", orderDetailsConfirmationContext.OrderDetail.CourseId.LocalId.ToInt());
+                    builder.AddSql(new ReportFilter() { Name = "Kurs-Id", Operator = ReportFilterOperator.equals, Value = orderDetailsConfirmationContext.OrderDetail.CourseId.LocalId }, $" and ANMELDUNG.KURS_ID = {_sqlDialectHelper.ParamPrefix}0 ", orderDetailsConfirmationContext.OrderDetail.CourseId.LocalId.ToInt());
                 }
                 builder.TryAddMatchingFilterByName(report, "ADRESSEN_ID", orderDetailsConfirmationContext.Order.UserAccountId.LocalId.ToInt());
                 builder.TryAddMatchingFilterByName(report, COL_NAME_KURS_ID, orderDetailsConfirmationContext.OrderDetail.CourseId.ToInt());
@@ -123,7 +123,7 @@ namespace cyvivan.Connect.LISSY
                 if (builder.Length <= 13)
                 {
                     builder.Clear();
-                    builder.AddSql(new ReportFilter() { Name = "User-Id", Operator = ReportFilterOperator.Equal, Value = orderConfirmationContext.Order.UserAccountId.ToString() }, $" and ADRESSEN.ADRESSEN_ID = {_sqlDialectHelper.ParamPrefix}0 ", orderConfirmationContext.Order.UserAccountId.LocalId.ToInt());
+                    builder.AddSql(new ReportFilter() { Name = "User-Id", Operator = ReportFilterOperator.equals, Value = orderConfirmationContext.Order.UserAccountId.ToString() }, $" and ADRESSEN.ADRESSEN_ID = {_sqlDialectHelper.ParamPrefix}0 ", orderConfirmationContext.Order.UserAccountId.LocalId.ToInt());
                 }
                 return builder.Build();
             }
@@ -139,7 +139,7 @@ namespace cyvivan.Connect.LISSY
                             builder.AddSql(new ReportFilter()
                             {
                                 Name = "Konto-Inhaber-Id",
-                                Operator = ReportFilterOperator.Equal,
+                                Operator = ReportFilterOperator.equals,
                                 Value = mandateDataContext.Bank.AccountHolderId.LocalId,
                             }, $" and ADRESSEN.ADRESSEN_ID = {_sqlDialectHelper.ParamPrefix}0 ",
                                             mandateDataContext.Bank.AccountHolderId.LocalId.ToInt());
@@ -154,7 +154,7 @@ namespace cyvivan.Connect.LISSY
                             builder.AddSql(new ReportFilter()
                             {
                                 Name = "Konto-Id",
-                                Operator = ReportFilterOperator.Equal,
+                                Operator = ReportFilterOperator.equals,
                                 Value = mandateDataContext.Bank.Id,
                             }, $" and BANKKONTEN.BANKKONTEN_ID = {_sqlDialectHelper.ParamPrefix}0 ",
                                              mandateDataContext.Bank.Id.ToInt());
@@ -167,7 +167,7 @@ namespace cyvivan.Connect.LISSY
                         builder.AddSql(new ReportFilter()
                         {
                             Name = "Konto-Inhaber-Id",
-                            Operator = ReportFilterOperator.Equal,
+                            Operator = ReportFilterOperator.equals,
                             Value = mandateDataContext.Bank.AccountHolderId.ToString(),
                         }, $" and ADRESSEN.ADRESSEN_ID = {_sqlDialectHelper.ParamPrefix}0 ",
                                                          mandateDataContext.Bank.AccountHolderId.ToInt());
@@ -187,7 +187,7 @@ namespace cyvivan.Connect.LISSY
                         builder.AddSql(new ReportFilter()
                         {
                             Name = $"Dyn.-Filter: {filterEntry.Key}",
-                            Operator = ReportFilterOperator.None,
+                            Operator = ReportFilterOperator.unspecified,
                             Value = filterEntry.Value?.ToString()
                         },
                             $"and {filterEntry.Value}");
@@ -213,7 +213,7 @@ namespace cyvivan.Connect.LISSY
                 }
                 else
                 {
-                    builder.AddSql(new ReportFilter() { Name = "Dozent-Id", Operator = ReportFilterOperator.Equal, Value = lecturerId },
+                    builder.AddSql(new ReportFilter() { Name = "Dozent-Id", Operator = ReportFilterOperator.equals, Value = lecturerId },
                         $" and DOZENT2KURS.DOZENT_ID in (SELECT ad.DOZENT_ID from ADRESSEN ad where ad.ADRESSEN_ID = {_sqlDialectHelper.ParamPrefix}0)", lecturerId.ToInt());
                 }
 
@@ -228,7 +228,7 @@ namespace cyvivan.Connect.LISSY
                     }
                     else
                     {
-                        builder.AddSql(new ReportFilter() { Name = "Kurs-Id", Operator = ReportFilterOperator.Equal, Value = courseId },
+                        builder.AddSql(new ReportFilter() { Name = "Kurs-Id", Operator = ReportFilterOperator.equals, Value = courseId },
                             $" and DOZENT2KURS.KURS_ID = {_sqlDialectHelper.ParamPrefix}0 ",
                             courseId.ToInt());
                     }
@@ -241,7 +241,7 @@ namespace cyvivan.Connect.LISSY
                 if (!string.IsNullOrEmpty(courseId))
                 {
                     var courseFieldName = lessonIdFilter != null && !lessonIdFilter.FieldName.IsNullOrEmptyAfterTrim() ? lessonIdFilter.FieldName : "KURS.KURS_ID";
-                    builder.AddSql(new ReportFilter() { Name = "D2K-Check", Operator = ReportFilterOperator.Equal, Value = "" },
+                    builder.AddSql(new ReportFilter() { Name = "D2K-Check", Operator = ReportFilterOperator.equals, Value = "" },
                         $" and exists " +
                         $"(select d2k.DOZENT2KURS_ID from DOZENT2KURS d2k " +
                         $"inner join ADRESSEN ad on d2k.DOZENT_ID=ad.DOZENT_ID " +
@@ -250,7 +250,7 @@ namespace cyvivan.Connect.LISSY
                 }
                 else
                 {
-                    builder.AddSql(new ReportFilter() { Name = "D2K-Check", Operator = ReportFilterOperator.Equal, Value = "" },
+                    builder.AddSql(new ReportFilter() { Name = "D2K-Check", Operator = ReportFilterOperator.equals, Value = "" },
                         $" and exists " +
                         $"(select d2k.DOZENT2KURS_ID from DOZENT2KURS d2k " +
                         $"inner join ADRESSEN ad on d2k.DOZENT_ID=ad.DOZENT_ID " +

@@ -179,7 +179,7 @@ namespace cyvivan.Connect.LISSY
                 // Mode NV records the course id alone. Any other mode is a partial billing and
                 // also records the period, for example "Honorar Teilabrechnung: 42 - 01.03. bis
                 // 31.03.", with " bis …" left out when BillingTo is empty.
-                if (dataContext.BillableCourse.CourseBillingMode == CourseBillingMode.NV)
+                if (dataContext.BillableCourse.CourseBillingMode == CourseBillingMode.Complete)
                     msg = "Honorar Abrechnung: " + dataContext.CourseId.LocalId; 
                 else
                     msg = "Honorar Teilabrechnung: " + dataContext.CourseId.LocalId + " - " + dataContext.BillingFrom + (string.IsNullOrEmpty(dataContext.BillingTo) ? "" : " bis " + dataContext.BillingTo);

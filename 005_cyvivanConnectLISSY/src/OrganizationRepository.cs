@@ -173,9 +173,9 @@ namespace cyvivan.Connect.LISSY
             // keyed by FIRMA_ID.
             return new DynamicDataMetaData<ADRESSEN>
             {
-                Area = DynamicDataArea.Organizations,
+                Area = DynamicDataArea.Organization,
                 Columns = ConfigurationManager.Shared
-                                .GetDynamicDataMeta(DynamicDataArea.Persons)
+                                .GetDynamicDataMeta(DynamicDataArea.UserAccount)
                                 .Where(x => x.MskId.IsIn(43, 3))
                                 .ToArray(),
                 SqlSelect =

@@ -19,11 +19,11 @@ namespace cyvivan.Connect.LISSY
         {
             switch (parsedQRCode.ProcessingStrategy)
             {
-                case QrCodeProcessingStrategy.Mandat:
-                case QrCodeProcessingStrategy.MandatEinmalig:
+                case QrCodeProcessingStrategy.SepaMandateRecurrring:
+                case QrCodeProcessingStrategy.SepaMandateOnetime:
                     ProcessSepaMandate(dbContext, parsedQRCode);
                     break;
-                case QrCodeProcessingStrategy.DSE:
+                case QrCodeProcessingStrategy.PrivacyPolicyConsent:
                     ProcessPrivacyConsent(dbContext, parsedQRCode);
                     break;
                 case QrCodeProcessingStrategy.Default:
@@ -110,7 +110,7 @@ namespace cyvivan.Connect.LISSY
                 throw new Exception("Bitte die Serienbrief-Felder aus dem Aufbau des QR-Codes in die Konfiguration eintragen!");
             }
 
-            var mandateType = parsedQRCode.ProcessingStrategy == QrCodeProcessingStrategy.MandatEinmalig ? @"einmalig" : @"wiederkehrend";
+            var mandateType = parsedQRCode.ProcessingStrategy == QrCodeProcessingStrategy.SepaMandateOnetime ? @"einmalig" : @"wiederkehrend";
             var anmeldId = parsedQRCode.GetAnmeldId();
             var teilnId = parsedQRCode.GetTeilnId();
             var kontoId = parsedQRCode.GetKontoId();

@@ -103,7 +103,7 @@ namespace cyvivan.Connect.LISSY
 								Id = (i + 1).ToString(),
 								Name = fLabel[i].Trim(),
 								FieldName = fField[i].Trim(),
-								DataType = (i < fType.Length) ? fType[i].ToReportFilterDataType() : ReportFilterDataType.Text,
+								DataType = (i < fType.Length) ? fType[i].ToReportFilterDataType() : ReportFilterDataType.varchar,
 								Variable = i < fType.Length && fType[i].StartsWith("V", StringComparison.CurrentCultureIgnoreCase)
 							};
 

@@ -71,8 +71,8 @@ namespace cyvivan.Connect.LISSY
                 UpdateTags(dbContext, repId, template.Tags); // this is an expensive operation, so maybe we should move this into a separate webservice (also, any other expensive update goes into its own service).
 
                 // save permissions
-                UpdateReportPermissions(dbContext, rep.Id, template, UserAccountRole.Dozenten);
-                UpdateReportPermissions(dbContext, rep.Id, template, UserAccountRole.Aussenstelle); // Note: Aussenstelle accounts include NEB-accounts and WebLehre-accounts.
+                UpdateReportPermissions(dbContext, rep.Id, template, UserAccountRole.Lecturer);
+                UpdateReportPermissions(dbContext, rep.Id, template, UserAccountRole.Branch); // Note: Aussenstelle accounts include NEB-accounts and WebLehre-accounts.
 
                 TemplateCache.Clear();
             }
@@ -239,10 +239,10 @@ namespace cyvivan.Connect.LISSY
             {
                 switch (role)
                 {
-                    case UserAccountRole.Dozenten:
+                    case UserAccountRole.Lecturer:
                         sql.And<BGRP>(x => x.BGRP_BEZ == BGRP_NAME_DOZENTEN);
                         break;
-                    case UserAccountRole.Aussenstelle:
+                    case UserAccountRole.Branch:
                         sql.And<BGRP>(x => x.BGRP_BEZ == BGRP_NAME_AUSSENSTELLE);
                         break;
                 }
@@ -306,10 +306,10 @@ namespace cyvivan.Connect.LISSY
             string bgrpBez;
             switch (requiredRole)
             {
-                case UserAccountRole.Dozenten:
+                case UserAccountRole.Lecturer:
                     bgrpBez = BGRP_NAME_DOZENTEN;
                     break;
-                case UserAccountRole.Aussenstelle:
+                case UserAccountRole.Branch:
                     bgrpBez = BGRP_NAME_AUSSENSTELLE;
                     break;
                 default:

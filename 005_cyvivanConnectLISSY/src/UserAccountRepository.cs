@@ -50,7 +50,7 @@ namespace cyvivan.Connect.LISSY
                 // Login einem TEILNEHMER-Konto zugeordnet ist. Falls nein, wird eines erstellt. 
                 // Im mariadb-Konnektor wird hingegen der Fehler geworfen.
 
-                if (!login.Roles.Contains(UserAccountRole.Customer))
+                if (!login.Roles.Contains(UserAccountRole.User))
                 {
                     log.Warn($"Login '{userName}' (Id: {login.UserAccountId}) not linked to participant. Creating new one...");
                     // A login without the Customer role is healed here: if its address record
@@ -61,7 +61,7 @@ namespace cyvivan.Connect.LISSY
                     if (adr != null)
                     {
                         dbContext.GetOrCreateTeilnehmer(adr);
-                        login.Roles.Add(UserAccountRole.Customer);
+                        login.Roles.Add(UserAccountRole.User);
 
                         log.Info($"User account {login.UserAccountId} was linked to participant record.");
                     }
@@ -100,7 +100,7 @@ namespace cyvivan.Connect.LISSY
         /// </summary>
         public Person CreatePerson(IOrmLiteDbContext dbContext, Person person, string staffId)
         {
-            person.DbChangeAction = DbChangeAction.Create;
+            person.DbChangeAction = DbChangeAction.insert;
             ADRESSEN adr = CreateAdressRecord(dbContext, null, person, null);
 
             // The global id is only known after the insert, so it is assigned from the new
@@ -140,7 +140,7 @@ namespace cyvivan.Connect.LISSY
                 Title = req.Title,
                 Gender = req.Gender,
                 DateOfBirth = req.DateOfBirth,
-                DbChangeAction = DbChangeAction.Create,
+                DbChangeAction = DbChangeAction.insert,
 
                 City = req.City,
                 PostalCode = req.PostalCode,
@@ -156,11 +156,11 @@ namespace cyvivan.Connect.LISSY
             {
                 person.ContactInformation.Add(new ContactEntry
                 {
-                    Id = ((int)ContactEntryType.LandlinePhone).ToString(),
-                    Type = ContactEntryType.LandlinePhone,
+                    Id = ((int)ContactEntryType.phone).ToString(),
+                    Type = ContactEntryType.phone,
                     Value = req.Phone,
-                    SortIndex = (int)ContactEntryType.LandlinePhone,
-                    DbChangeAction = DbChangeAction.Create
+                    SortIndex = (int)ContactEntryType.phone,
+                    DbChangeAction = DbChangeAction.insert
                 });
             }
 
@@ -168,11 +168,11 @@ namespace cyvivan.Connect.LISSY
             {
                 person.ContactInformation.Add(new ContactEntry
                 {
-                    Id = ((int)ContactEntryType.Mobile).ToString(),
-                    Type = ContactEntryType.Mobile,
+                    Id = ((int)ContactEntryType.mobil).ToString(),
+                    Type = ContactEntryType.mobil,
                     Value = req.Mobile,
-                    SortIndex = (int)ContactEntryType.Mobile,
-                    DbChangeAction = DbChangeAction.Create
+                    SortIndex = (int)ContactEntryType.mobil,
+                    DbChangeAction = DbChangeAction.insert
                 });
             }
 
@@ -180,11 +180,11 @@ namespace cyvivan.Connect.LISSY
             {
                 person.ContactInformation.Add(new ContactEntry
                 {
-                    Id = ((int)ContactEntryType.Fax).ToString(),
-                    Type = ContactEntryType.Fax,
+                    Id = ((int)ContactEntryType.fax).ToString(),
+                    Type = ContactEntryType.fax,
                     Value = req.Fax,
-                    SortIndex = (int)ContactEntryType.Fax,
-                    DbChangeAction = DbChangeAction.Create
+                    SortIndex = (int)ContactEntryType.fax,
+                    DbChangeAction = DbChangeAction.insert
                 });
             }
 
@@ -197,10 +197,10 @@ namespace cyvivan.Connect.LISSY
                 person.ContactInformation.Add(new ContactEntry
                 {
                     Id = "5",
-                    Type = ContactEntryType.Email,
+                    Type = ContactEntryType.email,
                     Value = emailStr,
                     SortIndex = 5,
-                    DbChangeAction = DbChangeAction.Create
+                    DbChangeAction = DbChangeAction.insert
                 });
             }
 
@@ -369,7 +369,7 @@ namespace cyvivan.Connect.LISSY
             // Ensure everything is new if we save a booking as a new user, this is also a fix for null references in SetPerson
 
             // Set DbChangeAction to all Persons.
-            internalOrder.UserAccount.SetDbChangeAction(false, _ => DbChangeAction.Create);
+            internalOrder.UserAccount.SetDbChangeAction(false, _ => DbChangeAction.insert);
 
             // Start with the account owner, then the guests
             // Ensures to run one person at a time - needed for core of related person pair id fields
@@ -391,11 +391,11 @@ namespace cyvivan.Connect.LISSY
                 internalOrder.ChangePersonId(originalGlobalId, p.Id);
 
                 // Just changed now and could have an impact on the process. 
-                p.SetDbChangeAction(true, _ => DbChangeAction.None);
+                p.SetDbChangeAction(true, _ => DbChangeAction.none);
             }
 
             // Only a bank account marked for creation is written; existing ones are left alone.
-            if (!internalOrder.BankAccount.IsEmpty() && internalOrder.BankAccount.DbChangeAction == DbChangeAction.Create)
+            if (!internalOrder.BankAccount.IsEmpty() && internalOrder.BankAccount.DbChangeAction == DbChangeAction.insert)
             {
                 string oldBankId = internalOrder.BankAccount.Id;
                 BankAccount bankAccount = internalOrder.BankAccount; // SetBankAccount may change AC, so the reference needs to be taken before
@@ -426,7 +426,7 @@ namespace cyvivan.Connect.LISSY
             UserAccount userAccount = internalOrders.First().UserAccount;
 
             // Set DbChangeAction to all Persons.
-            userAccount.SetDbChangeAction(false, _ => DbChangeAction.Create);
+            userAccount.SetDbChangeAction(false, _ => DbChangeAction.insert);
 
             // Start with the account owner, then the guests
             // Ensures to run one person at a time - needed for core of related person pair id fields
@@ -451,12 +451,12 @@ namespace cyvivan.Connect.LISSY
                 }
 
                 // Just changed now and could have an impact on the process. 
-                p.SetDbChangeAction(true, _ => DbChangeAction.None);
+                p.SetDbChangeAction(true, _ => DbChangeAction.none);
             }
 
             // Only the first order with a bank account to create is written; its new id is then
             // applied to all orders.
-            if (internalOrders.FirstOrDefault(o => !o.BankAccount.IsEmpty() && o.BankAccount.DbChangeAction == DbChangeAction.Create) is InternalOrder internalOrder)
+            if (internalOrders.FirstOrDefault(o => !o.BankAccount.IsEmpty() && o.BankAccount.DbChangeAction == DbChangeAction.insert) is InternalOrder internalOrder)
             {
                 // There should only be one with a create action
                 BankAccount bankAccount = internalOrder.BankAccount;
@@ -542,7 +542,7 @@ namespace cyvivan.Connect.LISSY
             string fullStatement = sqlVariables.Eval(searchStatement.ToString());
             List<Bankkonten> bankAccounts = dbContext.Connection.Select<Bankkonten>(fullStatement, sqlParams);
 
-            var adressenQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchBank", "SearchAccountHolder", SqlCommandType.SqlText);
+            var adressenQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchBank", "SearchAccountHolder", SqlCommandType.Query);
             sqlVariables["SEARCH_COLUMN"] = "ADRESSEN_ID";
             // The holder query selects every ADRESSEN column by alias or name so the rows map back
             // onto ADRESSEN.
@@ -550,7 +550,7 @@ namespace cyvivan.Connect.LISSY
             fullStatement = sqlVariables.Eval(adressenQuery.Statement);
             var adressenDict = dbContext.Connection.SqlList<ADRESSEN>(fullStatement, sqlParams).ToDictionary(x => x.Id);
 
-            var communicationQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchBank", "SearchAccountHolderContactEntries", SqlCommandType.SqlText);
+            var communicationQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchBank", "SearchAccountHolderContactEntries", SqlCommandType.Query);
             sqlVariables["SEARCH_COLUMN"] = "ADRESSEN_ID";
             fullStatement = sqlVariables.Eval(communicationQuery.Statement);
             var communicationDict = dbContext.Connection.Select<KOMMUNIKATION_DATA>(fullStatement, sqlParams).ToSafeDictionary(x => x.SID);
@@ -584,7 +584,7 @@ namespace cyvivan.Connect.LISSY
         }
 
         /// <inheritdoc/>
-        public List<PersonSearchResult> GetPersonCandidates(IOrmLiteDbContext dbContext, SearchPersons person, PersonSearchMode mode = PersonSearchMode.Normal)
+        public List<PersonSearchResult> GetPersonCandidates(IOrmLiteDbContext dbContext, SearchPersons person, PersonSearchMode mode = PersonSearchMode.Guest)
         {
             log.DebugFormat("Search for existing person records for '{0}'", person);
             Dictionary<string, object> sqlVariables = ConfigurationManager.SqlTemplates.GetVariables("SearchPerson");
@@ -600,14 +600,14 @@ namespace cyvivan.Connect.LISSY
                 PostalCode = person.PostalCode.SafeTrim(),
                 SearchString = person.SearchString.SafeTrim()
             };
-            string searchPersonSqlTemplate = mode == PersonSearchMode.Staff ? "StaffSearchPerson" : "SearchPerson";
-            var adressenQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchPerson", searchPersonSqlTemplate, SqlCommandType.SqlText);
+            string searchPersonSqlTemplate = mode == PersonSearchMode.Branch ? "StaffSearchPerson" : "SearchPerson";
+            var adressenQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchPerson", searchPersonSqlTemplate, SqlCommandType.Query);
             string personStatement = sqlVariables.Eval(sqlVariables.EvalVelocity(adressenQuery.Statement));
 
             var matchingAdresses = dbContext.Connection.Select<ADRESSEN>(personStatement, sqlParams);
 
-            string searchContactInformationPersonSqlTemplate = mode == PersonSearchMode.Staff ? "StaffSearchPersonContactInformation" : "SearchPersonContactInformation";
-            var communicationQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchPerson", searchContactInformationPersonSqlTemplate, SqlCommandType.SqlText);
+            string searchContactInformationPersonSqlTemplate = mode == PersonSearchMode.Branch ? "StaffSearchPersonContactInformation" : "SearchPersonContactInformation";
+            var communicationQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchPerson", searchContactInformationPersonSqlTemplate, SqlCommandType.Query);
             string contactInformationStatement = sqlVariables.Eval(communicationQuery.Statement);
             var matchingContactInformation = dbContext.Connection.Select<KOMMUNIKATION_DATA>(contactInformationStatement, sqlParams).ToSafeDictionary(x => x.SID);
 
@@ -635,7 +635,7 @@ namespace cyvivan.Connect.LISSY
                 }
             }
 
-            SqlCommand personRelationQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchPerson", "SearchPersonRelationIds", SqlCommandType.SqlText);
+            SqlCommand personRelationQuery = ConfigurationManager.SqlTemplates.GetQuery("SearchPerson", "SearchPersonRelationIds", SqlCommandType.Query);
             if (!string.IsNullOrWhiteSpace(personRelationQuery.Statement))
             {
                 // Collect relationships for matching persons
@@ -670,7 +670,7 @@ namespace cyvivan.Connect.LISSY
             // Query do not contain Person.Survey on account creation.
             // Person changes are send out back with create/update action, so we
             // must read it from the database so the SecuraMeet-Interface gets all data.
-            SqlCommand surQuery = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "GetSurvey", SqlCommandType.SqlText);
+            SqlCommand surQuery = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "GetSurvey", SqlCommandType.Query);
             // Survey is read only when the GetSurvey template is configured; otherwise the person
             // keeps its value.
             if (surQuery != null && !surQuery.Statement.IsNullOrEmpty())
@@ -723,7 +723,7 @@ namespace cyvivan.Connect.LISSY
                         person.DefaultDiscountDetail = discount;
                     }
                     
-                    SqlCommand discounts = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "AdditionalDiscounts", SqlCommandType.SqlText);
+                    SqlCommand discounts = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "AdditionalDiscounts", SqlCommandType.Query);
                     if (discounts != null && !string.IsNullOrWhiteSpace(discounts.Statement))
                     {
                         try
@@ -799,7 +799,7 @@ namespace cyvivan.Connect.LISSY
 
             if (
                 order.PaymentDetails != null
-                && order.PaymentDetails.PaymentMethod == PaymentMethod.Debit
+                && order.PaymentDetails.PaymentMethod == PaymentMethod.debit
                 && !order.PaymentDetails.BankAccountId.IsNullOrEmpty())
             {
                 BankkontenInfo bankkonto = dbContext.Connection.GetKontenInfo(order.PaymentDetails.BankAccountId);
@@ -844,7 +844,7 @@ namespace cyvivan.Connect.LISSY
         public DocumentFile GetInvoiceDocument(IOrmLiteDbContext db, int internalRegistrationId)
         {
             // 1.) Get all file paths from database
-            SqlCommand query = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "GetInvoiceData", SqlCommandType.SqlText);
+            SqlCommand query = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "GetInvoiceData", SqlCommandType.Query);
             // An empty template is treated as a configuration error rather than a missing invoice.
             if (string.IsNullOrWhiteSpace(query.Statement))
             {
@@ -883,8 +883,8 @@ namespace cyvivan.Connect.LISSY
             // Save survey settings
             switch (person.DbChangeAction)
             {
-                case DbChangeAction.Created:
-                case DbChangeAction.Updated:
+                case DbChangeAction.inserted:
+                case DbChangeAction.updated:
                     {
                         if (person.Survey != SurveyEnum.None)
                         {
@@ -941,7 +941,7 @@ namespace cyvivan.Connect.LISSY
 
             var dataDir = PathProvider.GetPath(
                 $"{DateTime.Now:yyyyMMdd_HHmm_}{attachment.Id}.pdf",
-                PathStrategy.Fixed,
+                PathStrategy.None,
                 "Attachment",
                 StringHelper.WithDefault(ConfigurationManager.Settings.BookingOptions.AttachmentDirectory, "AttachmentsArchive")
             );
@@ -991,7 +991,7 @@ namespace cyvivan.Connect.LISSY
         /// <param name="person"></param>
         private void LoadDynamicData(IOrmLiteDbContext dbContext, Person person)
         {
-            SqlCommand dynamicDataQuery = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "GetDynamicData", SqlCommandType.SqlText);
+            SqlCommand dynamicDataQuery = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "GetDynamicData", SqlCommandType.Query);
             // A configured GetDynamicData template overrides the metadata-driven load.
             if (dynamicDataQuery != null && !string.IsNullOrWhiteSpace(dynamicDataQuery.Statement))
             {
@@ -1076,8 +1076,8 @@ namespace cyvivan.Connect.LISSY
             // Nothing is written when the person has no dynamic data.
             if (!person.DynamicData.IsNullOrEmpty())
             {
-                SqlCommand dynamicDataQuery = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "SetDynamicData", SqlCommandType.SqlText);
-                SqlCommand dynamicDataParams = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "DynamicDataParamsList", SqlCommandType.SqlText);
+                SqlCommand dynamicDataQuery = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "SetDynamicData", SqlCommandType.Query);
+                SqlCommand dynamicDataParams = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "DynamicDataParamsList", SqlCommandType.Query);
                 if (dynamicDataQuery != null && !string.IsNullOrWhiteSpace(dynamicDataQuery.Statement)
                     && dynamicDataParams != null && !string.IsNullOrWhiteSpace(dynamicDataParams.Statement))
                 {
@@ -1113,7 +1113,7 @@ namespace cyvivan.Connect.LISSY
 
         public List<IDictionary<string, object>> GetUserAccountNotifications(IOrmLiteDbContext dbContext, GlobalId userAccountId)
         {
-            SqlCommand query = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "GetNotifications", SqlCommandType.SqlText);
+            SqlCommand query = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "GetNotifications", SqlCommandType.Query);
             if (query != null && !string.IsNullOrWhiteSpace(query.Statement))
             {
                 var parameters = new { PersonId = StringHelper.ToInt(userAccountId.LocalId) };

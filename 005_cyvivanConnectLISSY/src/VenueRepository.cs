@@ -19,7 +19,7 @@ namespace cyvivan.Connect.LISSY
             {
                 int localId = venue.VenueId.LocalId.ToInt();
                 // Venue already exists, update...
-                if (venue.DbChangeAction == DbChangeAction.Save && localId > 0)
+                if (venue.DbChangeAction == DbChangeAction.update && localId > 0)
                 {
                     // ADRESSEN/FIRMA-DATA
                     var adressen = dbContext.GetVStaetteByVenueId(localId) ?? throw new NotFoundException($"Venue with id={localId} could not be found.");
@@ -37,7 +37,7 @@ namespace cyvivan.Connect.LISSY
 
                     return;
                 }
-                else if (venue.DbChangeAction == DbChangeAction.New || (venue.DbChangeAction == DbChangeAction.Save && localId == 0))
+                else if (venue.DbChangeAction == DbChangeAction.insert || (venue.DbChangeAction == DbChangeAction.update && localId == 0))
                 {
                     // ADRESSEN/FIRMA-DATA
                     var firma = dbContext.CreateVStaetteSceleton(false);
@@ -58,7 +58,7 @@ namespace cyvivan.Connect.LISSY
 
                     return;
                 }
-                else if (venue.DbChangeAction == DbChangeAction.Delete)
+                else if (venue.DbChangeAction == DbChangeAction.delete)
                 {
                     throw new InvalidOperationException("Deletion of venues is currently not allowed.");
                 }

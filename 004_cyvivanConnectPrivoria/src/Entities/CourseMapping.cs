@@ -271,11 +271,11 @@ namespace cyvivan.Connect.Privoria.Entities
         {
             switch (level)
             {
-                case RegistrationLevel.Registration:
+                case RegistrationLevel.Normal:
                     return "A";
                 case RegistrationLevel.Inactive:
                     return "I";
-                case RegistrationLevel.Waiting:
+                case RegistrationLevel.WaitingList:
                     return "W";
                 case RegistrationLevel.Prebooked:
                     return "P";
@@ -296,11 +296,11 @@ namespace cyvivan.Connect.Privoria.Entities
                 switch (status1[0])
                 {
                     case 'A':
-                        return RegistrationLevel.Registration;
+                        return RegistrationLevel.Normal;
                     case 'I':
                         return RegistrationLevel.Inactive;
                     case 'W':
-                        return RegistrationLevel.Waiting;
+                        return RegistrationLevel.WaitingList;
                     case 'P':
                         return RegistrationLevel.Prebooked;
                     case 'S':
@@ -312,7 +312,7 @@ namespace cyvivan.Connect.Privoria.Entities
                         return RegistrationLevel.UnwantedParticipant;
                 }
             }
-            return RegistrationLevel.Unknown;
+            return RegistrationLevel.None;
         }
 
         /// <summary>

@@ -283,11 +283,11 @@ namespace cyvivan.Connect.Privoria.Entities
             if (person.DateOfBirth.HasValue)
                 kurs.ABW_GEBDATUM = person.DateOfBirth.Value.ToString("dd.MM.yyyy");
             kurs.ABW_EMAIL = person.GetFirstEmail();
-            var telephone = person.GetContactValue(ContactEntryType.Phone, 1);
+            var telephone = person.GetContactValue(ContactEntryType.phone, 1);
             // If no phone entry is found, the first mobile entry is used instead.
             if (string.IsNullOrWhiteSpace(telephone))
             {
-                telephone = person.GetContactValue(ContactEntryType.Mobile, 1);
+                telephone = person.GetContactValue(ContactEntryType.mobil, 1);
             }
             kurs.ABW_TELEFON = telephone;
 
@@ -308,7 +308,7 @@ namespace cyvivan.Connect.Privoria.Entities
                 {
                     var weiterAkt = new WeiterAnm
                     {
-                        TYP = orderDetail.RegistrationMode.IsIn(new[] { RegistrationMode.SubscribeChild }) ? "K" : "M",
+                        TYP = orderDetail.RegistrationMode.IsIn(new[] { RegistrationMode.Child }) ? "K" : "M",
                         WEITERSTAMM = new Stammdaten(attendant.Person)
                         {
                             BEMERKUNG = attendant.Note
@@ -344,12 +344,12 @@ namespace cyvivan.Connect.Privoria.Entities
 
 
                 //Status als initiale Anmeldung setzen 
-                orderDetail.BookingStatus = BookingStatus.Booked;
+                orderDetail.BookingStatus = BookingStatus.Completed;
 
                 order.AddProtocol(
                     "XML Anmeldung",
                     $"XML Anmeldung für Benutzer {order.UserAccount} zu Kurs {orderDetail.Course} mit Status 'A' wurde angelegt.",
-                    "sucess.booking.xml.course", ProtocolRecipient.Privoria);
+                    "sucess.booking.xml.course", ProtocolRecipient.Admin);
 
                 return kurs;
             }
@@ -359,7 +359,7 @@ namespace cyvivan.Connect.Privoria.Entities
                     "XML Anmeldung",
                     $"XML Anmeldung für Benutzer {order.UserAccount} zu Kurs {orderDetail.Course} mit Status 'A' konnte nicht angelegt werden.",
                     "error.booking.xml.course",
-                    ProtocolRecipient.Privoria
+                    ProtocolRecipient.Admin
                 );
                 orderDetail.BookingStatus = BookingStatus.Failed;
             }

@@ -18,21 +18,21 @@ namespace cyvivan.Connect.LISSY.Mapping
     /// </summary>
     private static readonly Dictionary<string, ICommunicationMapper> s_communicationMappersDictionary = new Dictionary<string, ICommunicationMapper>
       {
-        { "1", new CommunicationMapper("1", false, ContactEntryType.TELEPHONE, (a, k) => a.TELEFON, (a, k, s) => a.TELEFON = s, (a, k) => k.TELEFON1_USE, (a, k, s) => k.TELEFON1_USE = s) },
-        { "2", new CommunicationMapper("2", false, ContactEntryType.TELEPHONE, (a, k) => a.TELEFON2, (a, k, s) => a.TELEFON2 = s, (a, k) => k.TELEFON2_USE, (a, k, s) => k.TELEFON2_USE = s) },
-        { "6", new CommunicationMapper("6", true, ContactEntryType.TELEPHONE, (a, k) => k.TELEFON3, (a, k, s) => k.TELEFON3 = s, (a, k) => k.TELEFON3_USE, (a, k, s) => k.TELEFON3_USE = s) },
-        { "7", new CommunicationMapper("7", true, ContactEntryType.TELEPHONE, (a, k) => k.TELEFON4, (a, k, s) => k.TELEFON4 = s, (a, k) => k.TELEFON4_USE, (a, k, s) => k.TELEFON4_USE = s) },
-        { "8", new CommunicationMapper("8", true, ContactEntryType.TELEPHONE, (a, k) => k.TELEFON5, (a, k, s) => k.TELEFON5 = s, (a, k) => k.TELEFON5_USE, (a, k, s) => k.TELEFON5_USE = s) },
-        { "9", new CommunicationMapper("9", true, ContactEntryType.TELEPHONE, (a, k) => k.TELEFON6, (a, k, s) => k.TELEFON6 = s, (a, k) => k.TELEFON6_USE, (a, k, s) => k.TELEFON6_USE = s) },
-        { "4", new CommunicationMapper("4", false, ContactEntryType.FAX, (a, k) => a.FAX, (a, k, s) => a.FAX = s, (a, k) => k.FAX1_USE, (a, k, s) => k.FAX1_USE = s) },
-        { "10", new CommunicationMapper("10", true, ContactEntryType.FAX, (a, k) => k.FAX2, (a, k, s) => k.FAX2 = s, (a, k) => k.FAX2_USE, (a,k, s) => k.FAX2_USE = s) },
-        { "11", new CommunicationMapper("11", true, ContactEntryType.FAX, (a, k) => k.FAX3, (a, k, s) => k.FAX3 = s, (a, k) => k.FAX3_USE, (a,k, s) => k.FAX3_USE = s) },
-        { "12", new CommunicationMapper("12", true, ContactEntryType.FAX, (a, k) => k.FAX4, (a, k, s) => k.FAX4 = s, (a, k) => k.FAX4_USE, (a,k, s) => k.FAX4_USE = s) },
-        { "5", new CommunicationMapper("5", false, ContactEntryType.EMAIL, (a, k) => a.EMAIL, (a, k, s) => a.EMAIL = s, (a, k) => k.EMAIL1_USE, (a, k, s) => k.EMAIL1_USE = s) },
-        { "13", new CommunicationMapper("13", true, ContactEntryType.EMAIL, (a, k) => k.EMAIL2, (a, k, s) => k.EMAIL2 = s, (a, k) => k.EMAIL2_USE, (a, k, s) => k.EMAIL2_USE = s) },
-        { "14", new CommunicationMapper("14", true, ContactEntryType.EMAIL, (a, k) => k.EMAIL3, (a, k, s) => k.EMAIL3 = s, (a, k) => k.EMAIL3_USE, (a, k, s) => k.EMAIL3_USE = s) },
-        { "3", new CommunicationMapper("3", false, ContactEntryType.MOBILE, (a, k) => a.HANDY, (a, k, s) => a.HANDY = s, (a, k) => k.HANDY_USE, (a, k, s) => k.HANDY_USE = s) },
-        { "15", new CommunicationMapper("15", true, ContactEntryType.URL, (a, k) => k.INTERNET, (a, k, s) => k.INTERNET = s, (a, k) => k.INTERNET_USE, (a, k, s) => k.INTERNET_USE = s) },
+        { "1", new CommunicationMapper("1", false, ContactEntryType.phone, (a, k) => a.TELEFON, (a, k, s) => a.TELEFON = s, (a, k) => k.TELEFON1_USE, (a, k, s) => k.TELEFON1_USE = s) },
+        { "2", new CommunicationMapper("2", false, ContactEntryType.phone, (a, k) => a.TELEFON2, (a, k, s) => a.TELEFON2 = s, (a, k) => k.TELEFON2_USE, (a, k, s) => k.TELEFON2_USE = s) },
+        { "6", new CommunicationMapper("6", true, ContactEntryType.phone, (a, k) => k.TELEFON3, (a, k, s) => k.TELEFON3 = s, (a, k) => k.TELEFON3_USE, (a, k, s) => k.TELEFON3_USE = s) },
+        { "7", new CommunicationMapper("7", true, ContactEntryType.phone, (a, k) => k.TELEFON4, (a, k, s) => k.TELEFON4 = s, (a, k) => k.TELEFON4_USE, (a, k, s) => k.TELEFON4_USE = s) },
+        { "8", new CommunicationMapper("8", true, ContactEntryType.phone, (a, k) => k.TELEFON5, (a, k, s) => k.TELEFON5 = s, (a, k) => k.TELEFON5_USE, (a, k, s) => k.TELEFON5_USE = s) },
+        { "9", new CommunicationMapper("9", true, ContactEntryType.phone, (a, k) => k.TELEFON6, (a, k, s) => k.TELEFON6 = s, (a, k) => k.TELEFON6_USE, (a, k, s) => k.TELEFON6_USE = s) },
+        { "4", new CommunicationMapper("4", false, ContactEntryType.fax, (a, k) => a.FAX, (a, k, s) => a.FAX = s, (a, k) => k.FAX1_USE, (a, k, s) => k.FAX1_USE = s) },
+        { "10", new CommunicationMapper("10", true, ContactEntryType.fax, (a, k) => k.FAX2, (a, k, s) => k.FAX2 = s, (a, k) => k.FAX2_USE, (a,k, s) => k.FAX2_USE = s) },
+        { "11", new CommunicationMapper("11", true, ContactEntryType.fax, (a, k) => k.FAX3, (a, k, s) => k.FAX3 = s, (a, k) => k.FAX3_USE, (a,k, s) => k.FAX3_USE = s) },
+        { "12", new CommunicationMapper("12", true, ContactEntryType.fax, (a, k) => k.FAX4, (a, k, s) => k.FAX4 = s, (a, k) => k.FAX4_USE, (a,k, s) => k.FAX4_USE = s) },
+        { "5", new CommunicationMapper("5", false, ContactEntryType.email, (a, k) => a.EMAIL, (a, k, s) => a.EMAIL = s, (a, k) => k.EMAIL1_USE, (a, k, s) => k.EMAIL1_USE = s) },
+        { "13", new CommunicationMapper("13", true, ContactEntryType.email, (a, k) => k.EMAIL2, (a, k, s) => k.EMAIL2 = s, (a, k) => k.EMAIL2_USE, (a, k, s) => k.EMAIL2_USE = s) },
+        { "14", new CommunicationMapper("14", true, ContactEntryType.email, (a, k) => k.EMAIL3, (a, k, s) => k.EMAIL3 = s, (a, k) => k.EMAIL3_USE, (a, k, s) => k.EMAIL3_USE = s) },
+        { "3", new CommunicationMapper("3", false, ContactEntryType.mobil, (a, k) => a.HANDY, (a, k, s) => a.HANDY = s, (a, k) => k.HANDY_USE, (a, k, s) => k.HANDY_USE = s) },
+        { "15", new CommunicationMapper("15", true, ContactEntryType.web, (a, k) => k.INTERNET, (a, k, s) => k.INTERNET = s, (a, k) => k.INTERNET_USE, (a, k, s) => k.INTERNET_USE = s) },
       };
 
     public virtual TPerson ToPerson(cyvivanConnectState state, ADRESSEN adresse, KOMMUNIKATION_DATA komAd, WEB_LOGINS webLogin = null)
@@ -173,7 +173,7 @@ namespace cyvivan.Connect.LISSY.Mapping
             continue;
           }
 
-          if (contact.DbChangeAction == DbChangeAction.Delete)
+          if (contact.DbChangeAction == DbChangeAction.delete)
           {
             freeMapper.SetValue(ad, adKom, null);
             freeMapper.SetPromotionalUse(ad, adKom, false);
@@ -196,14 +196,14 @@ namespace cyvivan.Connect.LISSY.Mapping
                 contact.PromotionalUse = !string.IsNullOrWhiteSpace(contact.Value);
                 // The adjusted flag is stored only for inserted contacts. For updates the contact
                 // object shows the new flag while the stored flag stays as it was.
-                if (contact.DbChangeAction == DbChangeAction.Insert)
+                if (contact.DbChangeAction == DbChangeAction.insert)
                 {
                   freeMapper.SetPromotionalUse(ad, adKom, contact.PromotionalUse);
                 }
                 break;
-              case PromotionalUseStrategy.SetPromotionalUseToFalse:
+              case PromotionalUseStrategy.Disable:
                 contact.PromotionalUse = false;
-                if (contact.DbChangeAction == DbChangeAction.Insert)
+                if (contact.DbChangeAction == DbChangeAction.insert)
                 {
                   freeMapper.SetPromotionalUse(ad, adKom, contact.PromotionalUse);
                 }
