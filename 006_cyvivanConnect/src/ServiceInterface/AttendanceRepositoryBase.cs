@@ -91,7 +91,7 @@ namespace cyvivan.Connect.ServiceInterface
 				// Present is set only for records with a known type; Unknown records keep the
 				// Present value they were loaded with.
 				attendances
-					.Where(ca => ca.AttendanceType != AttendanceType.Unknown)
+					.Where(ca => ca.AttendanceType != AttendanceType.Default)
 					.ToList()
 					.ForEach(ca => { ca.Present = ca.AttendanceType == AttendanceType.Present; });
 

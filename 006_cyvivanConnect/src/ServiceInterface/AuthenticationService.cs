@@ -142,7 +142,7 @@ namespace cyvivan.Connect.ServiceInterface
 			var userMail = newUser.UserName;
 			if (!StringHelper.IsValidEmail(newUser.UserName))
 				// normally not applicable to this web site
-				userMail = newUser.GetUserAccountPerson().GetNonEmptyContactValue(ContactEntryType.Email);
+				userMail = newUser.GetUserAccountPerson().GetNonEmptyContactValue(ContactEntryType.email);
 
 			var mailContext = new ResetPasswordMailContext
 			{
@@ -247,7 +247,7 @@ namespace cyvivan.Connect.ServiceInterface
 				if (!StringHelper.IsValidEmail(userAccount.UserName))
 				{
 					// normally not applicable to this web site
-					userMail = userAccount.GetUserAccountPerson().GetNonEmptyContactValue(ContactEntryType.Email);
+					userMail = userAccount.GetUserAccountPerson().GetNonEmptyContactValue(ContactEntryType.email);
 				}
 
 				var mailContext = new ResetPasswordMailContext
@@ -347,8 +347,8 @@ namespace cyvivan.Connect.ServiceInterface
 			}
 			switch (request.Type)
 			{
-				case UserAccountRole.AuthorizeLecturer: login.UserAccountId = login.UserAccountId.AssertType(GlobalId.LecturerType); break;
-				case UserAccountRole.StaffPerson: login.UserAccountId = login.UserAccountId.AssertType(GlobalId.StafferType); break;
+				case UserAccountRole.Lecturer: login.UserAccountId = login.UserAccountId.AssertType(GlobalId.LecturerType); break;
+				case UserAccountRole.Branch: login.UserAccountId = login.UserAccountId.AssertType(GlobalId.StafferType); break;
 			}
 			if (login.MailVerified.HasValue)
 			{
@@ -390,7 +390,7 @@ namespace cyvivan.Connect.ServiceInterface
 		private LoginResponse CustomSqlLogin(
 			string userName, string password, string sqlTemplateName = nameof(UserAccountRole.CustomLogin))
 		{
-			var loginSql = ConfigurationManager.SqlTemplates.GetQuery(nameof(Login), sqlTemplateName, SqlCommandType.SELECT);
+			var loginSql = ConfigurationManager.SqlTemplates.GetQuery(nameof(Login), sqlTemplateName, SqlCommandType.Query);
 			if (!string.IsNullOrWhiteSpace(loginSql.Statement))
 			{
 				var response = DbContext.Connection.Single<LoginResponse>(loginSql.Statement, new { u = userName, p = password });
@@ -409,7 +409,7 @@ namespace cyvivan.Connect.ServiceInterface
 		/// <returns>A dictionary with custom key value data.</returns>
 		private Dictionary<string, object> LoadExtraData(GlobalId userAccountId)
 		{
-			var sql = ConfigurationManager.SqlTemplates.GetQuery(nameof(Login), "GetExtraData", SqlCommandType.SELECT);
+			var sql = ConfigurationManager.SqlTemplates.GetQuery(nameof(Login), "GetExtraData", SqlCommandType.Query);
 			if (sql != null && !string.IsNullOrWhiteSpace(sql.Statement))
 			{
 				return DbContext.Connection.Dictionary<string, object>(sql.Statement, new { Id = userAccountId.LocalId, userAccountId.TypeCode });
@@ -482,10 +482,10 @@ namespace cyvivan.Connect.ServiceInterface
 				};
 
 				var person = cmd.UserAccount.GetUserAccountPerson();
-				person.SetDbChangeAction(true, c => DbChangeAction.None);
-				person.DbChangeAction = DbChangeAction.Update;
+				person.SetDbChangeAction(true, c => DbChangeAction.none);
+				person.DbChangeAction = DbChangeAction.update;
 				loginPerson.Person.SetDbChangeAction(
-					true, c => DbChangeAction.Update);
+					true, c => DbChangeAction.update);
 
 				// merge new details and save
 				cmd.Merge(person, loginPerson.Person, ConfigurationManager.Settings.SearchOptions);
@@ -511,10 +511,10 @@ namespace cyvivan.Connect.ServiceInterface
 					// assign only when not already assigned
 					if (!assigned.Contains(loginPerson.ExternalCompanyId))
 					{
-						var recipient = new BillingRecipient(loginPerson.ExternalCompanyId, "", DbChangeAction.None)
+						var recipient = new BillingRecipient(loginPerson.ExternalCompanyId, "", DbChangeAction.none)
 						{
 							// removing from already assigned senders not allowed -> add only
-							DbChangeAction = DbChangeAction.Insert
+							DbChangeAction = DbChangeAction.insert
 						};
 						UserRepository.SetBillingRecipient(DbContext, cmd.UserAccount, recipient, false, true);
 					}
@@ -555,8 +555,8 @@ namespace cyvivan.Connect.ServiceInterface
 			}
 			switch (request.Role)
 			{
-				case UserAccountRole.AuthorizeLecturer: login.UserAccountId = login.UserAccountId.AssertType(GlobalId.LecturerType); break;
-				case UserAccountRole.StaffPerson: login.UserAccountId = login.UserAccountId.AssertType(GlobalId.StafferType); break;
+				case UserAccountRole.Lecturer: login.UserAccountId = login.UserAccountId.AssertType(GlobalId.LecturerType); break;
+				case UserAccountRole.Branch: login.UserAccountId = login.UserAccountId.AssertType(GlobalId.StafferType); break;
 			}
 
 			return new GetUserDetailsResponse
@@ -595,19 +595,19 @@ namespace cyvivan.Connect.ServiceInterface
 			}
 
 			request.Role = (request.Role == UserAccountRole.None)
-				? (request.Internal) ? UserAccountRole.AuthorizeLecturer : UserAccountRole.Customer
+				? (request.Internal) ? UserAccountRole.Lecturer : UserAccountRole.User
 				: request.Role;
 
 			switch (request.Role)
 			{
-				case UserAccountRole.AuthorizeLecturer:
+				case UserAccountRole.Lecturer:
 					return ResetLecturerPassword(request);
-				case UserAccountRole.StaffPerson:
+				case UserAccountRole.Branch:
 					return ResetInternalPassword(request, BranchRepository, "request_branch_login.tmpl", "reset_password_branch.tmpl");
-				case UserAccountRole.OrganizationManageUsers:
+				case UserAccountRole.Organization:
 					return ResetInternalPassword(request, OrganizationRepository, "request_org_login.tmpl", "reset_password_org.tmpl");
 				case UserAccountRole.None:
-				case UserAccountRole.Customer:
+				case UserAccountRole.User:
 				default:
 					return ResetUserPassword(request);
 			}
@@ -649,7 +649,7 @@ namespace cyvivan.Connect.ServiceInterface
 			var emails = new HashSet<string>(StringComparer.CurrentCultureIgnoreCase);
 			if (StringHelper.IsValidEmail(account.UserName))
 				emails.Add(account.UserName);
-			var email = account.GetUserAccountPerson().GetNonEmptyContactValue(ContactEntryType.Email);
+			var email = account.GetUserAccountPerson().GetNonEmptyContactValue(ContactEntryType.email);
 			if (StringHelper.IsValidEmail(email))
 				emails.Add(email);
 
@@ -743,7 +743,7 @@ namespace cyvivan.Connect.ServiceInterface
 			else
 			{
 				// Person may has created lecturer login, so request a new password only
-				if (!login.Roles.Contains(UserAccountRole.AuthorizeLecturer))
+				if (!login.Roles.Contains(UserAccountRole.Lecturer))
 				{
 					// Warn first!
 					try
@@ -934,19 +934,19 @@ namespace cyvivan.Connect.ServiceInterface
 			}
 
 			request.Role = (request.Role == UserAccountRole.None)
-				? (request.Internal) ? UserAccountRole.AuthorizeLecturer : UserAccountRole.Customer
+				? (request.Internal) ? UserAccountRole.Lecturer : UserAccountRole.User
 				: request.Role;
 
 			switch (request.Role)
 			{
-				case UserAccountRole.AuthorizeLecturer:
+				case UserAccountRole.Lecturer:
 					return ChangeInternalPassword(request, LecturerRepository);
-				case UserAccountRole.StaffPerson:
+				case UserAccountRole.Branch:
 					return ChangeInternalPassword(request, BranchRepository);
-				case UserAccountRole.OrganizationManageUsers:
+				case UserAccountRole.Organization:
 					return ChangeInternalPassword(request, OrganizationRepository);
 				case UserAccountRole.None:
-				case UserAccountRole.Customer:
+				case UserAccountRole.User:
 				default:
 					return ChangeUserPassword(request);
 			}
@@ -989,7 +989,7 @@ namespace cyvivan.Connect.ServiceInterface
 			userAccount.UserName = login.UserName;
 			userAccount.PasswordContainer = new PasswordContainer
 			{
-				DbChangeAction = DbChangeAction.Update,
+				DbChangeAction = DbChangeAction.update,
 				NewValue = request.Password
 			};
 			UserRepository.SetUserAccount(DbContext, userAccount, new SetAccountOptions { RequiredLogin = request.UserName });
@@ -1031,7 +1031,7 @@ namespace cyvivan.Connect.ServiceInterface
 				LecturerAccount account = new LecturerAccount
 				{
 					Id = login.UserAccountId,
-					Agreements = new AgreementsContainer { PrivacyPolicy = true, DbChangeAction = DbChangeAction.Update }
+					Agreements = new AgreementsContainer { PrivacyPolicy = true, DbChangeAction = DbChangeAction.update }
 				};
 				lecturerRepo.SaveAgreements(DbContext, account);
 			}
@@ -1044,9 +1044,9 @@ namespace cyvivan.Connect.ServiceInterface
 		{
 			switch (type)
 			{
-				case UserAccountRole.AuthorizeLecturer: return LecturerRepository;
-				case UserAccountRole.StaffPerson: return BranchRepository;
-				case UserAccountRole.OrganizationManageUsers: return OrganizationRepository;
+				case UserAccountRole.Lecturer: return LecturerRepository;
+				case UserAccountRole.Branch: return BranchRepository;
+				case UserAccountRole.Organization: return OrganizationRepository;
 				default: return UserRepository;
 			}
 		}

@@ -78,7 +78,7 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                             {
                                 oldEntry.PromotionalUse = newEntry.PromotionalUse;
                             }
-                            oldEntry.DbChangeAction = DbChangeAction.Update;
+                            oldEntry.DbChangeAction = DbChangeAction.update;
                         }
                         else
                         {
@@ -92,7 +92,7 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                                 oldPos.SortIndex = oldEntry.SortIndex;
                                 if (!oldPos.IsDeleted())
                                 {
-                                    oldPos.DbChangeAction = DbChangeAction.Update;
+                                    oldPos.DbChangeAction = DbChangeAction.update;
                                 }
                             }
                         }
@@ -100,7 +100,7 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                         // because it is applied last.
                         if (newEntry.IsDeleted())
                         {
-                            oldEntry.DbChangeAction = DbChangeAction.Delete;
+                            oldEntry.DbChangeAction = DbChangeAction.delete;
                         }
                         // Removing the entry from both lookups keeps it from being matched again
                         // or added again as a new entry in the final loop.
@@ -117,7 +117,7 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                         if (newEntry.PromotionalUse != oldEntry.PromotionalUse)
                         {
                             oldEntry.PromotionalUse = newEntry.PromotionalUse;
-                            oldEntry.DbChangeAction = DbChangeAction.Update;
+                            oldEntry.DbChangeAction = DbChangeAction.update;
                         }
                         // This swaps positions. For example, if the lowest-sorted entry of this
                         // type has index 1 and this entry has 3, the first gets 3 and this entry
@@ -125,9 +125,9 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                         if (oldPos.SortIndex != oldEntry.SortIndex)
                         {
                             oldPos.SortIndex = oldEntry.SortIndex;
-                            oldPos.DbChangeAction = DbChangeAction.Update;
+                            oldPos.DbChangeAction = DbChangeAction.update;
                             oldEntry.SortIndex = oldSortIdx;
-                            oldEntry.DbChangeAction = DbChangeAction.Update;
+                            oldEntry.DbChangeAction = DbChangeAction.update;
                         }
                         dicNewValue.Remove(oldEntry.TidyUpValueForSearch());
                     }
@@ -150,13 +150,13 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                         if (oldPos.SortIndex != oldEntry.SortIndex)
                         {
                             oldPos.SortIndex = oldEntry.SortIndex;
-                            oldPos.DbChangeAction = DbChangeAction.Update;
+                            oldPos.DbChangeAction = DbChangeAction.update;
                             oldEntry.SortIndex = oldSortIdx;
                         }
                         // Filling an empty slot writes no protocol line.
                         oldEntry.Value = newEntry.Value;
                         oldEntry.PromotionalUse = newEntry.PromotionalUse;
-                        oldEntry.DbChangeAction = DbChangeAction.Update;
+                        oldEntry.DbChangeAction = DbChangeAction.update;
                         // The key is computed after the value was copied, so it matches the key of
                         // the consumed new entry.
                         dicNewValue.Remove(oldEntry.TidyUpValueForSearch());
@@ -169,8 +169,8 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                 {
                     // A new email or mobile number takes the place of the first stored entry of
                     // its type, which puts the new address or number first.
-                    if (newEntry.Type == ContactEntryType.Email ||
-                        newEntry.Type == ContactEntryType.MobilePhone)
+                    if (newEntry.Type == ContactEntryType.email ||
+                        newEntry.Type == ContactEntryType.mobil)
                     {
                         // find positon of old entry
                         ContactEntry oldPos = oldList.OrderBy(x => x.SortIndex).
@@ -187,7 +187,7 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                             // the old entry gets 5 and the new one gets 1.
                             oldPos.SortIndex = result.Count + 1;
                             newEntry.SortIndex = oldSortIdx;
-                            oldPos.DbChangeAction = DbChangeAction.Update;
+                            oldPos.DbChangeAction = DbChangeAction.update;
                         }
                         else
                         {
@@ -254,9 +254,9 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
             // other types use the default lower-casing.
             switch (entry.Type)
             {
-                case ContactEntryType.Fax:
-                case ContactEntryType.Phone:
-                case ContactEntryType.MobilePhone:
+                case ContactEntryType.fax:
+                case ContactEntryType.phone:
+                case ContactEntryType.mobil:
                     // no splitting in values for this types
                     return entry.Value.TidyUpForSearch(splitValues: false, convertToLower: true);
                 default:
@@ -331,7 +331,7 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
             order.MergeData(fieldInfo,
                 p => p.MandateType,
                 (p, v) => p.MandateType = v,
-                (oldValue, newValue) => newValue != MandateType.Undefined && oldValue != newValue,
+                (oldValue, newValue) => newValue != MandateType.None && oldValue != newValue,
                 true);                                     // MandateType
         }
 
@@ -499,8 +499,8 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
             // A reservation confirmation never takes a seat. Waiting list levels count only when
             // skipWaitingList is false.
             return !IsReservationConfirmation(od) &&
-                (level.IsIn(RegistrationLevel.Registered, RegistrationLevel.ManuallySet) ||
-                !skipWaitingList && level.IsIn(RegistrationLevel.WaitingListFree, RegistrationLevel.WaitingListSet));
+                (level.IsIn(RegistrationLevel.Normal, RegistrationLevel.ManuallySet) ||
+                !skipWaitingList && level.IsIn(RegistrationLevel.WaitingList, RegistrationLevel.WaitingList));
         }
     }
 }

@@ -98,7 +98,7 @@ namespace cyvivan.Connect.ServiceInterface
         public static IEnumerable<InternalAttendant> GetParentAtts(this InternalOrderDetail od)
         {
             // Any other registration mode throws instead of returning an empty result.
-            if (od.RegistrationMode != RegistrationMode.Parents)
+            if (od.RegistrationMode != RegistrationMode.ParentChild)
             {
                 throw new InvalidOperationException("Only allowed for parent child courses");
             }
@@ -124,7 +124,7 @@ namespace cyvivan.Connect.ServiceInterface
             att = null;
             var od = odInfo.OrderDetail;
 
-            if (od.RegistrationMode != RegistrationMode.Parents)
+            if (od.RegistrationMode != RegistrationMode.ParentChild)
             {
                 throw new InvalidOperationException("Only allowed for parent child courses");
             }

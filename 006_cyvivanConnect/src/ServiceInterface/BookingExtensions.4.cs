@@ -82,11 +82,11 @@ namespace cyvivan.Connect.ServiceInterface
 
                 // Discounts are evaluated at the course start only when the mode is CourseStart
                 // and a start date exists. Otherwise the current time is used.
-                DateTime discountRefTimestamp = orderDetail.Course.DiscountEvalDateMode == DiscountMode.CourseStart && orderDetail.Course.StartDate.HasValue ? orderDetail.Course.StartDate.Value : DateTime.Now;
+                DateTime discountRefTimestamp = orderDetail.Course.DiscountEvalDateMode == DiscountMode.EvalAtCourseStart && orderDetail.Course.StartDate.HasValue ? orderDetail.Course.StartDate.Value : DateTime.Now;
 
                 var feeOptions = new ComputeFeeOptions(
-                    orderDetail.Course.DiscountEvalDateMode == DiscountMode.CourseStart
-                    || orderDetail.Course.DiscountEvalDateMode == DiscountMode.BookingTime,
+                    orderDetail.Course.DiscountEvalDateMode == DiscountMode.EvalAtCourseStart
+                    || orderDetail.Course.DiscountEvalDateMode == DiscountMode.EvalAtCurrentDate,
                     referenceTimestamp: discountRefTimestamp,
                     roundingMode: bookingOptions.FeesRoudingMode,
                     allDiscounts: allDiscounts);
@@ -139,7 +139,7 @@ namespace cyvivan.Connect.ServiceInterface
             if (config == null) throw new ArgumentNullException(nameof(config));
             if (od == null) throw new ArgumentNullException(nameof(od));
 
-            if (od.RegistrationMode == RegistrationMode.RequestChildRegistration
+            if (od.RegistrationMode == RegistrationMode.Child
                 && config.Settings.BookingOptions.ParentChildMode == ParentChildMode.Legacy)
             {
                 // Legacy child registration applies unless the course defines a "parentChildMode"
@@ -177,7 +177,7 @@ namespace cyvivan.Connect.ServiceInterface
         {
             if (fee != null)
             {
-                if (fee.TotalFee.HasValue && roundingMode != FeesRoudingMode.Unrounded)
+                if (fee.TotalFee.HasValue && roundingMode != FeesRoudingMode.None)
                 {
                     fee.TotalFee = fee.TotalFee.Round(roundingMode);
                 }
@@ -201,34 +201,34 @@ namespace cyvivan.Connect.ServiceInterface
         {
             switch (roudingMode)
             {
-                case FeesRoudingMode.Unrounded:
+                case FeesRoudingMode.None:
                     // Unrounded still rounds to 2 decimals, with midpoints away from zero. For
                     // example, 1.005 becomes 1.01.
                     return Math.Round(value, decimals: 2, mode: MidpointRounding.AwayFromZero);
                 // zero decimals
-                case FeesRoudingMode.FlooredZeroDecimal:
+                case FeesRoudingMode.Down010:
                     // The ZeroDecimal modes work on one decimal place. For example, 12.34 floors
                     // to 12.3 and ceils to 12.4.
                     return Math.Floor(value * 10) / 10;
-                case FeesRoudingMode.RoundedZeroDecimal:
+                case FeesRoudingMode.Round010:
                     return Math.Round(value, decimals: 1, mode: MidpointRounding.AwayFromZero);
-                case FeesRoudingMode.CeiledZeroDecimal:
+                case FeesRoudingMode.Up010:
                     return Math.Ceiling(value * 10) / 10;
                 // half
-                case FeesRoudingMode.FlooredHalfDecimal:
+                case FeesRoudingMode.Down050:
                     // The Half modes use steps of 0.5. For example, 12.26 floors to 12.0, rounds
                     // to 12.5 and ceils to 12.5.
                     return Math.Floor(value * 2) / 2;
-                case FeesRoudingMode.RoundedHalfDecimal:
+                case FeesRoudingMode.Round050:
                     return Math.Round(value * 2, decimals: 0, mode: MidpointRounding.AwayFromZero) / 2;
-                case FeesRoudingMode.CeiledHalfDecimal:
+                case FeesRoudingMode.Up050:
                     return Math.Ceiling(value * 2) / 2;
                 // full
-                case FeesRoudingMode.FlooredFull:
+                case FeesRoudingMode.Down100:
                     return Math.Floor(value);
-                case FeesRoudingMode.RoundedFull:
+                case FeesRoudingMode.Round100:
                     return Math.Round(value, decimals: 0, mode: MidpointRounding.AwayFromZero);
-                case FeesRoudingMode.CeiledFull:
+                case FeesRoudingMode.Up100:
                     return Math.Ceiling(value);
                 default:
                     return value;
@@ -250,7 +250,7 @@ namespace cyvivan.Connect.ServiceInterface
             var fees = new List<CourseFee>();
             // The rate is passed on only for percentage discounts. Any other discount type gets a
             // rate of 0.
-            var discountCtx = new AttendeeDiscountContext(orderDetail, attendee, discountToApply, discountToApply?.DiscountDetails?.Type == DiscountType.Percentage ? discountToApply?.DiscountDetails?.Rate ?? 0 : 0);
+            var discountCtx = new AttendeeDiscountContext(orderDetail, attendee, discountToApply, discountToApply?.DiscountDetails?.Type == DiscountType.relative ? discountToApply?.DiscountDetails?.Rate ?? 0 : 0);
             var discountApplied = false;
             foreach (var f in feesEnum.Where(x => x.IsFeeRequired(paymentDetails)))
             {
@@ -259,7 +259,7 @@ namespace cyvivan.Connect.ServiceInterface
                 // Only Attendance and Participation levels count toward quantity. Other levels
                 // give Quantity 0, so their fee totals are 0. A fee Quantity of 0 or less counts
                 // as 1. For example, attendee quantity 2 with fee quantity 3 gives 6.
-                fee.Quantity = ((attendee.RegistrationLevel == RegistrationLevel.Attendance || attendee.RegistrationLevel == RegistrationLevel.Participation ? attendee.Quantity : 0) * (f.Quantity > 0 ? f.Quantity : 1));
+                fee.Quantity = ((attendee.RegistrationLevel == RegistrationLevel.Normal || attendee.RegistrationLevel == RegistrationLevel.Normal ? attendee.Quantity : 0) * (f.Quantity > 0 ? f.Quantity : 1));
 
                 if(attendee.RegistrationLevel == RegistrationLevel.MinimumAttendance)
                 {
@@ -287,7 +287,7 @@ namespace cyvivan.Connect.ServiceInterface
                     if (fee.Reduction > 0)
                     {
                         discountApplied = true;
-                        orderDetail.AddProtocol(Discounts.AppliedHeader, Discounts.AppliedHeaderBody.Fmt(discountCtx.DiscountInfo.DiscountDetails?.Justification, attendee.Person, fee, orderDetail.Course, fee.Reduction), "info.booking.discount.applied", ProtocolRecipient.Customer);
+                        orderDetail.AddProtocol(Discounts.AppliedHeader, Discounts.AppliedHeaderBody.Fmt(discountCtx.DiscountInfo.DiscountDetails?.Justification, attendee.Person, fee, orderDetail.Course, fee.Reduction), "info.booking.discount.applied", ProtocolRecipient.User);
                     }
                 }
                 else
@@ -299,7 +299,7 @@ namespace cyvivan.Connect.ServiceInterface
                 }
 
                 // Rounding applies to TotalFee only. RegularFeeTotal and Reduction stay unrounded.
-                if (feeOptions.RoundingMode != FeesRoudingMode.Unrounded)
+                if (feeOptions.RoundingMode != FeesRoudingMode.None)
                 {
                     fee.Round(feeOptions.RoundingMode);
                 }
@@ -380,14 +380,14 @@ namespace cyvivan.Connect.ServiceInterface
 
             var result = new List<CourseFee>();
 
-            var alternateFeesPrecedence = course.AlternateFeesPrecedenceMode ?? AlternateFeesPrecedenceMode.None;
+            var alternateFeesPrecedence = course.AlternateFeesPrecedenceMode ?? AlternateFeesPrecedenceMode.NotSpecified;
 
             // The precedence mode only decides which source is tried first. The second source is
             // consulted only when the first adds nothing. Unknown modes behave like None.
             switch (alternateFeesPrecedence)
             {
-                case AlternateFeesPrecedenceMode.None:
-                case AlternateFeesPrecedenceMode.VarGroup:
+                case AlternateFeesPrecedenceMode.NotSpecified:
+                case AlternateFeesPrecedenceMode.Default:
                 default:
                     if (!AddVariationFees(att, course, result))
                     {
@@ -396,7 +396,7 @@ namespace cyvivan.Connect.ServiceInterface
 
                     break;
 
-                case AlternateFeesPrecedenceMode.FeeGroup:
+                case AlternateFeesPrecedenceMode.AltFeeGroupFirst:
 
                     if (!AddAltFeeGroupFees(att, course, result))
                     {
@@ -424,7 +424,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 result.AddRange(
                     course.AlternateFeeGroups
-                            .Where(x => x.Condition == FeeCondition.Default)
+                            .Where(x => x.Condition == FeeCondition.None)
                             .Where(x => x.Fees != null)
                             .SelectMany(x => x.Fees)
                             .Select(x => (CourseFee)x)

@@ -77,7 +77,7 @@ namespace cyvivan.Connect.ServiceInterface
                     return ResolveCoursePromotion(od, att, feeOptions);
                 case DiscountSource.Gratis:
                     return null;
-                case DiscountSource.RegistrationCode:
+                case DiscountSource.Registration:
                     return ResolveRegistrationDiscount(od, att, feeOptions);
                 default:
                     return ResolvePersonalDiscount(od, att, feeOptions);
@@ -125,7 +125,7 @@ namespace cyvivan.Connect.ServiceInterface
                     Type = promotion.DiscountType,
                     ExpiresAt = promotion.ValidTo,
                     FeeTemplateId = promotion.FeeTemplateId,
-                    Status = DiscountStatus.Ready
+                    Status = DiscountStatus.AlwaysEnabled
                 }, promotion.DiscountForce, DiscountSource.CoursePromotion);
             }
 
@@ -145,7 +145,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             // Each discount is validated in order, and the first one that passes is used. The list
             // holds the person's extra discounts first and the default discount last.
-            return att.Person.AllDiscounts().Select(d => ValidateDiscount(od, att.Person, d, DiscountSource.PersonaDiscount, feeOptions)).FirstNonDefault();
+            return att.Person.AllDiscounts().Select(d => ValidateDiscount(od, att.Person, d, DiscountSource.PersonDefault, feeOptions)).FirstNonDefault();
         }
 
         private static AppliedDiscountInfo ResolveRegistrationDiscount(InternalOrderDetail od, InternalAttendant att, ComputeFeeOptions feeOptions)
@@ -162,7 +162,7 @@ namespace cyvivan.Connect.ServiceInterface
                 return null;
             }
 
-            return ValidateDiscount(od, att.Person, discountDetails, DiscountSource.RegistrationCode, feeOptions);
+            return ValidateDiscount(od, att.Person, discountDetails, DiscountSource.Registration, feeOptions);
         }
 
         private static AppliedDiscountInfo ValidateDiscount(InternalOrderDetail od, Person person, DiscountDetails discount, DiscountSource discountSource, ComputeFeeOptions feeOptions)
@@ -184,7 +184,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             // Discount from a group is disabled
 
-            if (discount.Status == DiscountStatus.DiscountGroupDisabled)
+            if (discount.Status == DiscountStatus.AlwaysDisabled)
             {
                 OrderStatusExtensions.AddProtocol(od, Discounts.DiscountGroupDisabledHeader, Discounts.DiscountGroupDisabledBody.Fmt(discount, person), "info.booking.discount.ignored");
 
@@ -245,12 +245,12 @@ namespace cyvivan.Connect.ServiceInterface
 
                 // Force comes only from the course override. Plain discounts are passed on with
                 // force off.
-                return new AppliedDiscountInfo(discountDetails, courseDiscount.Force, DiscountSource.CourseDiscount);
+                return new AppliedDiscountInfo(discountDetails, courseDiscount.Force, DiscountSource.CoursePromotion);
             }
 
             // A discount that is marked as needing a course override is only usable through the
             // override branch above. Without a matching course entry it is rejected.
-            if (discount.Status == DiscountStatus.DiscountGroupNotOverwriten)
+            if (discount.Status == DiscountStatus.OverwritableDisabled)
             {
                 OrderStatusExtensions.AddProtocol(od, Discounts.DiscountGroupDisabledNotOverwrittenByCourseHeader, Discounts.DiscountGroupDisabledNotOverwrittenByCourseBody.Fmt(discount, person), "info.booking.discount.ignored");
 
@@ -304,7 +304,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 switch (ctx.DiscountInfo.DiscountDetails.Type)
                 {
-                    case DiscountType.Abs:
+                    case DiscountType.absolute:
                         if (ctx.RemainingAbsoluteDiscount > 0)
                         {
                             // Absolute discounts are a budget shared across the attendee's fees:
@@ -324,7 +324,7 @@ namespace cyvivan.Connect.ServiceInterface
 
                         break;
 
-                    case DiscountType.Perc:
+                    case DiscountType.relative:
                         // Rate is a percentage. For example, a regular fee of 80 at rate 25 gives
                         // 80 * 25 / 100 = 20.
                         attendeeFee.Reduction = attendeeFee.RegularFee * ctx.DiscountInfo.DiscountDetails.Rate / hlfFactor;

@@ -195,7 +195,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             // A null or empty order counts as complete. Otherwise the order is complete when no
             // Option detail is at the Reservation or Booked level.
-            return !order.HasRegistrationLevel(OrderDetailType.Option, RegistrationLevel.Reservation, RegistrationLevel.Booked);
+            return !order.HasRegistrationLevel(OrderDetailType.Option, RegistrationLevel.Reservation, RegistrationLevel.Normal);
         }
 
         public static bool IsReservationConfirmation(this InternalOrder order)
@@ -236,7 +236,7 @@ namespace cyvivan.Connect.ServiceInterface
             where TOd : OrderDetailBase<TOd, TAtt>
             where TAtt : Attendant
         {
-            return od?.GetReservationMode() == ReservationMode.WaitingListUpgrade;
+            return od?.GetReservationMode() == ReservationMode.UpgradeWl;
         }
 
         public static bool IsReservationRequest(this InternalOrder order)

@@ -230,7 +230,7 @@ namespace cyvivan.Connect.ServiceInterface
                 return AvailabilityEnum.FewSeatsLeft;
             }
 
-            return AvailabilityEnum.Bookable;
+            return AvailabilityEnum.EnoughSeatsAvailable;
         }
 
         public class MergeFieldInfo<TEntity>
@@ -260,7 +260,7 @@ namespace cyvivan.Connect.ServiceInterface
 
                 // Attendants already marked Deleted, including those marked in earlier runs, are
                 // skipped before any check.
-                if (att.RegistrationLevel == RegistrationLevel.Deleted)
+                if (att.RegistrationLevel == RegistrationLevel.Skip)
                 {
                     continue;
                 }
@@ -289,9 +289,9 @@ namespace cyvivan.Connect.ServiceInterface
                     }
 
                     // A moved attendant must not already hold a registration in this course.
-                    if (att.RegistrationLevel == RegistrationLevel.Moved && currentRegistrations.Length > 0)
+                    if (att.RegistrationLevel == RegistrationLevel.ChangePerson && currentRegistrations.Length > 0)
                     {
-                        internalOrderDetail.AddValidationError(ValidationErrorCode.ChangePersonRegistrationAlreadyExists,
+                        internalOrderDetail.AddValidationError(ValidationErrorCode.ChangePersonRegistrationAlreadyExistsError,
                             internalOrderDetail.CourseId, att.PersonId, nameof(InternalOrderDetail.CourseId),
                             Booking.ChangePersonRegistrationAlreadyExistsError.Fmt(courseNumber, att?.Person?.ToString() ?? att.PersonId.ToString()));
                     }
@@ -300,7 +300,7 @@ namespace cyvivan.Connect.ServiceInterface
                 {
                     if (internalOrderDetail.IsWaitingListUpgrade())
                     {
-                        internalOrderDetail.AddValidationError(ValidationErrorCode.NoReservation,
+                        internalOrderDetail.AddValidationError(ValidationErrorCode.InvalidUpgradeBaseRecordNotFound,
                             internalOrderDetail.CourseId, att.PersonId, nameof(InternalOrderDetail.CourseId),
                             Booking.UpgradeBaseRegistrationNotFoundBody.Fmt(courseNumber, att.Person));
                     }
@@ -313,7 +313,7 @@ namespace cyvivan.Connect.ServiceInterface
                         // only other orders need the quantity to match the registration count.
                         if (!internalOrderDetail.IsReservationRequestAccessCode() && currentRegistrations.Length != att.Quantity)
                         {
-                            internalOrderDetail.AddValidationError(ValidationErrorCode.InconsistentReservation,
+                            internalOrderDetail.AddValidationError(ValidationErrorCode.InconsistentReservationQty,
                                 internalOrderDetail.CourseId, att.PersonId,
                                 nameof(InternalOrderDetail.CourseId), Booking.InconsistentReservationQty.Fmt(att.Person, att.Quantity, currentRegistrations.Length));
                         }
@@ -323,13 +323,13 @@ namespace cyvivan.Connect.ServiceInterface
                             // Only when the person is already fully booked is the upgrade skipped;
                             // marking the attendant Deleted and continuing keeps later checks from
                             // reporting the same person again.
-                            if (att.RegistrationLevel == RegistrationLevel.Booking && currentRegistrations.All(x =>
-                                getCurrentRegistrationLevel(x, internalOrderDetail) == RegistrationLevel.Booking))
+                            if (att.RegistrationLevel == RegistrationLevel.Normal && currentRegistrations.All(x =>
+                                getCurrentRegistrationLevel(x, internalOrderDetail) == RegistrationLevel.Normal))
                             {
                                 internalOrderDetail.AddProtocol(Booking.UpgradeSkipExistingPersonHeader,
                                     Booking.UpgradeSkipExistingPersonBody.Fmt(courseNumber, att.Person),
                                     "warn.booking.waitingList.upgrade.skip");
-                                att.RegistrationLevel = RegistrationLevel.Deleted;
+                                att.RegistrationLevel = RegistrationLevel.Skip;
                                 continue;
                             }
                             
@@ -337,7 +337,7 @@ namespace cyvivan.Connect.ServiceInterface
                             // upgrade cannot proceed cleanly.
                             if (currentRegistrations.Any(x => getCurrentRegistrationLevel(x, internalOrderDetail) != RegistrationLevel.WaitingList))
                             {
-                                internalOrderDetail.AddValidationError(ValidationErrorCode.UnexpectedState,
+                                internalOrderDetail.AddValidationError(ValidationErrorCode.UpgradeInconsistentRegistrationLevel,
                                     internalOrderDetail.CourseId, att.PersonId,
                                     nameof(InternalOrderDetail.CourseId), Booking.UpgradeInconsistentRegistrationLevel.Fmt(courseNumber, att.Person));
                             }
@@ -360,9 +360,9 @@ namespace cyvivan.Connect.ServiceInterface
                             // a plain module.
                             if (internalOrderDetail.IsMainModule && currentRegistrations
                                 .Select(reg => getCurrentRegistrationLevel(reg, internalOrderDetail)).All(x => 
-                                    x == RegistrationLevel.Booking))
+                                    x == RegistrationLevel.Normal))
                             {
-                                att.RegistrationLevel = RegistrationLevel.Deleted;
+                                att.RegistrationLevel = RegistrationLevel.Skip;
                                 if (internalOrderDetail.Type == OrderDetailType.ModuleRepeat)
                                 {
                                     internalOrderDetail.Type = OrderDetailType.Module;
@@ -395,7 +395,7 @@ namespace cyvivan.Connect.ServiceInterface
                                     body = Booking.AlreadySignedUpBody.Fmt(att.Person, courseNumber);
                                 }
 
-                                internalOrderDetail.AddValidationError(ValidationErrorCode.DuplicateRegistration, internalOrderDetail.CourseId,
+                                internalOrderDetail.AddValidationError(ValidationErrorCode.AlreadySignedUp, internalOrderDetail.CourseId,
                                     att.PersonId, nameof(InternalOrderDetail.CourseId), body);
                             }
                         }
@@ -403,7 +403,7 @@ namespace cyvivan.Connect.ServiceInterface
                 }
             }
 
-            if (internalOrderDetail.GetReservationMode() == ReservationMode.Booking)
+            if (internalOrderDetail.GetReservationMode() == ReservationMode.None)
             {
                 // This looks at every registration in the lookup, not only those of this order
                 // detail's attendants, so one non-reservation registration for anyone blocks the
@@ -415,7 +415,7 @@ namespace cyvivan.Connect.ServiceInterface
                     // The upgrade applies only when every attendant already asks for a seat or the
                     // waiting list; a single other level keeps the reservation mode.
                     if (internalOrderDetail.Attendants.Safe().All(x => x.RegistrationLevel.IsIn(
-                        RegistrationLevel.Booking, RegistrationLevel.WaitingList)))
+                        RegistrationLevel.Normal, RegistrationLevel.WaitingList)))
                     {
                         // Clearing the reservation mode turns the existing reservations into the
                         // booking itself; attendants without a registration in the lookup keep
@@ -427,7 +427,7 @@ namespace cyvivan.Connect.ServiceInterface
                             // key, so this check is what leaves such attendants untouched.
                             if (registrationByPersonId.Contains(att.PersonId.LocalId))
                             {
-                                att.RegistrationLevel = RegistrationLevel.Booking;
+                                att.RegistrationLevel = RegistrationLevel.Normal;
                                 att.InternalRegistrations = registrationByPersonId[att.PersonId.LocalId]
                                     .Select(b => new InternalRegistration(){ InternalId = b.Id}).ToList();
                             }

@@ -45,7 +45,7 @@ namespace cyvivan.Connect.ServiceInterface
                 // This warning goes to the company recipient, while personal-data merges below go
                 // to the customer recipient.
                 internalOrderDetail.AddProtocol(h, b, "warn.booking.validation.changed.registrationlevel",
-                    ProtocolRecipient.Firma);
+                    ProtocolRecipient.Admin);
 
             }
 		}
@@ -269,7 +269,7 @@ namespace cyvivan.Connect.ServiceInterface
             recordFromWeb.DefaultDiscountDetail = recordInDb.DefaultDiscountDetail;
             recordFromWeb.Number = recordInDb.Number;
             // The stored record is flagged for update even when no field changed.
-            recordInDb.DbChangeAction = DbChangeAction.Update;
+            recordInDb.DbChangeAction = DbChangeAction.update;
 
         }
 
@@ -319,7 +319,7 @@ namespace cyvivan.Connect.ServiceInterface
                             mergeInfo.HeaderTemplate.Fmt(mergeInfo.MergeInto),
                             mergeInfo.BodyTemplate.Fmt(mergeInfo.FieldName, oldValue, nameValuePair.Value),
                             mergeInfo.RoutingKey,
-                            ProtocolRecipient.Kunde);
+                            ProtocolRecipient.User);
                     }
                 }
                 else
@@ -331,7 +331,7 @@ namespace cyvivan.Connect.ServiceInterface
                         mergeInfo.HeaderTemplate.Fmt(mergeInfo.MergeInto),
                 mergeInfo.BodyTemplate.Fmt(mergeInfo.FieldName, oldValue, nameValuePair.Value),
                         mergeInfo.RoutingKey,
-                        ProtocolRecipient.Kunde);
+                        ProtocolRecipient.User);
                 }
             }
             // The result is a case-insensitive copy, so later lookups by key ignore case.

@@ -149,7 +149,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 			var resultList = OrderRepository.GetOrders(DbContext, x =>
 				x.WS_InstanceId == ConfigurationManager.Settings.ExportOptions.ExportTarget &&
-				x.BookingStatus != BookingStatus.OK && x.OrderDate >= request.From.Value);
+				x.BookingStatus != BookingStatus.Completed && x.OrderDate >= request.From.Value);
 
 			var result = new GetErroneousOrdersResponse
 			{
@@ -181,12 +181,12 @@ namespace cyvivan.Connect.ServiceInterface
 			if(coupon.VerificationCode != couponCode.Trim())
 			{
 				coupon.IsValid = false;
-				orderContext.AddValidationError(ValidationErrorCode.CouponVerificationError, "CouponCode", Localization.Coupon.CouponVerificationFailed.Fmt(couponNumber));
+				orderContext.AddValidationError(ValidationErrorCode.CouponVerificationFailed, "CouponCode", Localization.Coupon.CouponVerificationFailed.Fmt(couponNumber));
 			}
 			else if(coupon.RemainingCredit <= decimal.Zero)
 			{
 				coupon.IsValid = false;
-				orderContext.AddValidationError(ValidationErrorCode.CouponEmpty, "RemainingValue", Localization.Coupon.NoFundsLeft.Fmt(couponNumber));
+				orderContext.AddValidationError(ValidationErrorCode.CouponNoFundsLeft, "RemainingValue", Localization.Coupon.NoFundsLeft.Fmt(couponNumber));
 			}
 			else if(coupon.ExpirationDate != null && coupon.ExpirationDate <= DateTime.Today)
 			{
@@ -357,7 +357,7 @@ namespace cyvivan.Connect.ServiceInterface
 							{
 								var bankaccount = datacontext.Order.BankAccount;
 								var person = datacontext.Order.BankAccountHolderPerson;
-								bankaccount.DbChangeAction = DbChangeAction.Save;
+								bankaccount.DbChangeAction = DbChangeAction.insert;
 								UserAccountRepository.SetBankAccount(DbContext, userAccount, bankaccount, person);
 								order.PaymentDetails.BankAccountId = bankaccount.Id;
 								OrderRepository.SaveOrder(DbContext, order);

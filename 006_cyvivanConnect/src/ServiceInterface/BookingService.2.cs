@@ -115,7 +115,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 							if (incomingOrder.ConfirmationBaseLink.IsNullOrEmptyAfterTrim())
 							{
-								incomingOrder.AddValidationError(ValidationErrorCode.ReservationConfirmationNoBaseLink,
+								incomingOrder.AddValidationError(ValidationErrorCode.ConfirmationLinkMissing,
 										nameof(incomingOrder.ConfirmationBaseLink),
 										"Confirmation link missing.");
 							}
@@ -197,7 +197,7 @@ namespace cyvivan.Connect.ServiceInterface
 					var existingInternalIds = existingOrder.GetAttendants().ToArray();
 					if (incomingInternalsIds.Length != existingInternalIds.Length)
 					{
-						incomingOrder.AddValidationError(ValidationErrorCode.AttendantInternalIdsMissing,
+						incomingOrder.AddValidationError(ValidationErrorCode.AttendantsCountMismatch,
 								nameof(incomingOrder.OrderDetails),
 								Localization.Booking.AttendantsCountMismatch);
 					}
@@ -210,7 +210,7 @@ namespace cyvivan.Connect.ServiceInterface
 						{
 							if (incomingInternalsIds[i].InternalId != existingInternalIds[i].InternalId)
 							{
-								incomingOrder.AddValidationError(ValidationErrorCode.AttendantInternalIdMismatch,
+								incomingOrder.AddValidationError(ValidationErrorCode.AttendantsInternalIdMismatch,
 										nameof(incomingOrder.OrderDetails),
 										Localization.Booking.AttendantsInternalIdMismatch.Fmt(
 											incomingInternalsIds[i],
@@ -296,7 +296,7 @@ namespace cyvivan.Connect.ServiceInterface
 						log.Warn("Promotion code invalid: " + e.Message + " (" + e.ErrorCode + ")");
 
 						// immediately adding all promotion validation errors as non-warnings for now
-						incomingOrder.AddValidationError(ValidationErrorCode.PromotionInvalid,
+						incomingOrder.AddValidationError(ValidationErrorCode.InvalidPromotionCode,
 							nameof(InternalOrder.RedeemedCoupons), e.Message, isWarning: false);
 					}
 				}
@@ -306,11 +306,11 @@ namespace cyvivan.Connect.ServiceInterface
 			ValidateDynamicBookingData(DbContext, incomingOrder);
 
 			
-			bool isFileManditory = incomingOrder.HasCourseValidationOptions() && incomingOrder.GetAllCourseValidationOptions().Contains(ValidationOptions.AttachmentRequired); 
+			bool isFileManditory = incomingOrder.HasCourseValidationOptions() && incomingOrder.GetAllCourseValidationOptions().Contains(ValidationOptions.RequireAttachment); 
 			
 			if(isFileManditory &&  incomingOrder.Attachments.IsNullOrEmpty())
 			{
-				incomingOrder.AddValidationError(ValidationErrorCode.MissingAttachment,
+				incomingOrder.AddValidationError(ValidationErrorCode.AttachmentRequired,
 					nameof(incomingOrder.Attachments),
 					"Anhang ist erforderlich.");
 			}
@@ -334,7 +334,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 						if (!fileExists)
 						{
-							incomingOrder.AddValidationError(ValidationErrorCode.AttachmentFileDoesNotExist,
+							incomingOrder.AddValidationError(ValidationErrorCode.AttachmentFileNotFound,
 								attInfo.CourseId,
 								attInfo.PersonId,
 								$"{nameof(incomingOrder.Attachments)}[{attInfo?.Id}]",

@@ -50,12 +50,12 @@ namespace cyvivan.Connect.ServiceInterface
                     // all other clients get a validation error and the id is left unchanged.
                     if (incomingOrder.OneWay)
                     {
-                        incomingOrder.AddProtocol(Booking.BillingRecipientMissingFromPersonListHeader, Booking.BillingRecipientMissingFromPersonListBody.Fmt(incomingOrder.BillToAddressId), "warn.validation.changed.billingRecipient", ProtocolRecipient.Order);
+                        incomingOrder.AddProtocol(Booking.BillingRecipientMissingFromPersonListHeader, Booking.BillingRecipientMissingFromPersonListBody.Fmt(incomingOrder.BillToAddressId), "warn.validation.changed.billingRecipient", ProtocolRecipient.All);
                         incomingOrder.BillToAddressId = incomingOrder.UserAccountPerson.Id;
                     }
                     else
                     {
-                        incomingOrder.AddValidationError(ValidationErrorCode.BillToAddressIdNotInPersonList, nameof(incomingOrder.BillToAddressId), Booking.BillingRecipientMissingFromPersonListBody.Fmt(incomingOrder.BillToAddressId));
+                        incomingOrder.AddValidationError(ValidationErrorCode.BillingRecipientMissing, nameof(incomingOrder.BillToAddressId), Booking.BillingRecipientMissingFromPersonListBody.Fmt(incomingOrder.BillToAddressId));
                     }
                 }
             }
@@ -70,9 +70,9 @@ namespace cyvivan.Connect.ServiceInterface
                 {
                     incomingOrder.PaymentDetails = new PaymentDetails
                     {
-                        PaymentMethod = PaymentMethod.Cash,
+                        PaymentMethod = PaymentMethod.cash,
                     };
-                    incomingOrder.AddProtocol(Booking.OneWayFixedPaymentDetailsMissingHeader, Booking.OneWayFixedPaymentDetailsMissingBody, "warn.validation.changed.paymentmethod", ProtocolRecipient.Order);
+                    incomingOrder.AddProtocol(Booking.OneWayFixedPaymentDetailsMissingHeader, Booking.OneWayFixedPaymentDetailsMissingBody, "warn.validation.changed.paymentmethod", ProtocolRecipient.All);
                 }
                 else
                 {
@@ -89,7 +89,7 @@ namespace cyvivan.Connect.ServiceInterface
                 switch (paymentDetails.PaymentMethod)
                 {
                     // None is accepted when the order carries no fees.
-                    case PaymentMethod.None:
+                    case PaymentMethod.none:
                         if (incomingOrder.HasFees)
                         {
                             incomingOrder.AddValidationError(ValidationErrorCode.PaymentMethodMissing,
@@ -100,7 +100,7 @@ namespace cyvivan.Connect.ServiceInterface
                     // The debit checks run in order and stop at the first missing link: account
                     // id, then the resolved BankAccount, and only with an account present the
                     // holder and IBAN, which both read from it.
-                    case PaymentMethod.Debit:
+                    case PaymentMethod.debit:
                         if (paymentDetails.BankAccountId.IsNullOrEmpty())
                         {
                             incomingOrder.AddValidationError(ValidationErrorCode.BankAccountIdMissing,
@@ -125,7 +125,7 @@ namespace cyvivan.Connect.ServiceInterface
                         }
                         else if (incomingOrder.BankAccountHolderPerson == null)
                         {
-                            incomingOrder.AddValidationError(ValidationErrorCode.AccountHolderIdNotInPersonList,
+                            incomingOrder.AddValidationError(ValidationErrorCode.AccountHolderMissing,
                                 $"{nameof(incomingOrder.PaymentDetails)}.AccountHolder",
                                 Booking.AccountHolderNotInPersonListBody.Fmt(incomingOrder.BankAccount.AccountHolderId));
                         }
@@ -136,25 +136,25 @@ namespace cyvivan.Connect.ServiceInterface
                                 Booking.IbanMissing.Fmt(incomingOrder.BankAccount.Iban));
                         }
                         break;
-                    case PaymentMethod.Epayment:
+                    case PaymentMethod.epayment:
                         // A debit or e-payment without a transaction passes here; a transaction in
                         // state None is also not examined further.
                         if (paymentDetails.EpaymentTransaction != null)
                         {
                             // A rejected transaction becomes a payment error, not a validation
                             // error, and skips the field checks in ValidateEpayment.
-                            if (paymentDetails.EpaymentTransaction.State == EpaymentTransactionState.Error)
+                            if (paymentDetails.EpaymentTransaction.State == EpaymentTransactionState.Rejected)
                             {
                                 incomingOrder.AddPaymentError("EpaymentRejected", $"{nameof(incomingOrder.PaymentDetails)}.EpaymentTransaction",
                                     Epayment.EpaymentRejectedBody.Fmt(incomingOrder.Tan));
                             }
-                            else if (paymentDetails.EpaymentTransaction.State != EpaymentTransactionState.None)
+                            else if (paymentDetails.EpaymentTransaction.State != EpaymentTransactionState.Unknown)
                             {
                                 ValidateEpayment(paymentDetails.EpaymentTransaction, incomingOrder);
                             }
                         }
                         break;
-                    case PaymentMethod.Cash:
+                    case PaymentMethod.cash:
                         break;
                     default:
                         incomingOrder.AddValidationError(ValidationErrorCode.PaymentMethodNotSupported,
@@ -165,7 +165,7 @@ namespace cyvivan.Connect.ServiceInterface
 
                 // Once a payment method other than Unknown has been stored, an update may not
                 // switch methods, and for debit may not switch to another bank account.
-                if (existingOrder != null && existingOrder.PaymentDetails != null && existingOrder.PaymentDetails.PaymentMethod != PaymentMethod.Unknown)
+                if (existingOrder != null && existingOrder.PaymentDetails != null && existingOrder.PaymentDetails.PaymentMethod != PaymentMethod.none)
                 {
                     if (existingOrder.PaymentDetails.PaymentMethod != paymentDetails.PaymentMethod)
                     {
@@ -173,7 +173,7 @@ namespace cyvivan.Connect.ServiceInterface
                             $"{nameof(incomingOrder.PaymentDetails)}.{nameof(incomingOrder.PaymentDetails.PaymentMethod)}",
                             Booking.PaymentMethodChanged);
                     }
-                    else if (existingOrder.PaymentDetails.PaymentMethod == PaymentMethod.Debit &&
+                    else if (existingOrder.PaymentDetails.PaymentMethod == PaymentMethod.debit &&
                              !existingOrder.PaymentDetails.BankAccountId.IsNullOrEmpty() &&
                              existingOrder.PaymentDetails.BankAccountId != paymentDetails.BankAccountId)
                     {
@@ -195,7 +195,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         private static bool ValidateEpayment(EpaymentTransactionInfo epaymentTransactionInfo, InternalOrder order)
         {
-            order.PaymentStatus = PaymentStatus.Ok;
+            order.PaymentStatus = PaymentStatus.Completed;
             // Every check below runs even after an earlier one fails, so all missing fields are
             // reported together rather than only the first.
             order.PaymentErrors = null;
@@ -207,7 +207,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             // PaymentDetails is dereferenced here even when the check above found it null, so a
             // null PaymentDetails does not stop at the recorded error.
-            if (order.PaymentDetails.PaymentMethod != PaymentMethod.Epayment)
+            if (order.PaymentDetails.PaymentMethod != PaymentMethod.epayment)
             {
                 order.AddPaymentError("InvalidPaymentMethod", "TransactionId", Epayment.InvalidPaymentMethod.Fmt(order.PaymentDetails.PaymentMethod));
             }
@@ -229,7 +229,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 epaymentTransactionInfo.Date = DateTime.Now;
             }
-            if (epaymentTransactionInfo.State == EpaymentTransactionState.None)
+            if (epaymentTransactionInfo.State == EpaymentTransactionState.Unknown)
             {
                 order.AddPaymentError("StateMissing", "State", Epayment.PaymentMethodMissing);
             }

@@ -32,18 +32,18 @@ namespace cyvivan.Connect.ServiceInterface {
 
          // A line without a type is treated as a plain booking, so the type check below accepts
          // it.
-         if (od.Type == OrderDetailType.None)
-            od.Type = OrderDetailType.Booking;
+         if (od.Type == OrderDetailType.Unknown)
+            od.Type = OrderDetailType.Course;
 
          // HasFlag tests combined flags, so a line may carry Booking or CouponRedemption together
          // with other flags such as Coupon or UnitCourse.
-         if (!od.Type.HasFlag(OrderDetailType.Booking)
+         if (!od.Type.HasFlag(OrderDetailType.Course)
              && !od.Type.HasFlag(OrderDetailType.CouponRedemption))
             throw new NotSupportedException($"Invalid OrderDetailType: {od.Type}");
 
          if (od.Type.HasFlag(OrderDetailType.Coupon)
              && (od.CouponValue <= 0 || od.CouponValue >= min_coupon_value))
-            od.AddValidationError(ValidationErrorCode.CouponValueInvalid, odInfo.OrderDetail.CourseId, nameof(od.CouponValue),
+            od.AddValidationError(ValidationErrorCode.InvalidCouponValue, odInfo.OrderDetail.CourseId, nameof(od.CouponValue),
                                   nameof(Coupon.InvalidCouponValue).Localize().Fmt(od.CouponValue));
 
          // Every later check reads od.Course, so without a course there is nothing more to
@@ -67,7 +67,7 @@ namespace cyvivan.Connect.ServiceInterface {
          // themselves sub-modules.
          if (od.Type.HasFlag(OrderDetailType.UnitCourse) && !odInfo.IsSubModule) {
             if (od.SubModules2.IsNullOrEmpty()) {
-               od.AddValidationError(ValidationErrorCode.SubModulesMissing, odInfo.OrderDetail.CourseId, nameof(od.SubModules),
+               od.AddValidationError(ValidationErrorCode.SubModuleMissing, odInfo.OrderDetail.CourseId, nameof(od.SubModules),
                                      nameof(Booking.SubModulesMissing).Localize().Fmt(courseNumber));
                // Returns before the attendant checks, because pick counts cannot be validated
                // without sub-modules.
@@ -82,12 +82,12 @@ namespace cyvivan.Connect.ServiceInterface {
                foreach (var submod in od.SubModules2.Safe()) {
                   int cnt = submod.GetBookedSubmoduleCourseCount(att);
                   if (submod.SubModulePickMin.HasValue && cnt < submod.SubModulePickMin)
-                     od.AddValidationError(ValidationErrorCode.SubModuleIncomplete, odInfo.OrderDetail.CourseId,
+                     od.AddValidationError(ValidationErrorCode.SubModulesIncomplete, odInfo.OrderDetail.CourseId,
                                            nameof(od.SubModules),
                                            nameof(Booking.SubModulesIncomplete).Localize().Fmt(courseNumber, submod.SubModuleName,
                                                   cnt, submod.SubModulePickMin));
                   if (submod.SubModulePickMax.HasValue && cnt > submod.SubModulePickMax)
-                     od.AddValidationError(ValidationErrorCode.SubModuleOverBooked, odInfo.OrderDetail.CourseId, nameof(od.SubModules),
+                     od.AddValidationError(ValidationErrorCode.SubModulesOverBooked, odInfo.OrderDetail.CourseId, nameof(od.SubModules),
                                            nameof(Booking.SubModulesOverBooked).Localize().Fmt(courseNumber, submod.SubModuleName, cnt,
                                                   submod.SubModulePickMax));
                }
@@ -96,9 +96,9 @@ namespace cyvivan.Connect.ServiceInterface {
             // course combined with other flags goes on to the attendant checks.
             if (od.Type == OrderDetailType.UnitCourse) {
                if (od.ValidationErrors.IsNullOrEmpty()) {
-                  od.ValidationStatus = ValidationStatus.Ok;
+                  od.ValidationStatus = ValidationStatus.Valid;
                } else {
-                  od.ValidationStatus = ValidationStatus.ErrorsFound;
+                  od.ValidationStatus = ValidationStatus.Invalid;
                }
 
                return;
@@ -116,11 +116,11 @@ namespace cyvivan.Connect.ServiceInterface {
          // every problem in one pass.
          foreach (var att in od.Attendants) {
             if (att.Quantity < 1)
-               od.AddValidationError(ValidationErrorCode.AttendantQuantityMissing, od.CourseId, att.PersonId, "Attendant.Quantity",
+               od.AddValidationError(ValidationErrorCode.QuantityMissing, od.CourseId, att.PersonId, "Attendant.Quantity",
                                      nameof(Booking.QuantityMissing).Localize().Fmt(att.PersonId, cid));
 
             if (att.Person == null)
-               od.AddValidationError(ValidationErrorCode.AttendantNotLinkedToUserAccount, od.CourseId, att.PersonId, "Quantity",
+               od.AddValidationError(ValidationErrorCode.PersonNotLinked, od.CourseId, att.PersonId, "Quantity",
                                      nameof(Booking.AttendantNotLinked).Localize().Fmt(att.PersonId, cid, odInfo.Order.UserAccountId));
 
             if (od.Course.RequiresVariations() && att.Variations.IsNullOrEmpty())
@@ -130,7 +130,7 @@ namespace cyvivan.Connect.ServiceInterface {
                foreach (var kvp in att.Variations) {
                   string group = kvp.Key;
                   if (string.IsNullOrWhiteSpace(group)) {
-                     od.AddValidationError(ValidationErrorCode.CourseVariationGroupIdMissing, od.CourseId, att.PersonId, "Variations",
+                     od.AddValidationError(ValidationErrorCode.CourseVariationGroupKeyMissing, od.CourseId, att.PersonId, "Variations",
                                            nameof(Booking.CourseVariationGroupKeyMissing).Localize().Fmt(od.Course));
                      continue;
                   }
@@ -144,7 +144,7 @@ namespace cyvivan.Connect.ServiceInterface {
                   // With a null selection the lifted comparison is false, so neither the min nor
                   // the max error fires. Safe() then yields no ids to check.
                   if (variationGroup.PickMin.HasValue && variationGroup.PickMin > kvp.Value?.Length)
-                     od.AddValidationError(ValidationErrorCode.CourseVariationRequired, od.CourseId, att.PersonId, "Variations",
+                     od.AddValidationError(ValidationErrorCode.CourseVariationsRequired, od.CourseId, att.PersonId, "Variations",
                                            nameof(Booking.CourseVariationMinRequired).Localize().Fmt(od.Course, variationGroup.Name,
                                                   variationGroup.PickMin));
 
@@ -157,7 +157,7 @@ namespace cyvivan.Connect.ServiceInterface {
                   // ids produce two errors.
                   foreach (string id in kvp.Value.Safe()
                                            .Where(id => !variationGroup.TryGetVariation(id, out _)))
-                     od.AddValidationError(ValidationErrorCode.CourseVariationIdNotFound, od.CourseId, att.PersonId, "Variations",
+                     od.AddValidationError(ValidationErrorCode.CourseVariationNotFound, od.CourseId, att.PersonId, "Variations",
                                            nameof(Booking.CourseVariationNotFound).Localize().Fmt(id, variationGroup.Name, od.Course));
                }
 
@@ -172,7 +172,7 @@ namespace cyvivan.Connect.ServiceInterface {
                   else
                      od.AddProtocol("InvalidPaymentSchedule",
                                     nameof(Booking.ChangedPaymentSchedule).Localize().Fmt(att.AlternateFeeGroup, od.Course),
-                                    "warn.booking.validation.changed.paymentschedule", ProtocolRecipient.Teilnehmer);
+                                    "warn.booking.validation.changed.paymentschedule", ProtocolRecipient.User);
                }
             }
          }
@@ -184,23 +184,23 @@ namespace cyvivan.Connect.ServiceInterface {
 
          // Imports count as online-bookable, so imported bookings are not downgraded for courses
          // closed to online booking.
-         bool isOnlineBookable = od.Course.IsBookableOnline() || od.ValidationOptions.HasFlag(ValidationOptions.IsImport);
+         bool isOnlineBookable = od.Course.IsBookableOnline() || od.ValidationOptions.HasFlag(ValidationOptions.IgnoreBookable);
 
          // A cancellation accepts only attendants who are Confirmed or on the waiting list.
          // Confirmed attendants are blocked under every cancellation mode handled below, and only
          // the message differs. A mode not listed adds no error.
          if (od.IsRegistrationCancellation()) {
-            if (od.Attendants.Count(a => !a.RegistrationLevel.IsIn(RegistrationLevel.Confirmed, RegistrationLevel.Waitlist)) > 0)
+            if (od.Attendants.Count(a => !a.RegistrationLevel.IsIn(RegistrationLevel.Normal, RegistrationLevel.WaitingList)) > 0)
                od.AddValidationError(ValidationErrorCode.CourseNotCancelable, od.CourseId, "Cancelable",
                                      "Fehler in den Registration Levels", true);
 
-            if (od.Attendants.Any(a => a.RegistrationLevel == RegistrationLevel.Confirmed))
+            if (od.Attendants.Any(a => a.RegistrationLevel == RegistrationLevel.Normal))
                if (od.CancellationTerms == null) {
                   od.AddValidationError(ValidationErrorCode.CourseNotCancelable, od.CourseId, "Cancelable",
                                         nameof(Booking.RegistrationNotCancelable).Localize().Fmt(cid), true);
                } else {
                   switch (od.CancellationTerms.CancellationMode) {
-                  case CancellationMode.Default:
+                  case CancellationMode.None:
                      od.AddValidationError(ValidationErrorCode.CourseNotCancelable, od.CourseId, "Cancelable",
                                            nameof(Booking.RegistrationNotCancelable).Localize().Fmt(cid), true);
                      break;
@@ -212,7 +212,7 @@ namespace cyvivan.Connect.ServiceInterface {
                      od.AddValidationError(ValidationErrorCode.CourseNotCancelable, od.CourseId, "Cancelable",
                                            nameof(Booking.RegistrationOfflineCancelable).Localize().Fmt(cid), true);
                      break;
-                  case CancellationMode.NotCancelableOrWithdrawableWithBooking:
+                  case CancellationMode.NotAllowed:
                      od.AddValidationError(ValidationErrorCode.CourseNotCancelable, od.CourseId, "Cancelable",
                                            nameof(Booking.RegistrationNotCancelable).Localize().Fmt(cid), true);
                      break;
@@ -222,14 +222,14 @@ namespace cyvivan.Connect.ServiceInterface {
             // A course that cannot be booked online moves attendants waiting for confirmation to
             // the waiting list. Other attendants keep their level.
             if (!isOnlineBookable && !od.IsReservationConfirmation()) {
-               od.Attendants.Where(x => x.RegistrationLevel == RegistrationLevel.AwaitConfirmation).ExecAll(attendant => {
-                  od.ChangeRegistrationLevel(attendant, RegistrationLevel.Waitlist,
+               od.Attendants.Where(x => x.RegistrationLevel == RegistrationLevel.Reservation).ExecAll(attendant => {
+                  od.ChangeRegistrationLevel(attendant, RegistrationLevel.WaitingList,
                                              nameof(Booking.RegistrationLevelChangedNotBookableHeader).Localize(),
                                              nameof(Booking.RegistrationLevelChangedNotBookableBody).Localize().Fmt(attendant.Person, od.Course,
-                                                    attendant.RegistrationLevel.Localize(), RegistrationLevel.Waitlist.Localize()));
+                                                    attendant.RegistrationLevel.Localize(), RegistrationLevel.WaitingList.Localize()));
                });
                if (!odInfo.Order.OneWay)
-                  od.AddValidationError(ValidationErrorCode.CourseNotBookableOnline, od.CourseId, "Bookable",
+                  od.AddValidationError(ValidationErrorCode.CourseNotBookable, od.CourseId, "Bookable",
                                         nameof(Booking.CourseNotBookable).Localize().Fmt(cid), true);
             } else {
                // Barred-customer, registration-mode, reservation and seat checks run only if no
@@ -249,14 +249,14 @@ namespace cyvivan.Connect.ServiceInterface {
                         // main-person check below. Any strategy not listed declines the booking.
                         if (person.Barred == true) {
                            switch (ConfigurationManager.Settings.BookingOptions.BarredCustomersHandlingStrategy) {
-                           case BarredCustomersHandlingStrategyEnum.AllowAll: continue;
-                           case BarredCustomersHandlingStrategyEnum.DowngradeRegistrationAndNotifyOnBarredCustomer:
-                              od.ChangeRegistrationLevel(att, RegistrationLevel.Waitlist,
+                           case BarredCustomersHandlingStrategyEnum.NormalRegistration: continue;
+                           case BarredCustomersHandlingStrategyEnum.DowngradToProspectiveBuyer:
+                              od.ChangeRegistrationLevel(att, RegistrationLevel.WaitingList,
                                                          nameof(Booking.RegistrationLevelChangedBarredHeader).Localize(),
                                                          nameof(Booking.RegistrationLevelChangedBarredBody).Localize()
                                                                        .Fmt(person, od.Course));
                               continue;
-                           case BarredCustomersHandlingStrategyEnum.DeclineBookingOnBarredCustomer:
+                           case BarredCustomersHandlingStrategyEnum.DisallowRegistration:
                            default:
                               od.AddValidationError(ValidationErrorCode.AttendantBarred, od.CourseId, att.PersonId, "Barred",
                                                     nameof(Booking.AttendantBarred).Localize().Fmt(person, od.Course), false);
@@ -270,14 +270,14 @@ namespace cyvivan.Connect.ServiceInterface {
                            if (odInfo.Order.UserAccountPerson?.Barred == true || odInfo.Order.BankAccountHolderPerson?.Barred == true)
                               if (!ConfigurationManager.Settings.BookingOptions.IgnoreMainPersonBarredStatus) {
                                  switch (ConfigurationManager.Settings.BookingOptions.BarredCustomersHandlingStrategy) {
-                                 case BarredCustomersHandlingStrategyEnum.AllowAll: continue;
-                                 case BarredCustomersHandlingStrategyEnum.DowngradeRegistrationAndNotifyOnBarredCustomer:
-                                    od.ChangeRegistrationLevel(att, RegistrationLevel.Waitlist,
+                                 case BarredCustomersHandlingStrategyEnum.NormalRegistration: continue;
+                                 case BarredCustomersHandlingStrategyEnum.DowngradToProspectiveBuyer:
+                                    od.ChangeRegistrationLevel(att, RegistrationLevel.WaitingList,
                                                                nameof(Booking.RegistrationLevelChangedBarredHeader).Localize(),
                                                                nameof(Booking.RegistrationLevelChangedBarredByMainPersonBody).Localize()
                                                                              .Fmt(person, od.Course));
                                     continue;
-                                 case BarredCustomersHandlingStrategyEnum.DeclineBookingOnBarredCustomer:
+                                 case BarredCustomersHandlingStrategyEnum.DisallowRegistration:
                                     // Decline leaves the switch and falls through to the error
                                     // below. Any strategy not listed does the same.
                                     break;
@@ -295,18 +295,18 @@ namespace cyvivan.Connect.ServiceInterface {
                      // Examples that pass: four attendants with quantity 1 each, or one attendant
                      // with quantity 4. Examples that fail: three attendants with quantity 1, or
                      // one attendant with quantity 3.
-                     case RegistrationMode.Housemates:
+                     case RegistrationMode.Pair:
                         // all attendant must have a quantity of 1
                         // or if only one attendant with quantity > 1 and quantity must be even
                         if ((od.Attendants.All(x => x.Quantity == 1) && od.Attendants.Count > 0 && od.Attendants.Count % 2 == 0)
                             || (od.Attendants.Count == 1 && od.Attendants.All(x => x.Quantity > 0 && x.Quantity % 2 == 0))) { }
                         else {
-                           od.AddValidationError(ValidationErrorCode.InvalidRegistrationModePair, od.CourseId, "quantity",
+                           od.AddValidationError(ValidationErrorCode.EvenQuantityRequired, od.CourseId, "quantity",
                                                  nameof(Booking.InvalidRegistrationModePair).Localize().Fmt(od.RegistrationMode), false);
                         }
 
                         break;
-                     case RegistrationMode.Company:
+                     case RegistrationMode.Firm:
                         if (!odInfo.Order.IsCompanyOrder(out _))
                            od.AddValidationError(ValidationErrorCode.CompanyMissing, od.CourseId, "RegistrationMode",
                                                  nameof(Booking.CompanyMissing).Localize().Fmt(od.Course), false);
@@ -329,18 +329,18 @@ namespace cyvivan.Connect.ServiceInterface {
                                            .ToSafeDictionary(x => x.PersonId);
                            } catch (InvalidOperationException) {
                               // cannot convert to dictionary as the attendant with the same person id was added multiple times
-                              od.AddValidationError(ValidationErrorCode.AlternateFeeGroupInvalid, od.CourseId,
+                              od.AddValidationError(ValidationErrorCode.InvalidFeeGroup, od.CourseId,
                                                     nameof(Attendant.AlternateFeeGroup), Booking.InvalidFeeGroup);
                            }
                         }
 
                         if (parents.IsNullOrEmpty()) {
-                           od.AddValidationError(ValidationErrorCode.MissingParent, od.CourseId, "ParentMissing",
+                           od.AddValidationError(ValidationErrorCode.ParentMissing, od.CourseId, "ParentMissing",
                                                  Booking.ParentMissing);
                         }
 
                         if (children.IsNullOrEmpty()) {
-                           od.AddValidationError(ValidationErrorCode.MissingChild, od.CourseId, "ChildMissing", Booking.ChildMissing);
+                           od.AddValidationError(ValidationErrorCode.ChildMissing, od.CourseId, "ChildMissing", Booking.ChildMissing);
                         }
 
                         // when there's child involved an order detail MaxPartner of the course must reflect
@@ -369,25 +369,25 @@ namespace cyvivan.Connect.ServiceInterface {
 
                   // Attendants reserving with an access code must all be on the waiting list.
                   if (od.IsReservationRequestAccessCode()) {
-                     if (od.Attendants.Any(x => x.RegistrationLevel != RegistrationLevel.Waitlist))
-                        od.AddValidationError(ValidationErrorCode.WaitingListNotAllowed, od.CourseId, "RegistrationLevel",
+                     if (od.Attendants.Any(x => x.RegistrationLevel != RegistrationLevel.WaitingList))
+                        od.AddValidationError(ValidationErrorCode.WaitingListNotAllowedForReservationAccessCode, od.CourseId, "RegistrationLevel",
                                               Booking.ReservationAccessCodeDoesNotAllowWaitingList);
                   }
                   else if (od.IsReservationRequest()) {
                      if (od.Attendants.Any(x =>
-                         x.RegistrationLevel != RegistrationLevel.AwaitConfirmation
-                         && x.RegistrationLevel != RegistrationLevel.Waitlist
-                         && x.RegistrationLevel != RegistrationLevel.Confirmed))
+                         x.RegistrationLevel != RegistrationLevel.Reservation
+                         && x.RegistrationLevel != RegistrationLevel.WaitingList
+                         && x.RegistrationLevel != RegistrationLevel.Normal))
                         od.AddValidationError(ValidationErrorCode.InvalidRegistrationModeRequestReservation, od.CourseId,
                                               "RegistrationLevel", Booking.InvalidRegistrationModeRequestReservation);
                   } else if (od.IsReservationConfirmation()) {
                      // validation for access code is in the if above this one
-                     if (od.Attendants.Any(x => x.RegistrationLevel != RegistrationLevel.ReservationConfirmed))
+                     if (od.Attendants.Any(x => x.RegistrationLevel != RegistrationLevel.Normal))
                         od.AddValidationError(ValidationErrorCode.InvalidRegistrationModeConfirmReservation, od.CourseId,
                                               "RegistrationLevel", Booking.InvalidRegistrationModeConfirmReservation);
                   } else if (od.IsWaitingListUpgrade()) {
-                     if (!od.Attendants.Any(att => att.RegistrationLevel == RegistrationLevel.Confirmed)) {
-                        od.AddValidationError(ValidationErrorCode.InvalidInvalidRegistrationLevelUpgrade, od.CourseId,
+                     if (!od.Attendants.Any(att => att.RegistrationLevel == RegistrationLevel.Normal)) {
+                        od.AddValidationError(ValidationErrorCode.InvalidRegistrationLevelUpgradeWL, od.CourseId,
                                               "RegistrationLevel", Booking.InvalidRegistrationLevelUpgrade);
                      }
                   }
@@ -406,7 +406,7 @@ namespace cyvivan.Connect.ServiceInterface {
                      }
 
                      if (od.Attendants.Count(x => x.RegistrationLevel == RegistrationLevel.None) > 0)
-                        od.AddValidationError(ValidationErrorCode.InvalidRegistrationLevel, od.CourseId, "RegistrationLevel",
+                        od.AddValidationError(ValidationErrorCode.RegistrationLevelMissing, od.CourseId, "RegistrationLevel",
                                               nameof(Booking.RegistrationLevelMissing).Localize().Fmt(cid), false);
 
                      bool isLegacyParentChildMode = BookingExtensions.IsLegacyParentChildMode(ConfigurationManager, od);
@@ -434,23 +434,23 @@ namespace cyvivan.Connect.ServiceInterface {
 
                      // Courses open only to prospective buyers downgrade every seat-requiring
                      // attendant, whether or not seats are free. Confirmations are exempt.
-                     if (od.Course.Bookable == BookableEnum.ProspectiveBuyer
+                     if (od.Course.Bookable == BookableEnum.OnlyProspectiveBuyer
                          && requiredBookingSeats > 0
                          && !od.IsReservationConfirmation()) {
                         // On one-way orders the downgrade still happens, but no blocking error is
                         // added.
                         od.Attendants
                           .Where(x => x.RegistrationLevel.RequiresSeat(od, true))
-                          .ExecAll(attendant => od.ChangeRegistrationLevel(attendant, RegistrationLevel.Waitlist));
+                          .ExecAll(attendant => od.ChangeRegistrationLevel(attendant, RegistrationLevel.WaitingList));
                         if (!odInfo.Order.OneWay)
-                           od.AddValidationError(ValidationErrorCode.CourseOnlyForProspectiveBuyer, od.CourseId, "Quantity",
+                           od.AddValidationError(ValidationErrorCode.DowngradeOnlyProspectiveBuyer, od.CourseId, "Quantity",
                                                  nameof(Booking.DowngradeOnlyProspectiveBuyer).Localize().Fmt(cid), true);
                      } else if (requiredBookingSeats > 0 && availableSeats == 0) {
                         // availableSeats is 0, course is full
                         // Jede Buchung wird auf Waitlist gesetzt.
                         od.Attendants
                           .Where(x => x.RegistrationLevel.RequiresSeat(od, true))
-                          .ExecAll(attendant => od.ChangeRegistrationLevel(attendant, RegistrationLevel.Waitlist));
+                          .ExecAll(attendant => od.ChangeRegistrationLevel(attendant, RegistrationLevel.WaitingList));
 
                         if (!odInfo.Order.OneWay) {
                            string msg =
@@ -468,7 +468,7 @@ namespace cyvivan.Connect.ServiceInterface {
                         od.Attendants
                           .Where(x => x.RegistrationLevel.RequiresSeat(od, true))
                           .Skip(availableSeats)
-                          .ExecAll(attendant => od.ChangeRegistrationLevel(attendant, RegistrationLevel.Waitlist));
+                          .ExecAll(attendant => od.ChangeRegistrationLevel(attendant, RegistrationLevel.WaitingList));
 
                         if (!odInfo.Order.OneWay) {
                            string msg = nameof(Booking.NotEnoughFreeSeats).Localize().Fmt(availableSeats, requiredBookingSeats,
@@ -524,10 +524,10 @@ namespace cyvivan.Connect.ServiceInterface {
                               // Any exceeded variation moves the whole attendant to the waiting
                               // list.
                               od.ChangeRegistrationLevel(
-                                 att, RegistrationLevel.Waitlist,
+                                 att, RegistrationLevel.WaitingList,
                                  nameof(Booking.RegistrationLevelChangedSoldOutHeader).Localize(), msg);
                               if (!odInfo.Order.OneWay) {
-                                 od.AddValidationError(ValidationErrorCode.CourseVariationNotAvailable, od.CourseId,
+                                 od.AddValidationError(ValidationErrorCode.CourseVariationRequiredQtyNotAvailable, od.CourseId,
                                                        nameof(Attendant.Variations), msg, true);
                               }
                            }
@@ -541,9 +541,9 @@ namespace cyvivan.Connect.ServiceInterface {
          // This is the only place the status is set for lines that reach the end. Non-blocking
          // errors count too, so any recorded error gives ErrorsFound.
          if (od.ValidationErrors.IsNullOrEmpty()) {
-            od.ValidationStatus = ValidationStatus.Ok;
+            od.ValidationStatus = ValidationStatus.Valid;
          } else {
-            od.ValidationStatus = ValidationStatus.ErrorsFound;
+            od.ValidationStatus = ValidationStatus.Invalid;
          }
       }
    }

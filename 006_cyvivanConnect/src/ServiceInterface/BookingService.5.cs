@@ -32,7 +32,7 @@ namespace cyvivan.Connect.ServiceInterface
       {
         if (!att.Person.DateOfBirth.HasValue2())
         {
-          internalOrderDetail.AddValidationError(ValidationErrorCode.AgeVerificationRequired,
+          internalOrderDetail.AddValidationError(ValidationErrorCode.AgeRequired,
             internalOrderDetail.CourseId, att.PersonId, "dateOfBirth",
             Booking.AgeRequired.Fmt(att.PersonId));
           continue;
@@ -67,7 +67,7 @@ namespace cyvivan.Connect.ServiceInterface
     {
       if (incomingOrder.OrderDetails.IsNullOrEmpty())
       {
-        incomingOrder.AddValidationError(ValidationErrorCode.RequiredFieldMissing, "InternalOrderDetails",
+        incomingOrder.AddValidationError(ValidationErrorCode.OrderDetailsMissing, "InternalOrderDetails",
           Booking.OrderDetailsMissing);
       }
 
@@ -485,7 +485,7 @@ namespace cyvivan.Connect.ServiceInterface
       request.UserAccountId.LocalId.ThrowIfNull();
 
       var userAccount = UserAccountRepository.GetUserAccountById(DbContext, request.UserAccountId);
-      if (string.IsNullOrEmpty(request.Email) || userAccount.GetUserAccountPerson().ContactInformation.Any(c => (c.Type == ContactEntryType.EmailBusiness || c.Type == ContactEntryType.EmailPrivate) && c.Value?.ToLower() == request.Email.ToLower()))
+      if (string.IsNullOrEmpty(request.Email) || userAccount.GetUserAccountPerson().ContactInformation.Any(c => (c.Type == ContactEntryType.email || c.Type == ContactEntryType.email) && c.Value?.ToLower() == request.Email.ToLower()))
       {
         request.Email = userAccount.GetUserMail(false);
       }

@@ -136,10 +136,10 @@ namespace cyvivan.Connect.ServiceInterface
                 {
                     switch (ConfigurationManager.Settings.NotificationOptions.SendBookingConfirmationToSubAttendees)
                     {
-                        case BookingConfirmationSubAttendeeMode.Skip:
+                        case BookingConfirmationSubAttendeeMode.SubAttendeesWithEmail:
                             continue;
 
-                        case BookingConfirmationSubAttendeeMode.UseMainAttendee:
+                        case BookingConfirmationSubAttendeeMode.AllSubAttendees:
                             mailAddress = mailContext.MailTo;
                             break;
 

@@ -15,12 +15,12 @@ namespace cyvivan.Connect.ServiceInterface
         {
             ValidateSupervisedOrder(incomingOrder);
             // Handle validation
-            if (incomingOrder == null || (incomingOrder.ValidationStatus == ValidationStatus.Failed || (!incomingOrder.OneWay && incomingOrder.ValidationStatus == ValidationStatus.SucceededWithErrors)))
+            if (incomingOrder == null || (incomingOrder.ValidationStatus == ValidationStatus.Invalid || (!incomingOrder.OneWay && incomingOrder.ValidationStatus == ValidationStatus.PartiallyInvalid)))
             {
                 // Handle validation errors for oneway-request:
                 if (incomingOrder.OneWay)
                 {
-                    incomingOrder.BookingStatus = BookingStatus.Erroneous;
+                    incomingOrder.BookingStatus = BookingStatus.Failed;
                     incomingOrder.AddBookingError("BookingNotCompleteError", "executeBooking-oneway", "Oneway-Booking is not complete because validation failed.");
                     incomingOrder.AddProtocol(Localization.Booking.OneWayValidationErrorHeader, Localization.Booking.OneWayValidationErrorBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccount), "error.booking.validation", ProtocolRecipient.All);
                     var sendEmail = new SendEmail
@@ -60,7 +60,7 @@ namespace cyvivan.Connect.ServiceInterface
                     // The overall status is aggregated from the booking results before it is
                     // checked against Completed below and in the final log mail.
                     incomingOrder.AggregateBookingStatus();
-                    incomingOrder.AddProtocol(Localization.Booking.BookingCompleteHeader, Localization.Booking.BookingCompleteBody.Fmt(incomingOrder, incomingOrder.UserAccount), "success.booking.complete", ProtocolRecipient.AdminUser);
+                    incomingOrder.AddProtocol(Localization.Booking.BookingCompleteHeader, Localization.Booking.BookingCompleteBody.Fmt(incomingOrder, incomingOrder.UserAccount), "success.booking.complete", ProtocolRecipient.Admin);
                     // Tokens are only generated when the order requires one for this session.
                     // Otherwise the existing token and order id stay as they are.
                     if (incomingOrder.MustGenerateToken(session))
@@ -85,7 +85,7 @@ namespace cyvivan.Connect.ServiceInterface
                             DueDate = DateTime.Now.AddMinutes(delay)
                         };
                         AsyncEmailService.SendAsync(sendEmail);
-                        incomingOrder.AddProtocol(Localization.Booking.BookingConfirmationSendHeader, Localization.Booking.BookingConfirmationSendBody.Fmt(dataContext.MailTo), "success.booking.confirmation", ProtocolRecipient.AdminUser);
+                        incomingOrder.AddProtocol(Localization.Booking.BookingConfirmationSendHeader, Localization.Booking.BookingConfirmationSendBody.Fmt(dataContext.MailTo), "success.booking.confirmation", ProtocolRecipient.Admin);
                         // A confirmation was sent although the aggregated status is not Completed;
                         // this is recorded as a booking error so the log mail reports it.
                         if (incomingOrder.BookingStatus != BookingStatus.Completed)
@@ -131,7 +131,7 @@ namespace cyvivan.Connect.ServiceInterface
                 // The exception is recorded on the order before rethrowing, so the finally block
                 // saves it and reports the order as erroneous.
                 log.ErrorFormat("Unexpected error during booking processing: " + ex.Message, ex);
-                incomingOrder.BookingStatus = BookingStatus.Erroneous;
+                incomingOrder.BookingStatus = BookingStatus.Failed;
                 incomingOrder.AddBookingError("ExecuteBookingExceptionError", ex.Message, ex.StackTrace);
                 var responseStatus = ex.ToResponseStatus();
                 // When the exception carries field errors, each one is copied onto the order and
@@ -144,7 +144,7 @@ namespace cyvivan.Connect.ServiceInterface
                         incomingOrder.AddBookingError(error);
                     }
 
-                    incomingOrder.AddProtocol(Localization.Booking.BookingErrorHeader, Localization.Booking.BookingErrorBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccount, responseStatus.ErrorCode, responseStatus.Message), "error.booking.log", ProtocolRecipient.AdminUser);
+                    incomingOrder.AddProtocol(Localization.Booking.BookingErrorHeader, Localization.Booking.BookingErrorBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccount, responseStatus.ErrorCode, responseStatus.Message), "error.booking.log", ProtocolRecipient.Admin);
                     throw new cyvivanConnectException(responseStatus.ErrorCode, Localization.Booking.RegistrationError, ex);
                 }
                 throw new Exception(Localization.Booking.RegistrationError, ex);
@@ -168,12 +168,12 @@ namespace cyvivan.Connect.ServiceInterface
                     if (incomingOrder.BookingStatus == BookingStatus.Completed)
                     {
                         NotificationManager.Notify($"success.booking.log.{incomingOrder.ConcatTags()}", Localization.Booking.BookingCompleteHeader, Localization.Booking.BookingCompleteBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccountPerson), sendEmail);
-                        incomingOrder.AddProtocol(Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "success.booking.log", ProtocolRecipient.AdminUser);
+                        incomingOrder.AddProtocol(Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "success.booking.log", ProtocolRecipient.Admin);
                     }
                     else
                     {
                         NotificationManager.Notify($"error.booking.log.{incomingOrder.ConcatTags()}", Localization.Booking.BookingErroneousHeader, Localization.Booking.BookingErroneousBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccountPerson), sendEmail);
-                        incomingOrder.AddProtocol(Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "error.booking.log", ProtocolRecipient.AdminUser);
+                        incomingOrder.AddProtocol(Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "error.booking.log", ProtocolRecipient.Admin);
                     }
                 }
                 finally
@@ -187,7 +187,7 @@ namespace cyvivan.Connect.ServiceInterface
                     // the booking result or the exception already being thrown.
                     try
                     {
-                        var query = ConfigurationManager.SqlTemplates.GetQuery("Hooks", "OnPlaceOrder", SqlCommandType.Statement);
+                        var query = ConfigurationManager.SqlTemplates.GetQuery("Hooks", "OnPlaceOrder", SqlCommandType.Query);
                         // An empty or whitespace statement disables the hook.
                         if (!query.Statement.IsNullOrEmptyAfterTrim())
                         {
@@ -234,7 +234,7 @@ namespace cyvivan.Connect.ServiceInterface
             session.UserAccountId = incomingOrder.UserAccount.Id; 
             session.VendorId = State.VendorId;
             // The read-only token is valid for one month from now.
-            return JwtHelper.CreateUserSession(incomingOrder.UserAccountId, State.VendorId, DateTime.Now.AddMonths(1), session, UserAccountRole.ReadOnly);
+            return JwtHelper.CreateUserSession(incomingOrder.UserAccountId, State.VendorId, DateTime.Now.AddMonths(1), session, UserAccountRole.UserReadonly);
         }
 
 
@@ -253,7 +253,7 @@ namespace cyvivan.Connect.ServiceInterface
                     DataContextType = typeof(BookingConfirmationMailContext),
                     DataContextId = incomingOrder.Id,
                     DueDate = DateTime.Now.AddMinutes(GetPaymentReminderDelay(incomingOrder)),
-                    Condition = SendCondition.PendingTransaction
+                    Condition = SendCondition.HasOutstandingPayments
                 };
                 AsyncEmailService.SendAsync(sendEmail);
                 // A configured value of 0 means "not set" and falls back to 7 days. For example, 7
@@ -276,7 +276,7 @@ namespace cyvivan.Connect.ServiceInterface
                         DataContextType = typeof(BookingConfirmationMailContext),
                         DataContextId = incomingOrder.Id,
                         DueDate = DateTime.Now.AddDays(delta),
-                        Condition = SendCondition.PendingTransaction
+                        Condition = SendCondition.HasOutstandingPayments
                     };
                     AsyncEmailService.SendAsync(sendEmail);
                 }
@@ -330,7 +330,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 // Handling applies to orders with fees or with courses in the Enqueued or Queued
                 // registration levels.
-                if  (internalOrder.HasFees || internalOrder.HasRegistrationLevel(OrderDetailType.Course, RegistrationLevel.Enqueued, RegistrationLevel.Queued))
+                if  (internalOrder.HasFees || internalOrder.HasRegistrationLevel(OrderDetailType.Course, RegistrationLevel.WaitingList, RegistrationLevel.WaitingList))
                 {
                     // Missing mandate options are a configuration error once a mandate may be
                     // needed, so the booking is stopped.
@@ -338,15 +338,15 @@ namespace cyvivan.Connect.ServiceInterface
                     {
                         throw new InvalidOperationException(Localization.Booking.MandateOptionsMissing);
                     }
-                    else if (internalOrder.PaymentDetails.PaymentMethod == PaymentMethod.DirectDebit && internalOrder.BankAccount != null)
+                    else if (internalOrder.PaymentDetails.PaymentMethod == PaymentMethod.debit && internalOrder.BankAccount != null)
                     {
                         // An existing valid mandate is reused. Its expiry is only moved forward
                         // when options say to extend it on each registration.
                         if (MandateRepository.HasValidMandate(DbContext, internalOrder.BankAccount))
                         {
                             log.DebugFormat("Mandate for bank account '{0}' already exists.", internalOrder.BankAccount);
-                            internalOrder.AddProtocol(Localization.Booking.BankMandateExistsHeader, Localization.Booking.BankMandateExistsBody.Fmt(internalOrder.BankAccount, internalOrder.BankAccount.MandateId), "ignore.booking.mandate", ProtocolRecipient.AdminUser);
-                            if (ConfigurationManager.Settings.MandateOptions.ExtendMandateOnRegistration == ExtendMandateOptions.OnEachRegistration)
+                            internalOrder.AddProtocol(Localization.Booking.BankMandateExistsHeader, Localization.Booking.BankMandateExistsBody.Fmt(internalOrder.BankAccount, internalOrder.BankAccount.MandateId), "ignore.booking.mandate", ProtocolRecipient.Admin);
+                            if (ConfigurationManager.Settings.MandateOptions.ExtendMandateOnRegistration == ExtendMandateOptions.Enabled)
                             {
                                 MandateRepository.ExtendExpiryDate(DbContext, internalOrder.BankAccount, DateTime.Today.ComputeSepaMandateExpiry());
                             }
@@ -382,7 +382,7 @@ namespace cyvivan.Connect.ServiceInterface
                         }
                     }
                     // reserve recurring mandates:
-                    if (ConfigurationManager.Settings.MandateOptions.ElicitSepaMandateFromInvoiceRecipient && internalOrder.PaymentDetails.PaymentMethod == PaymentMethod.Invoice && internalOrder.BillingRecipientPerson != null)
+                    if (ConfigurationManager.Settings.MandateOptions.ElicitSepaMandateFromInvoiceRecipient && internalOrder.PaymentDetails.PaymentMethod == PaymentMethod.banktransfer && internalOrder.BillingRecipientPerson != null)
                     {
                         internalOrder.MandateRequested = MandateRepository.ReserveRecurringMandateId(DbContext, internalOrder.BillingRecipientPerson);
                     }
@@ -402,7 +402,7 @@ namespace cyvivan.Connect.ServiceInterface
             catch (Exception ex)
             {
                 log.Error("Could not search user: " + ex.Message, ex);
-                internalOrder.BookingStatus = BookingStatus.Erroneous;
+                internalOrder.BookingStatus = BookingStatus.Failed;
                 internalOrder.AddBookingError("SearchOrCreateUserError", ex.Message, ex.StackTrace);
                 try
                 {
@@ -415,7 +415,7 @@ namespace cyvivan.Connect.ServiceInterface
                         DataContextId = internalOrder.Id
                     };
                     NotificationManager.Notify($"error.booking.log.{internalOrder.ConcatTags()}", Localization.Booking.BookingErroneousHeader, Localization.Booking.BookingErroneousBody.Fmt(internalOrder.Tan, internalOrder.UserAccountPerson), sendEmail);
-                    internalOrder.AddProtocol(Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "error.booking.log", ProtocolRecipient.AdminUser);
+                    internalOrder.AddProtocol(Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "error.booking.log", ProtocolRecipient.Admin);
                 }
                 finally
                 {

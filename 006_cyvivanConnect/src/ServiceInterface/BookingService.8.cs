@@ -55,15 +55,15 @@ namespace cyvivan.Connect.ServiceInterface
 			order.SetUserAccount();
 			log.DebugFormat("User account retrieved from database");
 
-			if (this.ConfigurationManager.Settings.BookingOptions.AllowPartialReservationConfirmation && order.PaymentDetails?.PaymentMethod != PaymentMethod.Epayment)
+			if (this.ConfigurationManager.Settings.BookingOptions.AllowPartialReservationConfirmation && order.PaymentDetails?.PaymentMethod != PaymentMethod.epayment)
 			{
 				foreach (InternalOrderDetail orderDetail in order.OrderDetails.Where(x => x.Attendants.NotNullOrEmpty()))
 				{
 					foreach (InternalAttendant attendant in orderDetail.Attendants)
 					{
-						if (attendant.RegistrationLevel.IsIn(RegistrationLevel.Reserved, RegistrationLevel.RequestConfirmed))
+						if (attendant.RegistrationLevel.IsIn(RegistrationLevel.Reservation, RegistrationLevel.Normal))
 						{
-							attendant.RegistrationLevel = request.Cancel ? RegistrationLevel.Cancelled : RegistrationLevel.Confirmed;
+							attendant.RegistrationLevel = request.Cancel ? RegistrationLevel.Cancelled : RegistrationLevel.Normal;
 
 							if (request.Cancel)
 							{
@@ -72,11 +72,11 @@ namespace cyvivan.Connect.ServiceInterface
 						}
 						else
 						{
-							attendant.RegistrationLevel = RegistrationLevel.Waiting;
+							attendant.RegistrationLevel = RegistrationLevel.WaitingList;
 						}
 					}
 
-					orderDetail.ReservationMode = ReservationMode.ConfirmComplete;
+					orderDetail.ReservationMode = ReservationMode.Confirmation;
 				}
 			}
 			else
@@ -91,7 +91,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 							log.Debug("Automatic cancellation: Set registration levels to cancelled.");
 
-							orderDetail.ReservationMode = ReservationMode.Cancelled;
+							orderDetail.ReservationMode = ReservationMode.Cancellation;
 
 							foreach (InternalAttendant attendant in orderDetail.Attendants)
 							{
@@ -125,11 +125,11 @@ namespace cyvivan.Connect.ServiceInterface
 
 					log.Debug("Automatic confirmation: Set registration levels to normal.");
 
-					orderDetail.ReservationMode = ReservationMode.ConfirmComplete;
+					orderDetail.ReservationMode = ReservationMode.Confirmation;
 
-					foreach (InternalAttendant attendant in orderDetail.Attendants.Where(x => x.RegistrationLevel == RegistrationLevel.Reserved))
+					foreach (InternalAttendant attendant in orderDetail.Attendants.Where(x => x.RegistrationLevel == RegistrationLevel.Reservation))
 					{
-						attendant.RegistrationLevel = RegistrationLevel.Confirmed;
+						attendant.RegistrationLevel = RegistrationLevel.Normal;
 					}
 				}
 			}
@@ -161,7 +161,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 		[RequireDbFilter]
 		[LogRequest]
-		[AuthenticateUserAccount(false, UserAccountRole.Manager, UserAccountRole.Employee)]
+		[AuthenticateUserAccount(false, UserAccountRole.Manager, UserAccountRole.Branch)]
 		public PlaceOrderResponse Any(ChangePaymentDetails request)
 		{
 			if (request.OrderId.IsNullOrEmpty())
@@ -206,28 +206,28 @@ namespace cyvivan.Connect.ServiceInterface
 
 			if (!order.HasFees)
 			{
-				order.AddValidationError(ValidationErrorCode.PaymentDetailsNotNecessary, "paymentDetails", Localization.Booking.NoPaymentDetailsRequired, false);
+				order.AddValidationError(ValidationErrorCode.NoPaymentDetailsRequired, "paymentDetails", Localization.Booking.NoPaymentDetailsRequired, false);
 			}
 
 			if (newPaymentDetails.PaymentMethod == oldPaymentDetails.PaymentMethod)
 			{
-				if (newPaymentDetails.PaymentMethod == PaymentMethod.SepaDebit)
+				if (newPaymentDetails.PaymentMethod == PaymentMethod.debit)
 				{
 					if (newPaymentDetails.BankAccountId == oldPaymentDetails.BankAccountId)
 					{
-						order.AddValidationError(ValidationErrorCode.PaymentMethodUnavailable, "paymentDetails", Localization.Booking.BankAccountIdUnchanged, false);
+						order.AddValidationError(ValidationErrorCode.PaymentMethodUnchanged, "paymentDetails", Localization.Booking.BankAccountIdUnchanged, false);
 					}
 				}
-				else if (newPaymentDetails.PaymentMethod == PaymentMethod.Epayment)
+				else if (newPaymentDetails.PaymentMethod == PaymentMethod.epayment)
 				{
 					if (newPaymentDetails.EpaymentTransaction?.ProviderName == oldPaymentDetails.EpaymentTransaction?.ProviderName)
 					{
-						order.AddValidationError(ValidationErrorCode.PaymentMethodUnavailable, "paymentDetails", Localization.Booking.EpaymentProviderUnchanged, false);
+						order.AddValidationError(ValidationErrorCode.PaymentMethodUnchanged, "paymentDetails", Localization.Booking.EpaymentProviderUnchanged, false);
 					}
 				}
 				else
 				{
-					order.AddValidationError(ValidationErrorCode.PaymentMethodUnavailable, "paymentDetails", Localization.Booking.PaymentMethodUnchanged, false);
+					order.AddValidationError(ValidationErrorCode.PaymentMethodUnchanged, "paymentDetails", Localization.Booking.PaymentMethodUnchanged, false);
 				}
 			}
 
@@ -236,7 +236,7 @@ namespace cyvivan.Connect.ServiceInterface
 			order.AggregateValidationStatus();
 
 			// immediately return if order is not valid anymore
-			if (order.ValidationStatus != ValidationStatus.Approved)
+			if (order.ValidationStatus != ValidationStatus.Valid)
 			{
 				order.PaymentDetails = oldPaymentDetails;
 
@@ -269,12 +269,12 @@ namespace cyvivan.Connect.ServiceInterface
 
 			order.AddProtocol(Localization.Booking.PaymentDetailsChangedHeader, Localization.Booking.PaymentDetailsChangedBody.Fmt(order.UserAccount.GetUserAccountPerson(), order.Tan), "info.booking.paymentChanged.log");
 
-			if (newPaymentDetails.PaymentMethod == PaymentMethod.Epayment && this.ConfigurationManager.Settings.NotificationOptions.SendPaymentReminder)
+			if (newPaymentDetails.PaymentMethod == PaymentMethod.epayment && this.ConfigurationManager.Settings.NotificationOptions.SendPaymentReminder)
 			{
 				// Übermittlung des Zugriffslinks bei EPayment-Vorgang ohne Zahlungseingang
 				CreateEpaymentNotifications(order, context);
 			}
-			else if (oldPaymentDetails.PaymentMethod == PaymentMethod.Epayment && newPaymentDetails.PaymentMethod != PaymentMethod.Epayment && this.ConfigurationManager.Settings.NotificationOptions.SendBookingConfirmationAtPayment)
+			else if (oldPaymentDetails.PaymentMethod == PaymentMethod.epayment && newPaymentDetails.PaymentMethod != PaymentMethod.epayment && this.ConfigurationManager.Settings.NotificationOptions.SendBookingConfirmationAtPayment)
 			{
 				if (this.ShouldSendConfirmationMail(order))
 				{

@@ -86,7 +86,7 @@ namespace cyvivan.Connect.ServiceInterface
 
                 CourseRepo.LoadCourseDetails(DbContext, order, false);
 
-                if (request.Epayment == null || request.Epayment.State == EpaymentTransactionState.Failed
+                if (request.Epayment == null || request.Epayment.State == EpaymentTransactionState.Rejected
                     || !ValidateEpayment(request.Epayment, order))
                 {
                     // invalid epayment transaction
@@ -131,7 +131,7 @@ namespace cyvivan.Connect.ServiceInterface
                             attendant.RegistrationLevel = RegistrationLevel.WaitingList;
                         }
                     }
-                    newOrder.PaymentDetails.PaymentMethod = PaymentMethod.Epayment;
+                    newOrder.PaymentDetails.PaymentMethod = PaymentMethod.epayment;
                     newOrder.PaymentDetails.EpaymentTransaction = request.Epayment;
 
                     var updatedOrder = ProcessOrder(newOrder, null, order);
@@ -186,7 +186,7 @@ namespace cyvivan.Connect.ServiceInterface
         #region Order history
         [RequireDbFilter]
         [AuthenticateUserAccount(allowAccessByToken: false,
-            roles: new[] { UserAccountRole.Basic, UserAccountRole.System })]
+            roles: new[] { UserAccountRole.User, UserAccountRole.System })]
         public GetUserAccountBookingHistoryResponse Any(GetUserAccountBookingHistory request)
         {
             request.Session.UserAccountId = request.Session.UserAccountId.AssertGlobalPersonId(State.VendorId);
@@ -321,7 +321,7 @@ namespace cyvivan.Connect.ServiceInterface
         #region OrderDetails history
         [RequireDbFilter]
         [AuthenticateUserAccount(allowAccessByToken: false,
-            roles: new[] { UserAccountRole.Basic, UserAccountRole.System })]
+            roles: new[] { UserAccountRole.User, UserAccountRole.System })]
         public GetUserAccountOrderDetailsHistoryResponse Any(GetUserAccountOrderDetailsHistory request)
         {
             request.Session.UserAccountId = request.Session.UserAccountId.AssertGlobalPersonId(State.VendorId);
@@ -364,7 +364,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(allowAccessByToken: false,
-            roles: new[] { UserAccountRole.Basic, UserAccountRole.System })]
+            roles: new[] { UserAccountRole.User, UserAccountRole.System })]
         public GetUserAccountPortalOrderHistoryResponse Any(GetUserAccountPortalOrderHistory request)
         {
             var orderIds = OrderRepository.GetPortalOrderHistory(DbContext, request.UserAccountId);

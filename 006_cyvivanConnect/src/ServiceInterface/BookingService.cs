@@ -126,7 +126,7 @@ namespace cyvivan.Connect.ServiceInterface
                 UserAccountId = userAccount.Id,
                 BillToAddressId = userAccount.Id,
                 Culture = request.Culture,
-                PaymentDetails = new PaymentDetails { PaymentMethod = PaymentMethod.Transfer, BankAccountId = userAccount.GetMainBankAccountId() },
+                PaymentDetails = new PaymentDetails { PaymentMethod = PaymentMethod.banktransfer, BankAccountId = userAccount.GetMainBankAccountId() },
                 OrderDetails = new List<OrderDetail>()
             };
 
@@ -140,10 +140,10 @@ namespace cyvivan.Connect.ServiceInterface
                             new Attendant {
                                 PersonId = userAccount.Id,
                                 Quantity = 1,
-                                RegistrationLevel = RegistrationLevel.Customer
+                                RegistrationLevel = RegistrationLevel.Normal
                             }
                         },
-                        RegistrationMode = RegistrationMode.Internet
+                        RegistrationMode = RegistrationMode.Online
                     });
                 }
             }
@@ -166,7 +166,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         /// <param name="request">pre filled order that contains the booking data</param>
         /// <returns><see cref="GetOrderResponse"/></returns>
-        [AuthenticateUserAccount(anonymousAccess: false, roles: new []{ UserAccountRole.Staff, UserAccountRole.Teamster })]
+        [AuthenticateUserAccount(anonymousAccess: false, roles: new []{ UserAccountRole.Branch, UserAccountRole.Teamster })]
         public GetOrderResponse Any(CreatePreFilledOrder request)
         {
             if (request.PersonId.IsEmpty())
@@ -188,7 +188,7 @@ namespace cyvivan.Connect.ServiceInterface
                 }
                 : UserAccountRepository.GetUserAccountById(DbContext, request.PersonId);
 
-            if (order.PaymentDetails?.PaymentMethod == PaymentMethod.Transfer &&
+            if (order.PaymentDetails?.PaymentMethod == PaymentMethod.banktransfer &&
                 !string.IsNullOrWhiteSpace(order.PaymentDetails?.BankAccountId) &&
                 !user.BankAccounts.Any(b => b.Id == order.PaymentDetails?.BankAccountId))
             {
@@ -249,13 +249,13 @@ namespace cyvivan.Connect.ServiceInterface
                 internalOrder.BillToAddressId = pid;
                 if (pid != user.Id)
                 {
-                    user.BillingRecipients.Add(new BillingRecipient(pid, "", DbChangeAction.Insert));
+                    user.BillingRecipients.Add(new BillingRecipient(pid, "", DbChangeAction.insert));
                 }
             }
 
             if (pid != user.Id && pid.TypeCode == GlobalId.PersonType)
             {
-                user.LinkedPersons.Add(new LinkedPerson(pid, "", DbChangeAction.Insert));
+                user.LinkedPersons.Add(new LinkedPerson(pid, "", DbChangeAction.insert));
             }
         }
 

@@ -34,7 +34,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         /* Generic Course Search */
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public SearchCoursesResponse Any(SearchCourses req)
         {
             var candidates = this._courseRepository.GetCourseCandidates(DbContext, req);
@@ -57,7 +57,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public SearchPersonsResponse Any(SearchPersons req)
         {
             var candidates = _userAccountRepository.GetPersonCandidates(DbContext, req, PersonSearchMode.Branch);
@@ -84,7 +84,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// Create a new person
         /// </summary>
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public CreatePersonResponse Any(CreatePerson request)
         {
             request.ThrowIfNull();
@@ -105,7 +105,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public UpdateCourseDetailsResponse Any(UpdateCourseDetails request)
         {
             request.ThrowIfNull();
@@ -125,7 +125,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         /* Lecturer Search */
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public SearchLecturersResponse Any(SearchLecturers request)
         {
             request.ThrowIfNull();
@@ -140,7 +140,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         /* Lecturer Assignment */
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public AssignLecturerToCourseResponse Any(AssignLecturerToCourse request)
         {
             request.ThrowIfNull();
@@ -159,7 +159,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public GetCoursePlanningStateResponse Any(GetCoursePlanningState request)
         {
             request.ThrowIfNull();
@@ -170,7 +170,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch, UserAccountRole.User)]
         public GetCourseAttendeesResponse Any(GetCourseAttendees request)
         {
             request.ThrowIfNull();
@@ -195,7 +195,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch, UserAccountRole.User)]
         public SetBulkDynamicDataResponse Any(SetBulkDynamicData request)
         {
             request.ThrowIfNull();
@@ -208,7 +208,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch, UserAccountRole.User)]
         public GetCourseLecturerContractsResponse Any(GetCourseLecturerContracts request)
         {
             var contracts = _branchRepository.GetCourseLecturerContracts(DbContext);
@@ -230,7 +230,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch, UserAccountRole.User)]
         public ReleaseCourseLecturerContractsResponse Any(ReleaseCourseLecturerContracts request)
         {
             request.ThrowIfNull();
@@ -242,7 +242,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch, UserAccountRole.User)]
         public ReviewCourseLecturerContractResponse Any(ReviewCourseLecturerContract request)
         {
             request.ThrowIfNull();
@@ -286,7 +286,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public UpdateCoursePlanningStateResponse Any(UpdateCoursePlanningState request)
         {
             request.ThrowIfNull();
@@ -338,7 +338,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Staff)]
+        [AuthenticateUserAccount(false, UserAccountRole.Branch)]
         public PublishCooperationCourseResponse Any(PublishCooperationCourse request)
         {
             request.CourseId.ThrowIfNull();
@@ -414,7 +414,7 @@ namespace cyvivan.Connect.ServiceInterface
         public ImportUpdatedCooperationCourseRegistrationCountsResponse Any(ImportUpdatedCooperationCourseRegistrationCounts request)
         {
             log.Info("Request ImportUpdatedCooperationCourseRegistrationCountsResponse");
-            if (request != null && request.ExportType == ExportType.delta)
+            if (request != null && request.ExportType == ExportType.Diff)
             {
                 if (request.IncludeRegistrations)
                 {
@@ -512,7 +512,7 @@ namespace cyvivan.Connect.ServiceInterface
         [RequireDbFilter]
         public ExportLocalCooperationRegstrationsResponse Any(ExportLocalCooperationRegstrations request)
         {
-            if (request != null && request.ExportType == ExportType.full)
+            if (request != null && request.ExportType == ExportType.Full)
             {
                 throw new NotSupportedException("");
             }

@@ -118,7 +118,7 @@ namespace cyvivan.Connect.ServiceInterface
 				{
 					// Entries are dropped rather than replaced, so the next GetCourseDetails
 					// reloads them with its own query options instead of the export's.
-					case ExportCourseCachingStrategy.DeleteOnly:
+					case ExportCourseCachingStrategy.Remove:
 						foreach (var course in resultSet.Values)
 						{
 							RemoveCachedValue<CourseDetails>(course.CourseId);
@@ -127,7 +127,7 @@ namespace cyvivan.Connect.ServiceInterface
 						break;
 					// This overwrites the cache with the exported objects, so the next
 					// GetCourseDetails call can be served from what the export loaded.
-					case ExportCourseCachingStrategy.AlwaysRefresh:
+					case ExportCourseCachingStrategy.Cache:
 						foreach (var course in resultSet.Values)
 						{
 							SetCachedValue(course.CourseId, course);

@@ -336,7 +336,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         public List<UserAlias> GetAliasesByUserIds(IOrmLiteDbContext dbContext, List<GlobalId> userIds)
         {
-            var sql = ConfigurationManager.SqlTemplates.GetQuery("Chat", "GetUserAliases", SqlCommandType.TextQuery);
+            var sql = ConfigurationManager.SqlTemplates.GetQuery("Chat", "GetUserAliases", SqlCommandType.Query);
             if (userIds.IsNullOrEmpty())
             {
                 return null;
@@ -458,7 +458,7 @@ namespace cyvivan.Connect.ServiceInterface
         
         private List<T> ExecuteQuery<T>(IOrmLiteDbContext dbContext, string sqlTemplateFolder, string sqlTemplateName, object sqlParams, string appendSql = null)
         {
-            var sql = ConfigurationManager.SqlTemplates.GetQuery(sqlTemplateFolder, sqlTemplateName, SqlCommandType.TextQuery);
+            var sql = ConfigurationManager.SqlTemplates.GetQuery(sqlTemplateFolder, sqlTemplateName, SqlCommandType.Query);
             if (sql != null && !sql.Statement.IsNullOrEmpty())
             {
                 var qry = sql.Statement;

@@ -42,7 +42,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public GetChannelsResponse Any(GetChannels request)
         {
             request.ThrowIfNull();
@@ -66,7 +66,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public ViewChannelResponse Any(ViewChannel request)
         {
             request.ThrowIfNull();
@@ -120,7 +120,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public MarkChannelsAsReadResponse Any(MarkChannelsAsRead request)
         {
             request.ThrowIfNull();
@@ -134,7 +134,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public JoinChannelResponse Any(JoinChannel request)
         {
             request.ThrowIfNull();
@@ -150,7 +150,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public LeaveChannelResponse Any(LeaveChannel request)
         {
             request.ThrowIfNull();
@@ -170,7 +170,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public CreatePostResponse Any(CreatePost request)
         {
             request.ThrowIfNull();
@@ -219,7 +219,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public UpdatePostResponse Any(UpdatePost request)
         {
             request.ThrowIfNull();
@@ -233,7 +233,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public DeletePostResponse Any(DeletePost request)
         {
             request.ThrowIfNull();
@@ -247,7 +247,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         [RequireDbFilter]
         [AuthenticateUserAccount(false,
-            UserAccountRole.Teacher, UserAccountRole.Participant, UserAccountRole.Staffer)]
+            UserAccountRole.Lecturer, UserAccountRole.User, UserAccountRole.Branch)]
         public GetRecentPostsResponse Any(GetRecentPosts request)
         {
             request.ThrowIfNull();

@@ -37,7 +37,7 @@ namespace cyvivan.Connect.ServiceInterface
         public ComputeFeeOptions(
             bool discountsEnabled,
             DateTime? discountEvaluationDate,
-            FeesRoudingMode roundingMode = FeesRoudingMode.Default,
+            FeesRoudingMode roundingMode = FeesRoudingMode.None,
             List<DiscountDetails> allDiscounts = null)
         {
             DiscountsEnabled = discountsEnabled;

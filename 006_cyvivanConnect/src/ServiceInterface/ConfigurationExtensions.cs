@@ -562,7 +562,7 @@ namespace cyvivan.Connect.ServiceInterface
                 ActionUrls         = cm?.Settings?.ActionUrls,
                 TargetSystem       = cm?.Settings?.TargetSystemOptions?.TargetType.ToString() ?? string.Empty,
                 TemplateHints      = cm?.Settings?.NotificationOptions?.MailTemplateHints?.Select(x => x.Value).ToHashSet(StringComparer.OrdinalIgnoreCase) ?? new HashSet<string>(),
-                SendCouponsInSeparateMail = cm?.Settings?.NotificationOptions?.CouponDeliveryMode == CouponDeliveryMode.PerSingleMail,
+                SendCouponsInSeparateMail = cm?.Settings?.NotificationOptions?.CouponDeliveryMode == CouponDeliveryMode.SeperateMailPerCoupon,
             };
             return mailSettings;
         }

@@ -320,7 +320,7 @@ namespace cyvivan.Connect.ServiceInterface
         {
             // Reports are listed for UserAccountRole.AllInternal, so this list is not narrowed to
             // the calling user's role.
-            var templates = ReportRepository.All(DbContext, UserAccountRole.AllInternal, request.Culture);
+            var templates = ReportRepository.All(DbContext, UserAccountRole.All, request.Culture);
 
             return new AllReportTemplatesResponse
             {
@@ -335,7 +335,7 @@ namespace cyvivan.Connect.ServiceInterface
                 throw new ArgumentException("ReportId missing.");
             }
 
-            var template = ReportRepository.GetTemplateById(DbContext, UserAccountRole.AllInternal, request.ReportId);
+            var template = ReportRepository.GetTemplateById(DbContext, UserAccountRole.All, request.ReportId);
 
             return new GetReportTemplateResponse
             {

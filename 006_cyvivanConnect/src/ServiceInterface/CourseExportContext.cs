@@ -55,12 +55,12 @@ namespace cyvivan.Connect.ServiceInterface
                 .Statement;
             switch (ExportType)
             {
-                case ExportType.TrackChanges:
+                case ExportType.Diff:
                     this.Variables["CourseId"] = diffExportCourseIdQueryStatement;
                     this.Variables["IsDiffExport"] = true;
                     break;
-                case ExportType.UpdateAll:
-                case ExportType.SpecializedUpdate:
+                case ExportType.Full:
+                case ExportType.Status:
                 case ExportType.SpecializedUpdateNotUpdatedCourses:
                     this.Variables["CourseId"] = fullExportCourseIdQueryStatement;
                     this.Variables["IsDiffExport"] = false;
@@ -83,7 +83,7 @@ namespace cyvivan.Connect.ServiceInterface
             // value stays null.
             var subModuleDataQueryStatement = this.Variables["SubModuleData"]?.ToString();
             // if there are no submodules there is no data to be transferred and SubModuleData parameter should be dropped.
-            var courseDetailsQuery = SqlTemplates.GetQuery("CourseDetails", "CourseDetails", SqlCommandType.Default).Statement;
+            var courseDetailsQuery = SqlTemplates.GetQuery("CourseDetails", "CourseDetails", SqlCommandType.Query).Statement;
             // Sub-module rows are only written when the CourseDetails query refers to
             // SubModuleData (case-insensitive) and a non-blank SubModuleData statement exists;
             // otherwise there is nothing to transfer.
@@ -94,7 +94,7 @@ namespace cyvivan.Connect.ServiceInterface
             // Order matters: every variable the collect script refers to (CourseId, IsDiffExport,
             // ExportTarget, HasSubModuleData and the rest) has to be set before it is evaluated
             // here.
-            SqlCommand queryCommand = SqlTemplates.GetQuery("Export_v2", "CollectCourseIds", SqlCommandType.Stored);
+            SqlCommand queryCommand = SqlTemplates.GetQuery("Export_v2", "CollectCourseIds", SqlCommandType.Query);
             string sql = EvalSql(queryCommand.Statement);
             int recordsSavedCount = DbContext.Connection.ExecuteNonQuery(sql);
             s_log.DebugFormat("{0} course id records saved to temporary table.", recordsSavedCount);
@@ -124,12 +124,12 @@ namespace cyvivan.Connect.ServiceInterface
             try {
                 // IsDiffExport is set again before the drop script runs because the drop template
                 // may depend on it, and Variables can be changed from outside after construction.
-                if(this.ExportType == ExportType.TrackChanges) {
+                if(this.ExportType == ExportType.Diff) {
                     this.Variables["IsDiffExport"] = true;
                 } else {
                     this.Variables["IsDiffExport"] = false;
                 }
-                SqlCommand queryCommand = SqlTemplates.GetQuery("Export_v2", "DropCourseIds", SqlCommandType.Other);
+                SqlCommand queryCommand = SqlTemplates.GetQuery("Export_v2", "DropCourseIds", SqlCommandType.Query);
                 if(queryCommand != null && !queryCommand.Statement.IsNullOrEmpty()) {
                     string sql = EvalSql(queryCommand.Statement);
                     DbContext.Connection.ExecuteNonQuery(sql);
@@ -183,7 +183,7 @@ namespace cyvivan.Connect.ServiceInterface
                         paramsMap["sid"] = courseInfo.GetLocalId();
                         paramsMap["hash"] = courseInfo.HashCode;
                     })
-                    .ExecuteBatch(courseInfos.Where(x => x.DbChangeAction == DbChangeAction.Insert), BATCH_SIZE);
+                    .ExecuteBatch(courseInfos.Where(x => x.DbChangeAction == DbChangeAction.insert), BATCH_SIZE);
             }
             // update rows to ITEM_WEB_CHANGES
             {
@@ -197,7 +197,7 @@ namespace cyvivan.Connect.ServiceInterface
                         paramsMap["sid"] = courseInfo.GetLocalId();
                         paramsMap["hash"] = courseInfo.HashCode;
                     })
-                    .ExecuteBatch(courseInfos.Where(x => x.DbChangeAction == DbChangeAction.Update), BATCH_SIZE);
+                    .ExecuteBatch(courseInfos.Where(x => x.DbChangeAction == DbChangeAction.update), BATCH_SIZE);
             }
             // delete rows in  ITEM_WEB_CHANGES
             {
@@ -208,20 +208,20 @@ namespace cyvivan.Connect.ServiceInterface
                     .WithMainSql("@sid", ",")
                     .WithPostSql(");");
                 deleteBatch.WithParams((courseInfo, paramsMap) => paramsMap["sid"] = courseInfo.GetLocalId());
-                deleteBatch.ExecuteBatch(courseInfos.Where(x => x.DbChangeAction == DbChangeAction.Delete), BATCH_SIZE);
+                deleteBatch.ExecuteBatch(courseInfos.Where(x => x.DbChangeAction == DbChangeAction.delete), BATCH_SIZE);
             }
             if(this._useSubModuleData)
             {
                 // Old sub-module rows are removed for updated and deleted courses before fresh
                 // rows are inserted, so updated courses don't end up with duplicate rows.
-                if(this.ExportType != ExportType.UpdateAll) // in UpdateAll export ITEM_WEB_CHANGES_SUB is cleaned already
+                if(this.ExportType != ExportType.Full) // in UpdateAll export ITEM_WEB_CHANGES_SUB is cleaned already
                 {
                     var deleteSubmodulesBatch = dbContext.CreateSqlBatch<CourseDetails>()
                         .WithPreSql($"delete from ITEM_WEB_CHANGES_SUB where EXPORTTARGET = {ExportTargetId} and TABLENAME = 'CourseDetails' and MAINMODULE_ID in (")
                         .WithMainSql("@mid", ", ")
                         .WithPostSql(");");
                     deleteSubmodulesBatch.WithParams((courseInfo, paramsMap) => paramsMap["mid"] = courseInfo.GetLocalId());
-                    deleteSubmodulesBatch.ExecuteBatch(courseInfos.Where(x => x.DbChangeAction.IsIn(DbChangeAction.Update, DbChangeAction.Delete)), BATCH_SIZE);
+                    deleteSubmodulesBatch.ExecuteBatch(courseInfos.Where(x => x.DbChangeAction.IsIn(DbChangeAction.update, DbChangeAction.delete)), BATCH_SIZE);
                 }
                 // insert submodules rows in ITEM_WEB_CHANGES_SUB
                 var insertSubmodulesBatch = dbContext.CreateSqlBatch<CourseDetails>()
@@ -239,7 +239,7 @@ namespace cyvivan.Connect.ServiceInterface
                 // Inserted and updated courses with sub-modules expand into one row for each
                 // course inside each sub-module. A sub-module whose Courses is null adds no rows.
                 var insertSubmodulesSource = courseInfos
-                    .Where(x => x.DbChangeAction.IsIn(DbChangeAction.Insert, DbChangeAction.Update) && !x.SubModules.IsNullOrEmpty())
+                    .Where(x => x.DbChangeAction.IsIn(DbChangeAction.insert, DbChangeAction.update) && !x.SubModules.IsNullOrEmpty())
                     .SelectMany(c => c.SubModules.SelectMany(m => m.Courses.Safe()));
                 insertSubmodulesBatch.ExecuteBatch(insertSubmodulesSource, BATCH_SIZE);
             }
@@ -254,11 +254,11 @@ namespace cyvivan.Connect.ServiceInterface
         {
             try {
                 switch(ExportType) {
-                    case ExportType.UpdateAll:
+                    case ExportType.Full:
                         {
                             // For UpdateAll, the FullCourse script runs before the per-course
                             // records are written, and it is evaluated without the Velocity pass.
-                            SqlCommand queryCommand = SqlTemplates.GetQuery("Export_v2", "FullCourse", SqlCommandType.Other);
+                            SqlCommand queryCommand = SqlTemplates.GetQuery("Export_v2", "FullCourse", SqlCommandType.Query);
                             string sql = Variables.Eval(queryCommand.Statement);
                             DbContext.Connection.ExecuteNonQuery(sql);
                             if(!Courses.IsNullOrEmpty()) {
@@ -266,14 +266,14 @@ namespace cyvivan.Connect.ServiceInterface
                             }
                             break;
                         }
-                    case ExportType.TrackChanges:
+                    case ExportType.Diff:
                         {
                             if(!Courses.IsNullOrEmpty()) {
                                 SetWebChanges(DbContext, Courses.Values);
                             }
                             break;
                         }
-                    case ExportType.SpecializedUpdate: {
+                    case ExportType.Status: {
                             if(!Courses.IsNullOrEmpty()) {
                                 SetWebChanges(DbContext, Courses.Values);
                             }

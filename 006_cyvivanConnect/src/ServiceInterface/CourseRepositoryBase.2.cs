@@ -49,17 +49,17 @@ namespace cyvivan.Connect.ServiceInterface
                                 break;
                         }
                     }
-                    else if (ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.Lissy)
+                    else if (ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.LISSY)
                     {
                         switch (ConfigurationManager.Settings.LecturerAccountOptions.LissyDozVitaMapping)
                         {
-                            case LissyDozVitaMapping.DatasetPlain:
+                            case LissyDozVitaMapping.NotizPlain:
                                 ctx.Variables["VITA"] = "n.VALUEPLAIN";
                                 break;
-                            case LissyDozVitaMapping.DatasetString:
+                            case LissyDozVitaMapping.NotizRtf:
                                 ctx.Variables["VITA"] = "n.VALUE2";
                                 break;
-                            case LissyDozVitaMapping.WebtextString:
+                            case LissyDozVitaMapping.Webtext:
                                 ctx.Variables["VITA"] = "d.webtext";
                                 break;
                             default:
@@ -96,7 +96,7 @@ namespace cyvivan.Connect.ServiceInterface
                     if (ctx.Courses.Count == 0)
                         return new Dictionary<string, CourseDetails>();
 
-                    if (ctx.ExportType == ExportType.Incremental)
+                    if (ctx.ExportType == ExportType.Diff)
                     {
                         var evaluationQuery = ConfigurationManager.SqlTemplates.GetQuery("CourseDetails", "CourseDbChangeAction");
                         var query2 = ctx.Variables.Eval(evaluationQuery.Statement);
@@ -750,7 +750,7 @@ namespace cyvivan.Connect.ServiceInterface
                     }
                     watch.Measure("LocalizedContents", true);
 
-                    if (ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.Lissy)
+                    if (ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.LISSY)
                     {
                         // Lissy request logs are read straight from the table, filtered by the
                         // CourseId variable. Only the first log per course is used.
@@ -916,14 +916,14 @@ namespace cyvivan.Connect.ServiceInterface
                             // A full export marks every course Unchanged, and an immediate export
                             // marks every course Inserted. The other export types keep whatever
                             // change action was loaded.
-                            c.DbChangeAction = DbChangeAction.Unchanged;
+                            c.DbChangeAction = DbChangeAction.none;
                             break;
-                        case ExportType.Incremental:
+                        case ExportType.Diff:
                             break;
                         case ExportType.Api:
                             break;
                         case ExportType.Immediate:
-                            c.DbChangeAction = DbChangeAction.Inserted;
+                            c.DbChangeAction = DbChangeAction.inserted;
                             break;
                         case ExportType.Slave:
                             break;

@@ -14,7 +14,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         private void LoadVariations(ICourseDetailsQueryContext ctx, Dictionary<string, CourseDetails> courses)
         {
-            var q = ConfigurationManager.SqlTemplates.GetQuery("CourseDetails", "CourseVariations", SqlCommandType.Flat);
+            var q = ConfigurationManager.SqlTemplates.GetQuery("CourseDetails", "CourseVariations", SqlCommandType.Query);
             if (q != null && !string.IsNullOrWhiteSpace(q.Statement))
             {
                 // Built-in queries need a minimum database version; a custom query is trusted to
@@ -90,7 +90,7 @@ namespace cyvivan.Connect.ServiceInterface
                                     IsDefault = true,
                                     CurAttend = course.CurAttend,
                                     MaxAttend = course.MaxAttend,
-                                    Availability = AvailabilityEnum.Undefined
+                                    Availability = AvailabilityEnum.None
                                 });
                             }
                             else
@@ -103,7 +103,7 @@ namespace cyvivan.Connect.ServiceInterface
                                 cv.IsDefault = true;
                                 // Availability is reset to Undefined instead of the value computed
                                 // from the row's seats.
-                                cv.Availability = AvailabilityEnum.Undefined;
+                                cv.Availability = AvailabilityEnum.None;
                             }
                         }
                         else if (course.TryGetVariationGroup("parentChildMode", out var cvh))
@@ -122,7 +122,7 @@ namespace cyvivan.Connect.ServiceInterface
                                     IsDefault = true,
                                     CurAttend = course.CurAttend,
                                     MaxAttend = course.MaxAttend,
-                                    Availability = AvailabilityEnum.Undefined
+                                    Availability = AvailabilityEnum.None
                                 });
                             }
                             else
@@ -130,7 +130,7 @@ namespace cyvivan.Connect.ServiceInterface
                                 cv.FeeGroupName = string.Empty;
                                 cv.RegularFee = course.RegularFee;
                                 cv.IsDefault = true;
-                                cv.Availability = AvailabilityEnum.Undefined;
+                                cv.Availability = AvailabilityEnum.None;
                             }
                         }
                     }

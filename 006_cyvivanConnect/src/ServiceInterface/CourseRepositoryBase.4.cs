@@ -82,7 +82,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 course.BookingMode = RegistrationMode.Extern;
             }
-            else if (course.BookingMode == RegistrationMode.Unknown)
+            else if (course.BookingMode == RegistrationMode.None)
             {
                 if (!course.OrderType.IsNullOrEmpty())
                     course.BookingMode = course.OrderType.ToRegistrationMode();
@@ -101,7 +101,7 @@ namespace cyvivan.Connect.ServiceInterface
                 var stateAfterDeadline = customOptions?.DefaultStateAfterRegistrationDeadline ?? ConfigurationManager.Settings.ExportOptions.DefaultStateAfterRegistrationDeadline;
                 var defaultState = customOptions?.DefaultBookingState ?? ConfigurationManager.Settings.ExportOptions.DefaultBookingState;
                 // The deadline state falls back to the default booking state, and then to Extern.
-                course.BookableAfterDeadline = stateAfterDeadline != BookableEnum.Unknown ? stateAfterDeadline : defaultState != BookableEnum.Unknown ? defaultState : BookableEnum.Extern;
+                course.BookableAfterDeadline = stateAfterDeadline != BookableEnum.NotSpecified ? stateAfterDeadline : defaultState != BookableEnum.NotSpecified ? defaultState : BookableEnum.ExternalPartner;
             }
             // The setting is negated: by default a waiting list blocks free seats.
             var waitingListBlocksSeats = !(customOptions?.WaitingListDoesNotBlockFreeSeats ?? ConfigurationManager.Settings.BookingOptions.WaitingListDoesNotBlockFreeSeats);
@@ -132,7 +132,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 if (course.MaxAttend == 0)
                 {
-                    course.Bookable = BookableEnum.RegistrationNotPossible;
+                    course.Bookable = BookableEnum.NotBookable;
                     int? errorCode;
                     errorCode = ConfigurationManager.Settings.BookingOptions.ErrorPriorityNoParticipantsAllowed;
                     course.NotBookableReasons.Reasons.AddError("NoParticipantsAllowed", Localization.CourseNotBookableReasons.NoParticipantsAllowed, errorCode.GetValueOrDefault(98));
@@ -197,7 +197,7 @@ namespace cyvivan.Connect.ServiceInterface
                     if (!course.Bookable.IsBookableGenerally() || isBookableOnline)
                     {
                         var def = customOptions?.DefaultBookingState ?? ConfigurationManager.Settings.ExportOptions.DefaultBookingState;
-                        course.Bookable = def != BookableEnum.Unknown ? def : BookableEnum.Extern;
+                        course.Bookable = def != BookableEnum.NotSpecified ? def : BookableEnum.ExternalPartner;
                     }
                 }
                 else if (course.NotBookableReasons.Reasons.Count == 1 && course.NotBookableReasons.Reasons[0].ErrorCode == "RegistrationDeadlineExpired")
@@ -211,7 +211,7 @@ namespace cyvivan.Connect.ServiceInterface
                 }
                 else
                 {
-                    course.Bookable = BookableEnum.RegistrationNotPossible;
+                    course.Bookable = BookableEnum.NotBookable;
                 }
 
                 // Refreshed because Bookable may have changed above.
@@ -219,7 +219,7 @@ namespace cyvivan.Connect.ServiceInterface
             }
             else
             {
-                if (course.Bookable == BookableEnum.Unknown)
+                if (course.Bookable == BookableEnum.NotSpecified)
                     course.Bookable = BookableEnum.Bookable;
                 // Only an online-bookable course with no reasons can turn into SoldOut or
                 // waiting-list-free. Other states are kept as they are.
@@ -227,12 +227,12 @@ namespace cyvivan.Connect.ServiceInterface
                 {
                     if (course.HasStarted() && (customOptions?.DisableWaitingListForStartedCourses ?? ConfigurationManager.Settings.BookingOptions.DisableWaitingListForStartedCourses))
                     {
-                        course.Bookable = BookableEnum.RegistrationNotPossible;
+                        course.Bookable = BookableEnum.NotBookable;
                         course.NotBookableReasons.Reasons.RemoveAll(x => x.ErrorCode == "CourseAlreadyStarted");
                         course.NotBookableReasons.Reasons.AddError("NotWaitingListForStartedCourses", Localization.CourseNotBookableReasons.NotWaitingListForStartedCourses, 1);
                     }
                     else if (course.Bookable == BookableEnum.Bookable)
-                        course.Bookable = BookableEnum.SoldOut;
+                        course.Bookable = BookableEnum.WaitingList;
 
                 }
             }
@@ -244,8 +244,8 @@ namespace cyvivan.Connect.ServiceInterface
                 course.NotBookableReasons.Reasons.AddError("CourseAlreadyStarted", Localization.CourseNotBookableReasons.CourseAlreadyStarted, 0);
             }
 
-            if (course.Bookable == BookableEnum.Informational)
-                course.BookingAvailability = AvailabilityEnum.Available;
+            if (course.Bookable == BookableEnum.NotRequired)
+                course.BookingAvailability = AvailabilityEnum.EnoughSeatsAvailable;
             else if (!course.Variations.IsNullOrEmpty())
             {
                 var minQty = GetMinQty(course, true);
@@ -256,15 +256,15 @@ namespace cyvivan.Connect.ServiceInterface
                     {
                         foreach (var x in variationGroup.Details)
                         {
-                            if (x.Availability == AvailabilityEnum.Unknown)
+                            if (x.Availability == AvailabilityEnum.None)
                             {
                                 var soldOuTest = course.IsSoldOut(waitingListBlocksSeats, minQty, x.CurAttend, x.MaxAttend);
                                 x.Availability = ConfigurationManager.ComputeAvailability(x.CurAttend, x.MaxAttend, course.FewsSeatsLeftThreshold, minQty, soldOuTest);
                             }
                         }
 
-                        int availableCount = variationGroup.Details.Select(x => x.Availability).Count(av => av.IsIn(AvailabilityEnum.Available));
-                        int fewCount = variationGroup.Details.Select(x => x.Availability).Count(av => av.IsIn(AvailabilityEnum.Few));
+                        int availableCount = variationGroup.Details.Select(x => x.Availability).Count(av => av.IsIn(AvailabilityEnum.EnoughSeatsAvailable));
+                        int fewCount = variationGroup.Details.Select(x => x.Availability).Count(av => av.IsIn(AvailabilityEnum.FewSeatsLeft));
                         if (variationGroup.PickMin > 0)
                         {
                             // A group counts as sold out when too few variations are Available or
@@ -272,16 +272,16 @@ namespace cyvivan.Connect.ServiceInterface
                             if (availableCount + fewCount < variationGroup.PickMin)
                                 return AvailabilityEnum.SoldOut;
                             else if (fewCount > 0)
-                                return AvailabilityEnum.Few;
+                                return AvailabilityEnum.FewSeatsLeft;
                             else
-                                return AvailabilityEnum.Available;
+                                return AvailabilityEnum.EnoughSeatsAvailable;
                         }
                         else
-                            return AvailabilityEnum.Unknown;
-                    }).Where(av => av != AvailabilityEnum.Unknown).ToArray();
+                            return AvailabilityEnum.None;
+                    }).Where(av => av != AvailabilityEnum.None).ToArray();
                 // Any sold-out group makes the whole course sold out. Otherwise the course takes
                 // the highest enum value among the groups.
-                course.BookingAvailability = availAll.Any(av => av.IsIn(AvailabilityEnum.SoldOut)) ? AvailabilityEnum.SoldOut : availAll.Length > 0 ? availAll.Max() : AvailabilityEnum.Unknown;
+                course.BookingAvailability = availAll.Any(av => av.IsIn(AvailabilityEnum.SoldOut)) ? AvailabilityEnum.SoldOut : availAll.Length > 0 ? availAll.Max() : AvailabilityEnum.None;
             }
             else
             {
@@ -324,18 +324,18 @@ namespace cyvivan.Connect.ServiceInterface
                         if (bookableList.Length == 1)
                             course.Bookable = bookableList[0];
                         else
-                            course.Bookable = BookableEnum.RegistrationNotPossible;
+                            course.Bookable = BookableEnum.NotBookable;
                     }
-                    else if (course.SubModules.Any(module => module.Courses.Where(c => c.IsBookableOnline()).All(c => c.Bookable == BookableEnum.SoldOut)))
+                    else if (course.SubModules.Any(module => module.Courses.Where(c => c.IsBookableOnline()).All(c => c.Bookable == BookableEnum.WaitingList)))
                     {
-                        course.Bookable = BookableEnum.SoldOut;
+                        course.Bookable = BookableEnum.WaitingList;
                         course.BookingAvailability = AvailabilityEnum.SoldOut;
                     }
-                    else if (course.BookingAvailability == AvailabilityEnum.Available)
+                    else if (course.BookingAvailability == AvailabilityEnum.EnoughSeatsAvailable)
                     {
-                        if (course.SubModules.Any(x => x.Courses.Where(c => c.IsBookableOnline()).All(c => c.BookingAvailability == AvailabilityEnum.Few)))
+                        if (course.SubModules.Any(x => x.Courses.Where(c => c.IsBookableOnline()).All(c => c.BookingAvailability == AvailabilityEnum.FewSeatsLeft)))
                         {
-                            course.BookingAvailability = AvailabilityEnum.Few;
+                            course.BookingAvailability = AvailabilityEnum.FewSeatsLeft;
                         }
                     }
                 }

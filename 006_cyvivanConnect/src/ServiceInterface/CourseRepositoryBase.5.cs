@@ -145,7 +145,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 			switch (ConfigurationManager.Settings.TargetSystemOptions.TargetType)
 			{
-				case TargetSystemEnum.Lissy:
+				case TargetSystemEnum.LISSY:
 					return minLissyVersion == null || ver >= minLissyVersion;
 				case TargetSystemEnum.Privoria:
 					return ver.Major >= 5 ? minPrivoria5Version == null || ver >= minPrivoria5Version : minPrivoria4Version == null || ver >= minPrivoria4Version;
@@ -156,12 +156,12 @@ namespace cyvivan.Connect.ServiceInterface
 
 		private int GetMinQty(CourseDetails course, bool checkingVariant = false)
 		{
-			if (course.BookingMode.IsIn(RegistrationMode.Warteliste, RegistrationMode.Einzelreservierung))
+			if (course.BookingMode.IsIn(RegistrationMode.Waiting, RegistrationMode.Einzelreservierung))
 			{
 				return 2;
 			}
 
-			if (course.BookingMode == RegistrationMode.Familie && ConfigurationManager.Settings.BookingOptions.ParentChildMode == ParentChildMode.ParentHasChild)
+			if (course.BookingMode == RegistrationMode.ParentChild && ConfigurationManager.Settings.BookingOptions.ParentChildMode == ParentChildMode.ParentHasChild)
 			{
 				return !checkingVariant ? 2 : 1;
 			}

@@ -293,7 +293,7 @@ namespace cyvivan.Connect.ServiceInterface
                     {
                         // Present in both the old and new sets with a different hash, so the
                         // course is re-exported as an update.
-                        newCourse.DbChangeAction = DbChangeAction.Update;
+                        newCourse.DbChangeAction = DbChangeAction.update;
                     }
                 }
                 else //Course deleted
@@ -303,17 +303,17 @@ namespace cyvivan.Connect.ServiceInterface
                     {
                         CourseId = oldCourse.Key,
                         HashCode = oldCourse.Value,
-                        DbChangeAction = DbChangeAction.Delete
+                        DbChangeAction = DbChangeAction.delete
                     };
                 }
             }
 
             //Mark all new courses
-            foreach (var newCourse in ctx.Courses.Values.Where(x => x.DbChangeAction == DbChangeAction.None))
+            foreach (var newCourse in ctx.Courses.Values.Where(x => x.DbChangeAction == DbChangeAction.none))
             {
                 // Any course still at None had no stored hash for this target, so it is new to the
                 // web side.
-                newCourse.DbChangeAction = DbChangeAction.Insert;
+                newCourse.DbChangeAction = DbChangeAction.insert;
             }
 
             ctx.StopWatch.Measure("Diff status - compare courses", writeToDebugLog: true);
@@ -358,7 +358,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             // A local target writes the id into the nr column (CourseId on Oracle); any other
             // target type writes into kurs_id.
-            if(this.ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.Local)
+            if(this.ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.Privoria)
             {
                 if (dbContext.IsOracle())
                 {

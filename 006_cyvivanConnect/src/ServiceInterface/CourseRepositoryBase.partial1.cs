@@ -17,7 +17,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         public IDictionary<int, IDictionary<string, object>> GetCourseDateData(IOrmLiteDbContext dbContext, GlobalId courseId, int dateId = 0)
         {
-            var dateQuery = ConfigurationManager.SqlTemplates.GetQuery("Lecturers", "GetDateData", SqlCommandType.TextFormat);
+            var dateQuery = ConfigurationManager.SqlTemplates.GetQuery("Lecturers", "GetDateData", SqlCommandType.Query);
             if (dateQuery != null && !string.IsNullOrWhiteSpace(dateQuery.Statement))
             {
                 var param = new ApiDictionaryParameter<string>(courseId.LocalId);
@@ -57,8 +57,8 @@ namespace cyvivan.Connect.ServiceInterface
         {
             if (!dateData.IsNullOrEmpty())
             {
-                var saveQuery = ConfigurationManager.SqlTemplates.GetQuery("Lecturers", "SetDateData", SqlCommandType.TextFormat);
-                var paramQuery = ConfigurationManager.SqlTemplates.GetQuery("Lecturers", "DateDataParamsList", SqlCommandType.TextFormat);
+                var saveQuery = ConfigurationManager.SqlTemplates.GetQuery("Lecturers", "SetDateData", SqlCommandType.Query);
+                var paramQuery = ConfigurationManager.SqlTemplates.GetQuery("Lecturers", "DateDataParamsList", SqlCommandType.Query);
                 if (saveQuery != null && !saveQuery.Statement.IsNullOrEmpty() && paramQuery != null && !paramQuery.Statement.IsNullOrEmpty())
                 {
                     // Case-insensitive keys let caller keys such as "Date_Id" merge with the

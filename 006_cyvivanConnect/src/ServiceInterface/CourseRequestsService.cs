@@ -123,7 +123,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             var course = CourseRepository.CreateCourseRequest(DbContext, request);
             course.CourseRequest = request.RequestedCourse;
-            status.AddProtocol(CourseRequests.CourseRequestCreatedHeader, CourseRequests.CourseRequestCreatedBody.Fmt(course), "course_request.course_created", ProtocolRecipient.Internal);
+            status.AddProtocol(CourseRequests.CourseRequestCreatedHeader, CourseRequests.CourseRequestCreatedBody.Fmt(course), "course_request.course_created", ProtocolRecipient.Admin);
 
             request.RequestedCourse.Qualifications = CourseRepository.GetQualifications(DbContext, request.RequestedCourse.LecturerQualificationIds);
             var requestId = Guid.NewGuid().ToString();

@@ -37,7 +37,7 @@ namespace cyvivan.Connect.ServiceInterface
 		{
 			switch (scope)
 			{
-				case AttachmentScope.Registration:
+				case AttachmentScope.internal_registration:
 					// if requested ctx is BookingConfirmationCtx or inheriting classes - we can return InternalRegistrationContexts
 					if (dataContext is BookingConfirmationMailContext bc)
 					{
@@ -53,7 +53,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 					break;
 
-				case AttachmentScope.Coupon:
+				case AttachmentScope.coupon:
 					// if requested ctx is BookingConfirmationCtx or inheriting classes - we can return CouponDetailsConfirmationContexts
 					if (dataContext is BookingConfirmationMailContext bc2)
 					{
@@ -68,7 +68,7 @@ namespace cyvivan.Connect.ServiceInterface
 					}
 
 					break;
-				case AttachmentScope.Attendant:
+				case AttachmentScope.attendant:
 					// if requested ctx is BookingConfirmationCtx or inheriting classes - we can return AttendantConfirmationContexts
 					if (dataContext is BookingConfirmationMailContext bc3)
 					{
@@ -83,7 +83,7 @@ namespace cyvivan.Connect.ServiceInterface
 					}
 
 					break;
-				case AttachmentScope.OrderDetail:
+				case AttachmentScope.orderdetail:
 					// if requested ctx is BookingConfirmationCtx or inheriting classes - we can return OrderDetailConfirmationContexts
 					if (dataContext is BookingConfirmationMailContext bc4)
 					{
@@ -98,7 +98,7 @@ namespace cyvivan.Connect.ServiceInterface
 					}
 
 					break;
-				case AttachmentScope.Booking:
+				case AttachmentScope.summary:
 					yield return dataContext;
 					break;
 				default:
@@ -198,7 +198,7 @@ namespace cyvivan.Connect.ServiceInterface
 				dataContext.Order = internalOrder;
 				if (internalOrder.ConfirmReservationPerson != null)
 				{
-					dataContext.MailTo = internalOrder.ConfirmReservationPerson.GetNonEmptyContactValue(ContactEntryType.Email);
+					dataContext.MailTo = internalOrder.ConfirmReservationPerson.GetNonEmptyContactValue(ContactEntryType.email);
 				}
 			}
 
@@ -215,52 +215,52 @@ namespace cyvivan.Connect.ServiceInterface
 			// is cast to int.
 			var gOk = (int)orderStats
 				.Where(c =>
-					c.BookingStatus == BookingStatus.Ok ||
-					c.BookingStatus == BookingStatus.NotSpecified)
+					c.BookingStatus == BookingStatus.Completed ||
+					c.BookingStatus == BookingStatus.Unknown)
 				.Where(c => c.Guest == true && c.OneWay == false)
 				.Sum(x => x.Count);
 			var gErr = (int)orderStats
 				.Where(c =>
-					c.BookingStatus == BookingStatus.Error ||
-					c.BookingStatus == BookingStatus.Aborted)
+					c.BookingStatus == BookingStatus.Failed ||
+					c.BookingStatus == BookingStatus.PartiallyFailed)
 				.Where(c => c.Guest == true && c.OneWay == false)
 				.Sum(x => x.Count);
 			var uOk = (int)orderStats
 				.Where(c =>
-					c.BookingStatus == BookingStatus.Ok ||
-					c.BookingStatus == BookingStatus.NotSpecified)
+					c.BookingStatus == BookingStatus.Completed ||
+					c.BookingStatus == BookingStatus.Unknown)
 				.Where(c => c.Guest == false && c.OneWay == false)
 				.Sum(x => x.Count);
 			var uErr = (int)orderStats
 				.Where(c =>
-					c.BookingStatus == BookingStatus.Error ||
-					c.BookingStatus == BookingStatus.Aborted)
+					c.BookingStatus == BookingStatus.Failed ||
+					c.BookingStatus == BookingStatus.PartiallyFailed)
 				.Where(c => c.Guest == false && c.OneWay == false)
 				.Sum(x => x.Count);
 
 
 			var gOkLast = (int)orderStatsLast
 				.Where(c =>
-					c.BookingStatus == BookingStatus.Ok ||
-					c.BookingStatus == BookingStatus.NotSpecified)
+					c.BookingStatus == BookingStatus.Completed ||
+					c.BookingStatus == BookingStatus.Unknown)
 				.Where(c => c.Guest == true && c.OneWay == false)
 				.Sum(x => x.Count);
 			var gErrLast = (int)orderStatsLast
 				.Where(c =>
-					c.BookingStatus == BookingStatus.Error ||
-					c.BookingStatus == BookingStatus.Aborted)
+					c.BookingStatus == BookingStatus.Failed ||
+					c.BookingStatus == BookingStatus.PartiallyFailed)
 				.Where(c => c.Guest == true && c.OneWay == false)
 				.Sum(x => x.Count);
 			var uOkLast = (int)orderStatsLast
 				.Where(c =>
-					c.BookingStatus == BookingStatus.Ok ||
-					c.BookingStatus == BookingStatus.NotSpecified)
+					c.BookingStatus == BookingStatus.Completed ||
+					c.BookingStatus == BookingStatus.Unknown)
 				.Where(c => c.Guest == false && c.OneWay == false)
 				.Sum(x => x.Count);
 			var uErrLast = (int)orderStatsLast
 				.Where(c =>
-					c.BookingStatus == BookingStatus.Error ||
-					c.BookingStatus == BookingStatus.Aborted)
+					c.BookingStatus == BookingStatus.Failed ||
+					c.BookingStatus == BookingStatus.PartiallyFailed)
 				.Where(c => c.Guest == false && c.OneWay == false)
 				.Sum(x => x.Count);
 
@@ -511,7 +511,7 @@ namespace cyvivan.Connect.ServiceInterface
 					default:
 					{
 						// Only the CouponBooking type is selected.
-						var ods = bc.Order.GetOrderDetailsOfType(OrderDetailType.CouponBooking);
+						var ods = bc.Order.GetOrderDetailsOfType(OrderDetailType.Coupon);
 						foreach (var orderDetail in ods)
 						{
 							foreach (var attendant in orderDetail.Attendants)
@@ -706,7 +706,7 @@ namespace cyvivan.Connect.ServiceInterface
 				if (reportDataCtx.DynamicReportData.ContainsKey(filter.Id))
 				{
 					var tmp = reportDataCtx.DynamicReportData[filter.Id]?.ToString();
-					if (filter.DataType == ReportFilterDataType.Bool)
+					if (filter.DataType == ReportFilterDataType.boolean)
 					{
 						if (bool.TryParse(tmp, out var result))
 						{
@@ -734,7 +734,7 @@ namespace cyvivan.Connect.ServiceInterface
 							reportDataCtx.DynamicReportData.Remove(filter.Id);
 						}
 					}
-					else if (filter.DataType == ReportFilterDataType.Date)
+					else if (filter.DataType == ReportFilterDataType.date)
 					{
 						if (DateTime.TryParse(tmp, out var result))
 						{
@@ -755,7 +755,7 @@ namespace cyvivan.Connect.ServiceInterface
 				// in case of dynamic reports only - make sure, that we have the default values for all configured dynamic filters
 				if (!reportDataCtx.DynamicReportData.ContainsKey(filter.Id))
 				{
-					if (filter.DataType == ReportFilterDataType.Date)
+					if (filter.DataType == ReportFilterDataType.date)
 					{
 						if (DateTime.TryParse(filter.DefaultValue?.ToString(), out var dt))
 						{
@@ -784,7 +784,7 @@ namespace cyvivan.Connect.ServiceInterface
 							reportDataCtx.DynamicReportData.Add(filter.Id, null);
 						}
 					}
-					else if (filter.DataType == ReportFilterDataType.Bool)
+					else if (filter.DataType == ReportFilterDataType.boolean)
 					{
 						if (bool.TryParse(filter.DefaultValue?.ToString(), out var bul))
 						{
@@ -811,7 +811,7 @@ namespace cyvivan.Connect.ServiceInterface
 							reportDataCtx.DynamicReportData.Add(filter.Id, null);
 						}
 					}
-					else if (filter.DataType == ReportFilterDataType.Number)
+					else if (filter.DataType == ReportFilterDataType.numeric)
 					{
 						// Number filters keep their default as text, with no numeric parsing,
 						// unlike Decimal.
@@ -835,22 +835,22 @@ namespace cyvivan.Connect.ServiceInterface
 		{
 			var bookingCtx = createDummyBookingMailContext(new GetMailPreview
 			{
-				BookingStatus = BookingStatus.Ok,
-				ValidationStatus = ValidationStatus.Ok,
+				BookingStatus = BookingStatus.Completed,
+				ValidationStatus = ValidationStatus.Valid,
 				Name = reportName
 			}, inst, state);
 
 			switch (scope)
 			{
-				case AttachmentScope.Booking:
+				case AttachmentScope.summary:
 					return bookingCtx;
-				case AttachmentScope.Registration:
+				case AttachmentScope.internal_registration:
 					return bookingCtx.CreateInternalRegistrationContext(true, false).First();
-				case AttachmentScope.OrderDetail:
+				case AttachmentScope.orderdetail:
 					return bookingCtx.CreateOrderDetailsConfirmationContext(true, false).First();
-				case AttachmentScope.Attendant:
+				case AttachmentScope.attendant:
 					return bookingCtx.CreateAttendantConfirmationContext(true, false).First();
-				case AttachmentScope.Coupon:
+				case AttachmentScope.coupon:
 					// Coupon scope filters CouponBooking details. The sample detail od3 is typed
 					// CouponBookingPrint, so whether this yields a coupon depends on
 					// GetOrderDetailsOfType.
@@ -903,12 +903,12 @@ namespace cyvivan.Connect.ServiceInterface
 							new ContactEntry
 							{
 								Value = "martin.mustermann@example.com",
-								Type = ContactEntryType.Email,
+								Type = ContactEntryType.email,
 							},
 							new ContactEntry
 							{
 								Value = "01234 56789",
-								Type = ContactEntryType.Phone,
+								Type = ContactEntryType.phone,
 							}
 						}
 					},
@@ -930,12 +930,12 @@ namespace cyvivan.Connect.ServiceInterface
 							new ContactEntry
 							{
 								Value = "martina.mustermann@example.com",
-								Type = ContactEntryType.Email,
+								Type = ContactEntryType.email,
 							},
 							new ContactEntry
 							{
 								Value = "01234 5678-70",
-								Type = ContactEntryType.Phone,
+								Type = ContactEntryType.phone,
 							}
 						}
 					}
@@ -960,12 +960,12 @@ namespace cyvivan.Connect.ServiceInterface
 						state.VendorId,
 						"Id2",
 						"",
-						DbChangeAction.None
+						DbChangeAction.none
 					)
 				},
 				LinkedPersons = new List<LinkedPerson>
 				{
-					new LinkedPerson(new GlobalId(state.VendorId, GlobalId.PersonType, "Id2"), "", DbChangeAction.None)
+					new LinkedPerson(new GlobalId(state.VendorId, GlobalId.PersonType, "Id2"), "", DbChangeAction.none)
 				}
 			};
 
@@ -988,7 +988,7 @@ namespace cyvivan.Connect.ServiceInterface
 				Attendants = new List<Attendant>
 				{
 					new Attendant
-						(state.VendorId, "Id1", RegistrationLevel.Participant, 1),
+						(state.VendorId, "Id1", RegistrationLevel.Normal, 1),
 				},
 				Note = "Allergisch gegen Erdbeeren. (Nur relevant, falls im Kurs Erdbeeren gegessen werden sollten.)",
 				Fees = new CourseFee
@@ -999,15 +999,15 @@ namespace cyvivan.Connect.ServiceInterface
 			var od2 = new OrderDetail
 			{
 				CourseId = "Kurs002".GlobalizeCourseId(state.VendorId),
-				RegistrationMode = RegistrationMode.Waitinglist,
+				RegistrationMode = RegistrationMode.Waiting,
 				Attendants = new List<Attendant>
 				{
 					new Attendant
-						(state.VendorId, "Id1", RegistrationLevel.Participant, 1),
+						(state.VendorId, "Id1", RegistrationLevel.Normal, 1),
 					new Attendant
 					{
 						PersonId = state.GlobalizePersonId("Id2"),
-						RegistrationLevel = RegistrationLevel.Waitinglist,
+						RegistrationLevel = RegistrationLevel.WaitingList,
 						Quantity = 1
 					},
 				},
@@ -1019,19 +1019,19 @@ namespace cyvivan.Connect.ServiceInterface
 
 			var od3 = new OrderDetail
 			{
-				Type = OrderDetailType.CouponBookingPrint,
+				Type = OrderDetailType.Coupon,
 				CouponNote = "Testnote",
 				CouponValue = cRegularFeeCoupon,
 				CourseId = "GUT2015".GlobalizeCourseId(state.VendorId),
 				RegistrationMode = RegistrationMode.ApplicationOnly,
 				Attendants = new List<Attendant>
 				{
-					new Attendant(state.VendorId, "Id1", RegistrationLevel.Participant, 1)
+					new Attendant(state.VendorId, "Id1", RegistrationLevel.Normal, 1)
 					{
 						Note =
 							"Feld #123 - letzte Tetanusimpfung: 14.06.2017  Feld #124 - Allergien: Nuss"
 					},
-					new Attendant(state.VendorId, "Id2", RegistrationLevel.Participant, 1)
+					new Attendant(state.VendorId, "Id2", RegistrationLevel.Normal, 1)
 				},
 				Note = "Allergisch gegen Erdbeeren. (Nur relevant, falls im Kurs Erdbeeren gegessen werden sollten.)",
 				Fees = new CourseFee
@@ -1053,7 +1053,7 @@ namespace cyvivan.Connect.ServiceInterface
 				BillToAddressId = state.GlobalizePersonId("Id2"),
 				PaymentDetails = new PaymentDetails
 				{
-					PaymentMethod = PaymentMethod.DirLink,
+					PaymentMethod = PaymentMethod.debit,
 					BankAccountId = "BankId1"
 				},
 				OrderDetails = new List<OrderDetail>
@@ -1075,7 +1075,7 @@ namespace cyvivan.Connect.ServiceInterface
 			var vCtx = InternalOrder.Create(account, order, false, false, course1, course2);
 
 			vCtx.ValidationStatus = request.ValidationStatus;
-			if (request.ValidationStatus == ValidationStatus.Error)
+			if (request.ValidationStatus == ValidationStatus.Invalid)
 			{
 				// The index accesses assume InternalOrder.Create keeps the order of od1, od2 and
 				// od3.
@@ -1091,24 +1091,24 @@ namespace cyvivan.Connect.ServiceInterface
 					"GUT2015".Globalize(state.VendorId, GlobalId.CourseType), "SomeField",
 					"Validation failed due to some unknown reason...");
 			}
-			else if (request.ValidationStatus == ValidationStatus.OkWithChanges)
+			else if (request.ValidationStatus == ValidationStatus.PartiallyInvalid)
 			{
 				vCtx.OrderDetails[0].AddValidationError(ValidationErrorCode.MeetingMinimumParticipantsLimitNotReached,
 					"Kurs001".Globalize(state.VendorId, GlobalId.CourseType),
 					"Id1".Globalize(state.VendorId, GlobalId.PersonType), "SomeField",
 					"Validation failed due to some unknown reason...");
-				vCtx.OrderDetails[1].ValidationStatus = ValidationStatus.Ok;
-				vCtx.OrderDetails[2].ValidationStatus = ValidationStatus.Ok;
+				vCtx.OrderDetails[1].ValidationStatus = ValidationStatus.Valid;
+				vCtx.OrderDetails[2].ValidationStatus = ValidationStatus.Valid;
 			}
 			else
 			{
-				vCtx.OrderDetails[0].ValidationStatus = ValidationStatus.Ok;
-				vCtx.OrderDetails[1].ValidationStatus = ValidationStatus.Ok;
-				vCtx.OrderDetails[2].ValidationStatus = ValidationStatus.Ok;
+				vCtx.OrderDetails[0].ValidationStatus = ValidationStatus.Valid;
+				vCtx.OrderDetails[1].ValidationStatus = ValidationStatus.Valid;
+				vCtx.OrderDetails[2].ValidationStatus = ValidationStatus.Valid;
 			}
 
 			vCtx.BookingStatus = request.BookingStatus;
-			if (request.BookingStatus == BookingStatus.Error)
+			if (request.BookingStatus == BookingStatus.Failed)
 			{
 				vCtx.OrderDetails[0].AddBookingError("SomeBookingError", "SomeField",
 					"Booking failed due to some unknown reason...");
@@ -1117,18 +1117,18 @@ namespace cyvivan.Connect.ServiceInterface
 				vCtx.OrderDetails[2].AddBookingError("SomeBookingError", "SomeField",
 					"Booking failed due to some unknown reason...");
 			}
-			else if (request.BookingStatus == BookingStatus.Aborted)
+			else if (request.BookingStatus == BookingStatus.PartiallyFailed)
 			{
 				vCtx.OrderDetails[0].AddBookingError("SomeBookingError", "SomeField",
 					"Booking failed due to some unknown reason...");
-				vCtx.OrderDetails[1].BookingStatus = BookingStatus.Ok;
-				vCtx.OrderDetails[2].BookingStatus = BookingStatus.Ok;
+				vCtx.OrderDetails[1].BookingStatus = BookingStatus.Completed;
+				vCtx.OrderDetails[2].BookingStatus = BookingStatus.Completed;
 			}
 			else
 			{
-				vCtx.OrderDetails[0].BookingStatus = BookingStatus.Ok;
-				vCtx.OrderDetails[1].BookingStatus = BookingStatus.Ok;
-				vCtx.OrderDetails[2].BookingStatus = BookingStatus.Ok;
+				vCtx.OrderDetails[0].BookingStatus = BookingStatus.Completed;
+				vCtx.OrderDetails[1].BookingStatus = BookingStatus.Completed;
+				vCtx.OrderDetails[2].BookingStatus = BookingStatus.Completed;
 			}
 
 			// Both mandate fields hold the same value, so preview templates can show either one.
@@ -1194,8 +1194,8 @@ namespace cyvivan.Connect.ServiceInterface
 			};
 
 			vCtx.AddProtocol("Achtung", "Hier könnte eine Änderung stehen", "info.booking.Achtung", ProtocolRecipient.All);
-			vCtx.AddProtocol("Schritt1", "Dies und das wurde gemacht (Info für Admin).", "info.booking.diesUndDas", ProtocolRecipient.AdminOnly);
-			vCtx.AddProtocol("Schritt2", "Düs und däß wurde auch gemacht (Info für User).", "info.booking.diesUndDasAuch", ProtocolRecipient.UserOnly);
+			vCtx.AddProtocol("Schritt1", "Dies und das wurde gemacht (Info für Admin).", "info.booking.diesUndDas", ProtocolRecipient.Admin);
+			vCtx.AddProtocol("Schritt2", "Düs und däß wurde auch gemacht (Info für User).", "info.booking.diesUndDasAuch", ProtocolRecipient.User);
 			vCtx.AddProtocol("Schritt3", "Dies und das wurde auch noch gemacht (Info für Admin und User).", "info.booking.diesUndDasAuchNoch", ProtocolRecipient.All);
 
 			return new BookingConfirmationMailContext { MailTo = "martin@mustermann.example", Order = vCtx, Institution = inst };
@@ -1291,7 +1291,7 @@ namespace cyvivan.Connect.ServiceInterface
 				EndDate = DateTime.Now.AddDays(-7),
 				BreakTime = 15,
 				LessonUnits = 3.67,
-				ExecutionState = ExecutionState.Deleted,
+				ExecutionState = ExecutionState.Cancelled,
 				CourseId = "TH00001"
 			});
 			bd.Add(new BillableCourseDate
@@ -1300,7 +1300,7 @@ namespace cyvivan.Connect.ServiceInterface
 				EndDate = DateTime.Now.AddDays(-5),
 				BreakTime = 15,
 				LessonUnits = 3.67,
-				ExecutionState = ExecutionState.Deleted,
+				ExecutionState = ExecutionState.Cancelled,
 				CourseId = "TH00001"
 			});
 			bd.Add(new BillableCourseDate
@@ -1309,7 +1309,7 @@ namespace cyvivan.Connect.ServiceInterface
 				EndDate = DateTime.Now.AddDays(-3),
 				BreakTime = 0,
 				LessonUnits = 4.33,
-				ExecutionState = ExecutionState.CompletedExtended,
+				ExecutionState = ExecutionState.TimeDifference,
 				CourseId = "TH00001"
 			});
 			bd.Add(new BillableCourseDate
@@ -1318,7 +1318,7 @@ namespace cyvivan.Connect.ServiceInterface
 				EndDate = DateTime.Now.AddDays(-1),
 				BreakTime = 15,
 				LessonUnits = 3.0,
-				ExecutionState = ExecutionState.Created,
+				ExecutionState = ExecutionState.Additional,
 				CourseId = "TH00001"
 			});
 
@@ -1405,12 +1405,12 @@ namespace cyvivan.Connect.ServiceInterface
 							new ContactEntry
 							{
 								Value = "martin.mustermann@example.com",
-								Type = ContactEntryType.Email,
+								Type = ContactEntryType.email,
 							},
 							new ContactEntry
 							{
 								Value = "01234 56789",
-								Type = ContactEntryType.Phone,
+								Type = ContactEntryType.phone,
 							}
 						}
 					},
@@ -1432,12 +1432,12 @@ namespace cyvivan.Connect.ServiceInterface
 							new ContactEntry
 							{
 								Value = "martina.mustermann@example.com",
-								Type = ContactEntryType.Email,
+								Type = ContactEntryType.email,
 							},
 							new ContactEntry
 							{
 								Value = "01234 5678-70",
-								Type = ContactEntryType.Phone,
+								Type = ContactEntryType.phone,
 							}
 						}
 					}
@@ -1464,12 +1464,12 @@ namespace cyvivan.Connect.ServiceInterface
 					(
 						pid,
 						"",
-						DbChangeAction.None
+						DbChangeAction.none
 					)
 				},
 				LinkedPersons = new List<LinkedPerson>
 				{
-					new LinkedPerson(pid2, "", DbChangeAction.None)
+					new LinkedPerson(pid2, "", DbChangeAction.none)
 				}
 			};
 		}
@@ -1502,12 +1502,12 @@ namespace cyvivan.Connect.ServiceInterface
 							new ContactEntry
 							{
 								Value = "martin.mustermann@example.com",
-								Type = ContactEntryType.Email,
+								Type = ContactEntryType.email,
 							},
 							new ContactEntry
 							{
 								Value = "01234 56789",
-								Type = ContactEntryType.Phone,
+								Type = ContactEntryType.phone,
 							}
 						}
 					}
@@ -1534,7 +1534,7 @@ namespace cyvivan.Connect.ServiceInterface
 					(
 						lid,
 						"",
-						DbChangeAction.None
+						DbChangeAction.none
 					)
 				}
 			};

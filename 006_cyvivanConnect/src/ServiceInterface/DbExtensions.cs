@@ -348,7 +348,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         public static bool IsLissyV21(this cyvivanConnectState state)
         {
-            if (state != null && state.TargetSystemType == TargetSystemEnum.CYVIVAN_LISSY && 
+            if (state != null && state.TargetSystemType == TargetSystemEnum.LISSY && 
                 !String.IsNullOrWhiteSpace(state?.DbVersion) &&
                 Version.TryParse(state.DbVersion, out var version))
             {

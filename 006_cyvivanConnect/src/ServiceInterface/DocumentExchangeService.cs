@@ -21,25 +21,25 @@ namespace cyvivan.Connect.ServiceInterface {
         public IUserAccountRepository UserAccountRepository { get; set; }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Hp, UserAccountRole.Admin, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Hp, UserAccountRole.Admin, UserAccountRole.User)]
         public UploadDocumentResponse Any(UploadDocument request) {
             request.ThrowIfNull();
 
             if (!request.OwnerId.IsComplete())
                 throw new ArgumentException("OwnerId");
 
-            if (!request.OwnerType.IsIn(OwnerType.Unspecified, OwnerType.Lecturer, OwnerType.Attendee))
+            if (!request.OwnerType.IsIn(OwnerType.Unknown, OwnerType.Lecturer, OwnerType.Attendee))
                 throw new NotSupportedException($"Ownertype '{request.OwnerType}' not supported");
 
             // Blocks a caller whose roles are all Attendee with no staff role from uploading for a
             // non-attendee owner. With an empty role list, All() is true, so such a caller is
             // blocked too.
             if (request.Session.Roles.Any(r => r == UserAccountRole.Hp || r == UserAccountRole.Admin || r == UserAccountRole.Instructor) == false
-                && request.Session.Roles.All(r => r == UserAccountRole.Attendee) && request.OwnerType != OwnerType.Attendee)
+                && request.Session.Roles.All(r => r == UserAccountRole.User) && request.OwnerType != OwnerType.Attendee)
                 throw new AccessViolationException($"Not enough rights to access Ownertype '{request.OwnerType}'.");
             // Any Attendee role, even alongside staff roles, ties the upload to the caller's own
             // id. A mismatch returns an empty DocumentFile and saves nothing.
-            if (request.Session.Roles.Any(r => r == UserAccountRole.Attendee) && request.Session.UserAccountId != request.OwnerId) {
+            if (request.Session.Roles.Any(r => r == UserAccountRole.User) && request.Session.UserAccountId != request.OwnerId) {
                 log.Warn($"User {request.Session.UserAccountId} tried to upload a document for another user {request.OwnerId}");
                 return new UploadDocumentResponse {Document = new DocumentFile()};
             }
@@ -108,7 +108,7 @@ namespace cyvivan.Connect.ServiceInterface {
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Hp, UserAccountRole.Admin, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Hp, UserAccountRole.Admin, UserAccountRole.User)]
         public DeleteDocumentsResponse Any(DeleteDocuments request) {
             request.ThrowIfNull();
 
@@ -151,22 +151,22 @@ namespace cyvivan.Connect.ServiceInterface {
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Hp, UserAccountRole.Admin, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Hp, UserAccountRole.Admin, UserAccountRole.User)]
         public ListDocumentsResponse Any(ListDocuments request) {
             request.ThrowIfNull();
 
             if (!request.OwnerId.IsComplete())
                 throw new ArgumentException("OwnerId");
 
-            if (!request.OwnerType.IsIn(OwnerType.Unspecified, OwnerType.Lecturer, OwnerType.Attendee))
+            if (!request.OwnerType.IsIn(OwnerType.Unknown, OwnerType.Lecturer, OwnerType.Attendee))
                 throw new NotSupportedException($"Ownertype '{request.OwnerType}' not supported");
 
             // The caller needs at least one of Hp, Admin or Attendee. Unlike upload, an
             // Instructor-only caller is rejected here.
             if (request.Session.Roles.All(r => 
-                r != UserAccountRole.Hp && r != UserAccountRole.Admin && r != UserAccountRole.Attendee)) 
+                r != UserAccountRole.Hp && r != UserAccountRole.Admin && r != UserAccountRole.User)) 
                 throw new AccessViolationException($"Not enough rights to access Ownertype '{request.OwnerType}'.");
-            if (request.Session.Roles.Any(r => r == UserAccountRole.Attendee ) && request.Session.UserAccountId != request.OwnerId) {
+            if (request.Session.Roles.Any(r => r == UserAccountRole.User ) && request.Session.UserAccountId != request.OwnerId) {
                 log.Warn($"User {request.Session.UserAccountId} tried to list documents from user {request.OwnerId}!");
                 return new ListDocumentsResponse { Documents = new List<DocumentFile>() };
             }
@@ -178,7 +178,7 @@ namespace cyvivan.Connect.ServiceInterface {
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, UserAccountRole.Hp, UserAccountRole.Admin, UserAccountRole.Attendee)]
+        [AuthenticateUserAccount(false, UserAccountRole.Hp, UserAccountRole.Admin, UserAccountRole.User)]
         public GetDocumentsResponse Any(GetDocuments request) {
             request.ThrowIfNull();
 
@@ -190,7 +190,7 @@ namespace cyvivan.Connect.ServiceInterface {
             var document = DocumentExchangeRepository.GetFirstDocument(DbContext, request.DocumentIds);
             // An attendee asking for someone else's document gets a response with no Document
             // instead of an error.
-            if (request.Session.Roles.Any(r => r == UserAccountRole.Attendee) && request.Session.UserAccountId != document.OwnerId) {
+            if (request.Session.Roles.Any(r => r == UserAccountRole.User) && request.Session.UserAccountId != document.OwnerId) {
                 log.Warn($"Attendee {request.Session.UserAccountId} tried to get a document ({document.Id} - {document.OwnerId}) they don't own!");
                 return new GetDocumentsResponse();
             }
@@ -226,7 +226,7 @@ namespace cyvivan.Connect.ServiceInterface {
                                     isPrivate: false,
                                     chatType: ChatType.InternalStaffDiscussion,
                                     courseId);
-                            } else if (document != null && request.ActionKind == ApproveDocumentAction.Reject) {
+                            } else if (document != null && request.ActionKind == ApproveDocumentAction.DenyContract) {
                                 ChatRepository.CreateSystemMessage(DbContext,
                                     (request.ToSession()?.UserAccountId ?? request.OwnerId),
                                     document: null,
@@ -251,7 +251,7 @@ namespace cyvivan.Connect.ServiceInterface {
             var planningSettings = ConfigurationManager.Settings.NotificationOptions.CoursePlanningUpdateMailRecipients;
             // Nobody turns off both planning recipients. A mail is built only when both header and
             // body are non-empty.
-            if (planningSettings != PlanningUpdateRecipients.Nobody) {
+            if (planningSettings != PlanningUpdateRecipients.None) {
                 if (!string.IsNullOrEmpty(planningMails?.Header)) {
                     if (!string.IsNullOrEmpty(planningMails?.Body)) {
                         var planningMailCtx = new GeneralMailContext() {
@@ -272,11 +272,11 @@ namespace cyvivan.Connect.ServiceInterface {
                         // Hpm delivery also needs a HpmMailTo address, while the lecturer
                         // notification goes through NotificationManager instead.
                         if (!string.IsNullOrEmpty(planningMails.HpmMailTo)
-                            && planningSettings.IsIn(PlanningUpdateRecipients.Hpm, PlanningUpdateRecipients.Both)) {
+                            && planningSettings.IsIn(PlanningUpdateRecipients.Hpm, PlanningUpdateRecipients.All)) {
                             AsyncEmailService.SendAsync(email);
                         }
 
-                        if (planningSettings.IsIn(PlanningUpdateRecipients.Lecturer, PlanningUpdateRecipients.Both) && NotificationManager != null) {
+                        if (planningSettings.IsIn(PlanningUpdateRecipients.NotificationRecipients, PlanningUpdateRecipients.All) && NotificationManager != null) {
                             NotificationManager.Notify($"lecturer.contract.update.{request.ActionKind.ToString()}", email);
                         }
                     }

@@ -135,7 +135,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// The script must already be in the cache; a deletion only archives and removes the file
         /// and writes no new content.
         /// </summary>
-        public void Save(Script script, DbChangeAction dbChangeAction = DbChangeAction.Updated)
+        public void Save(Script script, DbChangeAction dbChangeAction = DbChangeAction.update)
         {
             script.ThrowIfNull(nameof(script));
             script.Name.ThrowIfNull(nameof(script.Name));
@@ -143,7 +143,7 @@ namespace cyvivan.Connect.ServiceInterface
             if (!this.TemplateCache.TryGetValue(script.Name, out ScriptContainer container))
                 throw new NotFoundException($"Script {script.Name} was not found!");
 
-            if (dbChangeAction == DbChangeAction.Deleted)
+            if (dbChangeAction == DbChangeAction.delete)
             {
                 // backup old file with date attached
                 this.ArchiveFile(container.Path, DEFAULT_DIR, true);

@@ -46,7 +46,7 @@ namespace cyvivan.Connect.ServiceInterface
             // _config.DbType.
             if (config.DbType == DbTypeEnum.Oracle)
             {
-                this.SqlDialect = DbTypeEnum.MsSql;
+                this.SqlDialect = DbTypeEnum.MSSQL;
             }
             else
             {
@@ -92,8 +92,8 @@ namespace cyvivan.Connect.ServiceInterface
                     // Select.
                     if (!TryParseCommandType(match.Groups["type"].Value, out type))
                     {
-                        log.Warn($"Could not parse command type from file name; ${virtualFile.Name}. Falling back to: {SqlCommandType.Select}");
-                        type = SqlCommandType.Select;
+                        log.Warn($"Could not parse command type from file name; ${virtualFile.Name}. Falling back to: {SqlCommandType.Query}");
+                        type = SqlCommandType.Query;
                     }
 
                     var result = new SqlCommandContainer
@@ -233,22 +233,22 @@ namespace cyvivan.Connect.ServiceInterface
             switch (input?.ToUpper())
             {
                 case SQL_QUERY_PATTERN:
-                    result = SqlCommandType.Select;
+                    result = SqlCommandType.Query;
                     return true;
                 case SQL_VAR_PATTERN:
                     result = SqlCommandType.Variable;
                     return true;
                 case SQL_PRESCRIPT_PATTERN:
-                    result = SqlCommandType.Pre;
+                    result = SqlCommandType.Prescript;
                     return true;
                 case SQL_POSTSCRIPT_PATTERN:
-                    result = SqlCommandType.Post;
+                    result = SqlCommandType.Postscript;
                     return true;
                 case SQL_TRIGGER_PATTERN:
                     result = SqlCommandType.Trigger;
                     return true;
                 default:
-                    result = SqlCommandType.Select;
+                    result = SqlCommandType.Query;
                     return false;
             }
         }
@@ -260,13 +260,13 @@ namespace cyvivan.Connect.ServiceInterface
         {
             switch (input)
             {
-                case SqlCommandType.Select:
+                case SqlCommandType.Query:
                     return SQL_QUERY_PATTERN;
                 case SqlCommandType.Variable:
                     return SQL_VAR_PATTERN;
-                case SqlCommandType.Pre:
+                case SqlCommandType.Prescript:
                     return SQL_PRESCRIPT_PATTERN;
-                case SqlCommandType.Post:
+                case SqlCommandType.Postscript:
                     return SQL_POSTSCRIPT_PATTERN;
                 case SqlCommandType.Trigger:
                     return SQL_TRIGGER_PATTERN;
@@ -344,7 +344,7 @@ namespace cyvivan.Connect.ServiceInterface
             }
         }
 
-        public SqlCommand GetQuery(string statementGroup, string statementName, SqlCommandType queryType = SqlCommandType.Select)
+        public SqlCommand GetQuery(string statementGroup, string statementName, SqlCommandType queryType = SqlCommandType.Query)
         {
             var key = GetKey(statementGroup, statementName, queryType);
             SqlCommandContainer result;
@@ -364,7 +364,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// Archives the file backing the entry. The cache is not touched here, so the entry stays
         /// until Reset and a reload.
         /// </summary>
-        public void DeleteCustomizedQuery(string statementGroup, string statementName, SqlCommandType queryType = SqlCommandType.Select)
+        public void DeleteCustomizedQuery(string statementGroup, string statementName, SqlCommandType queryType = SqlCommandType.Query)
         {
             var key = GetKey(statementGroup, statementName, queryType);
             SqlCommandContainer result;
@@ -378,14 +378,14 @@ namespace cyvivan.Connect.ServiceInterface
             }
         }
 
-        public void SetCommand(SqlCommand sqlCommand, DbChangeAction dbChangeAction = DbChangeAction.Create)
+        public void SetCommand(SqlCommand sqlCommand, DbChangeAction dbChangeAction = DbChangeAction.insert)
         {
             // Statement may be empty only for Delete, because a delete needs just the key.
             sqlCommand.ThrowIfNull();
 
             sqlCommand.Group.ThrowIfNullOrEmpty();
             sqlCommand.Name.ThrowIfNullOrEmpty();
-            if (dbChangeAction != DbChangeAction.Delete)
+            if (dbChangeAction != DbChangeAction.delete)
             {
                 sqlCommand.Statement.ThrowIfNullOrEmpty();
             }
@@ -395,7 +395,7 @@ namespace cyvivan.Connect.ServiceInterface
             }
             var key = GetKey(sqlCommand.Group, sqlCommand.Name, sqlCommand.Type);
             SqlCommandContainer result;
-            if (dbChangeAction == DbChangeAction.Delete)
+            if (dbChangeAction == DbChangeAction.delete)
             {
                 if (TemplateCache.TryGetValue(key, out result))
                 {

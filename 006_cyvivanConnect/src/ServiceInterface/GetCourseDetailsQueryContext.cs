@@ -52,7 +52,7 @@ namespace cyvivan.Connect.ServiceInterface
 			Variables["IsPrivoria5"] = dbContext.State.IsPrivoriaV5() ? "1" : "0";
 
 			Parameters = courseIdParamDic;
-			ExportType = ExportType.Undefined;
+			ExportType = ExportType.None;
 			ExplainStatus = explainStatus;
 			OnlyCoreData = onlyCoreData;
 

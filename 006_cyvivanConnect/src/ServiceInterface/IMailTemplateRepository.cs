@@ -16,9 +16,9 @@ namespace cyvivan.Connect.ServiceInterface
         /// Changes go through a DbChangeAction, which by default adds or updates and writes a
         /// journal entry.
         /// </summary>
-        void SetMailTemplate(EmailTemplate template, DbChangeAction dbChangeAction = DbChangeAction.AddOrUpdateWithJournal);
+        void SetMailTemplate(EmailTemplate template, DbChangeAction dbChangeAction = DbChangeAction.update);
         List<MailVariable> GetAllVariables(string culture = "de-DE");
-        void SetMailVariable(MailVariable variable, DbChangeAction dbChangeAction = DbChangeAction.AddOrUpdateWithJournal);
+        void SetMailVariable(MailVariable variable, DbChangeAction dbChangeAction = DbChangeAction.update);
         /// <summary>
         /// GetRawContent and GetRawTemplate return the stored template as it stands rather than a
         /// processed one.

@@ -12,7 +12,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         List<ScriptContainer> GetAll(Func<Script, bool> predicate = null);
         bool TryGet(string name, out ScriptContainer container);
-        void Save(Script script, DbChangeAction dbChangeAction = DbChangeAction.AddOrUpdateWithJournal);
+        void Save(Script script, DbChangeAction dbChangeAction = DbChangeAction.update);
         /// <summary>
         /// Deletes only the customised version of the named script.
         /// </summary>

@@ -28,7 +28,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// A query is identified by group, name and command type, which defaults to Query.
         /// </summary>
         SqlCommand GetQuery(string statementGroup, string statementName, SqlCommandType queryType = SqlCommandType.Query);
-        void SetCommand(SqlCommand sqlCommand, DbChangeAction dbChangeAction = DbChangeAction.AddOrUpdateWithJournal);
+        void SetCommand(SqlCommand sqlCommand, DbChangeAction dbChangeAction = DbChangeAction.update);
         /// <summary>
         /// Deletes only the customised version of the query.
         /// </summary>

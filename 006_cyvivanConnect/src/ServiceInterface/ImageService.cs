@@ -119,11 +119,11 @@ namespace cyvivan.Connect.ServiceInterface
 								{
 									// An image without data cannot be updated, so an update or
 									// owner-relation removal becomes a delete of the image.
-									if (img.DbChangeAction.IsIn(DbChangeAction.Update, DbChangeAction.RemoveOwnerRelation))
+									if (img.DbChangeAction.IsIn(DbChangeAction.update, DbChangeAction.RemoveOwnerRelation))
 									{
-										img.DbChangeAction = DbChangeAction.Delete;
+										img.DbChangeAction = DbChangeAction.delete;
 									}
-									else if (img.DbChangeAction.IsIn(DbChangeAction.Insert, DbChangeAction.BlobUpdate))
+									else if (img.DbChangeAction.IsIn(DbChangeAction.insert, DbChangeAction.BlobUpdate))
 									{
 										// Inserts and blob updates need data; throwing here is
 										// caught below, logged and counted as an error for this
@@ -187,7 +187,7 @@ namespace cyvivan.Connect.ServiceInterface
 								}
 
 								// Convert and compress image data to stipulated dimensions
-								if (img.DbChangeAction != DbChangeAction.Delete)
+								if (img.DbChangeAction != DbChangeAction.delete)
 								{
 									if (img.ImageData == null && img.ImageData64 != null)
 									{
@@ -348,8 +348,8 @@ namespace cyvivan.Connect.ServiceInterface
 			
 			// Deletes need no image data; every other action requires base64 data and is scaled
 			// before saving.
-			if (request.ImageContainer.DbChangeAction != DbChangeAction.Delete &&
-			     request.ImageContainer.DbChangeAction != DbChangeAction.DeleteOwnerRelation) {
+			if (request.ImageContainer.DbChangeAction != DbChangeAction.delete &&
+			     request.ImageContainer.DbChangeAction != DbChangeAction.RemoveOwnerRelation) {
 				AssertExtensions.ThrowIfNull(request.ImageContainer.ImageData64, "ImageContainer.ImageData64");
 				// Bytes decoded from base64 are used only when no byte data was sent along with
 				// it.

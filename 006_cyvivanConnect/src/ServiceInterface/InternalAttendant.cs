@@ -42,7 +42,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 		[Ignore]
 		[IgnoreDataMember]
-		public bool IsNormalRegistration => RegistrationLevel == RegistrationLevel.Registration;
+		public bool IsNormalRegistration => RegistrationLevel == RegistrationLevel.Normal;
 
 		[Ignore]
 		[IgnoreDataMember]

@@ -66,7 +66,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 // A bank account is looked up only for debit collection with a bank account id.
                 // Otherwise Debtor falls back to the account person.
-                if (PaymentDetails != null && PaymentDetails.PaymentMethod == PaymentMethod.DebitCollection &&
+                if (PaymentDetails != null && PaymentDetails.PaymentMethod == PaymentMethod.debit &&
                     !string.IsNullOrEmpty(PaymentDetails.BankAccountId))
                 {
                     return UserAccount.GetBankAccount(this);
@@ -294,12 +294,12 @@ namespace cyvivan.Connect.ServiceInterface
             OrderDetails.NotNullOrEmpty()
                 ? OrderDetails
                     .Where(x => x.Attendants.NotNullOrEmpty()).Sum(od =>
-                        od.Attendants.Where(x => x.RegistrationLevel == RegistrationLevel.Regular).Sum(x => x.Quantity))
+                        od.Attendants.Where(x => x.RegistrationLevel == RegistrationLevel.Normal).Sum(x => x.Quantity))
                 : 0;
 
         [Ignore]
         [IgnoreDataMember]
-        public bool HasCoupon => OrderDetails.Safe().Any(od => od.Type.HasFlag(OrderDetailType.CouponBook));
+        public bool HasCoupon => OrderDetails.Safe().Any(od => od.Type.HasFlag(OrderDetailType.Coupon));
 
         /// <summary>
         /// All on an empty or null detail list returns true, so an order with no details counts as
@@ -307,7 +307,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         [Ignore]
         [IgnoreDataMember]
-        public bool HasOnlyCoupon => OrderDetails.Safe().All(od => od.Type.HasFlag(OrderDetailType.CouponBook));
+        public bool HasOnlyCoupon => OrderDetails.Safe().All(od => od.Type.HasFlag(OrderDetailType.Coupon));
 
         [Ignore]
         [IgnoreDataMember]
@@ -351,12 +351,12 @@ namespace cyvivan.Connect.ServiceInterface
 
         [Ignore]
         [IgnoreDataMember]
-        public bool HasNormalRegistration => HasRegistrationLevel(OrderDetailType.Course, RegistrationLevel.Regular);
+        public bool HasNormalRegistration => HasRegistrationLevel(OrderDetailType.Course, RegistrationLevel.Normal);
 
         [Ignore]
         [IgnoreDataMember]
         public bool HasOnlyRegularRegistrations =>
-            HasOnlyRegistrationLevel(OrderDetailType.Course, RegistrationLevel.Regular);
+            HasOnlyRegistrationLevel(OrderDetailType.Course, RegistrationLevel.Normal);
 
         [Ignore]
         [IgnoreDataMember]
@@ -370,12 +370,12 @@ namespace cyvivan.Connect.ServiceInterface
         [Ignore]
         [IgnoreDataMember]
         public bool HasProspectiveBuyerList =>
-            HasRegistrationLevel(OrderDetailType.Course, RegistrationLevel.ProspectiveBuyerList);
+            HasRegistrationLevel(OrderDetailType.Course, RegistrationLevel.ProspectiveBuyer);
 
         [Ignore]
         [IgnoreDataMember]
         public bool HasOnlyProspectiveBuyerList =>
-            HasOnlyRegistrationLevel(OrderDetailType.Course, RegistrationLevel.ProspectiveBuyerList);
+            HasOnlyRegistrationLevel(OrderDetailType.Course, RegistrationLevel.ProspectiveBuyer);
 
         [Ignore]
         [IgnoreDataMember]
@@ -388,22 +388,22 @@ namespace cyvivan.Connect.ServiceInterface
 
         [Ignore]
         [IgnoreDataMember]
-        public bool HasProductBuy => HasRegistrationLevel(OrderDetailType.Product, RegistrationLevel.Regular);
+        public bool HasProductBuy => HasRegistrationLevel(OrderDetailType.Product, RegistrationLevel.Normal);
 
         [Ignore]
         [IgnoreDataMember]
         public bool HasOnlyProductBuy =>
-            HasOnlyRegistrationLevel(OrderDetailType.Product, RegistrationLevel.Regular);
+            HasOnlyRegistrationLevel(OrderDetailType.Product, RegistrationLevel.Normal);
 
         [Ignore]
         [IgnoreDataMember]
         public bool HasCouponBuy =>
-            HasRegistrationLevel(OrderDetailType.CouponBook, RegistrationLevel.Regular);
+            HasRegistrationLevel(OrderDetailType.Coupon, RegistrationLevel.Normal);
 
         [Ignore]
         [IgnoreDataMember]
         public bool HasOnlyCouponBuy =>
-            HasOnlyRegistrationLevel(OrderDetailType.CouponBook, RegistrationLevel.Regular);
+            HasOnlyRegistrationLevel(OrderDetailType.Coupon, RegistrationLevel.Normal);
 
         [Ignore]
         [IgnoreDataMember]
@@ -491,7 +491,7 @@ namespace cyvivan.Connect.ServiceInterface
         [Ignore]
         [IgnoreDataMember]
         public bool HasEpayment =>
-            PaymentDetails != null && PaymentDetails.PaymentMethod == PaymentMethod.Epayment;
+            PaymentDetails != null && PaymentDetails.PaymentMethod == PaymentMethod.epayment;
 
         [Ignore]
         [IgnoreDataMember]
@@ -508,7 +508,7 @@ namespace cyvivan.Connect.ServiceInterface
         [Ignore]
         [IgnoreDataMember]
         public bool HasAcceptedEpayment =>
-            PaymentDetails != null && PaymentDetails.PaymentMethod == PaymentMethod.Epayment &&
+            PaymentDetails != null && PaymentDetails.PaymentMethod == PaymentMethod.epayment &&
             PaymentDetails.EpaymentTransaction != null &&
             PaymentDetails.EpaymentTransaction.State == EpaymentTransactionState.Accepted;
 
@@ -525,7 +525,7 @@ namespace cyvivan.Connect.ServiceInterface
                     return false;
                 }
 
-                return !Attachments.Any(a => a.ValidationStatus != ValidationStatus.Success);
+                return !Attachments.Any(a => a.ValidationStatus != ValidationStatus.Valid);
             }
         }
 
@@ -682,26 +682,26 @@ namespace cyvivan.Connect.ServiceInterface
                 // default-status rule applies only to main modules.
                 var bookedOrderDetails = this.GetOrderDetailInfos()
                     .Count(x => x.OrderDetail.IsMainModule && x.OrderDetail.BookingStatus == default(BookingStatus) ||
-                                x.OrderDetail.BookingStatus == BookingStatus.Success);
+                                x.OrderDetail.BookingStatus == BookingStatus.Completed);
 
                 // Success needs every detail counted as booked. Any smaller non-zero share gives
                 // PartialFail, and zero gives Fail. Example: 3 of 4 booked gives PartialFail.
                 if (bookedOrderDetails > 0 && bookedOrderDetails == totalOrderDetails)
                 {
-                    BookingStatus = BookingStatus.Success;
+                    BookingStatus = BookingStatus.Completed;
                 }
                 else if (bookedOrderDetails > 0)
                 {
-                    BookingStatus = BookingStatus.PartialFail;
+                    BookingStatus = BookingStatus.PartiallyFailed;
                 }
                 else
                 {
-                    BookingStatus = BookingStatus.Fail;
+                    BookingStatus = BookingStatus.Failed;
                 }
             }
             else
             {
-                BookingStatus = BookingStatus.Fail;
+                BookingStatus = BookingStatus.Failed;
             }
         }
 
@@ -715,20 +715,20 @@ namespace cyvivan.Connect.ServiceInterface
                 // least one error-free, and Fail means every detail has errors.
                 if (OrderDetails.All(x => x.ValidationErrors.IsNullOrEmpty()))
                 {
-                    ValidationStatus = ValidationStatus.Success;
+                    ValidationStatus = ValidationStatus.Valid;
                 }
                 else if (OrderDetails.Any(x => x.ValidationErrors.IsNullOrEmpty()))
                 {
-                    ValidationStatus = ValidationStatus.Partial;
+                    ValidationStatus = ValidationStatus.PartiallyInvalid;
                 }
                 else
                 {
-                    ValidationStatus = ValidationStatus.Fail;
+                    ValidationStatus = ValidationStatus.Invalid;
                 }
             }
             else
             {
-                ValidationStatus = ValidationStatus.Fail;
+                ValidationStatus = ValidationStatus.Invalid;
             }
         }
 

@@ -304,7 +304,7 @@ namespace cyvivan.Connect.ServiceInterface
         [Ignore]
         [IgnoreDataMember]
         public int TotalBookedQty => Attendants.Safe()
-            .Where(x => x.RegistrationLevel == RegistrationLevel.Regular)
+            .Where(x => x.RegistrationLevel == RegistrationLevel.Normal)
             .Sum(x => x.Quantity);
 
         /// <summary>
@@ -378,12 +378,12 @@ namespace cyvivan.Connect.ServiceInterface
         [Ignore]
         [IgnoreDataMember]
         public bool HasNormalRegistration => HasRegistrationLevel(
-            OrderDetailType.Course, RegistrationLevel.Regular);
+            OrderDetailType.Course, RegistrationLevel.Normal);
         
         [Ignore]
         [IgnoreDataMember]
         public bool HasOnlyRegularRegistrations => HasOnlyRegistrationLevel(
-            OrderDetailType.Course, RegistrationLevel.Regular);
+            OrderDetailType.Course, RegistrationLevel.Normal);
 
         [Ignore]
         [IgnoreDataMember]
@@ -418,22 +418,22 @@ namespace cyvivan.Connect.ServiceInterface
         [Ignore]
         [IgnoreDataMember]
         public bool HasProductBuy => HasRegistrationLevel(
-            OrderDetailType.Product, RegistrationLevel.Regular);
+            OrderDetailType.Product, RegistrationLevel.Normal);
         
         [Ignore]
         [IgnoreDataMember]
         public bool HasOnlyProductBuy => HasOnlyRegistrationLevel(
-            OrderDetailType.Product, RegistrationLevel.Regular);
+            OrderDetailType.Product, RegistrationLevel.Normal);
         
         [Ignore]
         [IgnoreDataMember]
         public bool HasCouponBuy => HasRegistrationLevel(
-            OrderDetailType.Coupon, RegistrationLevel.Regular);
+            OrderDetailType.Coupon, RegistrationLevel.Normal);
         
         [Ignore]
         [IgnoreDataMember]
         public bool HasOnlyCouponBuy => HasOnlyRegistrationLevel(
-            OrderDetailType.Coupon, RegistrationLevel.Regular);
+            OrderDetailType.Coupon, RegistrationLevel.Normal);
 
         [Ignore]
         [IgnoreDataMember]
@@ -450,7 +450,7 @@ namespace cyvivan.Connect.ServiceInterface
         [IgnoreDataMember]
         public bool HasAttendants => !Attendants.IsNullOrEmpty() &&
                                      Attendants.Any(att =>
-                                         att.RegistrationLevel != RegistrationLevel.Default &&
+                                         att.RegistrationLevel != RegistrationLevel.None &&
                                          att.RegistrationLevel != RegistrationLevel.SaleDone);
         
         [Ignore]

@@ -70,10 +70,10 @@ namespace cyvivan.Connect.ServiceInterface
       /// <param name="request">The request.</param>
       /// <returns>GetLecturerNotificationsResponse.</returns>
       [RequireDbFilter]
-      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.CloudAdmin)]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.Admin)]
       public GetLecturerNotificationsResponse Any(GetLecturerNotifications request)
       {
-         var lecturerId = request.HasRole(UserAccountRole.CloudAdmin)
+         var lecturerId = request.HasRole(UserAccountRole.Admin)
             ? request.LecturerAccountId ?? GlobalId.Empty
             : request.Session.UserAccountId;
          lecturerId.LocalId.ThrowIfNullOrEmpty();
@@ -97,7 +97,7 @@ namespace cyvivan.Connect.ServiceInterface
       {
          request.ThrowIfNull(nameof(request));
          request.LecturerAccountId.ThrowIfEmpty(nameof(request.LecturerAccountId));
-         var account = LecturerRepository.GetLecturerAccountById(DbContext, request.LecturerAccountId, request.HasRole(UserAccountRole.CloudAdmin) ? null : request.Session?.UserName);
+         var account = LecturerRepository.GetLecturerAccountById(DbContext, request.LecturerAccountId, request.HasRole(UserAccountRole.Admin) ? null : request.Session?.UserName);
          account.FixSortOrder();
 
          // fix bad lecturer id (typecode must not be empty)
@@ -133,8 +133,8 @@ namespace cyvivan.Connect.ServiceInterface
       {
          request.ThrowIfNull(nameof(request));
          request.LecturerAccount.ThrowIfNull($"{nameof(request.LecturerAccount)}");
-         request.LecturerAccount.SetDbChangeAction(true, x => DbChangeAction.None, x => x.IsCompletedAction());
-         string requiredLogin = request.HasRole(UserAccountRole.CloudAdmin) ? null : request.Session?.UserName;
+         request.LecturerAccount.SetDbChangeAction(true, x => DbChangeAction.none, x => x.IsCompletedAction());
+         string requiredLogin = request.HasRole(UserAccountRole.Admin) ? null : request.Session?.UserName;
          var existingAccount = LecturerRepository.GetLecturerAccountById(DbContext, request.LecturerAccount.Id, requiredLogin);
          var acc = request.LecturerAccount.MergeContactValues(existingAccount);
 
@@ -153,7 +153,7 @@ namespace cyvivan.Connect.ServiceInterface
          {
             acc = LecturerRepository.SetLecturerAccount(DbContext, acc, new SetAccountOptions { RequiredLogin = requiredLogin });
             acc.RemoveDuplicateBankAccounts();
-            request.LecturerAccount.SetDbChangeAction(true, x => DbChangeAction.None, x => x.IsPendingAction());
+            request.LecturerAccount.SetDbChangeAction(true, x => DbChangeAction.none, x => x.IsPendingAction());
             if (ConfigurationManager.Settings.AuditOptions.ShouldAuditLecturerAccountActions())
             {
                ChatRepository.CreateSystemMessage(
@@ -183,18 +183,18 @@ namespace cyvivan.Connect.ServiceInterface
 
          foreach (var ba in bankForm)
          {
-            if (ba.DbChangeAction.IsIn(DbChangeAction.Insert, DbChangeAction.Update))
+            if (ba.DbChangeAction.IsIn(DbChangeAction.insert, DbChangeAction.update))
                protocol.AddProtocol("Neues Bankkonto",
                   "Neues Bankkonto\r\n" +
                   "Iban: " + ba.Iban + "\r\n" +
                   " Bic: " + ba.Bic,
-                  "person.merge.bank", ProtocolRecipient.Subject);
+                  "person.merge.bank", ProtocolRecipient.Admin);
             else
                protocol.AddProtocol("Bankkonto Löschen",
                   "Bankkonto Löschen\r\n" +
                   "Iban: " + ba.Iban + "\r\n" +
                   "Bic: " + ba.Bic,
-                  "person.merge.bank", ProtocolRecipient.Subject);
+                  "person.merge.bank", ProtocolRecipient.Admin);
          }
 
          if (!protocol.Protocols.IsNullOrEmpty())
@@ -237,7 +237,7 @@ namespace cyvivan.Connect.ServiceInterface
       }
 
       [RequireDbFilter]
-      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.CloudAdmin)]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.Admin)]
       public GetCourseAttendancesResponse Any(GetCourseAttendances request)
       {
          request.ThrowIfNull(nameof(request));
@@ -247,7 +247,7 @@ namespace cyvivan.Connect.ServiceInterface
       }
 
       [RequireDbFilter]
-      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.CloudAdmin)]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.Admin)]
       public SaveCourseAttendanceResponse Any(SaveCourseAttendance request)
       {
          request.ThrowIfNull(nameof(request));
@@ -277,7 +277,7 @@ namespace cyvivan.Connect.ServiceInterface
       }
 
       [RequireDbFilter]
-      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.CloudAdmin)]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.Admin)]
       public GetCourseDateDataResponse Any(GetCourseDateData request)
       {
          request.ThrowIfNull(nameof(request));
@@ -297,7 +297,7 @@ namespace cyvivan.Connect.ServiceInterface
       }
 
       [RequireDbFilter]
-      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.CloudAdmin)]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.Admin)]
       public SaveCourseDateDataResponse Any(SaveCourseDateData request)
       {
          request.ThrowIfNull(nameof(request));
@@ -354,13 +354,13 @@ namespace cyvivan.Connect.ServiceInterface
                };
 
                if (ConfigurationManager.Settings.NotificationOptions.LecturerCourseDateNoteUpdateRecipients
-                  .IsIn(PlanningUpdateRecipients.All, PlanningUpdateRecipients.SubjectOnly))
+                  .IsIn(PlanningUpdateRecipients.All, PlanningUpdateRecipients.NotificationRecipients))
                {
                   NotificationManager.Notify("info.lecturer.datenote.update", mail);
                }
 
                if (ConfigurationManager.Settings.NotificationOptions.LecturerCourseDateNoteUpdateRecipients
-                  .IsIn(PlanningUpdateRecipients.All, PlanningUpdateRecipients.HpmOnly))
+                  .IsIn(PlanningUpdateRecipients.All, PlanningUpdateRecipients.Hpm))
                {
                   var hpmMailTo = CourseRepository.GetCourseStafferEMailByCourseId(DbContext, request.CourseId);
                   if (!string.IsNullOrWhiteSpace(hpmMailTo))
@@ -450,7 +450,7 @@ namespace cyvivan.Connect.ServiceInterface
          request.Session.UserAccountId = request.Session.UserAccountId.AssertGlobalPersonId(State.VendorId);
 
          ValidateCourseAccess(DbContext, request.Course.GlobalId, request.Session.UserAccountId);
-         var courseAccessModeSqlConstraint = GetCourseConstraintTemplateName(CourseConstraint.PlanningRead);
+         var courseAccessModeSqlConstraint = GetCourseConstraintTemplateName(CourseConstraint.PlanningReadOnly);
          var checkUserHadAccessToCourse = LecturerRepository.GetLecturedCourses(
             DbContext,
             request.Session.UserAccountId,
@@ -500,10 +500,10 @@ namespace cyvivan.Connect.ServiceInterface
                DueDate = DateTime.Now
             };
 
-            if (!string.IsNullOrEmpty(mail.HpmMailTo) && mailRecipient.IsIn(PlanningUpdateRecipients.HpmOnly, PlanningUpdateRecipients.All))
+            if (!string.IsNullOrEmpty(mail.HpmMailTo) && mailRecipient.IsIn(PlanningUpdateRecipients.Hpm, PlanningUpdateRecipients.All))
               this.AsyncEmailService.SendAsync(sendEmail);
 
-            if (mailRecipient.IsIn(PlanningUpdateRecipients.SubjectOnly, PlanningUpdateRecipients.All))              
+            if (mailRecipient.IsIn(PlanningUpdateRecipients.NotificationRecipients, PlanningUpdateRecipients.All))              
                this.NotificationManager.Notify(
                   "lecturer.planning.update",
                   sendEmail);
@@ -518,13 +518,13 @@ namespace cyvivan.Connect.ServiceInterface
       }
 
       [RequireDbFilter]
-      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.CloudAdmin)]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.Admin)]
       public GetBillableCoursesResponse Any(GetBillableCourses request)
       {
          request.ThrowIfNull(nameof(request));
          request.Session.ThrowIfNull(nameof(request.Session));
          request.Session.UserAccountId.LocalId.ThrowIfNull(nameof(request.Session.UserAccountId));
-         var lecturerId = request.HasRole(UserAccountRole.CloudAdmin)
+         var lecturerId = request.HasRole(UserAccountRole.Admin)
             ? request.LecturerAccountId ?? GlobalId.Empty
             : request.Session.UserAccountId;
          lecturerId.LocalId.ThrowIfNullOrEmpty();
@@ -573,7 +573,7 @@ namespace cyvivan.Connect.ServiceInterface
             throw new ArgumentException(
                "Es wurden keine Termine zur Abrechnung übertragen.");
 
-         if (billedCourse.BillableDates.Any(bd => bd.BillingState == BillingState.PendingCheck))
+         if (billedCourse.BillableDates.Any(bd => bd.BillingState == BillingState.Pending))
             throw new ArgumentException(
                "Der Kurs hat bereits Termine zur Prüfung.");
 
@@ -587,7 +587,7 @@ namespace cyvivan.Connect.ServiceInterface
          billedCourse.BillableDates.ForEach(bd =>
          {
             // state
-            bd.BillingState = BillingState.PendingCheck;
+            bd.BillingState = BillingState.Pending;
 
             // unit count
             bd.LessonTime = (short)(bd.EndDate.HasValue && bd.StartDate.HasValue ? bd.EndDate.Value.Subtract(bd.StartDate.Value).TotalMinutes : 0) - bd.BreakTime;
@@ -607,7 +607,7 @@ namespace cyvivan.Connect.ServiceInterface
             var courseNumber = billedCourse.Course?.CourseNumber;
             billedCourse.LecturerId = request.Session.UserAccountId;
             var tempToken = "Mail";
-            if (this.ConfigurationManager.Settings.LecturerAccountOptions.BillingMode == BillingMode.Confirm || 
+            if (this.ConfigurationManager.Settings.LecturerAccountOptions.BillingMode == BillingMode.ConfirmAndMail || 
                this.ConfigurationManager.Settings.LecturerAccountOptions.BillingMode == BillingMode.Both)
             {
                // Ohne Kurs, da der Link sonst zu lang wird.
@@ -622,7 +622,7 @@ namespace cyvivan.Connect.ServiceInterface
                   State = ConfirmationState.Pending,
                   Token = Guid.NewGuid().ToString(),
                   Note = request.InternalNote,
-                  DataContextType = ConfirmationContextType.BillableCourses
+                  DataContextType = ConfirmationContextType.BillableCourse
                };
                tempToken = confirmation.Token;
                this.ConfirmationRepository.SaveConfirmation(this.DbContext, confirmation);
@@ -762,9 +762,9 @@ namespace cyvivan.Connect.ServiceInterface
          {
             case CourseConstraint.PlanningWrite: return null;
             case CourseConstraint.Planning: return "CourseConstraint";
-            case CourseConstraint.GlobalLecturer: return "CourseConstraintAll";
+            case CourseConstraint.All: return "CourseConstraintAll";
             case CourseConstraint.PlanningPersonalLecturer: return "CourseConstraintPlanning";
-            case CourseConstraint.PlanningRead: return "CourseConstraintPlanningReadOnly";
+            case CourseConstraint.PlanningReadOnly: return "CourseConstraintPlanningReadOnly";
             default: return null;
          }
       }

@@ -90,7 +90,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 // CSV skips the List & Label engine entirely. For a DataSet, only the first table
                 // is written. A null DataSource raises NotSupportedException.
-                if (outputType == ReportOutputType.CsvOnly)
+                if (outputType == ReportOutputType.Csv)
                 {
                     log.Debug("Starting manual csv export...");
                     var headerAndResultWriter = new CsvHelper();
@@ -225,11 +225,11 @@ namespace cyvivan.Connect.ServiceInterface
         {
             switch (input)
             {
-                case ReportOutputType.PdfOnly:
+                case ReportOutputType.Pdf:
                     return LlExportTarget.Pdf;
-                case ReportOutputType.XlsOnly:
+                case ReportOutputType.Excel:
                     return LlExportTarget.Excel;
-                case ReportOutputType.CsvOnly: //not supported by ll -> faking...
+                case ReportOutputType.Csv: //not supported by ll -> faking...
                     return LlExportTarget.Rtf;
                 default:
                     // Any other output type maps to Undefined.

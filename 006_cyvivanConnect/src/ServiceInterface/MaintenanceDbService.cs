@@ -152,7 +152,7 @@ namespace cyvivan.Connect.ServiceInterface
 			//validate current db version
 			Version requiredDbVersion;
 			var currentDbVersion = Version.Parse(State.DbVersion);
-			if (this.ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.Lissy)
+			if (this.ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.LISSY)
 			{
 				if (!Version.TryParse(request.RequiredLissyVersion, out requiredDbVersion)) throw new ArgumentException("RequiredLissyVersion does not contain valid version string.");
 			}

@@ -73,7 +73,7 @@ namespace cyvivan.Connect.ServiceInterface
             if (request.PersonId.IsComplete() && request.PersonId.TypeCode.IsIn(GlobalId.PersonType, GlobalId.LecturerType, GlobalId.OrganizationType))
             {
 
-                SaveAgreementsById(DbContext, request.PersonId, new AgreementsContainer { Newsletter = true, DbChangeAction = DbChangeAction.TouchUpdate });
+                SaveAgreementsById(DbContext, request.PersonId, new AgreementsContainer { Newsletter = true, DbChangeAction = DbChangeAction.update });
 
                 if (!request.TopicIds.IsNullOrEmpty())
                 {
@@ -94,7 +94,7 @@ namespace cyvivan.Connect.ServiceInterface
                     PostalCode = request.PostalCode,
                     City = request.City
                 };
-                CreateNewsletterDoubleOptIn(DbContext, request.Email, ConfirmationContextType.Subscriber, request.Email, person, request.ToJson(), 30);
+                CreateNewsletterDoubleOptIn(DbContext, request.Email, ConfirmationContextType.SubscribeNewsletter, request.Email, person, request.ToJson(), 30);
             }
             else
             {
@@ -149,16 +149,16 @@ namespace cyvivan.Connect.ServiceInterface
 
             switch (confirmation.DataContextType)
             {
-                case ConfirmationContextType.User:
+                case ConfirmationContextType.NewsletterUser:
                     this.SaveNewsletterUser(DbContext, confirmation);
                     break;
-                case ConfirmationContextType.Lecturer:
+                case ConfirmationContextType.NewsletterLecturer:
                     this.SaveNewsletterLecturer(DbContext, confirmation);
                 break;
-                case ConfirmationContextType.Organization:
+                case ConfirmationContextType.NewsletterOrganization:
                     this.SaveNewsletterOrganization(DbContext, confirmation);
                 break;
-                case ConfirmationContextType.Subscriber:
+                case ConfirmationContextType.SubscribeNewsletter:
                     this.SaveNewsletterSubscriber(DbContext, confirmation);
                 break;
                 default:
@@ -178,20 +178,20 @@ namespace cyvivan.Connect.ServiceInterface
             AssertExtensions.ThrowIfNull(request);
             AssertExtensions.ThrowIfNullOrEmpty(request.Token, nameof(request.Token));
 
-            var confirmation = ConfirmationRepository.Confirm(DbContext, request.Token, ConfirmationState.Confirmed);
+            var confirmation = ConfirmationRepository.Confirm(DbContext, request.Token, ConfirmationState.Accepted);
 
             switch (confirmation.DataContextType)
             {
-                case ConfirmationContextType.User:
+                case ConfirmationContextType.NewsletterUser:
                     this.SaveNewsletterUser(DbContext, confirmation);
                     break;
-                case ConfirmationContextType.Lecturer:
+                case ConfirmationContextType.NewsletterLecturer:
                     this.SaveNewsletterLecturer(DbContext, confirmation);
                     break;
-                case ConfirmationContextType.Organization:
+                case ConfirmationContextType.NewsletterOrganization:
                     this.SaveNewsletterOrganization(DbContext, confirmation);
                     break;
-                case ConfirmationContextType.Subscriber:
+                case ConfirmationContextType.SubscribeNewsletter:
                     this.SaveNewsletterSubscriber(DbContext, confirmation);
                     break;
                 default:
@@ -246,7 +246,7 @@ namespace cyvivan.Connect.ServiceInterface
                 return;
             }
             userAccount.Agreements.Newsletter = true;
-            userAccount.Agreements.DbChangeAction = DbChangeAction.TouchUpdate;
+            userAccount.Agreements.DbChangeAction = DbChangeAction.update;
             UserRepository.SaveAgreements(dbContext, userAccount);
             
             if (ConfigurationManager.Settings.NotificationOptions.SendNewsletterDOIConfirmation)
@@ -275,7 +275,7 @@ namespace cyvivan.Connect.ServiceInterface
                 return;
             }
             lecturerAccount.Agreements.Newsletter = true;
-            lecturerAccount.Agreements.DbChangeAction = DbChangeAction.TouchUpdate;
+            lecturerAccount.Agreements.DbChangeAction = DbChangeAction.update;
             LecturerRepository.SaveAgreements(dbContext, lecturerAccount);
         }
         [NotNull]
@@ -293,7 +293,7 @@ namespace cyvivan.Connect.ServiceInterface
                 return;
             }
             orgAccount.Agreements.Newsletter = true;
-            orgAccount.Agreements.DbChangeAction = DbChangeAction.TouchUpdate;
+            orgAccount.Agreements.DbChangeAction = DbChangeAction.update;
             OrganizationRepository.SaveAgreements(dbContext, orgAccount);
         }
         
@@ -306,7 +306,7 @@ namespace cyvivan.Connect.ServiceInterface
                 return;
             }
 
-            CreateNewsletterDoubleOptIn(dbContext, userAccount.Id.LocalId, ConfirmationContextType.User, userAccount.GetUserMail(), userAccount.GetUserAccountPerson());
+            CreateNewsletterDoubleOptIn(dbContext, userAccount.Id.LocalId, ConfirmationContextType.NewsletterUser, userAccount.GetUserMail(), userAccount.GetUserAccountPerson());
         }
 
         [NotNull]
@@ -318,7 +318,7 @@ namespace cyvivan.Connect.ServiceInterface
                 return;
             }
 
-            CreateNewsletterDoubleOptIn(dbContext, lecturerAccount.Id.LocalId, ConfirmationContextType.Lecturer, lecturerAccount.GetUserAccountPerson().GetFirstEmail(), lecturerAccount.GetUserAccountPerson());
+            CreateNewsletterDoubleOptIn(dbContext, lecturerAccount.Id.LocalId, ConfirmationContextType.NewsletterLecturer, lecturerAccount.GetUserAccountPerson().GetFirstEmail(), lecturerAccount.GetUserAccountPerson());
         }
 
         [NotNull]
@@ -330,7 +330,7 @@ namespace cyvivan.Connect.ServiceInterface
                 return;
             }
 
-            CreateNewsletterDoubleOptIn(dbContext, orgAccount.Id.LocalId, ConfirmationContextType.Organization, orgAccount.GetUserAccountPerson().GetFirstEmail(), orgAccount.GetUserAccountPerson());
+            CreateNewsletterDoubleOptIn(dbContext, orgAccount.Id.LocalId, ConfirmationContextType.NewsletterOrganization, orgAccount.GetUserAccountPerson().GetFirstEmail(), orgAccount.GetUserAccountPerson());
         }
         
         /// <summary>
@@ -428,16 +428,16 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 switch (dataContextType)
                 {
-                    case ConfirmationContextType.User:
+                    case ConfirmationContextType.NewsletterUser:
                         salutation = "Sehr geehrter Teilnehmer";
                         break;
-                    case ConfirmationContextType.Lecturer:
+                    case ConfirmationContextType.NewsletterLecturer:
                         salutation = "Sehr geehrter Dozent";
                         break;
-                    case ConfirmationContextType.Organization:
+                    case ConfirmationContextType.NewsletterOrganization:
                         salutation = "Sehr geehrte Damen und Herren";
                         break;
-                    case ConfirmationContextType.Subscriber:
+                    case ConfirmationContextType.SubscribeNewsletter:
                         salutation = "Sehr geehrter Newsletter Interessent";
                         break;
                 }
@@ -622,13 +622,13 @@ namespace cyvivan.Connect.ServiceInterface
 
                     result.Contacts = contacts.ToList();
 
-                    result.UnsubContacts = result.Contacts.Where(c => c.DbChangeAction == DbChangeAction.Delete).ToList();
+                    result.UnsubContacts = result.Contacts.Where(c => c.DbChangeAction == DbChangeAction.delete).ToList();
                     
-                    result.Contacts.RemoveAll(c => c.DbChangeAction == DbChangeAction.Delete);
+                    result.Contacts.RemoveAll(c => c.DbChangeAction == DbChangeAction.delete);
                     
                     if (type == ExportType.Diff)
                     {
-                        result.Contacts.RemoveAll(c => c.DbChangeAction == DbChangeAction.NotSet);
+                        result.Contacts.RemoveAll(c => c.DbChangeAction == DbChangeAction.none);
                     }
 
                     result.LastExportDate = GetLastExportDate();

@@ -82,7 +82,7 @@ namespace cyvivan.Connect.ServiceInterface
             // DO NOT UPDATE PERSON ON/WITH ANY ORGANIZATIONACCOUNT!!! Use PersonService explicitly!!!
             request.OrganizationAccount.SetDbChangeAction(
                    true,
-                   item => DbChangeAction.Ignore,
+                   item => DbChangeAction.none,
                    item => item.IsCompletedAction());
 
             OrganizationAccount existing = OrganizationRepository.GetOrganizationAccountById(DbContext, request.OrganizationAccount.Id);
@@ -108,7 +108,7 @@ namespace cyvivan.Connect.ServiceInterface
             // see PersonService.SetPerson
             request.OrganizationAccount.SetDbChangeAction(
                     true,
-                    item => DbChangeAction.Ignore,
+                    item => DbChangeAction.none,
                     item => item.IsPendingAction());
 
             return new SetOrganizationAccountResponse
@@ -153,7 +153,7 @@ namespace cyvivan.Connect.ServiceInterface
                         // Do not mark the entire list as "unknown" if "SetPerson" still wants to add entries:
                         newPerson.ContactInformation.SetDbChangeAction(
                                 false,
-                                item => DbChangeAction.Insert,
+                                item => DbChangeAction.insert,
                                 item => !item.IsChanged(true));
 
                         newPerson.ContactInformation = states.MergeContactEntries(
@@ -306,7 +306,7 @@ namespace cyvivan.Connect.ServiceInterface
                 {
                     lect.SetDbChangeAction(
                             false,
-                            item => DbChangeAction.Insert);
+                            item => DbChangeAction.insert);
                 }
                 if (lect.IsChanged(true))
                 {

@@ -220,7 +220,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 				Type = OrderDetailType.Course,
 				ValidationStatus = ValidationStatus.Valid,
-				BookingStatus = BookingStatus.Confirmed,
+				BookingStatus = BookingStatus.Completed,
 				RegistrationMode = RegistrationMode.ParticipantMode,
 				ReservationMode = ReservationMode.None,
 
@@ -293,7 +293,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 			Func<bool> action = () =>
 			{
-				using (var ts = dbContext.BeginTransaction(DbTransactionScope.Default))
+				using (var ts = dbContext.BeginTransaction(DbTransactionScope.Local))
 				{
 					// 1. Write order
 					dbContext.Connection.Save(order, true);
@@ -443,7 +443,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 			switch (request.Mode)
 			{
-				case PreFilledOrderMode.AccessCode:
+				case PreFilledOrderMode.InternalRegistration:
 					if (String.IsNullOrWhiteSpace(request.AccessCode))
 						throw new cyvivanConnectArgumentMissingException("AccessCode");
 
@@ -464,7 +464,7 @@ namespace cyvivan.Connect.ServiceInterface
 					foreach (var info in order.GetAttendantInfos())
 					{
 						info.OrderDetail.RegistrationMode = RegistrationMode.ParticipantMode;
-						info.OrderDetail.ReservationMode = ReservationMode.Disabled;
+						info.OrderDetail.ReservationMode = ReservationMode.None;
 						info.Attendant.PersonId = request.PersonId;
 						info.Attendant.Quantity = 1;
 						info.Attendant.RegistrationLevel = RegistrationLevel.Institution;
@@ -552,7 +552,7 @@ namespace cyvivan.Connect.ServiceInterface
 					Type = c.ArticleType.WithDefault(OrderDetailType.Course),
 					ValidationOptions = ValidationOptions.Passthrough,
 					ValidationStatus = ValidationStatus.Valid,
-					BookingStatus = BookingStatus.Confirmed,
+					BookingStatus = BookingStatus.Completed,
 					ReservationMode = ReservationMode.None,
 					RegistrationMode = c.BookingMode.WithDefault(RegistrationMode.ParticipantMode),					
 					Readonly = true
@@ -560,7 +560,7 @@ namespace cyvivan.Connect.ServiceInterface
 				.ToList(),
 				PaymentDetails = new cyvivan.Connect.ServiceModel.PaymentDetails()
 				{
-					PaymentMethod = cyvivan.Connect.ServiceModel.PaymentMethod.Invoice
+					PaymentMethod = cyvivan.Connect.ServiceModel.PaymentMethod.banktransfer
 				},
 				BillToAddressId = personId				
 			};

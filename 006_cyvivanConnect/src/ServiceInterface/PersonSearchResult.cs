@@ -127,18 +127,18 @@ namespace cyvivan.Connect.ServiceInterface
                         EmailMatchStrategyEnum.Properties,
                         EmailMatchStrategyEnum.SameHouseAlwaysProperties))
                 {
-                    bool thisHasEmail = Person.ContactInformation.Any(c => c.Type == ContactEntryType.Email && !c.Value.IsNullOrEmptyAfterTrim());
-                    bool otherHasEmail = otherPerson.ContactInformation.Any(c => c.Type == ContactEntryType.Email && !c.Value.IsNullOrEmptyAfterTrim());
+                    bool thisHasEmail = Person.ContactInformation.Any(c => c.Type == ContactEntryType.email && !c.Value.IsNullOrEmptyAfterTrim());
+                    bool otherHasEmail = otherPerson.ContactInformation.Any(c => c.Type == ContactEntryType.email && !c.Value.IsNullOrEmptyAfterTrim());
 
                     // Under SameHouseAlwaysProperties the penalty needs e-mails on both sides.
                     // Under Properties it only needs the other person to have an e-mail.
                     if (otherHasEmail && (emailMatchStrategy != EmailMatchStrategyEnum.SameHouseAlwaysProperties || thisHasEmail))
                     {
-                        var candidateEmailComList = Person.ContactInformation.Where(x => !x.Value.IsNullOrEmpty() && x.Type == ContactEntryType.Email).Select(x => x.TidyUpValueForSearch());
+                        var candidateEmailComList = Person.ContactInformation.Where(x => !x.Value.IsNullOrEmpty() && x.Type == ContactEntryType.email).Select(x => x.TidyUpValueForSearch());
 
                         // Any e-mail of the other person that is missing from this person's
                         // e-mails counts as a mismatch, including when this person has none.
-                        if (otherPerson.ContactInformation.Where(x => !x.Value.IsNullOrEmpty() && x.Type == ContactEntryType.Email).Select(x => x.TidyUpValueForSearch()).Any(x => !candidateEmailComList.Contains(x)))
+                        if (otherPerson.ContactInformation.Where(x => !x.Value.IsNullOrEmpty() && x.Type == ContactEntryType.email).Select(x => x.TidyUpValueForSearch()).Any(x => !candidateEmailComList.Contains(x)))
                         { // mismatch -> minus points
                             emailFactor = -10;
                         }

@@ -93,7 +93,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, ServiceModel.UserAccountRole.Nutzer, ServiceModel.UserAccountRole.ApiUser, ServiceModel.UserAccountRole.Mitarbeiter, ServiceModel.UserAccountRole.Admin)]
+        [AuthenticateUserAccount(false, ServiceModel.UserAccountRole.User, ServiceModel.UserAccountRole.ApiUser, ServiceModel.UserAccountRole.Branch, ServiceModel.UserAccountRole.Admin)]
         public GetPushSubscriptionsResponse Any(GetPushSubscriptions request)
         {
             request.ThrowIfNull(nameof(request));
@@ -109,7 +109,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, ServiceModel.UserAccountRole.Nutzer, ServiceModel.UserAccountRole.ApiUser, ServiceModel.UserAccountRole.Mitarbeiter, ServiceModel.UserAccountRole.Admin)]
+        [AuthenticateUserAccount(false, ServiceModel.UserAccountRole.User, ServiceModel.UserAccountRole.ApiUser, ServiceModel.UserAccountRole.Branch, ServiceModel.UserAccountRole.Admin)]
         public SetPushSubscriptionsResponse Any(SetPushSubscriptions request)
         {
             request.ThrowIfNull(nameof(request));
@@ -143,7 +143,7 @@ namespace cyvivan.Connect.ServiceInterface
                 {
                     var result = Sender.Send(this.DbContext, new List<PushNotificationMessage>() { testMessage }).FirstOrDefault();
 
-                    if (result == null || result.Status != PushNoticationResult.Delivered)
+                    if (result == null || result.Status != PushNoticationResult.Success)
                     {
                         log.Error($"{nameof(PushSubscription)} - Testnachricht nach neuer Subscription konnte nicht verschickt werden.\r\n" +
                                   $"Result Status: {result?.Status}\r\n" +
@@ -163,7 +163,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(false, ServiceModel.UserAccountRole.Nutzer, ServiceModel.UserAccountRole.ApiUser, ServiceModel.UserAccountRole.Mitarbeiter, ServiceModel.UserAccountRole.Admin)]
+        [AuthenticateUserAccount(false, ServiceModel.UserAccountRole.User, ServiceModel.UserAccountRole.ApiUser, ServiceModel.UserAccountRole.Branch, ServiceModel.UserAccountRole.Admin)]
         public DeletePushSubscriptionsResponse Any(DeleteUserPushSubscriptions request)
         {
             request.ThrowIfNull(nameof(request));

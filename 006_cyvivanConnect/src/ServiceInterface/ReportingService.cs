@@ -20,12 +20,12 @@ namespace cyvivan.Connect.ServiceInterface
         public IDocumentExchangeRepository DocumentsRepository { get; set; }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Administration, UserAccountRole.Lecturer)]
+        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Admin, UserAccountRole.Lecturer)]
         public GetAvailableReportsResponse Any(GetAvailableReports request)
         {
             // An unset role falls back to the first session role, so a caller holding several
             // roles only sees that role's templates unless it names one.
-            if (request.Role == UserAccountRole.Unknown && !request.Session.Roles.IsNullOrEmpty())
+            if (request.Role == UserAccountRole.None && !request.Session.Roles.IsNullOrEmpty())
                 request.Role = request.Session.Roles[0];
 
             return new GetAvailableReportsResponse
@@ -35,12 +35,12 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Administration, UserAccountRole.Lecturer)]
+        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Admin, UserAccountRole.Lecturer)]
         public GetReportResponse Any(GetReport request)
         {
             request.ReportId.ThrowIfNullOrEmpty();
 
-            if (request.Role == UserAccountRole.Unknown && !request.Session.Roles.IsNullOrEmpty())
+            if (request.Role == UserAccountRole.None && !request.Session.Roles.IsNullOrEmpty())
                 request.Role = request.Session.Roles[0];
 
             // The lookup is scoped by role, so a template outside the caller's role comes back
@@ -55,7 +55,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Administration)]
+        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Admin)]
         public PrintReportResponse Any(PrintReport request)
         {
             // Checks
@@ -68,9 +68,9 @@ namespace cyvivan.Connect.ServiceInterface
                 throw new ArgumentException("You must specify at least one filter criterion!");
 
             // Determine report output target format (from report definition since this should be fix):
-            var template = ReportRepository.GetTemplateById(DbContext, UserAccountRole.Administration, request.Report.Id);
+            var template = ReportRepository.GetTemplateById(DbContext, UserAccountRole.Admin, request.Report.Id);
             if (template == null)
-                throw new UnauthorizedException($"Role '{UserAccountRole.Administration}' is not allowed to access report '{request.Report.Id}'.");
+                throw new UnauthorizedException($"Role '{UserAccountRole.Admin}' is not allowed to access report '{request.Report.Id}'.");
 
             // Fill Ids and names from lookup (only filters defined by the report template are accepted)
             foreach (ReportFilter reqFilter in request.Report.Filters)
@@ -94,7 +94,7 @@ namespace cyvivan.Connect.ServiceInterface
             var mimeType = template.EvalExportTargetFormat(request.OutputType);
 
             // Gather data from DB
-            using (var data = DataProvider.GetDataFromDb(DbContext, template, request.Report.Filters, null, UserAccountRole.Administration, null))
+            using (var data = DataProvider.GetDataFromDb(DbContext, template, request.Report.Filters, null, UserAccountRole.Admin, null))
             {
                 // The output file only lives inside this block, so it is read into Base64 before
                 // the response is returned.

@@ -94,7 +94,7 @@ namespace cyvivan.Connect.ServiceInterface
             var stmtBuilder = new StringBuilder();
 
             //Start Statement Block
-            if (_dbContext.DbType.IsIn(DbTypeEnum.Oracle, DbTypeEnum.MSSql))
+            if (_dbContext.DbType.IsIn(DbTypeEnum.Oracle, DbTypeEnum.MSSQL))
                 stmtBuilder.AppendLine("BEGIN");
 
             if(!_sqlPreFragement.IsNullOrEmptyAfterTrim())
@@ -154,7 +154,7 @@ namespace cyvivan.Connect.ServiceInterface
                 stmtBuilder.Append(_sqlPostFragement);
 
             // The CRLF starts END on a new line after the last fragment.
-            if (_dbContext.DbType.IsIn(DbTypeEnum.Oracle, DbTypeEnum.MSSql))
+            if (_dbContext.DbType.IsIn(DbTypeEnum.Oracle, DbTypeEnum.MSSQL))
                 stmtBuilder.AppendLine("\r\nEND;");
 
             return new SqlBatchResult(stmtBuilder.ToString(), sqlParams);

@@ -28,27 +28,27 @@ namespace cyvivan.Connect.ServiceInterface
         {
             switch (op)
             {
-                case ReportFilterOperator.In:
-                case ReportFilterOperator.NotIn:
+                case ReportFilterOperator.isIn:
+                case ReportFilterOperator.notIn:
                     if (StringHelper.TryParseArray(value?.ToString(), out IList<string> values))
                         return values;
                     else
                         return value;
 
 
-                case ReportFilterOperator.NoOp:
-                case ReportFilterOperator.Eq:
-                case ReportFilterOperator.NotEq:
-                case ReportFilterOperator.GreaterThan:
-                case ReportFilterOperator.GreaterOrEqual:
-                case ReportFilterOperator.LessThan:
-                case ReportFilterOperator.LessOrEqual:
-                case ReportFilterOperator.StartsWith:
-                case ReportFilterOperator.NotStartsWith:
-                case ReportFilterOperator.EndWith:
-                case ReportFilterOperator.NotEndWith:
-                case ReportFilterOperator.Contains:
-                case ReportFilterOperator.NotContains:
+                case ReportFilterOperator.unspecified:
+                case ReportFilterOperator.equals:
+                case ReportFilterOperator.notEqual:
+                case ReportFilterOperator.greater:
+                case ReportFilterOperator.greaterOrEqual:
+                case ReportFilterOperator.less:
+                case ReportFilterOperator.lessOrEqual:
+                case ReportFilterOperator.startsWith:
+                case ReportFilterOperator.doesNotStartWith:
+                case ReportFilterOperator.endsWith:
+                case ReportFilterOperator.doesNotEndWith:
+                case ReportFilterOperator.contains:
+                case ReportFilterOperator.doesNotCotain:
                 default:
                     return ConvertValue(value, dataType);
             }
@@ -58,7 +58,7 @@ namespace cyvivan.Connect.ServiceInterface
         {
             switch (dataType)
             {
-                case ReportFilterDataType.Date:
+                case ReportFilterDataType.date:
 
                     if (DateTime.TryParse(value?.ToString(), out DateTime parsedDate))
                     {
@@ -77,9 +77,9 @@ namespace cyvivan.Connect.ServiceInterface
                         // Unparsable input is returned as is and not rejected.
                         return value;
                     }
-                case ReportFilterDataType.Text:
-                case ReportFilterDataType.Boolean:
-                case ReportFilterDataType.Number:
+                case ReportFilterDataType.varchar:
+                case ReportFilterDataType.boolean:
+                case ReportFilterDataType.numeric:
                 case ReportFilterDataType.Money:
                 case ReportFilterDataType.IntegerList:
                 case ReportFilterDataType.TextList:
@@ -97,34 +97,34 @@ namespace cyvivan.Connect.ServiceInterface
         {
             switch (op)
             {
-                case ReportFilterOperator.Eq:
+                case ReportFilterOperator.equals:
                     return $" = {ParamPrefix}0 ";
-                case ReportFilterOperator.NotEq:
+                case ReportFilterOperator.notEqual:
                     return $" != {ParamPrefix}0 ";
-                case ReportFilterOperator.GreaterThan:
+                case ReportFilterOperator.greater:
                     return $" > {ParamPrefix}0 ";
-                case ReportFilterOperator.GreaterOrEqual:
+                case ReportFilterOperator.greaterOrEqual:
                     return $" >= {ParamPrefix}0 ";
-                case ReportFilterOperator.LessThan:
+                case ReportFilterOperator.less:
                     return $" < {ParamPrefix}0 ";
-                case ReportFilterOperator.LessOrEqual:
+                case ReportFilterOperator.lessOrEqual:
                     return $" <= {ParamPrefix}0 ";
-                case ReportFilterOperator.StartsWith:
+                case ReportFilterOperator.startsWith:
                     return $" LIKE {ParamPrefix}0 {StringConcatOp} '%' ";
-                case ReportFilterOperator.NotStartsWith:
+                case ReportFilterOperator.doesNotStartWith:
                     return $" NOT LIKE {ParamPrefix}0 {StringConcatOp} '%' ";
-                case ReportFilterOperator.EndWith:
+                case ReportFilterOperator.endsWith:
                     return $" LIKE '%' {StringConcatOp} {ParamPrefix}0 +'%' ";
-                case ReportFilterOperator.NotEndWith:
+                case ReportFilterOperator.doesNotEndWith:
                     return $" NOT LIKE '%' {StringConcatOp} {ParamPrefix}0 +'%' ";
-                case ReportFilterOperator.Contains:
+                case ReportFilterOperator.contains:
                     return $" LIKE '%' {StringConcatOp} {ParamPrefix}0 ";
-                case ReportFilterOperator.NotContains:
+                case ReportFilterOperator.doesNotCotain:
                     return $" NOT LIKE '%' {StringConcatOp} {ParamPrefix}0 ";
-                case ReportFilterOperator.In:
+                case ReportFilterOperator.isIn:
                     // In and NotIn always use "@0", whatever the dialect's prefix.
                     return $" IN (@0)";
-                case ReportFilterOperator.NotIn:
+                case ReportFilterOperator.notIn:
                     return $" NOT IN (@0)";
                 default:
                     // NoOp and any other operator throw here.

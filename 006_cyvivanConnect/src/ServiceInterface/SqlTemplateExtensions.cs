@@ -100,7 +100,7 @@ namespace cyvivan.Connect.ServiceInterface
                 }
             }
 
-            defaultVariables["CourseId"] = configManager.SqlTemplates.GetQuery("Export_v2", "FullExportCourseId", SqlCommandType.ExportBySql).Statement;
+            defaultVariables["CourseId"] = configManager.SqlTemplates.GetQuery("Export_v2", "FullExportCourseId", SqlCommandType.Query).Statement;
             // The indexer throws a KeyNotFoundException if neither group defines CourseIdWhere.
             defaultVariables["CourseIdWhereRaw"] = defaultVariables["CourseIdWhere"];// required in "Template".
             defaultVariables["ExportTarget"] = configManager.Settings.ExportOptions.ExportTarget;

@@ -53,7 +53,7 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: false,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public GetInvoiceDocumentResponse Any(GetInvoiceDocument request)
         {
@@ -63,7 +63,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             var isOwner = this.OrderRepository.CanAccessRegistration(DbContext, request.UserAccountId, request.InternalRegistrationId);
 
-            if (!request.HasRole(UserAccountRole.DataAdmin)
+            if (!request.HasRole(UserAccountRole.Admin)
              && !isOwner)
             {
                 throw new Exception("User hat keine Anmeldung unter der InternalId");
@@ -80,7 +80,7 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: false,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public GetOnlineAccessResponse Any(GetOnlineAccess request)
         {
@@ -105,7 +105,7 @@ namespace cyvivan.Connect.ServiceInterface
             roles: new[] {
                 UserAccountRole.User,
                 UserAccountRole.Partner,
-                UserAccountRole.DataAdmin,
+                UserAccountRole.Admin,
                 UserAccountRole.Functionary
             })]
         public GetUserAccountResponse Any(GetUserAccount request)
@@ -129,7 +129,7 @@ namespace cyvivan.Connect.ServiceInterface
             roles: new[] {
                 UserAccountRole.User,
                 UserAccountRole.Partner,
-                UserAccountRole.DataAdmin,
+                UserAccountRole.Admin,
                 UserAccountRole.Functionary
             })]
         public DeleteUserAccountResponse Any(DeleteUserAccount request)
@@ -186,14 +186,14 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: false,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public SetUserAccountResponse Any(SetUserAccount request)
         {
             request.ThrowIfNull("request");
             request.UserAccount.ThrowIfNull("request.UserAccount");
 
-            var isAdmin = request.HasRole(UserAccountRole.DataAdmin);
+            var isAdmin = request.HasRole(UserAccountRole.Admin);
             
             return this.setUserAccount(request.UserAccount, 
                 new SetAccountOptions {
@@ -209,14 +209,14 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: true,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public SetUserAccountResponse Any(SetUserAccountOneWay request)
         {
             request.ThrowIfNull("request");
             request.UserAccount.ThrowIfNull("request.UserAccount");
 
-            var isAdmin = request.HasRole(UserAccountRole.DataAdmin);
+            var isAdmin = request.HasRole(UserAccountRole.Admin);
             
             return this.setUserAccount(request.UserAccount, 
                 new SetAccountOptions {
@@ -232,7 +232,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             user.SetDbChangeAction(
                 true,
-                x => DbChangeAction.ChangedPendingUpdate,
+                x => DbChangeAction.none,
                 x => x.IsCompletedAction()
             );
 
@@ -298,7 +298,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             user.SetDbChangeAction(
                 true,
-                x => DbChangeAction.ChangedPendingUpdate,
+                x => DbChangeAction.none,
                 x => x.IsPendingAction()
             );
 
@@ -315,7 +315,7 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: false,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public GetUserAccountNotificationsResponse Any(GetUserAccountNotifications request)
         {
@@ -336,7 +336,7 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: false,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public GetUserAccountCourseDatesResponse Any(GetUserAccountCourseDates request)
         {
@@ -355,7 +355,7 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: false,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public GetUserAccountProfileImageResponse Any(GetUserAccountProfileImage request)
         {
@@ -371,7 +371,7 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: false,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public SetUserAccountProfileImageResponse Any(SetUserAccountProfileImage request)
         {
@@ -396,7 +396,7 @@ namespace cyvivan.Connect.ServiceInterface
                     imageContainer,
                     512, 512,
                     centerSquareCrop: ConfigurationManager.Settings.UserAccountOptions.ProfileImageCroppingMode
-                        == ImageCroppingMode.CropCenterSquare);
+                        == ImageCroppingMode.Squared);
 
                 request.ImageData = imageContainer.ImageData;
                 request.ImageData64 = imageContainer.ImageData64;
@@ -417,7 +417,7 @@ namespace cyvivan.Connect.ServiceInterface
             isOptional: false,
             roles: new[] {
                 UserAccountRole.User,
-                UserAccountRole.DataAdmin
+                UserAccountRole.Admin
             })]
         public AddAttachmentResponse Any(AddUserAttachment request)
         {

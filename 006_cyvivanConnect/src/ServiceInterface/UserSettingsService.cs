@@ -35,7 +35,7 @@ namespace cyvivan.Connect.ServiceInterface
             roles: new[] {
                 UserAccountRole.User,
                 UserAccountRole.DataEntry,
-                UserAccountRole.DataAdmin,
+                UserAccountRole.Admin,
                 UserAccountRole.Functionary
             })]
         public GetUserSettingsResponse Any(GetUserSettings request)
@@ -58,7 +58,7 @@ namespace cyvivan.Connect.ServiceInterface
             roles: new[] {
                 UserAccountRole.User,
                 UserAccountRole.DataEntry,
-                UserAccountRole.DataAdmin,
+                UserAccountRole.Admin,
                 UserAccountRole.Functionary
             })]
         public SetUserSettingsResponse Any(SetUserSettings request)
@@ -77,7 +77,7 @@ namespace cyvivan.Connect.ServiceInterface
             roles: new[] {
                 UserAccountRole.User,
                 UserAccountRole.DataEntry,
-                UserAccountRole.DataAdmin,
+                UserAccountRole.Admin,
                 UserAccountRole.Functionary
             })]
         public DeleteUserSettingsResponse Any(DeleteUserSettings request)

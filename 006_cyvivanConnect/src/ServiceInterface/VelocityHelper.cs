@@ -726,7 +726,7 @@ namespace cyvivan.Connect.ServiceInterface
                 VendorId = _state?.VendorId
             };
 
-            return JwtHelper.CreateUserSession(uid, _state != null ? _state.VendorId : string.Empty, expirationDate, sessionData, UserAccountRole.Reader);
+            return JwtHelper.CreateUserSession(uid, _state != null ? _state.VendorId : string.Empty, expirationDate, sessionData, UserAccountRole.UserReadonly);
         }
 
         public string CreateLecturerToken(string personId, string username)

@@ -64,7 +64,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         public bool TryAddMatchingFilterByName(InternalReport report, string fieldName, object value,
-            ReportFilterOperator op = ReportFilterOperator.Unknown, bool checkFieldName = false)
+            ReportFilterOperator op = ReportFilterOperator.unspecified, bool checkFieldName = false)
         {
             var reportFilter = report.TryFindMatchingFilter(fieldName, checkFieldName);
             if (reportFilter != null)
@@ -80,12 +80,12 @@ namespace cyvivan.Connect.ServiceInterface
         /// Add a report filter with given value to the sql string, name is the actual parameter name. Raw filterdefs don't have a field name to use which can be different from the parameter name.
         /// </summary>
         public void AddFilter(InternalReportFilter filter, object value,
-            ReportFilterOperator op = ReportFilterOperator.Unknown)
+            ReportFilterOperator op = ReportFilterOperator.unspecified)
         {
             Add(filter.Name, filter.FieldName, op, value, filter.DataType, filter.Variable);
         }
 
-        public bool TryAddMatchingFilterById(InternalReport report, string id, object value, ReportFilterOperator op = ReportFilterOperator.Unknown)
+        public bool TryAddMatchingFilterById(InternalReport report, string id, object value, ReportFilterOperator op = ReportFilterOperator.unspecified)
         {
             var reportFilter = report.TryFindMatchingFilterById(id);
             if (reportFilter != null)
@@ -123,9 +123,9 @@ namespace cyvivan.Connect.ServiceInterface
 
         #region fluent adders ...
 
-        public WhereClauseSqlBuilder AddParam(string name, object value, ReportFilterDataType dataType = ReportFilterDataType.Unknown)
+        public WhereClauseSqlBuilder AddParam(string name, object value, ReportFilterDataType dataType = ReportFilterDataType.unspecified)
         {
-            var op = ReportFilterOperator.In;
+            var op = ReportFilterOperator.isIn;
             value = _sqlDialectHelper.ConvertValue(value, dataType, op);
 
             // A variable's value is turned into a parameter placeholder, for example "@3 " or
@@ -176,8 +176,8 @@ namespace cyvivan.Connect.ServiceInterface
         private WhereClauseSqlBuilder Add<T>(string name, string fieldName, ReportFilterOperator op, T value, ReportFilterDataType dataType, bool isVariable = false)
         {
             // With no operator given, In is used, so scalars and lists share one code path.
-            if (op == ReportFilterOperator.Unknown)
-                op = ReportFilterOperator.In;
+            if (op == ReportFilterOperator.unspecified)
+                op = ReportFilterOperator.isIn;
 
             if (isVariable)
             {
@@ -197,7 +197,7 @@ namespace cyvivan.Connect.ServiceInterface
                     newSql = " and (" + fieldName + " is null or " + newSql.Substring(" and ".Length) + ")";
 
                 _whereSb.AppendLine(newSql);
-                _descriptions.Add(new ReportFilter { Name = name, DataType = dataType, Operator = op == ReportFilterOperator.Unknown ? ReportFilterOperator.In : op, Value = value?.ToString() });
+                _descriptions.Add(new ReportFilter { Name = name, DataType = dataType, Operator = op == ReportFilterOperator.unspecified ? ReportFilterOperator.isIn : op, Value = value?.ToString() });
             }
 
             return this;

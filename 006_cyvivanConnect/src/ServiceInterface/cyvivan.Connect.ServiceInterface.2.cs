@@ -660,10 +660,10 @@ public class PathProvider : IPathProvider
         {
             switch (strategy)
             {
-                case PathStrategy.ByType:
+                case PathStrategy.None:
                     return CreatePath(filename, subDirectories);
 
-                case PathStrategy.ByTime:
+                case PathStrategy.GroupByMonth:
                     // Uses local time. The month is not zero-padded, so March gives "3", not "03".
                     var dirs = new[] {DateTime.Now.Year.ToString(), DateTime.Now.Month.ToString()};
                     // Union is a set operation: it keeps the order of subDirectories, then appends
@@ -672,12 +672,12 @@ public class PathProvider : IPathProvider
                     // folder. The same drop applies to equal year and month strings.
                     return CreatePath(filename, subDirectories.Union(dirs).ToArray());
 
-                case PathStrategy.ByTypeTime:
+                case PathStrategy.GroupByType:
                     // Appends the type as the last folder. If the type already appears in
                     // subDirectories, no folder is added.
                     return CreatePath(filename, subDirectories.Union(new[] {type}).ToArray());
 
-                case PathStrategy.ByTypeYear:
+                case PathStrategy.GroupByYear:
                     // Appends the current local year as the last folder, unless that value is
                     // already in subDirectories.
                     return CreatePath(filename, subDirectories.Union(new[] {DateTime.Now.Year.ToString()}).ToArray());

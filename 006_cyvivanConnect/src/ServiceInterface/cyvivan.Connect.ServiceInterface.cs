@@ -35,8 +35,8 @@ namespace cyvivan.Connect.ServiceInterface {
                     if (OperationsExtensions.NotNullOrEmpty(orderDetail.Attendants)) {
                         // Only Registered attendants become Reserved. Waiting-list and other
                         // levels keep their level.
-                        foreach (InternalAttendant attendant in orderDetail.Attendants.Where(x => x.RegistrationLevel == RegistrationLevel.Registered)) {
-                            attendant.RegistrationLevel = RegistrationLevel.Reserved;
+                        foreach (InternalAttendant attendant in orderDetail.Attendants.Where(x => x.RegistrationLevel == RegistrationLevel.Normal)) {
+                            attendant.RegistrationLevel = RegistrationLevel.Reservation;
                         }
                     }
                 }
@@ -55,8 +55,8 @@ namespace cyvivan.Connect.ServiceInterface {
             // interactive bookings, so the caller can show them and resubmit. One-way bookings go
             // ahead on warnings, because nobody is there to react to them.
             if (incomingOrder == null
-                || incomingOrder.ValidationStatus == ValidationStatus.Error
-                || !incomingOrder.OneWay && incomingOrder.ValidationStatus == ValidationStatus.Warning) {
+                || incomingOrder.ValidationStatus == ValidationStatus.Invalid
+                || !incomingOrder.OneWay && incomingOrder.ValidationStatus == ValidationStatus.PartiallyInvalid) {
                 // A one-way caller never sees the response, so the failure is recorded on the
                 // order, in the protocol and in a staff mail instead. Interactive callers only get
                 // the validation status back.
@@ -107,7 +107,7 @@ namespace cyvivan.Connect.ServiceInterface {
                     foreach (InternalOrderDetail confirmedDetail in incomingOrder.OrderDetails.Where(o => o.ReservationMode == ReservationMode.Confirmation)) {
                         if (confirmedDetail.HasAttendants) {
                             RegistrationLevel newRegistrationLevel = confirmedDetail.Attendants[0].RegistrationLevel;
-                            if (newRegistrationLevel == RegistrationLevel.WaitingList || newRegistrationLevel == RegistrationLevel.Registered) {
+                            if (newRegistrationLevel == RegistrationLevel.WaitingList || newRegistrationLevel == RegistrationLevel.Normal) {
                                 foreach (InternalOrderDetail subDetail in BookingExtensions.GetSubOrderDetails(confirmedDetail).Where(o => o.HasAttendants)) {
                                     subDetail.Attendants.ForEach(a => a.RegistrationLevel = newRegistrationLevel);
                                 }
@@ -141,7 +141,7 @@ namespace cyvivan.Connect.ServiceInterface {
                             if (!bankResult.Valid) {
                                 log.Info(StringHelper.WithDefault(bankResult.Reason, string.Format("Could not replace main bank with {0}.", incomingOrder.BankAccount)));
                             } else {
-                                OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.ReplacedMainBankAccountHeader, Localization.Booking.ReplacedMainBankAccountBody.Fmt(incomingOrder.BankAccount, incomingOrder.UserAccountPerson), "warn.booking.bankaccount.new_main", ProtocolRecipient.Internal);
+                                OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.ReplacedMainBankAccountHeader, Localization.Booking.ReplacedMainBankAccountBody.Fmt(incomingOrder.BankAccount, incomingOrder.UserAccountPerson), "warn.booking.bankaccount.new_main", ProtocolRecipient.Admin);
                             }
                         }
                     }
@@ -151,12 +151,12 @@ namespace cyvivan.Connect.ServiceInterface {
                     // newsletter consent counts only for the Standard target system.
                     if (incomingOrder.Newsletter
                         || incomingOrder.PrivacyPolicy
-                        || incomingOrder.NewsletterPostal && ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.Standard) {
-                        incomingOrder.UserAccount.Agreements = new AgreementsContainer { DbChangeAction = DbChangeAction.Merge };
+                        || incomingOrder.NewsletterPostal && ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.LISSY) {
+                        incomingOrder.UserAccount.Agreements = new AgreementsContainer { DbChangeAction = DbChangeAction.update };
                         if (incomingOrder.Newsletter) {
                             incomingOrder.UserAccount.Agreements.Newsletter = incomingOrder.Newsletter;
                         }
-                        if (incomingOrder.NewsletterPostal && ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.Standard) {
+                        if (incomingOrder.NewsletterPostal && ConfigurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.LISSY) {
                             incomingOrder.UserAccount.Agreements.NewsletterPostal = incomingOrder.NewsletterPostal;
                         }
                         if (incomingOrder.PrivacyPolicy) {
@@ -178,7 +178,7 @@ namespace cyvivan.Connect.ServiceInterface {
                     // decides later steps, such as coupon payment and which log mail is sent.
                     BookingRepository.ProcessOrder(DbContext, incomingOrder);
                     incomingOrder.AggregateBookingStatus();
-                    OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingCompleteHeader, Localization.Booking.BookingCompleteBody.Fmt(incomingOrder, incomingOrder.UserAccount), "success.booking.complete", ProtocolRecipient.Internal);
+                    OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingCompleteHeader, Localization.Booking.BookingCompleteBody.Fmt(incomingOrder, incomingOrder.UserAccount), "success.booking.complete", ProtocolRecipient.Admin);
 
                     // The token has to exist before the links below are built, because each of
                     // them appends it.
@@ -300,7 +300,7 @@ namespace cyvivan.Connect.ServiceInterface {
                                 // Unchanged attendants in the request mean it only covers part of
                                 // the order. The stored order is reloaded so completeness is
                                 // judged on all its details.
-                                if (incomingOrder.HasRegistrationLevel(OrderDetailType.Course, new[] { RegistrationLevel.Unchanged })) {
+                                if (incomingOrder.HasRegistrationLevel(OrderDetailType.Course, new[] { RegistrationLevel.Skip })) {
                                     confirmedOrder = OrderRepository.GetOrder(DbContext, x => x.OrderId == incomingOrder.OrderId);
                                 }
                                 if (confirmedOrder != null && BookingExtensions.IsReservationComplete(confirmedOrder)) {
@@ -358,14 +358,14 @@ namespace cyvivan.Connect.ServiceInterface {
                             // Otherwise it is persisted, and a failure becomes a
                             // missing-attachment protocol entry instead of an error.
                             if (!string.IsNullOrEmpty(attachment.FullPath) && File.Exists(attachment.FullPath)) {
-                                OrderStatusExtensions.AddProtocol(incomingOrder, "Anhang", string.Format("Der Anhang {0} wurde im Teilnehmer {1} gespeichert", attachment.Id, attachment.PersonId), "success.attachment.log", ProtocolRecipient.Internal);
+                                OrderStatusExtensions.AddProtocol(incomingOrder, "Anhang", string.Format("Der Anhang {0} wurde im Teilnehmer {1} gespeichert", attachment.Id, attachment.PersonId), "success.attachment.log", ProtocolRecipient.Admin);
                             } else {
                                 try {
                                     UserAccountRepository.PersistAttachment(DbContext, attachment);
-                                    OrderStatusExtensions.AddProtocol(incomingOrder, "Anhang", string.Format("Der Anhang {0} wurde im Teilnehmer {1} gespeichert", attachment.Id, attachment.PersonId), "success.attachment.log", ProtocolRecipient.Internal);
+                                    OrderStatusExtensions.AddProtocol(incomingOrder, "Anhang", string.Format("Der Anhang {0} wurde im Teilnehmer {1} gespeichert", attachment.Id, attachment.PersonId), "success.attachment.log", ProtocolRecipient.Admin);
                                 } catch (Exception attachmentError) {
                                     log.Warn("Fehler beim Speichern des Anhangs " + attachment.Id, attachmentError);
-                                    OrderStatusExtensions.AddProtocol(incomingOrder, "Fehlender Anhang", "Der Anhang " + attachment.Id + " konnte nicht gefunden werden", "warn.attachment.missing", ProtocolRecipient.Internal);
+                                    OrderStatusExtensions.AddProtocol(incomingOrder, "Fehlender Anhang", "Der Anhang " + attachment.Id + " konnte nicht gefunden werden", "warn.attachment.missing", ProtocolRecipient.Admin);
                                 }
                             }
                         }
@@ -377,7 +377,7 @@ namespace cyvivan.Connect.ServiceInterface {
                     if (BookingExtensions.ShouldSendConfirmationMail(this, incomingOrder)) {
                         if (string.IsNullOrWhiteSpace(mailContext.MailTo)) {
                             log.Info("User has no email => SKIP.");
-                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingConfirmationSkippedHeader, Localization.Booking.BookingConfirmationSkippedBody.Fmt(incomingOrder.UserAccountPerson), "warn.booking.confirmation.skip", ProtocolRecipient.Internal);
+                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingConfirmationSkippedHeader, Localization.Booking.BookingConfirmationSkippedBody.Fmt(incomingOrder.UserAccountPerson), "warn.booking.confirmation.skip", ProtocolRecipient.Admin);
                         } else {
                             // DueDate delays sending by the configured number of minutes.
                             int confirmationDelay = GetConfirmationDelay(incomingOrder);
@@ -393,10 +393,10 @@ namespace cyvivan.Connect.ServiceInterface {
                             if (BookingExtensions.ShouldSendConfirmationMailToSubAttendees(this)) {
                                 ProcessBookingConfirmationForSubAttendees(incomingOrder, mailContext);
                             }
-                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingConfirmationSendHeader, Localization.Booking.BookingConfirmationSendBody.Fmt(mailContext.MailTo), "success.booking.confirmation", ProtocolRecipient.Internal);
+                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingConfirmationSendHeader, Localization.Booking.BookingConfirmationSendBody.Fmt(mailContext.MailTo), "success.booking.confirmation", ProtocolRecipient.Admin);
                             // A confirmation that goes out for an incomplete booking is flagged as
                             // an error, even though no exception was raised.
-                            if (incomingOrder.BookingStatus != BookingStatus.Complete) {
+                            if (incomingOrder.BookingStatus != BookingStatus.Completed) {
                                 OrderStatusExtensions.AddBookingError(incomingOrder, "BookingStatusNotCompleteError", "executeBooking-try", "Booking is not complete but no exception was thrown.");
                             }
                         }
@@ -407,9 +407,9 @@ namespace cyvivan.Connect.ServiceInterface {
                     }
 
                     if (BookingExtensions.HasOrderDetailOfType(incomingOrder, OrderDetailType.Coupon)
-                        && ConfigurationManager.Settings.NotificationOptions.CouponDeliveryMode == CouponDeliveryMode.SeparateMail) {
+                        && ConfigurationManager.Settings.NotificationOptions.CouponDeliveryMode == CouponDeliveryMode.SeperateMailPerCoupon) {
                         foreach (CouponDetailsConfirmationContext couponContext in DataContextExtensions.CreateCouponContext(mailContext)) {
-                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Coupon.CouponCreatedHeader, Localization.Coupon.CouponCreatedBody.Fmt(couponContext.Coupon.Number, couponContext.Attendant.Person), "success.coupon.generation", ProtocolRecipient.Internal);
+                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Coupon.CouponCreatedHeader, Localization.Coupon.CouponCreatedBody.Fmt(couponContext.Coupon.Number, couponContext.Attendant.Person), "success.coupon.generation", ProtocolRecipient.Admin);
                             AsyncEmailService.SendAsync(new SendEmail {
                                 Culture = incomingOrder.Culture ?? ConfigurationManager.Settings.GlobalOptions.DefaultCulture,
                                 TemplateName = "coupon_confirmation.tmpl",
@@ -417,7 +417,7 @@ namespace cyvivan.Connect.ServiceInterface {
                                 DataContextType = typeof(CouponDetailsConfirmationContext),
                                 DataContextId = incomingOrder.Id
                             });
-                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Coupon.CouponCodeDeliveredHeader, Localization.Coupon.CouponCodeDeliveredBody.Fmt(couponContext.Coupon.Number, couponContext.MailTo, couponContext.Attendant.Person), "success.booking.confirmation", ProtocolRecipient.Internal);
+                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Coupon.CouponCodeDeliveredHeader, Localization.Coupon.CouponCodeDeliveredBody.Fmt(couponContext.Coupon.Number, couponContext.MailTo, couponContext.Attendant.Person), "success.booking.confirmation", ProtocolRecipient.Admin);
                         }
                     }
 
@@ -444,9 +444,9 @@ namespace cyvivan.Connect.ServiceInterface {
                             DataContextId = incomingOrder.Id
                         });
                         if (BookingExtensions.IsReservationConfirmation(incomingOrder)) {
-                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.ReservationProcessedConfirmationSentHeader, Localization.Booking.ReservationProcessedConfirmationSentBody.Fmt(incomingOrder.ConfirmReservationPerson, confirmContext.MailTo), "success.booking.reservation.confirmation", ProtocolRecipient.Internal);
+                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.ReservationProcessedConfirmationSentHeader, Localization.Booking.ReservationProcessedConfirmationSentBody.Fmt(incomingOrder.ConfirmReservationPerson, confirmContext.MailTo), "success.booking.reservation.confirmation", ProtocolRecipient.Admin);
                         } else {
-                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.ReservationRequestConfirmationSentHeader, Localization.Booking.ReservationRequestConfirmationSentBody.Fmt(incomingOrder.ConfirmReservationPerson, confirmContext.MailTo), "success.booking.reservation.request", ProtocolRecipient.Internal);
+                            OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.ReservationRequestConfirmationSentHeader, Localization.Booking.ReservationRequestConfirmationSentBody.Fmt(incomingOrder.ConfirmReservationPerson, confirmContext.MailTo), "success.booking.reservation.request", ProtocolRecipient.Admin);
                         }
                     }
 
@@ -475,16 +475,16 @@ namespace cyvivan.Connect.ServiceInterface {
                                             singleJob.SqlFilters = new List<ReportFilter> {
                                                 new ReportFilter {
                                                     Name = idColumn,
-                                                    Operator = ReportFilterOperator.Equals,
+                                                    Operator = ReportFilterOperator.equals,
                                                     Value = info.Attendant.InternalRegistrations.First().InternalId.ToString()
                                                 }
                                             };
                                             SendBulkMailsResponse bulkResponse = bulkService.Value.Any(singleJob);
                                             if (bulkResponse.Count > 0) {
-                                                OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.OnlineAccessLastMinuteHeader, Localization.Booking.OnlineAccessLastMinuteBody.Fmt(info.OrderDetail?.Course, info.Attendant?.Person), "success.booking.mail.onlineaccess.sent", ProtocolRecipient.Internal);
+                                                OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.OnlineAccessLastMinuteHeader, Localization.Booking.OnlineAccessLastMinuteBody.Fmt(info.OrderDetail?.Course, info.Attendant?.Person), "success.booking.mail.onlineaccess.sent", ProtocolRecipient.Admin);
                                             } else {
                                                 log.Warn(string.Format("Bulk mail job could not send access information. Error count: {0}", bulkResponse.Errors));
-                                                OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.OnlineAccessLastMinuteErrorHeader, Localization.Booking.OnlineAccessLastMinuteErrorBody.Fmt(info.OrderDetail?.Course, info.Attendant?.Person), "warn.booking.mail.onlineaccess.no_data", ProtocolRecipient.Internal);
+                                                OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.OnlineAccessLastMinuteErrorHeader, Localization.Booking.OnlineAccessLastMinuteErrorBody.Fmt(info.OrderDetail?.Course, info.Attendant?.Person), "warn.booking.mail.onlineaccess.no_data", ProtocolRecipient.Admin);
                                             }
                                         } else {
                                             log.Warn(string.Format("Could not find bulk mail job ({0}) or id column ({1}). Online access data for course {2} could not be sent.", bulkJobName, idColumn, info.OrderDetail.Course));
@@ -506,13 +506,13 @@ namespace cyvivan.Connect.ServiceInterface {
                     // The match is by CourseId and then by InternalId.
                     if (ConfigurationManager.Settings.BookingOptions.AllowPartialReservationConfirmation
                         && BookingExtensions.IsReservationConfirmation(incomingOrder)
-                        && incomingOrder.HasRegistrationLevel(OrderDetailType.Course, new[] { RegistrationLevel.Unchanged })) {
-                        foreach (InternalOrderDetail incomingDetail in incomingOrder.OrderDetails.Where(sod => sod.HasRegistrationLevel(OrderDetailType.Course, new[] { RegistrationLevel.Unchanged }))) {
+                        && incomingOrder.HasRegistrationLevel(OrderDetailType.Course, new[] { RegistrationLevel.Skip })) {
+                        foreach (InternalOrderDetail incomingDetail in incomingOrder.OrderDetails.Where(sod => sod.HasRegistrationLevel(OrderDetailType.Course, new[] { RegistrationLevel.Skip }))) {
                             InternalOrderDetail existingDetail = existingOrder.OrderDetails.FirstOrDefault(d => d.CourseId == incomingDetail.CourseId);
                             if (existingDetail != null) {
                                 for (int i = 0; i < incomingDetail.Attendants.Count; i++) {
                                     InternalAttendant incomingAttendant = incomingDetail.Attendants[i];
-                                    if (incomingAttendant.RegistrationLevel == RegistrationLevel.Unchanged) {
+                                    if (incomingAttendant.RegistrationLevel == RegistrationLevel.Skip) {
                                         InternalAttendant existingAttendant = existingDetail.Attendants.FirstOrDefault(a => a.InternalId == incomingAttendant.InternalId);
                                         if (existingAttendant != null) {
                                             incomingDetail.Attendants[i] = existingAttendant;
@@ -543,7 +543,7 @@ namespace cyvivan.Connect.ServiceInterface {
                     foreach (ResponseError error in responseStatus.Errors) {
                         OrderStatusExtensions.AddBookingError(incomingOrder, error);
                     }
-                    OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingErrorHeader, Localization.Booking.BookingErrorBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccount, responseStatus.ErrorCode, responseStatus.Message), "error.booking.log", ProtocolRecipient.Internal);
+                    OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingErrorHeader, Localization.Booking.BookingErrorBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccount, responseStatus.ErrorCode, responseStatus.Message), "error.booking.log", ProtocolRecipient.Admin);
                     throw new cyvivanConnectException(responseStatus.ErrorCode, Localization.Booking.RegistrationError, ex);
                 }
                 throw new Exception(Localization.Booking.RegistrationError, ex);
@@ -559,7 +559,7 @@ namespace cyvivan.Connect.ServiceInterface {
 
                     // The log mail's routing key depends on the kind of operation. It is sent on
                     // success as well as on failure.
-                    if (incomingOrder.BookingStatus == BookingStatus.Complete) {
+                    if (incomingOrder.BookingStatus == BookingStatus.Completed) {
                         if (BookingExtensions.IsRegistrationCancellation(incomingOrder)) {
                             NotificationExtensions.Notify(NotificationManager, "success.booking.registration_cancellation.log." + BookingExtensions.ConcatTags(incomingOrder), Localization.Booking.RegistrationCancellationCompleteHeader, Localization.Booking.RegistrationCancellationCompleteBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccountPerson), logMail);
                         } else if (BookingExtensions.IsReservationCancellation(incomingOrder)) {
@@ -578,7 +578,7 @@ namespace cyvivan.Connect.ServiceInterface {
                                 DataContextId = logMail.DataContextId
                             };
                             switch (ConfigurationManager.Settings.NotificationOptions.OrderAttachmentLogMode) {
-                                case OrderAttachmentLogMode.Attachments:
+                                case OrderAttachmentLogMode.Attach:
                                     attachmentMail.TemplateName = "attachment_log.tmpl";
                                     break;
                                 case OrderAttachmentLogMode.Info:
@@ -589,7 +589,7 @@ namespace cyvivan.Connect.ServiceInterface {
                             NotificationExtensions.Notify(NotificationManager, "attachment.log", Localization.Booking.BookingCompleteHeader, Localization.Booking.BookingCompleteBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccountPerson), attachmentMail);
                         }
 
-                        OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "success.booking.log", ProtocolRecipient.Internal);
+                        OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "success.booking.log", ProtocolRecipient.Admin);
 
                         string routingKeys;
                         // Account changes get their own notification. The routing key starts with
@@ -608,7 +608,7 @@ namespace cyvivan.Connect.ServiceInterface {
                         }
                     } else {
                         NotificationExtensions.Notify(NotificationManager, "error.booking.log." + BookingExtensions.ConcatTags(incomingOrder), Localization.Booking.BookingErroneousHeader, Localization.Booking.BookingErroneousBody.Fmt(incomingOrder.Tan, incomingOrder.UserAccountPerson), logMail);
-                        OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "error.booking.log", ProtocolRecipient.Internal);
+                        OrderStatusExtensions.AddProtocol(incomingOrder, Localization.Booking.BookingProtocolSentHeader, Localization.Booking.BookingProtocolSentBody, "error.booking.log", ProtocolRecipient.Admin);
                     }
                 } finally {
                     // This nested finally makes sure both orders are saved even if sending the

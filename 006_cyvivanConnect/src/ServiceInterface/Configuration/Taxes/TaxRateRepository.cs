@@ -59,14 +59,14 @@ public class TaxRateRepository : ITaxRateRepository
 
 	protected virtual IEnumerable<TaxRate> LoadItems(IOrmLiteDbContext dbContext)
 	{
-		var cmd = _configurationManager.SqlTemplates.GetQuery("Config", "TaxRates", SqlCommandType.Auto);
+		var cmd = _configurationManager.SqlTemplates.GetQuery("Config", "TaxRates", SqlCommandType.Query);
 
 		// The version check is skipped for a custom query, since a custom query may read tax rates
 		// from somewhere else.
 		if (cmd.IsCustom == false)
 		{
 			// TaxRate-Tabelle ist nur in LISSY v21+ vorhanden
-			if (_configurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.Lissy && dbContext.State.IsLissyV21() == false)
+			if (_configurationManager.Settings.TargetSystemOptions.TargetType == TargetSystemEnum.LISSY && dbContext.State.IsLissyV21() == false)
 			{
 				s_log.Warn("LISSY-Version v21+ required. Older versions do not support tax rates.");
 				return Enumerable.Empty<TaxRate>();

@@ -80,7 +80,7 @@ public class TenantMappingRepository : ITenantMappingRepository
 
 	protected virtual IEnumerable<TenantMapping> LoadItems(IOrmLiteDbContext dbContext)
 	{
-		var cmd = _configurationManager.SqlTemplates.GetQuery("Config", "TenantMappings", SqlCommandType.Auto);
+		var cmd = _configurationManager.SqlTemplates.GetQuery("Config", "TenantMappings", SqlCommandType.Query);
 		var statement = _configurationManager.SqlTemplates.GetVariables("Variables").Eval(cmd.Statement);
 		if (string.IsNullOrWhiteSpace(statement))
 		{
