@@ -91,7 +91,7 @@ namespace cyvivan.Connect {
             } else if (type == typeof(BookableEnum)) {
                 // Only the strings "1" and "0" are remapped; any other stored value keeps the base
                 // conversion.
-                if(value.ToString() == "1" || value.ToString() == "0") return (StringHelper.ToBoolean(value) ? BookableEnum.X : BookableEnum.Z);
+                if(value.ToString() == "1" || value.ToString() == "0") return (StringHelper.ToBoolean(value) ? BookableEnum.Bookable : BookableEnum.NotBookable);
             }
             return val;
         }

@@ -79,7 +79,7 @@ namespace cyvivan.Connect {
             } else if (type == typeof(BookableEnum)) {
                 // Only a bool from the database is mapped; other stored types fall through to the
                 // base conversion.
-                if (value is bool b) return (StringHelper.ToBoolean(value) ? BookableEnum.X : BookableEnum.Z);
+                if (value is bool b) return (StringHelper.ToBoolean(value) ? BookableEnum.Bookable : BookableEnum.NotBookable);
             }
             return base.ConvertDbValue(value, type);
         }

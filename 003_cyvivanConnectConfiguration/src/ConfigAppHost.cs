@@ -230,7 +230,7 @@ namespace cyvivan.Connect.Configuration
                         DebitPaymentMethod = "L",
                         ShouldArchiveOrders = true,
                         OrderArchiveDirectory = "OrdersArchive",
-                        OrderArchivePathStrategy= PathStrategy.DateBased,
+                        OrderArchivePathStrategy= PathStrategy.GroupByMonth,
                         OrderXmlDirectory = "OrdersXml"
                     }),
 
@@ -252,8 +252,8 @@ namespace cyvivan.Connect.Configuration
                 MandateOptions = xmlAppSettings.getSetting("MandateOptions",
                     new AnnotatedMandateOptions()
                     {
-                        AutoCreateMandate = MandateType.SEPA_DDM,
-                        RequestMandate = MandateType.NONE
+                        AutoCreateMandate = MandateType.DirectDebit,
+                        RequestMandate = MandateType.None
                     }),
 
                 NotificationOptions = xmlAppSettings.getSetting("NotificationOptions",
@@ -262,7 +262,7 @@ namespace cyvivan.Connect.Configuration
                         MailArchiveDirectory = "MailArchive",
                         ShouldArchiveMails = true,
                         ShouldSendConfirmationMail = true,
-                        ArchivePathStrategy = PathStrategy.DateBased
+                        ArchivePathStrategy = PathStrategy.GroupByMonth
                     }),
 
                 Pop3LegacyImportOrderOptions = xmlAppSettings.getSetting("Pop3Options",
@@ -360,7 +360,7 @@ namespace cyvivan.Connect.Configuration
                 AuditOptions = xmlAppSettings.getSetting("AuditOptions",
                     new AnnotatedAuditOptions
                     {
-                        AuditPersistanceMode = AuditPersistanceMode.Off
+                        AuditPersistanceMode = AuditPersistanceMode.None
                     })
             };
 
