@@ -27,7 +27,7 @@ namespace cyvivan.Connect.Privoria
             _configurationManager = configurationManager ?? throw new ArgumentNullException(nameof(configurationManager));
             _state = state;
             _pathProvider = pathProvider;
-            _pdfHelper = new PdfHelper(_configurationManager?.Settings.NotificationOptions.QuickPdfVersion ?? QuickPdfVersion.Quick2008);
+            _pdfHelper = new PdfHelper(_configurationManager?.Settings.NotificationOptions.QuickPdfVersion ?? QuickPdfVersion.V11);
             _baseDir = _configurationManager.Settings.LecturerAccountOptions.DocumentsBasePath.WithDefault("Web-Portal");
         }
 

@@ -40,7 +40,7 @@ namespace cyvivan.Connect.LISSY
             _oleDir = configurationManager.Settings.NotificationOptions.LissyOleDirUnc;
             _state = state;
             _pathProvider = pathProvider;
-            _pdfHelper = new PdfHelper(_config?.Settings.NotificationOptions.QuickPdfVersion??QuickPdfVersion.Win32);
+            _pdfHelper = new PdfHelper(_config?.Settings.NotificationOptions.QuickPdfVersion??QuickPdfVersion.V11);
 
             if (string.IsNullOrWhiteSpace(_oleDir) || !Directory.Exists(_oleDir))
                 throw new BadConfigException("OLE-Log-Verzeichnis wurde in Konfiguration nicht eingerichtet.");

@@ -6,8 +6,6 @@ namespace cyvivan.Connect.ServiceModel
     public enum QuickPdfVersion
     {
         V13,
-        V11,
-        Quick2008,
-        Win32
+        V11
     }
 }
