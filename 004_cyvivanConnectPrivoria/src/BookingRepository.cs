@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using cyvivan.Connect.Privoria.Entities;
 using cyvivan.Connect.ServiceInterface;
-using cyvivan.Connect.ServiceInterface.ScriptHelper;
+using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 using cyvivan.Connect.ServiceModel;
 using CooperationCourse = cyvivan.Connect.ServiceModel.CooperationCourse;
 using CooperationVendor = cyvivan.Connect.ServiceModel.CooperationVendor;

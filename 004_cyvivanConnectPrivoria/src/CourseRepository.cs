@@ -14,7 +14,7 @@ using cyvivan.Connect.Privoria.Entities;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceInterface.GrundSys;
 using cyvivan.Connect.ServiceInterface.PortalSys;
-using cyvivan.Connect.ServiceInterface.ScriptHelper;
+using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.Privoria

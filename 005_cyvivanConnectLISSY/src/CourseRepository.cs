@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using cyvivan.Connect.ServiceInterface;
-using cyvivan.Connect.ServiceInterface.ScriptHelper;
+using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 using cyvivan.Connect.ServiceModel;
 using ServiceStack;
 using ServiceStack.Configuration;

@@ -9,7 +9,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceInterface.Localization;
-using cyvivan.Connect.ServiceInterface.ScriptHelper;
+using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.LISSY

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using cyvivan.Connect.Utilities.Extensions;
 using cyvivan.Connect.ServiceModel;
 using ServiceStack;
 using ServiceStack.Data;

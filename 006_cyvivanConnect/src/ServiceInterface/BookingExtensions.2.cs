@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using cyvivan.Connect.ServiceInterface.Localization;
 using cyvivan.Connect.ServiceModel;
+using UserAccount = cyvivan.Connect.ServiceModel.UserAccount;
 
 namespace cyvivan.Connect.ServiceInterface
 {

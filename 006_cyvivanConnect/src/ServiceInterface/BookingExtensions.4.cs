@@ -7,9 +7,8 @@ namespace cyvivan.Connect.ServiceInterface
     using System.Collections.Generic;
     using System.Linq;
     using cyvivan.Connect.ServiceInterface.Localization;
-    using cyvivan.Connect.ServiceInterface.Logging;
     using cyvivan.Connect.ServiceModel;
-    using BookingUtils = cyvivan.Connect.ServiceModel.BookingUtils;
+    using UserAccount = cyvivan.Connect.ServiceModel.UserAccount;
 
     public static partial class BookingExtensions
     {        

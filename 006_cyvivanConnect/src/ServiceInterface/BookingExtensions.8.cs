@@ -3,17 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using ServiceStack;
 using ServiceStack.Model;
-using cyvivan.Connect.ServiceInterface.Auth;
-using cyvivan.Connect.ServiceInterface.Constants;
-using cyvivan.Connect.ServiceInterface.Extensions;
 using cyvivan.Connect.ServiceInterface.Localization;
-using cyvivan.Connect.ServiceInterface.Payment;
-using cyvivan.Connect.ServiceInterface.Payment.Figo;
-using cyvivan.Connect.ServiceInterface.Security;
-using cyvivan.Connect.ServiceInterface.CyvivanNet.Dto;
-using cyvivan.Connect.ServiceInterface.CyvivanNet.Operations;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Http;
 using GlobalId = cyvivan.Connect.ServiceModel.GlobalId;
 
 namespace cyvivan.Connect.ServiceInterface

@@ -1,8 +1,6 @@
 namespace cyvivan.Connect.ServiceInterface
 {
-    using Api.Models;
     using ServiceModel;
-    using ConfigurationSettings = Api.Database.ConfigurationSettings;
     public static partial class BookingExtensions
     {
 

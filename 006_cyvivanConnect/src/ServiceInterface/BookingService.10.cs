@@ -3,12 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using cyvivan.Connect.ServiceInterface.Extensions;
-using cyvivan.Connect.ServiceInterface.Helpers;
-using cyvivan.Connect.ServiceInterface.Notifications;
-using cyvivan.Connect.ServiceInterface.Payments;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Notifications;
 
 #endregion
 
@@ -19,7 +14,6 @@ using ServiceStack.Logging;
 using System.ServiceModel;
 using System.Threading;
 using AssertExtensions = ServiceStack.AssertExtensions;
-using cyvivan.Connect.ServiceInterface.Notifications;
 using System.Collections.Concurrent;
 using TimeoutException = System.TimeoutException;
 

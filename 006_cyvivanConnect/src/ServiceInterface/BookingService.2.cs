@@ -7,16 +7,7 @@ using ServiceStack.OrmLite;
 using ServiceStack.Text;
 using ServiceStack.Web;
 using cyvivan.Connect.ServiceInterface.Promotions;
-using cyvivan.Connect.ServiceInterface.Security;
-using cyvivan.Connect.ServiceInterface.Validators;
-using cyvivan.Connect.ServiceInterface.Model;
-using cyvivan.Connect.ServiceInterface.PhysicalDocuments;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Interfaces;
-using cyvivan.Connect.ServiceModel.Messages.Booking;
-using cyvivan.Connect.ServiceModel.Messages.Course;
-using cyvivan.Connect.ServiceModel.Share;
-using cyvivan.Connect.ServiceInterface.Helper.Email;
 using ServiceStack.Logging;
 
 namespace cyvivan.Connect.ServiceInterface

@@ -3,26 +3,9 @@ using System.Linq;
 using ServiceStack;
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
-using cyvivan.Base.Common.Constants;
-using cyvivan.Connect.ServiceInterface.Authentication;
-using cyvivan.Connect.ServiceInterface.Charly;
 using cyvivan.Connect.ServiceInterface.Localization;
-using cyvivan.Connect.ServiceInterface.Mail;
-using cyvivan.Connect.ServiceInterface.Queue.Models;
-using cyvivan.Connect.ServiceInterface.Queue.Queues;
-using cyvivan.Connect.ServiceInterface.Subscribe;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Charly.Types;
-using cyvivan.Connect.ServiceModel.Common.Types;
-using cyvivan.Connect.ServiceModel.Contingent;
-using cyvivan.Connect.ServiceModel.Course;
-using cyvivan.Connect.ServiceModel.Course.Types;
-using cyvivan.Connect.ServiceModel.Epayment;
 using cyvivan.Connect.ServiceModel.Extensions;
-using cyvivan.Connect.ServiceModel.Facility;
-using cyvivan.Connect.ServiceModel.Pid.PublicInterface;
-using cyvivan.Connect.ServiceModel.Sso;
-using cyvivan.Connect.ServiceModel.Zpar.Types;
 
 namespace cyvivan.Connect.ServiceInterface
 {

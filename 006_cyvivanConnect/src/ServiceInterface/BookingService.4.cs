@@ -5,7 +5,6 @@ using System.Linq;
 using FluentMigrator.Runner;
 using ServiceStack;
 using cyvivan.Connect.ServiceInterface.Localization;
-using cyvivan.Connect.ServiceInterface.ServiceExtensions;
 using cyvivan.Connect.ServiceModel;
 using cyvivan.Connect.ServiceModel.Extensions;
 using cyvivan.Connect.ServiceModel.Types;

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Connect;
 using ServiceStack;
 using ServiceStack.OrmLite;
 using ServiceStack.OrmLite.Dapper;
 using ServiceStack.Web;
-using ServiceModelConstants = cyvivan.Connect.ServiceModel.Constants;
 using cyvivan.Connect.ServiceInterface.Localization;
-using cyvivan.Connect.ServiceModel.Connect.Logging;
 
 namespace cyvivan.Connect.ServiceInterface
 {

@@ -3,23 +3,13 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using ServiceStack;
-using cyvivan.Connect.ComTypes;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.CitizenshipApplication;
 using cyvivan.Connect.ServiceModel.Extensions;
 
 namespace cyvivan.Connect.ServiceInterface
 {
-    public class BookingService : ServiceBase
+    public partial class BookingService : ServiceBase
     {
-        private static readonly ConcurrentDictionary<string, int> s_pendingOrders = new ConcurrentDictionary<string, int>();
-
-        public IUserAccountRepository UserAccountRepository { get; set; }
-        public ICourseRepository CourseRepo { get; set; }
-        public IOrderRepository OrderRepository { get; set; }
-        public IAsyncEmailSender AsyncEmailService { get; set; }
-        public ILocalMessageClient LocalMessageClient { get; set; }
-
         public RegistrationCancellationResponse Any(RegistrationCancellation request)
         {
             if (request.InternalRegistrationId <= 0 || request.UserAccountId.IsEmpty())

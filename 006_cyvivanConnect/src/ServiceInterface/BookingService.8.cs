@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using ServiceStack;
-using cyvivan.Connect.ServiceInterface.Exceptions;
 using cyvivan.Connect.ServiceInterface.Localization;
 using cyvivan.Connect.ServiceModel;
 

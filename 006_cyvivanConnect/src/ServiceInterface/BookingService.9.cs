@@ -185,8 +185,8 @@ namespace cyvivan.Connect.ServiceInterface
 
         #region Order history
         [RequireDbFilter]
-        [AuthenticateUserAccount(allowAccessByToken: false,
-            roles: new[] { UserAccountRole.User, UserAccountRole.System })]
+        [AuthenticateUserAccount(false, UserAccountRole.User, UserAccountRole.System,
+            AllowAccessByToken = false)]
         public GetUserAccountBookingHistoryResponse Any(GetUserAccountBookingHistory request)
         {
             request.Session.UserAccountId = request.Session.UserAccountId.AssertGlobalPersonId(State.VendorId);
@@ -320,8 +320,8 @@ namespace cyvivan.Connect.ServiceInterface
 
         #region OrderDetails history
         [RequireDbFilter]
-        [AuthenticateUserAccount(allowAccessByToken: false,
-            roles: new[] { UserAccountRole.User, UserAccountRole.System })]
+        [AuthenticateUserAccount(false, UserAccountRole.User, UserAccountRole.System,
+            AllowAccessByToken = false)]
         public GetUserAccountOrderDetailsHistoryResponse Any(GetUserAccountOrderDetailsHistory request)
         {
             request.Session.UserAccountId = request.Session.UserAccountId.AssertGlobalPersonId(State.VendorId);
@@ -363,8 +363,8 @@ namespace cyvivan.Connect.ServiceInterface
         #endregion OrderDetails history
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(allowAccessByToken: false,
-            roles: new[] { UserAccountRole.User, UserAccountRole.System })]
+        [AuthenticateUserAccount(false, UserAccountRole.User, UserAccountRole.System,
+            AllowAccessByToken = false)]
         public GetUserAccountPortalOrderHistoryResponse Any(GetUserAccountPortalOrderHistory request)
         {
             var orderIds = OrderRepository.GetPortalOrderHistory(DbContext, request.UserAccountId);

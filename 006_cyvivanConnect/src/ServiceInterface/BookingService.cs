@@ -11,27 +11,14 @@ using ServiceStack.OrmLite;
 using ServiceStack.Text;
 using ServiceStack.Validation;
 using ServiceStack.Web;
-using cyvivan.Connect.ServiceInterface.AccountMerge.WebRequests;
-using cyvivan.Connect.ServiceInterface.Booking;
-using cyvivan.Connect.ServiceInterface.Course;
-using cyvivan.Connect.ServiceInterface.Exceptions;
-using cyvivan.Connect.ServiceInterface.Helper;
 using cyvivan.Connect.ServiceInterface.Promotions;
-using cyvivan.Connect.ServiceInterface.Promotions.WebRequests;
-using cyvivan.Connect.ServiceInterface.Scripting;
-using cyvivan.Connect.ServiceInterface.Search;
-using cyvivan.Connect.ServiceInterface.Validators;
-using cyvivan.Connect.ServiceInterface.CyvivanMail;
-using cyvivan.Connect.ServiceInterface.CyvivanMail.WebRequests;
-using cyvivan.Connect.ServiceInterface.Security;
 using ICSharpCode.SharpZipLib.Zip;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.WebResults.UserAccounts;
 using System.Collections.Concurrent;
 
 namespace cyvivan.Connect.ServiceInterface
 {
-    public class BookingService : ServiceBase
+    public partial class BookingService : ServiceBase
     {
         /// <summary>
         /// Dependency on Booking Repo
@@ -166,7 +153,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         /// <param name="request">pre filled order that contains the booking data</param>
         /// <returns><see cref="GetOrderResponse"/></returns>
-        [AuthenticateUserAccount(anonymousAccess: false, roles: new []{ UserAccountRole.Branch, UserAccountRole.Teamster })]
+        [AuthenticateUserAccount(isOptional: false, roles: new []{ UserAccountRole.Branch, UserAccountRole.Teamster })]
         public GetOrderResponse Any(CreatePreFilledOrder request)
         {
             if (request.PersonId.IsEmpty())

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ServiceStack;
-using cyvivan.Connect.ServiceInterface.WaitList;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.ServiceInterface

@@ -4,12 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ServiceStack.OrmLite;
 
-using cyvivan.Connect.ServiceInterface.Helper;
 using cyvivan.Connect.ServiceModel;
 
 using ServiceStack;
 using ServiceStack.Caching;
-using static cyvivan.Connect.ServiceInterface.Helper.ScriptHelper;
+using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 using ExportOptions = cyvivan.Connect.ServiceModel.ExportOptions;
 
 namespace cyvivan.Connect.ServiceInterface
@@ -19,6 +18,7 @@ namespace cyvivan.Connect.ServiceInterface
 	/// </summary>
 	public class CachedCourseRepository : CachedRepositoryBase, ICourseRepository
 	{
+        public IConfigurationManager ConfigurationManager => throw new NotImplementedException(); // SKELETON
 		/// <summary>
 		/// All reads and writes go through this inner repository. This class only adds cache
 		/// lookups, refreshes and evictions around selected calls.

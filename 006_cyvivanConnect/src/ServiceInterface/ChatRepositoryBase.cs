@@ -11,6 +11,9 @@ namespace cyvivan.Connect.ServiceInterface
 {
     public abstract class ChatRepositoryBase : IChatRepository
     {
+        public List<ChannelSummary> GetChannelSummaries(IOrmLiteDbContext dbContext, List<string> channelIds) => throw new NotImplementedException(); // SKELETON
+        public void MarkChannelsAsRead(IOrmLiteDbContext dbContext, GlobalId userId, List<string> channelIds) => throw new NotImplementedException(); // SKELETON
+        public List<Post> GetRecentPosts(IOrmLiteDbContext dbContext, List<string> channelIds, DateTime? limitDate) => throw new NotImplementedException(); // SKELETON
         public cyvivanConnectState State { get; set; }
         public IConfigurationManager ConfigurationManager { get; set; }
 

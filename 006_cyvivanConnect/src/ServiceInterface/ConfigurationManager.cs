@@ -1,7 +1,7 @@
 using System;
 using System.Resources;
 using cyvivan.Connect.ServiceModel;
-using ScriptHelper;
+using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 using ServiceStack;
 using ServiceStack.Logging;
 using ServiceStack.Text;

@@ -8,7 +8,6 @@ using ServiceStack.OrmLite;
 using ServiceStack.FluentValidation;
 
 using cyvivan.Connect.ServiceModel;
-using cyvivan.GenericConfiguration.XmlConfig;
 
 namespace cyvivan.Connect.ServiceInterface
 { 

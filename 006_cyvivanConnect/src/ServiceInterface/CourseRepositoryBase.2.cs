@@ -9,13 +9,13 @@ using cyvivan.Connect.ServiceModel;
 using System.Linq;
 using ServiceStack.Caching;
 using ServiceStack.Logging;
-using cyvivan.Connect.ScriptHelper;
-using static cyvivan.Connect.ScriptHelper.ILexer;
+using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 
 namespace cyvivan.Connect.ServiceInterface
 {
     public abstract partial class CourseRepositoryBase : ICourseRepository
     {
+        public void MarkCooperationCoursesForUpdate(IOrmLiteDbContext dbContext, List<GlobalId> courseIds) => throw new NotImplementedException(); // SKELETON
         /// <summary>
         /// Builds one CourseDetails per course ID and returns the dictionary from ctx.Courses,
         /// keyed by local course ID. If ctx.Courses is already filled, the base query, fees,

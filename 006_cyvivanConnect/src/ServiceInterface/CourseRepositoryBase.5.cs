@@ -1,4 +1,4 @@
-using ScriptHelper;
+using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 using ServiceStack;
 using ServiceStack.OrmLite;
 using System;

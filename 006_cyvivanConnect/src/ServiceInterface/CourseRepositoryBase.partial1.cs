@@ -5,7 +5,6 @@ using ServiceStack;
 using ServiceStack.Logging;
 using ServiceStack.OrmLite;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Helpers;
 
 namespace cyvivan.Connect.ServiceInterface
 {

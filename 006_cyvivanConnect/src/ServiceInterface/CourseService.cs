@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ServiceStack;
 using ServiceStack.OrmLite;
-using cyvivan.Syvatro.Library.Helpers;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.ServiceInterface

@@ -7,7 +7,6 @@ using ServiceStack;
 using ServiceStack.OrmLite;
 using ServiceStack.OrmLite.Dapper;
 using cyvivan.Connect.ServiceModel;
-using OperationsExtensions = ServiceStack.OperationsExtensions;
 
 namespace cyvivan.Connect.ServiceInterface
 {

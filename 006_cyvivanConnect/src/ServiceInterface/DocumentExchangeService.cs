@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using ServiceStack;
-using cyvivan.Connect.ServiceInterface.Repositories;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.ServiceInterface {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ServiceStack.OrmLite;
-using cyvivan.Connect.ServiceInterface.Helper;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.ServiceInterface

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Messages;
 
 namespace cyvivan.Connect.ServiceInterface
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceInterface.TemplateRegistration;
 
 namespace cyvivan.Connect.ServiceInterface
 {

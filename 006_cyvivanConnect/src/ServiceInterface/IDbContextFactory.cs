@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using ServiceStack.Data;
-using cyvivan.Connect.ServiceInterface.Caches;
 using ServiceStack;
 using ServiceStack.Configuration;
 using ServiceStack.OrmLite;

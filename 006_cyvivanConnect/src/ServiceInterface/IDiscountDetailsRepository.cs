@@ -1,6 +1,5 @@
 using ServiceStack.Data;
 using System.Collections.Generic;
-using cyvivan.Connect.ServiceInterface.Caches;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.ServiceInterface

@@ -1,5 +1,4 @@
 using ServiceStack;
-using cyvivan.Connect.ServiceInterface.TemplateRegistration;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.ServiceInterface

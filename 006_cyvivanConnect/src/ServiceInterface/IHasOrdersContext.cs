@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ServiceStack;
-using cyvivan.Connect.ServiceInterface.TemplateRegistration;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.ServiceInterface

@@ -1,5 +1,4 @@
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Messages;
 
 namespace cyvivan.Connect.ServiceInterface
 {

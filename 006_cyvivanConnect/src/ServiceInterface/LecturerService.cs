@@ -1,4 +1,3 @@
-using AngleSharp;
 using ServiceStack;
 using ServiceStack.Messaging;
 using ServiceStack.OrmLite;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using combit.ListLabel25;
-using combit.ListLabel25.DataProviders;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;

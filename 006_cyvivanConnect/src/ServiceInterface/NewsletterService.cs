@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 using ServiceStack;
 using ServiceStack.OrmLite;
-using cyvivan.Connect.Environment.Extensions;
-using cyvivan.Connect.Logic.Sql;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.ServiceInterface

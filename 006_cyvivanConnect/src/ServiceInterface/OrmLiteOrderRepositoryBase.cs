@@ -10,6 +10,7 @@ using System.Text;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using cyvivan.Connect.ServiceModel;
+using UserAccount = cyvivan.Connect.ServiceModel.UserAccount;
 using cyvivan.Connect.ServiceModel.Types;
 using cyvivan.Connect.ServiceInterface.Localization;
 using System.IO;
@@ -19,6 +20,9 @@ namespace cyvivan.Connect.ServiceInterface
 {
 	public abstract partial class OrmLiteOrderRepositoryBase<TRegistration> : IOrderRepository
 	{
+        public List<OrderDetail> GetOrderDetailsHistory(IOrmLiteDbContext dbContext, GetUserAccountOrderDetailsHistory request, UserAccount userAccount) => throw new NotImplementedException(); // SKELETON
+        public bool ImportPortalRegistrations(IOrmLiteDbContext dbContext, List<PortalRegistration> portalRegistrations) => throw new NotImplementedException(); // SKELETON
+        public void MarkPortalRegistrationExports(IOrmLiteDbContext dbContext, List<long> successfulImportedRegIds) => throw new NotImplementedException(); // SKELETON
 		protected static ILog log = LogManager.GetLogger(typeof(OrmLiteOrderRepositoryBase<TRegistration>));
 
 		#region Properties

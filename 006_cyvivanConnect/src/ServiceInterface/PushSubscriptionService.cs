@@ -188,6 +188,7 @@ namespace cyvivan.Connect.ServiceInterface
 
     public abstract class PushSubscriptionsRepositoryBase : IPushSubscriptionsRepository
     {
+        public void DeletePushSubscriptionByUser(IOrmLiteDbContext dbContext, GlobalId userId, List<long> subIds = null) => throw new NotImplementedException(); // SKELETON
         public cyvivanConnectState State { get; set; }
         public IConfigurationManager ConfigurationManager { get; set; }
 

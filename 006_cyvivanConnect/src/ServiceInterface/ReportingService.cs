@@ -20,7 +20,7 @@ namespace cyvivan.Connect.ServiceInterface
         public IDocumentExchangeRepository DocumentsRepository { get; set; }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Admin, UserAccountRole.Lecturer)]
+        [AuthenticateUserAccount(false, UserAccountRole.Admin, UserAccountRole.Lecturer, RequireMfaAuthentication = false)]
         public GetAvailableReportsResponse Any(GetAvailableReports request)
         {
             // An unset role falls back to the first session role, so a caller holding several
@@ -35,7 +35,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Admin, UserAccountRole.Lecturer)]
+        [AuthenticateUserAccount(false, UserAccountRole.Admin, UserAccountRole.Lecturer, RequireMfaAuthentication = false)]
         public GetReportResponse Any(GetReport request)
         {
             request.ReportId.ThrowIfNullOrEmpty();
@@ -55,7 +55,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Admin)]
+        [AuthenticateUserAccount(false, UserAccountRole.Admin, RequireMfaAuthentication = false)]
         public PrintReportResponse Any(PrintReport request)
         {
             // Checks
@@ -114,7 +114,7 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [RequireDbFilter]
-        [AuthenticateUserAccount(requireMfaAuthentication: false, UserAccountRole.Lecturer)]
+        [AuthenticateUserAccount(false, UserAccountRole.Lecturer, RequireMfaAuthentication = false)]
         public PrintReportResponse Any(PrintLecturerReport request)
         {
             request.ReportId.ThrowIfNullOrEmpty(nameof(request.ReportId));

@@ -5,14 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Montage = cyvivan.Connect.Montage;
-using cyvivan.Diagnostics;
-using cyvivan.Connect.ServiceAccess;
-using cyvivan.Connect.ServiceInterface.ExtensionMethods;
 using System.Collections.Generic;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Web;
-using cyvivan.Connect.ServiceClient;
 
 namespace cyvivan.Connect.ServiceInterface
 {

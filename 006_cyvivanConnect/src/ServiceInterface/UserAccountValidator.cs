@@ -4,6 +4,7 @@ using ServiceStack.FluentValidation;
 using ServiceStack.FluentValidation.Results;
 using cyvivan.Connect.ServiceInterface.Localization;
 using cyvivan.Connect.ServiceModel;
+using UserAccount = cyvivan.Connect.ServiceModel.UserAccount;
 
 namespace cyvivan.Connect.ServiceInterface;
 

@@ -11,6 +11,8 @@ namespace cyvivan.Connect.ServiceInterface
     /// </summary>
     public abstract class UserSettingsRepositoryBase : IUserSettingsRepository
     {
+        public Dictionary<string, Dictionary<string, object>> GetUserSettings(IOrmLiteDbContext dbContext, GlobalId userId, List<string> groups = null) => throw new NotImplementedException(); // SKELETON
+        public void DeleteUserSettings(IOrmLiteDbContext dbContext, GlobalId userId, List<string> groups) => throw new NotImplementedException(); // SKELETON
         /// <summary>
         /// Does not share one transaction across groups; every group is loaded and saved on its
         /// own.

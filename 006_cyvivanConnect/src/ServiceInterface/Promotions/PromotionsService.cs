@@ -19,7 +19,7 @@ namespace cyvivan.Connect.ServiceInterface.Promotions
         /// validates a promotion code for the requesting user account and returns its code info.
         /// </summary>
         [RequireDbFilter]
-        [AuthenticateUserAccount(requireAdmin: false, UserAccountRole.User)]
+        [AuthenticateUserAccount(false, UserAccountRole.User, RequireAdmin = false)]
         public ValidatePromotionCodeResponse Any(ValidatePromotionCode req)
         {
             // A null request or session is not rejected here; the validator receives a null code

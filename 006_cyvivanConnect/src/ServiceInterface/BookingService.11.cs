@@ -1,7 +1,0 @@
-namespace cyvivan.Connect.ServiceInterface
-{
-    public partial class BookingService
-        : ServiceBase
-    {
-    }
-}
