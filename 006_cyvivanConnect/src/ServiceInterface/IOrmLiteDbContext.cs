@@ -22,7 +22,7 @@ namespace cyvivan.Connect.ServiceInterface
         OrmLiteConnectionFactory ConnectionFactory { get; }
         OrmLiteConnection Connection { get; }
 
-        IDbTransaction BeginTransaction(DbTransactionScope scope);
+        IDbTransaction BeginTransaction(DbTransactionScope scope = DbTransactionScope.Local);
         /// <summary>
         /// Session variables are prepared by key and read back with HasSessionVariable and
         /// TryGetSessionVariable until ResetSessionVariables clears them.
