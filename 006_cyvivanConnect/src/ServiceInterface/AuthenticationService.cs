@@ -798,7 +798,7 @@ namespace cyvivan.Connect.ServiceInterface
 			if (login != null && ConfigurationManager.Settings.AuditOptions.ShouldAuditLecturerLoginRequested())
 			{
 				ChatRepository.CreateSystemMessage(DbContext, login.UserAccountId, null,
-					nameof(MessageContentTemplate.lecturer_account_access_requested), false);
+					ChatConstants.MessageType.LecturerAccountAccessRequested, false, ChatConstants.TopicType.InternalTownSquare, GlobalId.Empty);
 			}
 			return new ResetPasswordResponse();
 		}
@@ -903,7 +903,7 @@ namespace cyvivan.Connect.ServiceInterface
 			if (login != null && ConfigurationManager.Settings.AuditOptions.ShouldAuditStaffLoginRequested())
 			{
 				ChatRepository.CreateSystemMessage(DbContext, login.UserAccountId, null,
-				nameof(MessageContentTemplate.staff_account_access_requested), false);
+				ChatConstants.MessageType.StaffAccountAccessRequested, false, ChatConstants.TopicType.InternalTownSquare, GlobalId.Empty);
 			}
 			return new ResetPasswordResponse();
 		}

@@ -50,10 +50,10 @@ namespace cyvivan.Connect.ServiceInterface {
             if (ConfigurationManager.Settings.AuditOptions.ShouldAuditLecturerCourseActions()) {
                 ChatRepository.CreateSystemMessage(DbContext,
                     request.ToSession()?.UserAccountId,
-                    document: request.Filename,
-                    auditTextKey: "course_document_uploaded",
-                    isPrivate: false,
-                    chatType: ChatType.InternalStaffDiscussion,
+                    message: request.Filename,
+                    messageType: "course_document_uploaded",
+                    notifyByMail: false,
+                    topic: ChatConstants.TopicType.InternalStaffDiscussion,
                     request.ContextId);
             }
 
@@ -121,19 +121,19 @@ namespace cyvivan.Connect.ServiceInterface {
                     if (document.OwnerId.IsCourseId()) {
                         ChatRepository.CreateSystemMessage(DbContext,
                             request.ToSession()?.UserAccountId,
-                            document: null,
-                            auditTextKey: "course_document_deleted",
-                            isPrivate: false,
-                            chatType: ChatType.InternalStaffDiscussion,
-                            contextId: document.OwnerId);
+                            message: null,
+                            messageType: "course_document_deleted",
+                            notifyByMail: false,
+                            topic: ChatConstants.TopicType.InternalStaffDiscussion,
+                            topicId: document.OwnerId);
                     } else {
                         ChatRepository.CreateSystemMessage(DbContext,
                             request.ToSession()?.UserAccountId,
-                            document: null,
-                            auditTextKey: "course_document_deleted",
-                            isPrivate: false,
-                            chatType: ChatType.InternalStaffDiscussion,
-                            contextId: GlobalId.Empty);
+                            message: null,
+                            messageType: "course_document_deleted",
+                            notifyByMail: false,
+                            topic: ChatConstants.TopicType.InternalStaffDiscussion,
+                            topicId: GlobalId.Empty);
                     }
 
 
@@ -220,18 +220,18 @@ namespace cyvivan.Connect.ServiceInterface {
                             if (request.ActionKind == ApproveDocumentAction.Approve) {
                                 ChatRepository.CreateSystemMessage(DbContext,
                                     (request.ToSession()?.UserAccountId ?? request.OwnerId),
-                                    document: null,
-                                    auditTextKey: "contract_confirmed",
-                                    isPrivate: false,
-                                    chatType: ChatType.InternalStaffDiscussion,
+                                    message: null,
+                                    messageType: "contract_confirmed",
+                                    notifyByMail: false,
+                                    topic: ChatConstants.TopicType.InternalStaffDiscussion,
                                     courseId);
                             } else if (document != null && request.ActionKind == ApproveDocumentAction.DenyContract) {
                                 ChatRepository.CreateSystemMessage(DbContext,
                                     (request.ToSession()?.UserAccountId ?? request.OwnerId),
-                                    document: null,
-                                    auditTextKey: "contract_rejected",
-                                    isPrivate: false,
-                                    chatType: ChatType.InternalStaffDiscussion,
+                                    message: null,
+                                    messageType: "contract_rejected",
+                                    notifyByMail: false,
+                                    topic: ChatConstants.TopicType.InternalStaffDiscussion,
                                     courseId);
                             }
                         }

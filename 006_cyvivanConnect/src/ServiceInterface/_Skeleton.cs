@@ -22,19 +22,13 @@ namespace cyvivan.Connect.ServiceInterface
     public class TmpIdsRepository { }
     public class MoodleHelper { }
     public class WaitingListNotiticationContainer { }
-    public class PersData { }
-    public class PersData2 { }
-    public class GsData { }
-    public class ParsedQRCode { }
     public class OrderDetailInfo<TOrder, TOrderDetail, TAttendant> { }
     public class ItemStates { }
     public class InternalRegistration { }
     public class ImageExportContext { }
     public class ContactExportContext { }
-    public class ConnectionStateChangedEventArgs : EventArgs { }
     public abstract class CachedRepositoryBase { }
     public class ListLabel { } public class LlProject { } public class VariableCollection { } public enum LlExportTarget { Pdf, Excel, Rtf, Undefined }
-    public static class ScriptHelper { public interface ICustomCourseProcessor { } public interface ICustomCancellationTermsProcessor { } public interface ICustomSettingsPostProcessor { } }
 }
 namespace cyvivan.Connect.ServiceInterface.Migrations { public static class SqlMigrationRunner { } }
 namespace cyvivan.Connect.ServiceModel { public static class ListExtensions { } }

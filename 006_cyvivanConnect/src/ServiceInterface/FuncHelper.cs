@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace cyvivan.Connect.Configuration
+namespace cyvivan.Connect.ServiceInterface
 {
     /// <summary>
     /// Static helpers for retrying an action and for running work on a pool thread with an optional
@@ -149,6 +149,43 @@ namespace cyvivan.Connect.Configuration
             }
             task.Start();
             return task;
+        }
+
+        /// <summary>
+        /// Runs action up to retryCount times, internalDelayMs apart, until it returns without an
+        /// exception and checkSuccess (if given) accepts its result; then returns that result.
+        /// Throws an exception with the message onError (the last failure inside) when no trial
+        /// succeeds.
+        /// </summary>
+        public static T TryAndCatchWhile<T>(Func<T> action, int retryCount = 3, string onError = null,
+            int internalDelayMs = 1000, Func<T, bool> checkSuccess = null)
+        {
+            return TryAndCatchWhileAsync(CancellationToken.None, () => Task.FromResult(action()), retryCount, onError,
+                internalDelayMs, checkSuccess).GetAwaiter().GetResult();
+        }
+
+        public static async Task<T> TryAndCatchWhileAsync<T>(CancellationToken ct, Func<Task<T>> action,
+            int retryCount = 3, string onError = null, int internalDelayMs = 1000, Func<T, bool> checkSuccess = null)
+        {
+            Exception exception = null;
+            for (var trial = 0; trial < retryCount; trial++)
+            {
+                ct.ThrowIfCancellationRequested();
+                if (trial > 0)
+                    await Task.Delay(internalDelayMs, ct).ConfigureAwait(false);
+                try
+                {
+                    var result = await action().ConfigureAwait(false);
+                    if (checkSuccess == null || checkSuccess(result))
+                        return result;
+                    exception = null;
+                }
+                catch (Exception e)
+                {
+                    exception = e;
+                }
+            }
+            throw new Exception((onError ?? "Repeated call could not be executed.") + " Aborted after " + retryCount + " trials.", exception);
         }
     }
 }
