@@ -336,6 +336,9 @@ namespace cyvivan.Connect
             }
         }
 
+        /// <summary>The value, or the type's default (0, false, ...) when null.</summary>
+        public static T WithDefault<T>(this T? input) where T : struct => input ?? default(T);
+
         public static T WithDefault<T>(this T input, T fallbackValue)
         {
             if (EqualityComparer<T>.Default.Equals(input, default(T)))

@@ -71,12 +71,12 @@ namespace cyvivan.Connect.ServiceInterface
             if (session == null)
                 throw new UnauthorizedException("Invalid session.");
             if (session.ExpiresAt <= DateTime.Now)
-                throw new UnauthorizedException("Session expired.");
+                throw new UnauthorizedException(Localization.UserAccount.SessionExpired);
             if (RequireAdmin && !session.HasRole(UserAccountRole.Admin))
-                throw new AccessDeniedException("Admin role required.");
+                throw new AccessDeniedException(Localization.UserAccount.InsufficientRights);
             if (Roles.Length > 0 && !Roles.Any(session.HasRole)
                 && !(AllowAccessByToken && session.IsReadonlyUser() && Roles.Contains(UserAccountRole.User)))
-                throw new AccessDeniedException("Role required: " + string.Join(", ", Roles));
+                throw new AccessDeniedException(Localization.UserAccount.InsufficientRights);
 
             if (request != null)
                 request.Session = session;

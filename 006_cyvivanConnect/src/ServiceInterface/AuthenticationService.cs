@@ -1038,6 +1038,14 @@ namespace cyvivan.Connect.ServiceInterface
 			return new ChangePasswordResponse();
 		}
 
+		/// <summary>
+		/// The externally signed-in user becomes the session of the current request.
+		/// </summary>
+		private void createNewSessionFor(GlobalId userAccountId, List<UserAccountRole> roles, string sessionToken)
+		{
+			AuthExtensions.SetSessionData(new SessionData { SessionId = sessionToken, UserAccountId = userAccountId, Roles = roles, VendorId = State.VendorId });
+		}
+
 		private ILoginRepository GetLoginRepo(UserAccountRole type)
 		{
 			switch (type)

@@ -402,7 +402,7 @@ namespace cyvivan.Connect.ServiceInterface
             
             foreach (var g in request.CooperationParticipants.GroupBy(cp => cp.MasterCourseId))
             {
-                _bookingRepository.ProcessExternalCooperationRegistrations(DbContext, g.Key, g.ToList(), createMasterRegistration: true, createProofOfParticipation: true);
+                _bookingRepository.ProcessExternalCooperationRegistrations(DbContext, g.Key, g.ToList(), masterSignup: true, skipImportDate: true);
             }
             
             return new ProcessMasterCourseRegistrationsResponse();
@@ -452,7 +452,7 @@ namespace cyvivan.Connect.ServiceInterface
                     log.Info($"ImportUpdatedCooperationCourseRegistrationCountsResponse - Api Resp - Found '{res.CooperationParticipants.Count}' courses with changed registrations.");
                     foreach (var g in res.CooperationParticipants.GroupBy(cp => cp.MasterCourseId))
                     {
-                        _bookingRepository.ProcessExternalCooperationRegistrations(DbContext, g.Key, g.ToList(), createMasterRegistration: false, createProofOfParticipation: false);
+                        _bookingRepository.ProcessExternalCooperationRegistrations(DbContext, g.Key, g.ToList(), masterSignup: false, skipImportDate: false);
                     }
                 }
 
@@ -482,7 +482,7 @@ namespace cyvivan.Connect.ServiceInterface
                         var timeout = 60000; // 60 sec
                         try
                         {
-                            response = producer.Rpc<ImportUpdatedCooperationCourseRegistrationCounts, ImportUpdatedCooperationCourseRegistrationCountsResponse>("mx.servicestack", "coop_participants_import", request, timeout: timeout);
+                            response = producer.Rpc<ImportUpdatedCooperationCourseRegistrationCounts, ImportUpdatedCooperationCourseRegistrationCountsResponse>("mx.servicestack", "coop_participants_import", request, request.CancellationToken, timeout);
                             log.Debug($"Api response received: {response.CooperationParticipants?.Count()}");
                         }
                         catch (TimeoutException)
@@ -554,7 +554,7 @@ namespace cyvivan.Connect.ServiceInterface
                         var timeout = 60000; // 60 sec
                         try
                         {
-                            response = producer.Rpc<ExportLocalCooperationRegstrations, ExportLocalCooperationRegstrationsResponse>("mx.servicestack", "coop_participants_export", request, timeout: timeout);
+                            response = producer.Rpc<ExportLocalCooperationRegstrations, ExportLocalCooperationRegstrationsResponse>("mx.servicestack", "coop_participants_export", request, default(System.Threading.CancellationToken), timeout);
                             log.Debug($"Api response success? {response?.Success}");
                         }
                         catch (TimeoutException)

@@ -11,9 +11,6 @@ namespace cyvivan.Connect.ServiceInterface
 {
     public abstract class ChatRepositoryBase : IChatRepository
     {
-        public List<ChannelSummary> GetChannelSummaries(IOrmLiteDbContext dbContext, List<string> channelIds) => throw new NotImplementedException(); // SKELETON
-        public void MarkChannelsAsRead(IOrmLiteDbContext dbContext, GlobalId userId, List<string> channelIds) => throw new NotImplementedException(); // SKELETON
-        public List<Post> GetRecentPosts(IOrmLiteDbContext dbContext, List<string> channelIds, DateTime? limitDate) => throw new NotImplementedException(); // SKELETON
         public cyvivanConnectState State { get; set; }
         public IConfigurationManager ConfigurationManager { get; set; }
 
@@ -433,6 +430,44 @@ namespace cyvivan.Connect.ServiceInterface
                 throw new AccessDeniedException("Channel does not exist or insufficient rights to view channel by topic");
             }
             return channels.FirstOrDefault();
+        }
+
+        public List<ChannelSummary> GetChannelSummaries(IOrmLiteDbContext dbContext, List<string> channelIds)
+        {
+            IEnumerable<string> ids = channelIds ?? new List<string>();
+            return dbContext.Connection.Select<ITEM_CHAT_CHANNELS>(c => ids.Contains(c.Id))
+                .Select(MapToChannelSummary)
+                .ToList();
+        }
+
+        /// <summary>The user's memberships of the channels count all their posts as seen.</summary>
+        public void MarkChannelsAsRead(IOrmLiteDbContext dbContext, GlobalId userId, List<string> channelIds)
+        {
+            IEnumerable<string> ids = channelIds ?? new List<string>();
+            var now = DateTime.Now;
+            foreach (var channel in dbContext.Connection.Select<ITEM_CHAT_CHANNELS>(c => ids.Contains(c.Id)))
+            {
+                dbContext.Connection.UpdateOnly(new ITEM_CHAT_CHANNEL_MEMBERS
+                {
+                    MSG_COUNT = channel.TOTAL_MSG_COUNT,
+                    LAST_VIEWED_AT = now
+                }, p => new { p.MSG_COUNT, p.LAST_VIEWED_AT }, p => p.CHANNEL_ID == channel.Id && p.USER_ID == userId.LocalId && p.USER_TYPE == userId.TypeCode);
+            }
+        }
+
+        /// <summary>The posts of the channels (of all channels when none are given), since limitDate if given.</summary>
+        public List<Post> GetRecentPosts(IOrmLiteDbContext dbContext, List<string> channelIds, DateTime? limitDate)
+        {
+            IEnumerable<string> ids = channelIds ?? new List<string>();
+            var query = dbContext.Connection.From<ITEM_CHAT_POSTS>();
+            if (!channelIds.IsNullOrEmpty())
+                query = query.Where(p => ids.Contains(p.CHANNEL_ID));
+            if (limitDate.HasValue)
+                query = query.Where(p => p.CREATED_AT >= limitDate.Value);
+            return dbContext.Connection.Select(query)
+                .OrderByDescending(p => p.CREATED_AT)
+                .Select(p => p.MapToDto(State.VendorId))
+                .ToList();
         }
 
         public virtual void SendInternalMessage(IOrmLiteDbContext dbContext, SendInternalChatMessage req)

@@ -98,7 +98,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 request.ContactPerson.PersonId = new GlobalId(State.VendorId, GlobalId.PersonType, Guid.NewGuid().ToString());
             }
-            var account = new UserAccount
+            var account = new ServiceModel.UserAccount
             {
                 Id = request.ContactPerson.PersonId,
                 PersonList = new List<Person>{

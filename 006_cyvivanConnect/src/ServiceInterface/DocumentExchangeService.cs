@@ -144,7 +144,7 @@ namespace cyvivan.Connect.ServiceInterface {
 
             // Admins pass null so any document can be deleted. Everyone else passes their own
             // local id, which the repository uses to limit the delete.
-            var localId = request.Session.HasRole(UserAccountRole.Admin) ? null : request.Session.UserAccountId?.LocalId;
+            var localId = request.Session.HasRole(UserAccountRole.Admin) ? null : request.Session.UserAccountId.LocalId;
             DocumentExchangeRepository.DeleteDocuments(DbContext, request.DocumentIds, localId);
             return new DeleteDocumentsResponse();
         }

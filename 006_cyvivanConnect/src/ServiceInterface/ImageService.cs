@@ -96,7 +96,7 @@ namespace cyvivan.Connect.ServiceInterface
 				if (request.ToMqServer)
 				{
 					AssertExtensions.ThrowIfNull(this.ExportMessageFactory, "MQ-Server not configured for export.");
-					using (var publisher = new RobustMessagePublisher(this.ExportMessageFactory, batchRetries: 5))
+					using (var publisher = new RobustMessagePublisher(this.ExportMessageFactory, maxErrors: 5))
 					{
 						exportResponse.DataQueueName = publisher.CreateTempQueue();
 						exportResponse.CommQueueName = publisher.CreateTempQueue();

@@ -175,7 +175,7 @@ namespace cyvivan.Connect.ServiceInterface
          #region Edit with correction
 
          var existing = LecturerRepository.GetLecturerAccountById(DbContext, request.LecturerAccount.Id, requiredLogin);
-         var protocol = new StatusContainer().MergeLecturer(existing.GetUserAccountPerson(), acc.GetUserAccountPerson());
+         var protocol = new StatusContainer(); protocol.MergeLecturer(existing.GetUserAccountPerson(), acc.GetUserAccountPerson());
          acc.RemoveDuplicateBankAccounts();
 
          var bankForm = acc.BankAccounts.GetChangedEntries(true);

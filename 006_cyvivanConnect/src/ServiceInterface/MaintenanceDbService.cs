@@ -288,7 +288,7 @@ namespace cyvivan.Connect.ServiceInterface
 			if (request == null || request.Months <= 0)
 				throw new ArgumentOutOfRangeException(@"Months must be greater than 0.");
 
-			int count = DbContext.Connection.UpdateOnly<SendEmail>(new SendEmail { DataContext = null },
+			int count = DbContext.Connection.UpdateOnly(new SendEmail { DataContext = null },
 				x => new { x.DataContext },
 				p => p.ProcessedAt <= DateTime.Today.AddMonths(-1 * request.Months));
 

@@ -674,7 +674,7 @@ namespace cyvivan.Connect.ServiceInterface
 
                                 try
                                 {
-                                    mqClient.Publish("", "contacts", result, doNotCloneEntity: false);
+                                    mqClient.Publish("", "contacts", result);
                                 }
                                 catch (Exception e)
                                 {
@@ -685,7 +685,7 @@ namespace cyvivan.Connect.ServiceInterface
                                 try
                                 {
                                     var apiResponse = mqClient.Receive<ContactImportApiResponse>(
-                                        result.CommQueueName, millisecondsTimeout: 1800000,
+                                        result.CommQueueName, timeoutMs: 1800000,
                                         request.CancellationToken);
 
                                     result.ApiResponse = apiResponse;

@@ -395,7 +395,7 @@ namespace cyvivan.Connect.ServiceInterface
                 ImageHelper.ScaleDownImage(
                     imageContainer,
                     512, 512,
-                    centerSquareCrop: ConfigurationManager.Settings.UserAccountOptions.ProfileImageCroppingMode
+                    forceSquared: ConfigurationManager.Settings.UserAccountOptions.ProfileImageCroppingMode
                         == ImageCroppingMode.Squared);
 
                 request.ImageData = imageContainer.ImageData;

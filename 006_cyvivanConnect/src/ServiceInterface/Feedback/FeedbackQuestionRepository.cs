@@ -3,6 +3,7 @@ namespace cyvivan.Connect.ServiceInterface.Feedback
     using System;
     using System.Linq;
     using ServiceModel;
+    using ServiceStack.OrmLite;
     using Funq;
 
     public partial class FeedbackQuestionRepository

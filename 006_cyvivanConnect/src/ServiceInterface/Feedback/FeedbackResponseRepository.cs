@@ -4,13 +4,14 @@ namespace cyvivan.Connect.ServiceInterface.Feedback
     using System.Data;
     using System.Linq;
     using ServiceModel;
+    using ServiceStack.OrmLite;
     using Funq;
 
     /// <summary>
     /// Reads feedback responses together with their answers. State must be set before any lookup,
     /// because its VendorId is used to build every returned GlobalId.
     /// </summary>
-    public class FeedbackResponseRepository
+    public partial class FeedbackResponseRepository
     {
         public cyvivanConnectState State { get; set; }
 

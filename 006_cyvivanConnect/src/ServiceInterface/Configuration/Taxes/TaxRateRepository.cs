@@ -1,3 +1,4 @@
+using System.Linq;
 using ServiceStack;
 using ServiceStack.Data;
 using ServiceStack.Logging;
