@@ -1,9 +1,0 @@
-namespace cyvivan.Connect.ServiceInterface
-{
-    /// <summary>Error codes (by name) of payment errors.</summary>
-    public enum ErrorId
-    {
-        DuplicatePayment,
-        PaymentRetrial,
-    }
-}
