@@ -43,7 +43,7 @@ namespace cyvivan.Connect.ServiceInterface
 
         public void SendAsync(SendPushNotification push)
         {
-            _pushNotificationService.Any(new[] { push });
+            _pushNotificationService.Any(push);
         }
     }
 }

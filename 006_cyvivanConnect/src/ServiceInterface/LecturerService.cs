@@ -508,7 +508,7 @@ namespace cyvivan.Connect.ServiceInterface
                   sendEmail);
          }
 
-         var course = this.CourseRepository.GetCourseDetails(this.DbContext, mail.CourseId.LocalId, allowUnreleased: false);
+         var course = this.CourseRepository.GetCourseDetails(this.DbContext, mail.CourseId.LocalId);
 
          return new UpdateLecturedCourseResponse
          {
@@ -725,7 +725,7 @@ namespace cyvivan.Connect.ServiceInterface
             try
             {
                course = confirmation.DataContext.FromJson<BillableCourse>();
-               course.Course = this.CourseRepository.GetCourseDetails(dbContext, course.CourseId.LocalId, allowUnreleased: false);
+               course.Course = this.CourseRepository.GetCourseDetails(dbContext, course.CourseId.LocalId);
                confirmation.DataContext = course.ToJson();
             }
             catch (Exception e)
@@ -741,7 +741,7 @@ namespace cyvivan.Connect.ServiceInterface
 
       private CourseDetails ValidateCourseAccess(IOrmLiteDbContext dbContext, GlobalId courseId, GlobalId userAccountId)
       {
-         var courseDetails = this.CourseRepository.GetCourseDetails(this.DbContext, courseId.LocalId, allowUnreleased: false);
+         var courseDetails = this.CourseRepository.GetCourseDetails(this.DbContext, courseId.LocalId);
          if (courseDetails == null)
          {
             throw new Exception("Kurs konnte nicht gefunden werden.");
