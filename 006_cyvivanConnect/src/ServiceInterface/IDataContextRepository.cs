@@ -8,7 +8,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// Builds the mail data context for one notification.
         /// </summary>
         IMailContext Get(IOrmLiteDbContext dbContext, INotificationContent email);
-        WaitingListNotificationContext GetWaitingListUpgradeContext(IOrmLiteDbContext dbContext, WaitingListNotiticationContainer item);
+        WaitingListNotificationContext GetWaitingListUpgradeContext(IOrmLiteDbContext dbContext, WaitingListNotificationContext item);
         /// <summary>
         /// Checks a dynamic mail context with the script named by validationScriptName.
         /// </summary>

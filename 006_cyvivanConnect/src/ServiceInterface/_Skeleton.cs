@@ -26,14 +26,7 @@ namespace cyvivan.Connect.ServiceInterface
         public AuthenticateUserAccountAttribute(bool isOptional = false, params UserAccountRole[] roles) { } public bool RequireMfaAuthentication { get; set; } public bool AllowAccessByToken { get; set; } public bool RequireAdmin { get; set; }
         public override void Execute(IRequest req, IResponse res, object requestDto) => throw new NotImplementedException();
     }
-    public class ReportData { }
-    public abstract class TemplateContainerBase { }
-    public class SqlCommandContainer : TemplateContainerBase { }
-    public class EmailTemplateContainer : TemplateContainerBase { }
-    public class WatchedTemplateFolder { }
-    public class TemplateCache<T> { }
     public class SearchHelper { }
-    public class DynamicMailContext : MailContextBase { }
     public class StopWatchContext : IDisposable { public void Dispose() { } }
     public class PromotionUsageRepository { }
     public class PromotionRepository { }
@@ -42,7 +35,6 @@ namespace cyvivan.Connect.ServiceInterface
     public class TmpIdsRepository { }
     public class MoodleHelper { }
     public class DbContextFactory { }
-    public class WaitingListNotiticationContainer { }
     public class PersData { }
     public class PersData2 { }
     public class GsData { }
@@ -54,7 +46,6 @@ namespace cyvivan.Connect.ServiceInterface
     public class ContactExportContext { }
     public class ConnectionStateChangedEventArgs : EventArgs { }
     public abstract class CachedRepositoryBase { }
-    public class ListLabel { } public class LlProject { } public class VariableCollection { } public enum LlExportTarget { Pdf, Excel, Rtf, Undefined }
     public static class ScriptHelper { public interface ICustomCourseProcessor { } public interface ICustomCancellationTermsProcessor { } public interface ICustomSettingsPostProcessor { } }
 }
 namespace cyvivan.Connect.ServiceInterface.Migrations { public static class SqlMigrationRunner { } }
