@@ -1,7 +1,8 @@
 // Stand-in for combit List & Label 25 (combit.ListLabel25, native Windows report renderer): the
 // engine object with the members ListLabelReportingPdfCreator calls. It does not read the layout of
 // the project file (.lst/.crd/.lbl); it writes the export file from the data and variables it is
-// given: PDF (PDFsharp) listing the variables and the data rows, CSV for Excel targets, plain RTF.
+// given: PDF (PDFsharp) listing the variables and the data rows, a one-sheet XLSX for Excel
+// targets, plain RTF.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -117,7 +118,7 @@ namespace combit.ListLabel25
                     ReportWriter.WritePdf(config.Path, title, creator, Variables, tables);
                     break;
                 case LlExportTarget.Excel:
-                    ReportWriter.WriteCsv(config.Path, tables);
+                    ReportWriter.WriteXlsx(config.Path, tables);
                     break;
                 case LlExportTarget.Rtf:
                     ReportWriter.WriteRtf(config.Path, title, Variables, tables);

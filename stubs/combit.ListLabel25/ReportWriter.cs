@@ -1,5 +1,5 @@
 // Stand-in for combit List & Label 25's output: turns the data source into rows and writes them as
-// PDF (PDFsharp), CSV or RTF.
+// PDF (PDFsharp), XLSX or RTF.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -8,7 +8,9 @@ using System.Data;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Security;
 using System.Text;
 using combit.ListLabel25.DataProviders;
 using PdfSharp.Drawing;
@@ -82,17 +84,40 @@ namespace combit.ListLabel25
             return value is IFormattable f ? f.ToString(null, CultureInfo.CurrentCulture) : value.ToString();
         }
 
-        public static void WriteCsv(string path, List<ReportTable> tables)
+        /// <summary>The first table as a workbook with one sheet (header row, then the rows as text).</summary>
+        public static void WriteXlsx(string path, List<ReportTable> tables)
         {
             var table = tables.FirstOrDefault() ?? new ReportTable();
-            var sb = new StringBuilder();
-            sb.AppendLine(string.Join(";", table.Columns.Select(Quote)));
-            foreach (var row in table.Rows)
-                sb.AppendLine(string.Join(";", row.Select(x => Quote(Format(x)))));
-            File.WriteAllText(path, sb.ToString(), Encoding.UTF8);
+            var rows = new StringBuilder();
+            var all = new[] { table.Columns.Cast<object>().ToArray() }.Concat(table.Rows).ToList();
+            for (var r = 0; r < all.Count; r++)
+            {
+                rows.Append($"<row r=\"{r + 1}\">");
+                foreach (var value in all[r])
+                    rows.Append($"<c t=\"inlineStr\"><is><t>{SecurityElement.Escape(Format(value))}</t></is></c>");
+                rows.Append("</row>");
+            }
+
+            const string ns = "http://schemas.openxmlformats.org/";
+            var parts = new Dictionary<string, string>
+            {
+                ["[Content_Types].xml"] = $"<Types xmlns=\"{ns}package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/></Types>",
+                ["_rels/.rels"] = $"<Relationships xmlns=\"{ns}package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{ns}officeDocument/2006/relationships/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>",
+                ["xl/workbook.xml"] = $"<workbook xmlns=\"{ns}spreadsheetml/2006/main\" xmlns:r=\"{ns}officeDocument/2006/relationships\"><sheets><sheet name=\"LISSY\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>",
+                ["xl/_rels/workbook.xml.rels"] = $"<Relationships xmlns=\"{ns}package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{ns}officeDocument/2006/relationships/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>",
+                ["xl/worksheets/sheet1.xml"] = $"<worksheet xmlns=\"{ns}spreadsheetml/2006/main\"><sheetData>{rows}</sheetData></worksheet>",
+            };
+
+            using (var zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
+            {
+                foreach (var part in parts)
+                {
+                    using (var writer = new StreamWriter(zip.CreateEntry(part.Key).Open(), new UTF8Encoding(false)))
+                        writer.Write("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>" + part.Value);
+                }
+            }
         }
 
-        private static string Quote(string value) => "\"" + value.Replace("\"", "\"\"") + "\"";
 
         public static void WriteRtf(string path, string title, VariableCollection variables, List<ReportTable> tables)
         {
