@@ -21,6 +21,13 @@ namespace cyvivan.Connect.ServiceModel
 
         [DataMember]
         public bool SendCouponsInSeparateMail { get; set; }
+
+        /// <summary>
+        /// Archive this mail (or not) whatever NotificationOptions.ShouldArchiveMails says; null
+        /// leaves it to that option.
+        /// </summary>
+        [DataMember]
+        public bool? ShouldArchiveMail { get; set; }
     }
 
     /// <summary>

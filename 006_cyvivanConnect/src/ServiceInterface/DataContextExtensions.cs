@@ -13,7 +13,7 @@ namespace cyvivan.Connect.ServiceInterface
 		/// Attaches a session summary only to a mail context whose Session is still null and only
 		/// when session data is available. An existing session is never overwritten.
 		/// </summary>
-		public static bool TrySetSessionSummary(object obj, out SessionSummary summary)
+		public static bool TrySetSessionSummary(this object obj, out SessionSummary summary)
 		{
 			if (obj is IMailContext mailContext && mailContext.Session == null && AuthExtensions.TryGetSessionData(out SessionData sessionData)
 			)
@@ -107,7 +107,7 @@ namespace cyvivan.Connect.ServiceInterface
 			}
 		}
 
-		public static UserAccountChangedMailContext CreateUserAccountChangedMailContext(UserAccount userAccount, string changeActions = null)
+		public static UserAccountChangedMailContext CreateUserAccountChangedMailContext(this UserAccount userAccount, string changeActions = null)
 		{
 			UserAccountChangedMailContext dataContext = new UserAccountChangedMailContext
 			{
@@ -119,7 +119,7 @@ namespace cyvivan.Connect.ServiceInterface
 		}
 
 		public static BookingConfirmationMailContext CreateBookingNotificationDataContext(
-			InternalOrder internalOrder, NotificationOptions options)
+			this InternalOrder internalOrder, NotificationOptions options)
 		{
 			BookingConfirmationMailContext dataContext = new BookingConfirmationMailContext
 			{
@@ -138,7 +138,7 @@ namespace cyvivan.Connect.ServiceInterface
 		}
 
 		public static BookingConfirmationPortalOverviewMailContext CreateBookingConfirmationOverviewMailContext(
-			List<InternalOrder> internalOrders, string tan, NotificationOptions options)
+			this List<InternalOrder> internalOrders, string tan, NotificationOptions options)
 		{
 			BookingConfirmationPortalOverviewMailContext dataContext = new BookingConfirmationPortalOverviewMailContext
 			{
@@ -159,7 +159,7 @@ namespace cyvivan.Connect.ServiceInterface
 		}
 
 		public static RegistrationCancellationMailContext CreateRegistrationCancellationMailContext(
-			InternalOrder internalOrder, RegistrationCancellation req)
+			this InternalOrder internalOrder, RegistrationCancellation req)
 		{
 			// Only positive registration ids are accepted; zero or a negative id throws before the
 			// order is searched.
@@ -206,7 +206,7 @@ namespace cyvivan.Connect.ServiceInterface
 		}
 
 		public static OrderStatisticsMailContext CreateOrderStatisticsMailContext(
-			List<OrderStats> orderStats,
+			this List<OrderStats> orderStats,
 			List<OrderStats> orderStatsLast,
 			IntervalType intervalType)
 		{
