@@ -36,20 +36,21 @@ namespace cyvivan.Connect.ServiceInterface
         public IReportCreator ReportCreator { get; set; }
 
         /// <summary>
-        /// resolveLocal adds the mail variables of the current UI culture.
+        /// resolveLocal adds the mail variables of the current UI culture (set to the mail's
+        /// culture while a mail is processed).
         /// </summary>
         public string MergeString(string template, object dataContext, bool isHtml = false, bool resolveLocal = true, Dictionary<string, object> extraValues = null)
         {
             if (string.IsNullOrEmpty(template))
                 return template;
-            return CreateValues(dataContext, resolveLocal, extraValues).EvalVelocity(template);
+            return CreateValues(dataContext, resolveLocal ? CultureInfo.CurrentUICulture.Name : null, extraValues).EvalVelocity(template);
         }
 
         public EmailMessage CreateEmailMessages(IOrmLiteDbContext dbContext, string culture, string templateName, IMailContext dataContext, bool skipAttachments = false)
         {
             culture = culture.WithDefault(DEFAULT_CULTURE);
             var template = _configManager.MailTemplates.GetTemplate(templateName, culture);
-            var values = CreateValues(dataContext, true, null);
+            var values = CreateValues(dataContext, culture, null);
 
             var body = template.Body;
             if (string.IsNullOrWhiteSpace(body) && !string.IsNullOrWhiteSpace(template.BodyTemplate))
@@ -90,7 +91,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         public IEnumerable<AttachmentTemplate> CreateAttachment(IOrmLiteDbContext dbContext, string culture, AttachmentTemplate attachmentTemplate, IMailContext dataContext)
         {
-            var values = CreateValues(dataContext, true, null);
+            var values = CreateValues(dataContext, culture, null);
             var result = new List<AttachmentTemplate>();
             if (Merge(values, attachmentTemplate.Ignore)?.Equals("true", StringComparison.OrdinalIgnoreCase) == true)
                 return result;
@@ -115,7 +116,7 @@ namespace cyvivan.Connect.ServiceInterface
                 case AttachmentType.ll2pdf_list:
                 case AttachmentType.ll2excel_list:
                 case AttachmentType.ll2print_list:
-                    result.AddRange(CreateReportAttachments(dbContext, attachmentTemplate, dataContext));
+                    result.AddRange(CreateReportAttachments(dbContext, culture, attachmentTemplate, dataContext));
                     break;
 
                 default:
@@ -125,7 +126,7 @@ namespace cyvivan.Connect.ServiceInterface
             return result;
         }
 
-        private IEnumerable<AttachmentTemplate> CreateReportAttachments(IOrmLiteDbContext dbContext, AttachmentTemplate attachmentTemplate, IMailContext dataContext)
+        private IEnumerable<AttachmentTemplate> CreateReportAttachments(IOrmLiteDbContext dbContext, string culture, AttachmentTemplate attachmentTemplate, IMailContext dataContext)
         {
             var type = attachmentTemplate.Type;
             var fromContext = type == AttachmentType.ll2pdf_list || type == AttachmentType.ll2excel_list || type == AttachmentType.ll2print_list;
@@ -163,7 +164,7 @@ namespace cyvivan.Connect.ServiceInterface
                     var format = report.EvalExportTargetFormat(requested);
                     var file = Path.Combine(PathHelper.CyvivanConnect_TempDir, $"{Guid.NewGuid():N}.{format.Extension}");
                     ReportCreator.CreateReport(report, data, format.Format, file);
-                    result.Add(Finish(attachmentTemplate, file, CreateValues(ctx, true, null), $"{attachmentTemplate.ReportName.WithDefault(report.Name)}.{format.Extension}"));
+                    result.Add(Finish(attachmentTemplate, file, CreateValues(ctx, culture, null), $"{attachmentTemplate.ReportName.WithDefault(report.Name)}.{format.Extension}"));
                 }
             }
             return result;
@@ -190,15 +191,22 @@ namespace cyvivan.Connect.ServiceInterface
             return string.IsNullOrEmpty(template) ? template : values.EvalVelocity(template).Trim();
         }
 
-        private Dictionary<string, object> CreateValues(object dataContext, bool resolveLocal, Dictionary<string, object> extraValues)
+        /// <summary>
+        /// The mail variables of the culture (null: none), those of the default culture where the
+        /// culture has none of that name; then the data context's values, which win.
+        /// </summary>
+        private Dictionary<string, object> CreateValues(object dataContext, string variablesCulture, Dictionary<string, object> extraValues)
         {
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            var variables = new List<MailVariable>();
-            if (resolveLocal && _configManager?.MailTemplates != null)
+            var variables = new Dictionary<string, MailVariable>(StringComparer.OrdinalIgnoreCase);
+            if (variablesCulture != null && _configManager?.MailTemplates != null)
             {
-                variables = _configManager.MailTemplates.GetAllVariables(CultureInfo.CurrentUICulture.Name.WithDefault(DEFAULT_CULTURE));
-                foreach (var variable in variables)
+                foreach (var variable in _configManager.MailTemplates.GetAllVariables(DEFAULT_CULTURE)
+                             .Concat(_configManager.MailTemplates.GetAllVariables(variablesCulture.WithDefault(DEFAULT_CULTURE))))
+                {
+                    variables[variable.Name] = variable;
                     values[variable.Name] = variable.Value;
+                }
             }
 
             if (dataContext != null)
@@ -227,7 +235,7 @@ namespace cyvivan.Connect.ServiceInterface
             values["helper"] = new VelocityHelper(_configManager, _state);
 
             // A mail variable may itself use the values (e.g. a signature with $Institution.Name).
-            foreach (var variable in variables.Where(v => ReferenceEquals(values[v.Name], v.Value)))
+            foreach (var variable in variables.Values.Where(v => ReferenceEquals(values[v.Name], v.Value)))
                 values[variable.Name] = values.EvalVelocity(variable.Value);
 
             return values;
