@@ -13,7 +13,7 @@ using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect
 {
-    public static class StringHelper
+    public static partial class StringHelper
     {
 
         private const int MaxRecursion = 10;

@@ -16,6 +16,7 @@ namespace cyvivan.Connect.ServiceInterface
         private readonly object _syncLock = new object();
         private Dictionary<string, T> _templates;
         private DateTime _loadedAt;
+        private bool _loading;
 
         public TemplateCache(Func<IEnumerable<T>> loadAll, Action<IEnumerable<T>> onLoaded = null, TimeSpan? expiry = null)
         {
@@ -65,6 +66,9 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 lock (_syncLock)
                 {
+                    // A lookup from a handler of the loaded event sees the templates loaded before.
+                    if (_loading)
+                        return _templates ?? new Dictionary<string, T>();
                     if (_templates == null || (_expiry.HasValue && _loadedAt.Add(_expiry.Value) < DateTime.Now))
                         _templates = Load();
                     return _templates;
@@ -74,13 +78,21 @@ namespace cyvivan.Connect.ServiceInterface
 
         private Dictionary<string, T> Load()
         {
-            var loaded = _loadAll().ToList();
-            var result = new Dictionary<string, T>(StringComparer.OrdinalIgnoreCase);
-            foreach (var template in loaded.Where(x => x.Key != null))
-                result[template.Key] = template;
-            _loadedAt = DateTime.Now;
-            _onLoaded?.Invoke(loaded);
-            return result;
+            _loading = true;
+            try
+            {
+                var loaded = _loadAll().ToList();
+                var result = new Dictionary<string, T>(StringComparer.OrdinalIgnoreCase);
+                foreach (var template in loaded.Where(x => x.Key != null))
+                    result[template.Key] = template;
+                _loadedAt = DateTime.Now;
+                _onLoaded?.Invoke(loaded);
+                return result;
+            }
+            finally
+            {
+                _loading = false;
+            }
         }
     }
 }

@@ -1,0 +1,10 @@
+namespace cyvivan.Connect
+{
+    public static partial class StringHelper
+    {
+        public static bool IsNullOrWhiteSpace(this string input)
+        {
+            return string.IsNullOrWhiteSpace(input);
+        }
+    }
+}
