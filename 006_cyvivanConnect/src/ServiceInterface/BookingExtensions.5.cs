@@ -97,7 +97,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 if (!promotion.Active)
                 {
-                    OrderStatusExtensions.AddProtocol(od, Promotions.DisabledHeader, Promotions.DisabledBody.Fmt(att.DiscountName), "info.booking.promotion.ignored");
+                    OrderStatusExtensions.AddProtocol(od, Localization.Promotions.DisabledHeader, Localization.Promotions.DisabledBody.Fmt(att.DiscountName), "info.booking.promotion.ignored");
 
                     return null;
                 }
@@ -106,14 +106,14 @@ namespace cyvivan.Connect.ServiceInterface
                 // evaluation date used for discounts.
                 if (promotion.ValidFrom.HasValue2() && DateTime.Now < promotion.ValidFrom)
                 {
-                    OrderStatusExtensions.AddProtocol(od, Promotions.PromotionNotStartedYetHeader, Promotions.PromotionNotStartedYetBody.Fmt(att.DiscountName, promotion.ValidFrom), "info.booking.promotion.ignored");
+                    OrderStatusExtensions.AddProtocol(od, Localization.Promotions.PromotionNotStartedYetHeader, Localization.Promotions.PromotionNotStartedYetBody.Fmt(att.DiscountName, promotion.ValidFrom), "info.booking.promotion.ignored");
 
                     return null;
                 }
 
                 if (promotion.ValidTo.HasValue2() && DateTime.Now > promotion.ValidTo)
                 {
-                    OrderStatusExtensions.AddProtocol(od, Promotions.PromotionExpiredHeader, Promotions.PromotionExpiredBody.Fmt(att.DiscountName, promotion.ValidTo), "info.booking.promotion.ignored");
+                    OrderStatusExtensions.AddProtocol(od, Localization.Promotions.PromotionExpiredHeader, Localization.Promotions.PromotionExpiredBody.Fmt(att.DiscountName, promotion.ValidTo), "info.booking.promotion.ignored");
 
                     return null;
                 }
@@ -131,7 +131,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             // A promotion name that is set but not found on the course is logged as a warning and
             // not applied.
-            OrderStatusExtensions.AddProtocol(od, Promotions.NotFoundHeader, Promotions.NotFoundBody.Fmt(att.DiscountName, od.Course), "warn.booking.promotion.not_found");
+            OrderStatusExtensions.AddProtocol(od, Localization.Promotions.NotFoundHeader, Localization.Promotions.NotFoundBody.Fmt(att.DiscountName, od.Course), "warn.booking.promotion.not_found");
 
             return null;
         }

@@ -18,7 +18,6 @@ namespace cyvivan.Connect.ServiceInterface
 	/// </summary>
 	public class CachedCourseRepository : CachedRepositoryBase, ICourseRepository
 	{
-        public IConfigurationManager ConfigurationManager => throw new NotImplementedException(); // SKELETON
 		/// <summary>
 		/// All reads and writes go through this inner repository. This class only adds cache
 		/// lookups, refreshes and evictions around selected calls.

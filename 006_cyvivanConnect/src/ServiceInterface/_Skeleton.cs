@@ -35,11 +35,8 @@ namespace cyvivan.Connect.ServiceInterface
     public class SearchHelper { }
     public class DynamicMailContext : MailContextBase { }
     public class StopWatchContext : IDisposable { public void Dispose() { } }
-    public class PromotionUsageRepository { }
-    public class PromotionRepository { }
     public class BulkNotificationService { }
     public class PushNotificationService { }
-    public class TmpIdsRepository { }
     public class MoodleHelper { }
     public class DbContextFactory { }
     public class WaitingListNotiticationContainer { }
@@ -47,13 +44,9 @@ namespace cyvivan.Connect.ServiceInterface
     public class PersData2 { }
     public class GsData { }
     public class ParsedQRCode { }
-    public class OrderDetailInfo<TOrder, TOrderDetail, TAttendant> { }
-    public class ItemStates { }
-    public class InternalRegistration { }
     public class ImageExportContext { }
     public class ContactExportContext { }
     public class ConnectionStateChangedEventArgs : EventArgs { }
-    public abstract class CachedRepositoryBase { }
     public class ListLabel { } public class LlProject { } public class VariableCollection { } public enum LlExportTarget { Pdf, Excel, Rtf, Undefined }
     public static class ScriptHelper { public interface ICustomCourseProcessor { } public interface ICustomCancellationTermsProcessor { } public interface ICustomSettingsPostProcessor { } }
 }
