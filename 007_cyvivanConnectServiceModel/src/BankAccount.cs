@@ -73,5 +73,23 @@ namespace cyvivan.Connect.ServiceModel
                 DbChangeAction = getNewChangeValue(this);
             }
         }
+
+        /// <summary>
+        /// Same account: equal IBANs (ignoring case and blanks) when both have one, else equal
+        /// account number and bank code.
+        /// </summary>
+        public bool IsSame(BankAccount other)
+        {
+            if (other == null)
+                return false;
+
+            string Clean(string s) => (s ?? string.Empty).Replace(" ", string.Empty).ToUpperInvariant();
+
+            if (!string.IsNullOrWhiteSpace(Iban) && !string.IsNullOrWhiteSpace(other.Iban))
+                return Clean(Iban) == Clean(other.Iban);
+
+            return !string.IsNullOrWhiteSpace(AccountNumber) && !string.IsNullOrWhiteSpace(BankCode)
+                && Clean(AccountNumber) == Clean(other.AccountNumber) && Clean(BankCode) == Clean(other.BankCode);
+        }
     }
 }

@@ -89,6 +89,23 @@ namespace cyvivan.Connect.ServiceModel
 						Stats.ExecutionStats = value;
 			}
 		}
+
+		/// <summary>
+		/// Number of packages the export is sent in with at most packageSize items each: one for
+		/// all categories, then the lecturers, venues, course details, course statuses and
+		/// organizations in pieces.
+		/// </summary>
+		public int ComputeNumberOfChucks(int packageSize)
+		{
+			int Chunks(int count) => count == 0 ? 0 : packageSize < 1 ? 1 : (count + packageSize - 1) / packageSize;
+
+			return (Categories.IsNullOrEmpty() ? 0 : 1)
+				+ Chunks(Lecturers?.Count ?? 0)
+				+ Chunks(Venues?.Count ?? 0)
+				+ Chunks(CourseDetails?.Count ?? 0)
+				+ Chunks(CourseStatuses?.Count ?? 0)
+				+ Chunks(Organizations?.Count ?? 0);
+		}
 	}
 	
 	/// <summary>

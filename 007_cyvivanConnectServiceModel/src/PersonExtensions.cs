@@ -76,7 +76,7 @@ namespace cyvivan.Connect.ServiceModel
             return p.GetContactValue(c => c.Type == type, nth);
         }
 
-        public static string GetNonEmptyContactValue(this Person p, ContactEntryType type, int nth = 1)
+        public static string GetNonEmptyContactValue(this Person p, ContactEntryType type = ContactEntryType.email, int nth = 1)
         {
             return p.GetContactValue(c => c.Type == type && !c.Value.IsNullOrEmpty(), nth);
         }

@@ -1044,5 +1044,21 @@ namespace cyvivan.Connect.ServiceModel
             // counted as use.
             return order.GetAllPersonIds(false, true).Contains(personId);
         }
+
+        /// <summary>
+        /// The mail address of the account: the user name (the login is an e-mail address) unless
+        /// the account is a guest's or the name is no address, else the first e-mail of the
+        /// account's person.
+        /// </summary>
+        public static string GetUserMail(this UserAccount user, bool guest = false)
+        {
+            if (user == null)
+                return null;
+
+            if (!guest && !string.IsNullOrWhiteSpace(user.UserName) && user.UserName.Contains("@"))
+                return user.UserName.Trim();
+
+            return user.GetUserAccountPerson()?.GetNonEmptyContactValue(ContactEntryType.email);
+        }
     }
 }

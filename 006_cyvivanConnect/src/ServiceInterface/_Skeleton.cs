@@ -32,7 +32,6 @@ namespace cyvivan.Connect.ServiceInterface
     public class EmailTemplateContainer : TemplateContainerBase { }
     public class WatchedTemplateFolder { }
     public class TemplateCache<T> { }
-    public class SearchHelper { }
     public class DynamicMailContext : MailContextBase { }
     public class StopWatchContext : IDisposable { public void Dispose() { } }
     public class BulkNotificationService { }
@@ -51,4 +50,3 @@ namespace cyvivan.Connect.ServiceInterface
     public static class ScriptHelper { public interface ICustomCourseProcessor { } public interface ICustomCancellationTermsProcessor { } public interface ICustomSettingsPostProcessor { } }
 }
 namespace cyvivan.Connect.ServiceInterface.Migrations { public static class SqlMigrationRunner { } }
-namespace cyvivan.Connect.ServiceModel { public static class ListExtensions { } }

@@ -9,6 +9,7 @@ namespace cyvivan.Connect.ServiceInterface {
     using ServiceStack;
     using ServiceStack.OrmLite;
     using cyvivan.Connect.ServiceModel;
+    using ListExtensions = cyvivan.Connect.ServiceModel.ListExtensions;
 
     public partial class BookingService : ServiceBase {
 
