@@ -188,7 +188,6 @@ namespace cyvivan.Connect.ServiceInterface
 
     public abstract class PushSubscriptionsRepositoryBase : IPushSubscriptionsRepository
     {
-        public void DeletePushSubscriptionByUser(IOrmLiteDbContext dbContext, GlobalId userId, List<long> subIds = null) => throw new NotImplementedException(); // SKELETON
         public cyvivanConnectState State { get; set; }
         public IConfigurationManager ConfigurationManager { get; set; }
 
@@ -232,6 +231,20 @@ namespace cyvivan.Connect.ServiceInterface
         public void DeletePushSubscriptionById(IOrmLiteDbContext dbContext, List<long> subIds)
         {
             dbContext.Connection.DeleteByIds<PUSH_SUBSCRIPTION>(subIds);
+        }
+
+        /// <summary>
+        /// Deletes the user's subscriptions: all of them, or only those among subIds.
+        /// </summary>
+        public void DeletePushSubscriptionByUser(IOrmLiteDbContext dbContext, GlobalId userId, List<long> subIds = null)
+        {
+            var ids = this.GetPushSubscriptions(dbContext, userId)
+                .Where(s => subIds.IsNullOrEmpty() || subIds.Contains(s.Id))
+                .Select(s => s.Id)
+                .ToList();
+
+            if (ids.Count > 0)
+                dbContext.Connection.DeleteByIds<PUSH_SUBSCRIPTION>(ids);
         }
     }
 }

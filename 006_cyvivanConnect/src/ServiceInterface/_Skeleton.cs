@@ -34,8 +34,6 @@ namespace cyvivan.Connect.ServiceInterface
     public class TemplateCache<T> { }
     public class DynamicMailContext : MailContextBase { }
     public class StopWatchContext : IDisposable { public void Dispose() { } }
-    public class BulkNotificationService { }
-    public class PushNotificationService { }
     public class MoodleHelper { }
     public class DbContextFactory { }
     public class WaitingListNotiticationContainer { }
