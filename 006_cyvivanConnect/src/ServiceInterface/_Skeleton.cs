@@ -34,15 +34,12 @@ namespace cyvivan.Connect.ServiceInterface
     public class TemplateCache<T> { }
     public class DynamicMailContext : MailContextBase { }
     public class StopWatchContext : IDisposable { public void Dispose() { } }
-    public class MoodleHelper { }
     public class DbContextFactory { }
     public class WaitingListNotiticationContainer { }
     public class PersData { }
     public class PersData2 { }
     public class GsData { }
     public class ParsedQRCode { }
-    public class ImageExportContext { }
-    public class ContactExportContext { }
     public class ConnectionStateChangedEventArgs : EventArgs { }
     public class ListLabel { } public class LlProject { } public class VariableCollection { } public enum LlExportTarget { Pdf, Excel, Rtf, Undefined }
     public static class ScriptHelper { public interface ICustomCourseProcessor { } public interface ICustomCancellationTermsProcessor { } public interface ICustomSettingsPostProcessor { } }
