@@ -15,7 +15,6 @@ namespace cyvivan.Connect.ServiceInterface
 {
     public abstract partial class CourseRepositoryBase : ICourseRepository
     {
-        public void MarkCooperationCoursesForUpdate(IOrmLiteDbContext dbContext, List<GlobalId> courseIds) => throw new NotImplementedException(); // SKELETON
         /// <summary>
         /// Builds one CourseDetails per course ID and returns the dictionary from ctx.Courses,
         /// keyed by local course ID. If ctx.Courses is already filled, the base query, fees,

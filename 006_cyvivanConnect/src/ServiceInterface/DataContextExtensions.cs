@@ -119,7 +119,7 @@ namespace cyvivan.Connect.ServiceInterface
 		}
 
 		public static BookingConfirmationMailContext CreateBookingNotificationDataContext(
-			InternalOrder internalOrder, NotificationOptions options)
+			this InternalOrder internalOrder, NotificationOptions options)
 		{
 			BookingConfirmationMailContext dataContext = new BookingConfirmationMailContext
 			{
@@ -138,7 +138,7 @@ namespace cyvivan.Connect.ServiceInterface
 		}
 
 		public static BookingConfirmationPortalOverviewMailContext CreateBookingConfirmationOverviewMailContext(
-			List<InternalOrder> internalOrders, string tan, NotificationOptions options)
+			this List<InternalOrder> internalOrders, string tan, NotificationOptions options)
 		{
 			BookingConfirmationPortalOverviewMailContext dataContext = new BookingConfirmationPortalOverviewMailContext
 			{
@@ -159,7 +159,7 @@ namespace cyvivan.Connect.ServiceInterface
 		}
 
 		public static RegistrationCancellationMailContext CreateRegistrationCancellationMailContext(
-			InternalOrder internalOrder, RegistrationCancellation req)
+			this InternalOrder internalOrder, RegistrationCancellation req)
 		{
 			// Only positive registration ids are accepted; zero or a negative id throws before the
 			// order is searched.

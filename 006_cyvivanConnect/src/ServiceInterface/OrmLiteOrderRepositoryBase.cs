@@ -20,9 +20,6 @@ namespace cyvivan.Connect.ServiceInterface
 {
 	public abstract partial class OrmLiteOrderRepositoryBase<TRegistration> : IOrderRepository
 	{
-        public List<OrderDetail> GetOrderDetailsHistory(IOrmLiteDbContext dbContext, GetUserAccountOrderDetailsHistory request, UserAccount userAccount) => throw new NotImplementedException(); // SKELETON
-        public bool ImportPortalRegistrations(IOrmLiteDbContext dbContext, List<PortalRegistration> portalRegistrations) => throw new NotImplementedException(); // SKELETON
-        public void MarkPortalRegistrationExports(IOrmLiteDbContext dbContext, List<long> successfulImportedRegIds) => throw new NotImplementedException(); // SKELETON
 		protected static ILog log = LogManager.GetLogger(typeof(OrmLiteOrderRepositoryBase<TRegistration>));
 
 		#region Properties
