@@ -259,9 +259,9 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                 case ContactEntryType.phone:
                 case ContactEntryType.mobil:
                     // no splitting in values for this types
-                    return entry.Value.TidyUpForSearch(splitValues: false, convertToLower: true);
+                    return entry.Value.TidyUpForSearch();
                 default:
-                    return entry.Value.TidyUpForSearch(splitValues: false);
+                    return entry.Value.TidyUpForSearch();
             }
         }
 

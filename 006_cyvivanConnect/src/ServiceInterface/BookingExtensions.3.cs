@@ -490,7 +490,7 @@ namespace cyvivan.Connect.ServiceInterface
                         ? null
                         : realArray.Length == 1
                             ? virtualFee
-                            : virtualFee.SplitFee(realArray.Length);
+                            : virtualFee.SplitFee<AggregatedFee>(realArray.Length);
 
                     // Fees are written onto the real attendees themselves, so this call changes
                     // the objects the caller passed in.

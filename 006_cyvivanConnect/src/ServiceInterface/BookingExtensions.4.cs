@@ -86,7 +86,7 @@ namespace cyvivan.Connect.ServiceInterface
                 var feeOptions = new ComputeFeeOptions(
                     orderDetail.Course.DiscountEvalDateMode == DiscountMode.EvalAtCourseStart
                     || orderDetail.Course.DiscountEvalDateMode == DiscountMode.EvalAtCurrentDate,
-                    referenceTimestamp: discountRefTimestamp,
+                    discountEvaluationDate: discountRefTimestamp,
                     roundingMode: bookingOptions.FeesRoudingMode,
                     allDiscounts: allDiscounts);
 

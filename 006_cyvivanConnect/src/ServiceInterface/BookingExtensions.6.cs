@@ -117,7 +117,7 @@ public static partial class BookingExtensions
                             {
                                 // Sub-item quantities are added only for trip purchases. For other
                                 // types, Quantity counts top-level attendees only.
-                                if (orderDetail.Type == (int)OrderType.PurchaseTrip)
+                                if (orderDetail.Type == OrderDetailType.Travel)
                                 {
                                     total.Quantity += from.Fees.Quantity;
                                 }

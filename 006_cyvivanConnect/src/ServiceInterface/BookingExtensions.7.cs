@@ -382,7 +382,7 @@ namespace cyvivan.Connect.ServiceInterface
         public static bool ShouldSendConfirmationMailToSubAttendees(this ServiceBase s)
         {
             return s.ConfigurationManager.Settings.NotificationOptions.SendBookingConfirmationToSubAttendees !=
-                   SettingsExtensions.SendBookingConfirmationToSubAttendeesOption.Suppress;
+                   BookingConfirmationSubAttendeeMode.None;
         }
 
         public static bool ShouldSendExternalConfirmationMail(this ServiceBase s, InternalOrder o)

@@ -288,7 +288,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 						// immediately adding all promotion validation errors as non-warnings for now
 						incomingOrder.AddValidationError(ValidationErrorCode.InvalidPromotionCode,
-							nameof(InternalOrder.RedeemedCoupons), e.Message, isWarning: false);
+							nameof(InternalOrder.RedeemedCoupons), e.Message, recovered: false);
 					}
 				}
 			}

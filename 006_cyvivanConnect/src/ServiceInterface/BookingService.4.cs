@@ -8,6 +8,7 @@ using cyvivan.Connect.ServiceInterface.Localization;
 using cyvivan.Connect.ServiceModel;
 using cyvivan.Connect.ServiceModel.Extensions;
 using cyvivan.Connect.ServiceModel.Types;
+using Coupon = cyvivan.Connect.ServiceInterface.Localization.Coupon;
 using DateTime = System.DateTime;
 
 namespace cyvivan.Connect.ServiceInterface {
@@ -66,7 +67,7 @@ namespace cyvivan.Connect.ServiceInterface {
          // themselves sub-modules.
          if (od.Type.HasFlag(OrderDetailType.UnitCourse) && !odInfo.IsSubModule) {
             if (od.SubModules2.IsNullOrEmpty()) {
-               od.AddValidationError(ValidationErrorCode.SubModuleMissing, odInfo.OrderDetail.CourseId, nameof(od.SubModules),
+               od.AddValidationError(ValidationErrorCode.SubModuleMissing, odInfo.OrderDetail.CourseId, "SubModules",
                                      nameof(Booking.SubModulesMissing).Localize().Fmt(courseNumber));
                // Returns before the attendant checks, because pick counts cannot be validated
                // without sub-modules.
@@ -82,11 +83,11 @@ namespace cyvivan.Connect.ServiceInterface {
                   int cnt = submod.GetBookedSubmoduleCourseCount(att);
                   if (submod.SubModulePickMin.HasValue && cnt < submod.SubModulePickMin)
                      od.AddValidationError(ValidationErrorCode.SubModulesIncomplete, odInfo.OrderDetail.CourseId,
-                                           nameof(od.SubModules),
+                                           "SubModules",
                                            nameof(Booking.SubModulesIncomplete).Localize().Fmt(courseNumber, submod.SubModuleName,
                                                   cnt, submod.SubModulePickMin));
                   if (submod.SubModulePickMax.HasValue && cnt > submod.SubModulePickMax)
-                     od.AddValidationError(ValidationErrorCode.SubModulesOverBooked, odInfo.OrderDetail.CourseId, nameof(od.SubModules),
+                     od.AddValidationError(ValidationErrorCode.SubModulesOverBooked, odInfo.OrderDetail.CourseId, "SubModules",
                                            nameof(Booking.SubModulesOverBooked).Localize().Fmt(courseNumber, submod.SubModuleName, cnt,
                                                   submod.SubModulePickMax));
                }

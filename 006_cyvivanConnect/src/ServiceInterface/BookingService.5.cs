@@ -7,6 +7,7 @@ using ServiceStack.OrmLite;
 using ServiceStack.OrmLite.Dapper;
 using ServiceStack.Web;
 using cyvivan.Connect.ServiceInterface.Localization;
+using UserAccount = cyvivan.Connect.ServiceModel.UserAccount;
 
 namespace cyvivan.Connect.ServiceInterface
 {

@@ -122,7 +122,7 @@ namespace cyvivan.Connect.ServiceInterface
                 {
                     // create immediate booking
                     var newOrder = InternalOrder.Create(userAccount, order.ToOrder(), order.Guest, order.OneWay,
-                        order.OrderDetails.Select(x => (CourseDetails)x).ToArray());
+                        order.OrderDetails.Select(x => x.Course).ToArray());
                     foreach (var od in newOrder.GetOrderDetailInfos())
                     {
                         od.OrderDetail.ReservationMode = ReservationMode.Capacity;
@@ -245,7 +245,7 @@ namespace cyvivan.Connect.ServiceInterface
                     .Select(x =>
                     {
                         x.SetProtocolCount();
-                        return x.ToOrder(limitedDataSet: true);
+                        return x.ToOrder();
                     })
                     .ToList();
 

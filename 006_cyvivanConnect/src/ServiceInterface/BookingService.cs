@@ -216,7 +216,7 @@ namespace cyvivan.Connect.ServiceInterface
             return new GetOrderResponse
             {
                 UserAccount = user,
-                Order = order.ToOrder(readonlyPersons: true)
+                Order = order.ToOrder()
             };
         }
 

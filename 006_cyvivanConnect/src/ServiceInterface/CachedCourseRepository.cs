@@ -58,7 +58,7 @@ namespace cyvivan.Connect.ServiceInterface
 			CourseRepository.LoadCourseDetails<TOrderDetail, TAttendant>(dbContext, order, explainStatus);
 		}
 
-		public List<CourseDetails> GetCourseDetails(IOrmLiteDbContext dbContext, IEnumerable<string> courseIdList, bool explainStatus, Action<ICourseDetailsQueryContext> additionalQueries = null, bool onlyCoreData = false)
+		public List<CourseDetails> GetCourseDetails(IOrmLiteDbContext dbContext, IEnumerable<string> courseIdList, bool explainStatus = false, Action<ICourseDetailsQueryContext> additionalQueries = null, bool onlyCoreData = false)
 		{
 			// use a temp variable to keep the course status Ids as a value converter processes them on caching.
 			// We need a dictionary with course Ids as keys and not the revisions, so that we can compare the revisions if they are in cache.

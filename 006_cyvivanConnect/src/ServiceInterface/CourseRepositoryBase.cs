@@ -492,7 +492,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// <param name="customQueries">Custom queries with signature (IDbContext instance, List of CourseStatus) => void</param>
         /// <param name="onlyCoreData">Whether to load only core course data. Otherwise some performance KPIs like no of seats will be calculated. If onlyCoreData is set, then bookings and rerouting will be skipped. </param>
         public virtual List<CourseDetails> GetCourseDetails(IOrmLiteDbContext dbContext, IEnumerable<string> courseIdList,
-            bool explainStatus, Action<ICourseDetailsQueryContext> customQueries = null, bool onlyCoreData = false)
+            bool explainStatus = false, Action<ICourseDetailsQueryContext> customQueries = null, bool onlyCoreData = false)
         {
             ServiceStack.AssertExtensions.ThrowIfNull(courseIdList);
 

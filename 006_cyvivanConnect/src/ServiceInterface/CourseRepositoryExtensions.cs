@@ -22,7 +22,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         public static List<CourseDetails> GetLecturerCourses(this ICourseRepository rep, IOrmLiteDbContext dbContext, IEnumerable<string> courseIds, string lecturerId)
         {
-            return rep.GetCourseDetails(dbContext, courseIds, explainStatus: true, config: ctx =>
+            return rep.GetCourseDetails(dbContext, courseIds, explainStatus: true, additionalQueries: ctx =>
             {
                 // This is set before the query runs so the template can bind LecturerId.
                 ctx.Parameters["LecturerId"] = lecturerId;

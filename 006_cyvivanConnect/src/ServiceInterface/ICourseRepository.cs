@@ -31,7 +31,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// Takes local course ids. additionalQueries runs extra loads on the same query context,
         /// and onlyCoreData limits loading to the core data.
         /// </summary>
-        List<CourseDetails> GetCourseDetails(IOrmLiteDbContext dbContext, IEnumerable<string> localCourseIdList, bool explainStatus, Action<ICourseDetailsQueryContext> additionalQueries = null, bool onlyCoreData = false);
+        List<CourseDetails> GetCourseDetails(IOrmLiteDbContext dbContext, IEnumerable<string> localCourseIdList, bool explainStatus = false, Action<ICourseDetailsQueryContext> additionalQueries = null, bool onlyCoreData = false);
         List<CourseStatus> GetCourseStatus(IOrmLiteDbContext dbContext, IEnumerable<string> localCourseIds, bool explainStatus);
         List<CourseOnlineAccessData> GetOnlineAccessInfos(IOrmLiteDbContext dbContext, List<CourseRegistrationContainer> courseRegistrationContainers);
         string GetCourseStafferEMailByCourseId(IOrmLiteDbContext dbContext, GlobalId courseId);

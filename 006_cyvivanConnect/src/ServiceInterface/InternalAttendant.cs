@@ -48,6 +48,14 @@ namespace cyvivan.Connect.ServiceInterface
 		[IgnoreDataMember]
 		public bool IsWaitingList => RegistrationLevel == RegistrationLevel.WaitingList;
 
+		/// <summary>
+		/// The attendee holds a seat (booked or reserved); a paid reservation turns into a booking
+		/// only for these, the others go on the waiting list.
+		/// </summary>
+		[Ignore]
+		[IgnoreDataMember]
+		public bool IsValidated => RegistrationLevel == RegistrationLevel.Normal || RegistrationLevel == RegistrationLevel.Reservation;
+
 		[Ignore]
 		public override string InternalId
 		{

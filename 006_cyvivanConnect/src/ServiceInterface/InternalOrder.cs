@@ -123,7 +123,7 @@ namespace cyvivan.Connect.ServiceInterface
             }
         }
 
-        public static InternalOrder Create(UserAccount userAccount, Order order, bool guest, bool oneway,
+        public static InternalOrder Create(UserAccount userAccount, Order order, bool guest = false, bool oneway = false,
             params CourseDetails[] courseDetails)
         {
             // The date and id are written back onto the incoming order, so the caller's object
