@@ -13,7 +13,7 @@ namespace cyvivan.Connect.ServiceModel
     {
         private const string Key = "KEY_PLACEHOLDER";
 
-        public static string EncryptString(string input)
+        public static string EncryptString(this string input)
         {
             if (string.IsNullOrEmpty(input))
             {

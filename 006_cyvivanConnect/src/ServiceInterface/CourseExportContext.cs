@@ -36,14 +36,14 @@ namespace cyvivan.Connect.ServiceInterface
         public CourseExportContext(
 			IOrmLiteDbContext dbContext,
 			ISqlTemplateRepository sqlTemplates,
-			Dictionary<string, object> variables,
-			Dictionary<string, object> parameters, ExportType exportType,
-			int exportTargetId)
+			Dictionary<string, object> variables = null,
+			Dictionary<string, object> parameters = null, ExportType exportType = ExportType.Full,
+			int exportTargetId = 0)
         {
             this.DbContext = dbContext;
             this.SqlTemplates = sqlTemplates;
             this.Variables = variables ?? sqlTemplates.GetVariables("Variables");
-            this.Parameters = parameters;
+            this.Parameters = parameters ?? new Dictionary<string, object>();
             ExportTargetId = exportTargetId;
             StopWatch = new StopWatchContext("CourseExportQuery");
             Courses = new Dictionary<string, CourseDetails>();

@@ -37,7 +37,7 @@ namespace cyvivan.Connect.ServiceInterface
 			}
 
 			using (var queryContext = new GetCourseDetailsQueryContext(dbContext,
-							    ConfigurationManager.SqlTemplates, courseIds, explainStatus, disableCache: false))
+							    ConfigurationManager.SqlTemplates, courseIds, explainStatus))
 			{
 				// we need this preloaded to get times, dates and venues!
 				foreach (var x in courses)
@@ -76,7 +76,7 @@ namespace cyvivan.Connect.ServiceInterface
 			if (missingVariationIds.Length > 0)
 			{
 				using var queryContext = new GetCourseDetailsQueryContext(dbContext, 
-					ConfigurationManager.SqlTemplates, missingVariationIds.Select(x => x.CourseId).ToArray(), explainStatus: explainStatus, disableCache: false);
+					ConfigurationManager.SqlTemplates, missingVariationIds.Select(x => x.CourseId).ToArray(), explainStatus: explainStatus);
 
 				foreach (var mv in missingVariationIds)
 				{
@@ -269,7 +269,7 @@ namespace cyvivan.Connect.ServiceInterface
 				}
 			}
 
-			using var queryContext = new GetCourseDetailsQueryContext(dbContext, ConfigurationManager.SqlTemplates, queryResult, explainStatus: false, disableCache: false);
+			using var queryContext = new GetCourseDetailsQueryContext(dbContext, ConfigurationManager.SqlTemplates, queryResult, explainStatus: false);
 			if (query.Options != null)
 			{
 				var statusOptions = ConfigurationManager.GetStatusProcessingOptions()
@@ -293,7 +293,7 @@ namespace cyvivan.Connect.ServiceInterface
 				query.AddParam(nameof(req.SearchString), req.SearchString);
 
 				var paramQuery = query.Build();
-				var sqlQuery = paramQuery.Eval(sqlTemplateBase.Statement); 
+				var sqlQuery = paramQuery.Eval(sqlTemplateBase.Statement, false); 
 				var result = dbContext.DynamicQuery(sqlQuery.Sql, sqlQuery.Args).ToList();
 			    if (!result.IsNullOrEmpty())
 			    {
@@ -348,9 +348,9 @@ namespace cyvivan.Connect.ServiceInterface
 				.AddParam("EndDate", request.To)
 				.Build();
 			
-			var sqlQuery = paramQuery.Eval(sqlTemplate.Statement); 
+			var sqlQuery = paramQuery.Eval(sqlTemplate.Statement, false); 
 						
-			return dbContext.DynamicQuery(sqlQuery.Sql, sqlQuery.Args, dbExplain: true).ToList();
+			return dbContext.DynamicQuery(sqlQuery.Sql, sqlQuery.Args).ToList();
 		}
 		
 		public List<IDictionary<string, object>> GetCourseVenueDetails(IOrmLiteDbContext dbContext, List<GlobalId> venudeIds)
@@ -374,9 +374,9 @@ namespace cyvivan.Connect.ServiceInterface
 				.AddParam("VenueIds", venudeIds.Select(v => v.LocalId.ToInt()))
 				.Build();
 			
-			var sqlQuery = paramQuery.Eval(sqlTemplate.Statement); 
+			var sqlQuery = paramQuery.Eval(sqlTemplate.Statement, false); 
 						
-			return dbContext.DynamicQuery(sqlQuery.Sql, sqlQuery.Args, dbExplain: true).ToList();
+			return dbContext.DynamicQuery(sqlQuery.Sql, sqlQuery.Args).ToList();
 		}
 		
 		public List<CourseVenueContainer> GetCourseVenues(IOrmLiteDbContext dbContext, GetCourseVenues request)
@@ -397,9 +397,9 @@ namespace cyvivan.Connect.ServiceInterface
 				.AddParam("EndDate", request.To)
 				.Build();
 			
-			var sqlQuery = paramQuery.Eval(sqlTemplate.Statement); 
+			var sqlQuery = paramQuery.Eval(sqlTemplate.Statement, false); 
 						
-			var courseVenueResults = dbContext.DynamicQuery(sqlQuery.Sql, sqlQuery.Args, dbExplain: true).ToList();
+			var courseVenueResults = dbContext.DynamicQuery(sqlQuery.Sql, sqlQuery.Args).ToList();
 			
 			if (courseVenueResults.IsNullOrEmpty() || !courseVenueResults.Any(r => r.ContainsKey("VenueId") && r["VenueId"] != null))
 			{

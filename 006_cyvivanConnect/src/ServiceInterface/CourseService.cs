@@ -41,7 +41,7 @@ namespace cyvivan.Connect.ServiceInterface
 			log.Debug("Starting full export.");
 
 			CourseExportResponse ret;
-			using (var ctx = new CourseExportContext(DbContext, ConfigurationManager.SqlTemplates, exportType: ExportType.Full, target: ConfigurationManager.Settings.ExportOptions.ExportTarget))
+			using (var ctx = new CourseExportContext(DbContext, ConfigurationManager.SqlTemplates, exportType: ExportType.Full, exportTargetId: ConfigurationManager.Settings.ExportOptions.ExportTarget))
 			{
 				ret = exportDetails(request, ctx);
 				// Commit is reached only when exportDetails returns. An exception leaves the
@@ -70,7 +70,7 @@ namespace cyvivan.Connect.ServiceInterface
 			log.Debug("Starting diff export.");
 
 			CourseExportResponse ret;
-			using (var ctx = new CourseExportContext(DbContext, ConfigurationManager.SqlTemplates, exportType: ExportType.Diff, target: ConfigurationManager.Settings.ExportOptions.ExportTarget))
+			using (var ctx = new CourseExportContext(DbContext, ConfigurationManager.SqlTemplates, exportType: ExportType.Diff, exportTargetId: ConfigurationManager.Settings.ExportOptions.ExportTarget))
 			{
 				ret = exportDetails(request, ctx);
 				ctx.Commit();
@@ -533,7 +533,7 @@ namespace cyvivan.Connect.ServiceInterface
 				request.MqPackageSize = DEFAULT_PACKAGE_SIZE;
 			}
 
-			using (var ctx = new CourseExportContext(DbContext, ConfigurationManager.SqlTemplates, exportType: ExportType.Status, target: ConfigurationManager.Settings.ExportOptions.ExportTarget))
+			using (var ctx = new CourseExportContext(DbContext, ConfigurationManager.SqlTemplates, exportType: ExportType.Status, exportTargetId: ConfigurationManager.Settings.ExportOptions.ExportTarget))
 			{
 				// The return value is discarded. Only its effect on ctx can reach the export that
 				// follows.

@@ -77,7 +77,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         protected virtual IEnumerable<DiscountDetails> LoadDiscountDetails(IOrmLiteDbContext dbContext)
         {
-            var dbDiscountDetailsSql = _configurationManager.SqlTemplates.GetQuery("Config", name: "DiscountDetails");
+            var dbDiscountDetailsSql = _configurationManager.SqlTemplates.GetQuery("Config", statementName: "DiscountDetails");
             // Variables from the "Variables" template set are substituted into the statement
             // before it is run.
             var dbDiscountDetailsSqlExp = _configurationManager.SqlTemplates.GetVariables("Variables").Eval(dbDiscountDetailsSql.Statement);
