@@ -247,9 +247,9 @@ namespace cyvivan.Connect.ServiceInterface
 
             var discountToApply = ResolveValidDiscount(orderDetail, attendee, feeOptions);
             var fees = new List<CourseFee>();
-            // The rate is passed on only for percentage discounts. Any other discount type gets a
-            // rate of 0.
-            var discountCtx = new AttendeeDiscountContext(orderDetail, attendee, discountToApply, discountToApply?.DiscountDetails?.Type == DiscountType.relative ? discountToApply?.DiscountDetails?.Rate ?? 0 : 0);
+            // An absolute discount's amount is the budget its fees draw on; other discount types
+            // have none.
+            var discountCtx = new AttendeeDiscountContext(orderDetail, attendee, discountToApply, discountToApply?.DiscountDetails?.Type == DiscountType.absolute ? discountToApply?.DiscountDetails?.Rate ?? 0 : 0);
             var discountApplied = false;
             foreach (var f in feesEnum.Where(x => x.IsFeeRequired(paymentDetails)))
             {

@@ -10,7 +10,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// <summary>
         /// First throws if the repository returns nothing for the id.
         /// </summary>
-        public static CourseDetails GetCourseDetails(this ICourseRepository repo, IOrmLiteDbContext dbContext, string courseId, bool explainStatus)
+        public static CourseDetails GetCourseDetails(this ICourseRepository repo, IOrmLiteDbContext dbContext, string courseId, bool explainStatus = false)
         {
             return repo.GetCourseDetails(dbContext, new List<string>{courseId},  
                 explainStatus).First();
