@@ -18,7 +18,6 @@ namespace cyvivan.Connect.ServiceInterface
 	/// </summary>
 	public class CachedCourseRepository : CachedRepositoryBase, ICourseRepository
 	{
-        public IConfigurationManager ConfigurationManager => throw new NotImplementedException(); // SKELETON
 		/// <summary>
 		/// All reads and writes go through this inner repository. This class only adds cache
 		/// lookups, refreshes and evictions around selected calls.
@@ -59,7 +58,7 @@ namespace cyvivan.Connect.ServiceInterface
 			CourseRepository.LoadCourseDetails<TOrderDetail, TAttendant>(dbContext, order, explainStatus);
 		}
 
-		public List<CourseDetails> GetCourseDetails(IOrmLiteDbContext dbContext, IEnumerable<string> courseIdList, bool explainStatus, Action<ICourseDetailsQueryContext> additionalQueries = null, bool onlyCoreData = false)
+		public List<CourseDetails> GetCourseDetails(IOrmLiteDbContext dbContext, IEnumerable<string> courseIdList, bool explainStatus = false, Action<ICourseDetailsQueryContext> additionalQueries = null, bool onlyCoreData = false)
 		{
 			// use a temp variable to keep the course status Ids as a value converter processes them on caching.
 			// We need a dictionary with course Ids as keys and not the revisions, so that we can compare the revisions if they are in cache.
