@@ -4,6 +4,10 @@
 #   scripts/db.sh start   fresh data dir, start, wait; prints the connection string
 #   scripts/db.sh stop    shut it down
 #   scripts/db.sh url     prints the connection string of the running instance
+#   scripts/db.sh create lissy|privoria [database]
+#                         a fresh course database (LISSY: dbo, sql_mode MSSQL; Privoria: default privoria, ORACLE) from
+#                         the plug-in's Schema/ script, migrated by SqlMigrationRunner (needs the build); prints its
+#                         connection string
 set -euo pipefail
 cd "$(dirname "$0")/.."
 D="$PWD/.run/mariadb"
@@ -41,8 +45,29 @@ stop)
 url)
     url
     ;;
+create)
+    case "${2:-}" in
+    lissy) db=dbo mode=MSSQL dbtype=MSSQL target=LISSY schema=005_cyvivanConnectLISSY/Schema/lissy.sql ;;
+    privoria) db=${3:-privoria} mode=ORACLE dbtype=Oracle target=Privoria schema=004_cyvivanConnectPrivoria/Schema/privoria.sql ;;
+    *) echo "usage: $0 create lissy|privoria [database]" >&2; exit 2 ;;
+    esac
+    port=$(cat "$D/port")
+    mariadb -uroot -h127.0.0.1 -P"$port" \
+        -e "DROP DATABASE IF EXISTS $db; CREATE DATABASE $db CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci"
+    mariadb -uroot -h127.0.0.1 -P"$port" --init-command="SET SESSION sql_mode='$mode'" "$db" < "$schema"
+    bin="$PWD/006_cyvivanConnect/bin/Debug"
+    # csharp (Mono's C# shell) exits with 0 even where the code throws: success is the line it prints.
+    out=$(MONO_PATH="$bin" csharp -r:"$bin/cyvivan.Connect.ServiceInterface.dll" -r:"$bin/cyvivan.Connect.ServiceModel.dll" -e "
+        var info = cyvivan.Connect.ServiceInterface.Migrations.SqlMigrationRunner.MigrateToLatest(new cyvivan.Connect.ServiceModel.TargetSystemConfig {
+            ConnectionString = \"$(url)Database=$db;\", DbType = cyvivan.Connect.ServiceModel.DbTypeEnum.$dbtype,
+            TargetType = cyvivan.Connect.ServiceModel.TargetSystemEnum.$target });
+        System.Console.WriteLine(\"$db migrated from version \" + info.OldVersion + \" to \" + info.TargetVersion);" 2>&1)
+    echo "$out" >&2
+    grep -q "^$db migrated from version" <<<"$out" || exit 1
+    echo "$(url)Database=$db;"
+    ;;
 *)
-    echo "usage: $0 start|stop|url" >&2
+    echo "usage: $0 start|stop|url|create" >&2
     exit 2
     ;;
 esac
