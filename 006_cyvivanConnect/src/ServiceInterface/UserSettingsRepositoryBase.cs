@@ -11,8 +11,6 @@ namespace cyvivan.Connect.ServiceInterface
     /// </summary>
     public abstract class UserSettingsRepositoryBase : IUserSettingsRepository
     {
-        public Dictionary<string, Dictionary<string, object>> GetUserSettings(IOrmLiteDbContext dbContext, GlobalId userId, List<string> groups = null) => throw new NotImplementedException(); // SKELETON
-        public void DeleteUserSettings(IOrmLiteDbContext dbContext, GlobalId userId, List<string> groups) => throw new NotImplementedException(); // SKELETON
         /// <summary>
         /// Does not share one transaction across groups; every group is loaded and saved on its
         /// own.
@@ -21,6 +19,17 @@ namespace cyvivan.Connect.ServiceInterface
         public IConfigurationManager ConfigurationManager { get; set; }
 
         #region CRUD methods
+
+        /// <summary>
+        /// The user's settings by group; all groups when none are given.
+        /// </summary>
+        public Dictionary<string, Dictionary<string, object>> GetUserSettings(IOrmLiteDbContext dbContext, GlobalId userId, List<string> groups = null)
+        {
+            var userSettings = dbContext.Connection.Select<UserSettings>(s => s.UserId == userId.ToInt() && s.UserType == userId.TypeCode);
+            return userSettings
+                .Where(s => groups == null || groups.Contains(s.SettingsGroup))
+                .ToDictionary(s => s.SettingsGroup, s => s.Settings);
+        }
 
         public void SetUserSettings(IOrmLiteDbContext dbContext, GlobalId userId, Dictionary<string, Dictionary<string, object>> userSettings)
         {
@@ -60,6 +69,12 @@ namespace cyvivan.Connect.ServiceInterface
         public void DeleteUserSettings(IOrmLiteDbContext dbContext, GlobalId userId, string group)
         {
             dbContext.Connection.Delete<UserSettings>(s => s.UserId == userId.ToInt() && s.UserType == userId.TypeCode && s.SettingsGroup == group);
+        }
+
+        public void DeleteUserSettings(IOrmLiteDbContext dbContext, GlobalId userId, List<string> groups)
+        {
+            foreach (var group in groups ?? new List<string>())
+                DeleteUserSettings(dbContext, userId, group);
         }
 
         #endregion
