@@ -9,11 +9,11 @@ using ServiceStack.Common.Extensions;
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
 using cyvivan.Connect.LISSY.Mapping;
-using cyvivan.Connect.LISSY.Localization;
+using Localization = cyvivan.Connect.ServiceInterface.Localization;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
-using HistorieExtensions = ServiceStack.OrmLite.HistorieExtensions;
-using StringHelper = cyvivan.Connect.ServiceStack.StringHelper;
+using HistorieExtensions = cyvivan.Connect.LISSY.HistorieExtensions;
+using StringHelper = cyvivan.Connect.StringHelper;
 
 namespace cyvivan.Connect.LISSY
 {
@@ -283,7 +283,7 @@ namespace cyvivan.Connect.LISSY
         { 
             var recipients = new List<BillingRecipient>();
 
-            foreach(ADR2ADR billingRec in dbContext.Connection.Select<ADR2ADR>(a2a => a2a.ADR1_ID == StringHelper.ToInt(accountId.LocalId) && a2a.ADR2ADR_TYP_ID == (int)ADR2ADR.ADR2ADR_TYP.Recipient))
+            foreach(ADR2ADR billingRec in dbContext.Connection.Select<ADR2ADR>(a2a => a2a.ADR1_ID == StringHelper.ToInt(accountId.LocalId) && a2a.ADR2ADR_TYP_ID == Constants.Adr2AdrTyp.Rechnung))
             { 
                 recipients.Add(new BillingRecipient(State.VendorId, billingRec.ADR2_ID, billingRec.Id)); 
             }
@@ -296,7 +296,7 @@ namespace cyvivan.Connect.LISSY
             var linkedPersons = new List<LinkedPerson>();
 
             int adrId = StringHelper.ToInt(accountId.LocalId);
-            foreach(ADR2ADR nextLinkedPerson in dbContext.Connection.Select<ADR2ADR>(a2a => a2a.ADR1_ID == adrId && a2a.ADR2ADR_TYP_ID == (int)ADR2ADR.ADR2ADR_TYP.Participant))
+            foreach(ADR2ADR nextLinkedPerson in dbContext.Connection.Select<ADR2ADR>(a2a => a2a.ADR1_ID == adrId && a2a.ADR2ADR_TYP_ID == Constants.Adr2AdrTyp.SubTeilnehmer))
             { 
                 linkedPersons.Add(new LinkedPerson(State.VendorId, nextLinkedPerson.ADR2_ID, nextLinkedPerson.Id)); 
             }
@@ -469,9 +469,9 @@ namespace cyvivan.Connect.LISSY
                         dbContext.AddHistorie(
                             konto.Adressen_ID.Value,
                             "WEB",
-                            category: "Bankkonto gelöscht",
-                            note: newHistoryNote,
-                            type: (int)UserAccount.LogType.Minor);
+                            header: "Bankkonto gelöscht",
+                            message: newHistoryNote,
+                            art: (int)UserAccount.LogType.Minor);
 
                         if (bankAccount.SortIndex == 1 &&
                             user.BankAccounts.Count > 1)
@@ -520,12 +520,11 @@ namespace cyvivan.Connect.LISSY
 
                     var bankInfo = dbContext.GetBankAccountInfo(
                         holder,
-                        accountNumber: bankAccount.AccountNumber,
-                        bankCode: bankAccount.BankCode,
+                        ktonr: bankAccount.AccountNumber,
+                        blz: bankAccount.BankCode,
                         iban: bankAccount.Iban,
                         bic: bankAccount.Bic,
-                        bankName: bankAccount.BankName,
-                        mandatsArt: (int)Mandat.MandatsArt.Lastschrift);
+                        bank: bankAccount.BankName);
 
                     bankAccount.Id = bankInfo.Konto.Id.ToString();
                     bankAccount.DbChangeAction = DbChangeAction.update;
@@ -793,7 +792,7 @@ namespace cyvivan.Connect.LISSY
                     {
                         ADR1_ID = StringHelper.ToInt(userAccount.Id.LocalId),
                         ADR2_ID = StringHelper.ToInt(linkedPerson.PersonId.LocalId),
-                        ADR2ADR_TYP_ID = (int)ADR2ADR.ADR2ADR_TYP.Participant
+                        ADR2ADR_TYP_ID = Constants.Adr2AdrTyp.SubTeilnehmer
                     };
 
                     linkedPerson.Id = dbContext.Connection.Insert(userAdr, true).ToString();
@@ -819,7 +818,7 @@ namespace cyvivan.Connect.LISSY
                     {
                         ADR1_ID = StringHelper.ToInt(userAccount.Id.LocalId),
                         ADR2_ID = StringHelper.ToInt(recipient.PersonId.LocalId),
-                        ADR2ADR_TYP_ID = (int)ADR2ADR.ADR2ADR_TYP.Recipient
+                        ADR2ADR_TYP_ID = Constants.Adr2AdrTyp.Rechnung
                     };
 
                     recipient.Id = dbContext.Connection.Insert(userAdr, true).ToString();
@@ -1041,7 +1040,7 @@ namespace cyvivan.Connect.LISSY
                 else if (!string.IsNullOrWhiteSpace(tn.ERMGRUPPE))
                 {
                     changed = true;
-                    dbContext.AddHistorie(tn.Id, "cyvivan.Connect", category: "Ermäßigungsgruppe", note: "Die Ermäßigungsgruppe '" + tn.ERMGRUPPE + "' wurde entfernt.", type: (int)UserAccount.LogType.Major);
+                    dbContext.AddHistorie(tn.Id, "cyvivan.Connect", header: "Ermäßigungsgruppe", message: "Die Ermäßigungsgruppe '" + tn.ERMGRUPPE + "' wurde entfernt.", art: (int)UserAccount.LogType.Major);
                     tn.ERMGRUPPE = null;
                     tn.ERMGRUPPE_BIS = null;
                 }

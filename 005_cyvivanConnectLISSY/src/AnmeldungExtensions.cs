@@ -1,4 +1,3 @@
-using Weltanex.Extensions;
 using ServiceStack;
 using ServiceStack.Logging;
 using ServiceStack.OrmLite;
@@ -9,7 +8,6 @@ using System.Diagnostics;
 using System.Linq;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.LISSY;
 
 namespace cyvivan.Connect.LISSY
 {
@@ -599,7 +597,7 @@ namespace cyvivan.Connect.LISSY
             }
             else if (fee != null)
             {
-                result.EBAS = StringHelper.ToDecimal(fee.Quantity).GetValueOrDefault();
+                result.EBAS = StringHelper.ToDecimal(fee.Quantity);
                 result.PREIS = fee.RegularFee.GetValueOrDefault();
             }
             else

@@ -6,9 +6,9 @@ using cyvivan.Connect.ServiceModel;
 namespace cyvivan.Connect.LISSY
 {
     /// <summary>
-    /// Adds nothing to the base repository; all attendance behaviour is inherited.
+    /// Reads the attendance sheet as the base does; saving is LISSY's own (AttendanceRepository.2.cs).
     /// </summary>
-    public class AttendanceRepository : AttendanceRepositoryBase
+    public partial class AttendanceRepository : AttendanceRepositoryBase
     {
 
     }

@@ -204,7 +204,7 @@ and bankkonten.aktiv='J' and bankkonten.geloescht='N'",
         /// Returns the person's own active, non-deleted accounts (GELOESCHT may also be null). When
         /// includeLinkedBanks is set it adds the accounts linked through BANKKONTEN2ADR.
         /// </summary>
-        public static List<BankkontenInfo> GetKontenInfos(this IDbConnection db, int adrId, bool includeLinkedBanks)
+        public static List<BankkontenInfo> GetKontenInfos(this IDbConnection db, int adrId, bool includeLinkedBanks = true)
         {
             var expr = db.From<Bankkonten>()
                 .Where(bank => bank.Adressen_ID == adrId && (bank.GELOESCHT == null || bank.GELOESCHT == "N") && bank.AKTIV == "J");

@@ -8,7 +8,7 @@ using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.LISSY {
 
-    public class BranchRepository : IBranchRepository, IInternalLoginRepository, ILoginRepository
+    public partial class BranchRepository : IBranchRepository, IInternalLoginRepository, ILoginRepository
     {
         public ICourseRepository CourseRepository { get; set; }
 

@@ -1,5 +1,3 @@
-using weltanex.Expressions.Sql;
-using weltanex.Expressions.SqlExtensions;
 using ServiceStack;
 using ServiceStack.OrmLite;
 using System;
@@ -15,7 +13,7 @@ using cyvivan.Connect.ServiceModel.Extensions;
 
 namespace cyvivan.Connect.LISSY
 {
-    public class CouponRepository : ICouponRepository
+    public partial class CouponRepository : ICouponRepository
     {
         public IConfigurationManager ConfigurationManager { get; set; }
 
@@ -100,7 +98,7 @@ namespace cyvivan.Connect.LISSY
             attendant.ThrowIfNull();
 
             // Vouchers with a customer-chosen value are rejected before anything is written.
-            if (orderDetail.Type == BusinessProcessFlag.VariableCouponBuying)
+            if (orderDetail.Type == OrderDetailType.CouponVariable)
             {
                 throw new NotImplementedException("Variable Coupon Value not yet supported.");
             }

@@ -1,4 +1,5 @@
 using System;
+using ServiceStack;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.LISSY

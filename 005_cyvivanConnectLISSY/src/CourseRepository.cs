@@ -13,7 +13,7 @@ using ServiceStack.OrmLite;
 
 namespace cyvivan.Connect.LISSY
 {
-    public class CourseRepository : CourseRepositoryBase
+    public partial class CourseRepository : CourseRepositoryBase
     {
         private static readonly ILog s_log = LogManager.GetLogger(typeof(CourseRepository));
         public ISqlTranslator SqlTranslator { get; set; }
@@ -348,7 +348,7 @@ namespace cyvivan.Connect.LISSY
 
             // The course is read back after all writes, so the result shows the registrations as
             // well.
-            return GetCourseDetails(dbContext, kurs.Id.ToString());
+            return this.GetCourseDetails(dbContext, kurs.Id.ToString());
         }
 
         public override string GetCourseStafferEMailByCourseId(IOrmLiteDbContext dbContext, GlobalId courseId)

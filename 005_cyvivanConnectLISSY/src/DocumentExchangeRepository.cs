@@ -169,7 +169,7 @@ namespace cyvivan.Connect.LISSY
 
             var fileName = PathHelper.ClearFileName($"{report.Name}-{courseId.LocalId}-{lecturerId.LocalId}-{DateTime.Now:yyyy_MM_dd_HHmmss}", "") + Path.GetExtension(tmpPath);
             var fullPath = _pathProvider.GetPath(fileName, _config.Settings.NotificationOptions.ArchivePathStrategy,
-                segments: new[] { _baseDir, FOLDER_LECTURER, lecturerId.ToString() });
+                type: FOLDER_LECTURER, subDirectories: new[] { _baseDir, FOLDER_LECTURER, lecturerId.ToString() });
             s_log.Debug($"Archiving '{report}' to '{fullPath}'");
             File.Copy(tmpPath, fullPath);
             var ole = dbContext.CreateOle(lecturerAssignmentId * (tmp ? -1 : 1),

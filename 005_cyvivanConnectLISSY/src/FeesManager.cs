@@ -9,7 +9,6 @@ using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 
 using cyvivan.Connect.LISSY;
-using cyvivan.Connect.LISSY.Legacy;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 

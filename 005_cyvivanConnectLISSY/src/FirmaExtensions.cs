@@ -2,7 +2,6 @@
 using ServiceStack.OrmLite;
 using System;
 using cyvivan.Connect.ServiceInterface;
-using cyvivan.Connect.ServiceInterface.TypeExtensions;
 using cyvivan.Connect.ServiceModel;
 using System.Collections.Generic;
 using ServiceStack;
@@ -67,7 +66,7 @@ namespace cyvivan.Connect.LISSY
         {
             using (var transactionContext = db.BeginTransaction())
             {
-                var adr = db.CreateAdresseSkeleton(typeId: 1);
+                var adr = db.CreateAdresseSkeleton();
 
                 var firma = db.CreateFirmaData(adr, configure);
 

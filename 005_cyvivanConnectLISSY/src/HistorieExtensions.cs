@@ -6,7 +6,7 @@ namespace cyvivan.Connect.LISSY
 {
     public static class HistorieExtensions
     {
-        public static void AddHistorie(this IOrmLiteDbContext db, int sid, string typ, string header, string message, int art)
+        public static void AddHistorie(this IOrmLiteDbContext db, int sid, string typ, string header, string message, int art = 0)
         {
             // This first call consumes an id that is never used, so history ids advance by two per
             // entry.

@@ -6,6 +6,7 @@ using ServiceStack;
 using ServiceStack.OrmLite;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
+using Localization = cyvivan.Connect.ServiceInterface.Localization;
 
 namespace cyvivan.Connect.LISSY {
     public class ImageRepository : ImageRepositoryBase {

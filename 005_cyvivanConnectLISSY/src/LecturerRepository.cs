@@ -3,11 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using weltanex.SqlTranslator.SqExpression;
 using ServiceStack;
 using ServiceStack.Text;
 using ServiceStack.OrmLite;
-using cyvivan.Connect.LISSY.Common;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 
@@ -16,7 +14,7 @@ namespace cyvivan.Connect.LISSY
     /// <summary>
     /// Repository für Dozenten
     /// </summary>
-    public class LecturerRepository : AccountRepositoryBase<Lecturer, LecturerAccount>, ILecturerRepository, IInternalLoginRepository, ILoginRepository
+    public partial class LecturerRepository : AccountRepositoryBase<Lecturer, LecturerAccount>, ILecturerRepository, IInternalLoginRepository, ILoginRepository
     {
         public ICourseRepository CourseRepository { get; set; }
         public LecturerFeesManager LecturerFeesManager { get; set; }

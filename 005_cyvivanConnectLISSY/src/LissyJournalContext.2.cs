@@ -4,8 +4,6 @@ using ServiceStack.OrmLite;
 using System;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
-using cyvivan.Connect.ServiceModel.Core;
-using static cyvivan.Connect.ServiceInterface.WebPortalHelper;
 
 namespace cyvivan.Connect.LISSY
 {

@@ -14,7 +14,7 @@ using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.LISSY
 {
-    public class LissyOrderRepository : OrmLiteOrderRepositoryBase<AnmeldungPlusAdressenIdReadonly>
+    public partial class LissyOrderRepository : OrmLiteOrderRepositoryBase<AnmeldungPlusAdressenIdReadonly>
     {
         public ITaxRateRepository TaxRateRepository { get; set; }
 

@@ -5,12 +5,10 @@ using ServiceStack;
 using ServiceStack.Auth;
 using ServiceStack.Caching;
 using ServiceStack.OrmLite;
-using cyvivan.Connect.Helpers;
 using cyvivan.Connect.LISSY.Repositories;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 using weltanex.SqlTranslator;
-using cyvivan.Connect.LISSY.Process;
 using weltanex.Common;
 
 namespace cyvivan.Connect.LISSY

@@ -13,7 +13,7 @@ using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.LISSY
 {
-    public static class MandateExtensions
+    public static partial class MandateExtensions
     {
         public static MANDATE GetRecurringSepaMandate(this IOrmLiteDbContext dbContext, int kontoId)
         {

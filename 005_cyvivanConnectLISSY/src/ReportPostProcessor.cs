@@ -9,7 +9,7 @@ namespace cyvivan.Connect.LISSY
     /// Implements the report post-processing and invoice hooks. The lecturer-contract step leaves
     /// the report data unchanged.
     /// </summary>
-    public class ReportPostProcessor : IReportPostProcessor
+    public partial class ReportPostProcessor : IReportPostProcessor
     {
         private static readonly ILog s_log = LogManager.GetLogger(typeof(ReportPostProcessor));
         private readonly ISqlTranslator _sqlTranslator;

@@ -1,5 +1,6 @@
-using FS.Common.Extensions;
 using log4net;
+using ServiceStack.OrmLite;
+using Localization = cyvivan.Connect.ServiceInterface.Localization;
 using ServiceStack;
 using System;
 using System.Collections.Generic;
@@ -16,7 +17,7 @@ namespace cyvivan.Connect.LISSY
     /// writes and reads are extended through the OnPersonWrite and OnPersonRead hooks of the base
     /// class.
     /// </summary>
-    public class UserAccountRepository : AccountRepositoryBase<Person, UserAccount>, IUserAccountRepository, ILoginRepository
+    public partial class UserAccountRepository : AccountRepositoryBase<Person, UserAccount>, IUserAccountRepository, ILoginRepository
     {
         private const string DISCOUNT_DETAILS_EXTRA_FIELD = "DiscountDetails";
 

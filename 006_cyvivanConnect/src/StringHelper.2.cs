@@ -6,5 +6,17 @@ namespace cyvivan.Connect
         {
             return string.IsNullOrWhiteSpace(input);
         }
+
+        /// <summary>Account number, bank code, IBAN and BIC as TidyUpBankdata leaves them; the bank name trimmed.</summary>
+        public static void TidyUp(this cyvivan.Connect.ServiceModel.BankAccount bankAccount)
+        {
+            if (bankAccount == null)
+                return;
+            bankAccount.AccountNumber = bankAccount.AccountNumber.TidyUpBankdata();
+            bankAccount.BankCode = bankAccount.BankCode.TidyUpBankdata();
+            bankAccount.Iban = bankAccount.Iban.TidyUpBankdata();
+            bankAccount.Bic = bankAccount.Bic.TidyUpBankdata();
+            bankAccount.BankName = bankAccount.BankName?.Trim();
+        }
     }
 }

@@ -24,6 +24,8 @@ namespace cyvivan.Connect.ServiceModel
 
         public static bool IsContract(this InternalReport report) => report.HasTag(ReportConstants.TAG_FUNCTION_CONTRACT);
 
+        public static bool IsInvoice(this InternalReport report) => report.HasTag(ReportConstants.TAG_FUNCTION_INVOICE);
+
         public static bool RequiresApproval(this InternalReport report) => report.HasTag(ReportConstants.TAG_POSTPROCESS_REQUIRES_APPROVAL);
 
         public static bool RequiresArchival(this InternalReport report) => report.HasTag(ReportConstants.TAG_POSTPROCESS_REQUIRES_ARCHIVAL);

@@ -72,6 +72,10 @@ namespace cyvivan.Connect.ServiceModel
         [DataMember]
         public string CareOf { get; set; }
 
+        [ApiMember(Name = "DisplayName", DataType = "string", Description = "Name as the course database shows it", IsRequired = false)]
+        [DataMember]
+        public string DisplayName { get; set; }
+
         [ApiMember(Name = "Street", DataType = "string", Description = "Street", IsRequired = false)]
         [DataMember]
         public string Street { get; set; }

@@ -12,6 +12,13 @@ namespace cyvivan.Connect.ServiceModel
     [DataContract]
     public class UserAccount : IHasId<GlobalId>, IAccount<Person>
     {
+        /// <summary>Weight of a history entry written for the account: Minor = 0, Major = 1.</summary>
+        public enum LogType
+        {
+            Minor = 0,
+            Major = 1,
+        }
+
         [ApiMember(Name = "Id", DataType = "string", Description = "UserAccount id", IsRequired = true)]
         [DataMember]
         public GlobalId Id { get; set; }

@@ -63,6 +63,17 @@ namespace cyvivan.Connect.ServiceInterface
                 .ToList();
         }
 
+        /// <summary>
+        /// The files matching the pattern in another folder of the providers (a virtual path such
+        /// as "ReportTemplates/de-DE"), down to maxDepth folder levels below it.
+        /// </summary>
+        public IEnumerable<IVirtualFile> LoadFiles(string virtualDir, string globPattern, int maxDepth)
+        {
+            return _pathProvider.GetDirectories(virtualDir)
+                .SelectMany(dir => dir.GetAllMatchingFiles(globPattern, maxDepth))
+                .ToList();
+        }
+
         private void StartWatching()
         {
             foreach (var dir in _pathProvider.GetDirectories(TemplateDir))

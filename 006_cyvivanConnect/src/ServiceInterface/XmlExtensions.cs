@@ -28,6 +28,13 @@ namespace cyvivan.Connect.ServiceInterface
                 return new DataContractSerializer(type).ReadObject(reader);
         }
 
+        /// <summary>
+        /// The object of an XML text (DataContractSerializer); with trim, leading and trailing
+        /// white space and a byte order mark are removed first.
+        /// </summary>
+        public static T DeserializeObject<T>(this string xml, bool trim = false) =>
+            (T)DeserializeObject(trim ? xml?.Trim('\uFEFF', ' ', '\t', '\r', '\n') : xml, typeof(T));
+
         public static string GetAttribute(this XElement element, string name) => element?.Attribute(name)?.Value;
     }
 }

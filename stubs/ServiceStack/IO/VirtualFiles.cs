@@ -25,6 +25,7 @@ namespace ServiceStack.IO
     public interface IVirtualFile : IVirtualNode
     {
         string ReadAllText();
+        Stream OpenRead();
     }
 
     public interface IVirtualDirectory : IVirtualNode
@@ -118,6 +119,7 @@ namespace ServiceStack.VirtualPath
         public string VirtualPath => VirtualDirectoryBase.Combine(Directory.VirtualPath, Name);
         public abstract string RealPath { get; }
         public abstract string ReadAllText();
+        public abstract Stream OpenRead();
     }
 
     public abstract class AbstractVirtualPathProviderBase : IVirtualPathProvider
@@ -177,6 +179,7 @@ namespace ServiceStack.VirtualPath
 
         public override string RealPath => _file.FullName;
         public override string ReadAllText() => File.ReadAllText(_file.FullName);
+        public override Stream OpenRead() => _file.OpenRead();
     }
 
     /// <summary>
@@ -240,9 +243,11 @@ namespace ServiceStack.VirtualPath
 
         public override string ReadAllText()
         {
-            using (var reader = new StreamReader(_assembly.GetManifestResourceStream(_resourceName)))
+            using (var reader = new StreamReader(OpenRead()))
                 return reader.ReadToEnd();
         }
+
+        public override Stream OpenRead() => _assembly.GetManifestResourceStream(_resourceName);
     }
 
     /// <summary>Several providers as one; a path is looked up in them in the given order.</summary>

@@ -1,0 +1,35 @@
+using System;
+using ServiceStack.OrmLite;
+using cyvivan.Connect.ServiceInterface;
+using cyvivan.Connect.ServiceModel;
+
+namespace cyvivan.Connect.LISSY
+{
+    public partial class AttendanceRepository
+    {
+        /// <summary>
+        /// Stores the attendance of each registration (SID) at the course date (TID) in
+        /// OBJ2TERMIN: ANW_STATUS "anwesend" or "abwesend", ANW_TEXT the reason.
+        /// </summary>
+        public override void SaveCourseAttendance(IOrmLiteDbContext DbContext, CourseDateAttendances attendance)
+        {
+            if (attendance?.AttendanceDetails == null)
+                return;
+
+            using (var tx = DbContext.BeginTransaction(DbTransactionScope.Medium))
+            {
+                foreach (var entry in attendance.AttendanceDetails.Values)
+                {
+                    var status = entry.AttendanceType == AttendanceType.Present || (entry.AttendanceType == AttendanceType.Default && entry.Present) ? "anwesend" : "abwesend";
+                    var text = (entry.Reason?.Name ?? entry.Reason?.Code).Truncate(248);
+                    var args = new { sid = entry.InternalRegistrationId, tid = attendance.CourseDateId, status, text };
+                    if (DbContext.Connection.ExecuteNonQuery("update OBJ2TERMIN set ANW_STATUS = @status, ANW_TEXT = @text where SID = @sid and TID = @tid", args) == 0)
+                    {
+                        DbContext.Connection.Insert(new OBJ2TERMIN { SID = entry.InternalRegistrationId, TID = attendance.CourseDateId, INTERNAL = 0, ROWID = Guid.NewGuid(), ANW_STATUS = status, ANW_TEXT = text });
+                    }
+                }
+                tx.Commit();
+            }
+        }
+    }
+}
