@@ -54,10 +54,12 @@ create)
     port=$(cat "$D/port")
     mariadb -uroot -h127.0.0.1 -P"$port" \
         -e "DROP DATABASE IF EXISTS $db; CREATE DATABASE $db CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci"
-    mariadb -uroot -h127.0.0.1 -P"$port" --init-command="SET SESSION sql_mode='$mode'" "$db" < "$schema"
+    # One batch, as TestDatabases sends it: the client splits at no delimiter, so function bodies keep their ';'.
+    mariadb -uroot -h127.0.0.1 -P"$port" --init-command="SET SESSION sql_mode='$mode'" --delimiter='/*no delimiter*/' "$db" < "$schema"
     bin="$PWD/006_cyvivanConnect/bin/Debug"
-    # csharp (Mono's C# shell) exits with 0 even where the code throws: success is the line it prints.
-    out=$(MONO_PATH="$bin" csharp -r:"$bin/cyvivan.Connect.ServiceInterface.dll" -r:"$bin/cyvivan.Connect.ServiceModel.dll" -e "
+    # csharp (Mono's C# shell) exits with 0 even where the code throws: success is the line it prints. RabbitMQ.Client
+    # is named first, or Mono binds the older one of its GAC.
+    out=$(MONO_PATH="$bin" csharp -r:"$bin/RabbitMQ.Client.dll" -r:"$bin/cyvivan.Connect.ServiceInterface.dll" -r:"$bin/cyvivan.Connect.ServiceModel.dll" -e "
         var info = cyvivan.Connect.ServiceInterface.Migrations.SqlMigrationRunner.MigrateToLatest(new cyvivan.Connect.ServiceModel.TargetSystemConfig {
             ConnectionString = \"$(url)Database=$db;\", DbType = cyvivan.Connect.ServiceModel.DbTypeEnum.$dbtype,
             TargetType = cyvivan.Connect.ServiceModel.TargetSystemEnum.$target });

@@ -1,142 +1,2069 @@
 -- The Privoria course-administration schema (Oracle) as the MariaDB that stands in for it runs it: one database per
--- Privoria installation, its sessions in the sql_mode ORACLE. Plainest DDL for the tables, columns and sequences that
--- the code uses, one block per table in alphabetical order, then the sequences. The web tables (ITEM_*) and the
--- columns that the project's own migrations add (WEB_WBLOGINS.item_*) come from those migrations
--- (SqlMigrationRunner).
+-- Privoria installation, its sessions in the sql_mode ORACLE. Plainest DDL for what the code uses: the tables of the
+-- entity classes (004 Entities, columns by [Alias] or property name) and the tables and columns that hand-written SQL
+-- and the attendance code name, one block per table in alphabetical order; then the views, the sequences ([Sequence]
+-- names, SEQ_GEN_<table> for DbExtensions.GetNextId, <table>_<column>_GEN for [AutoIncrement] keys without one), the
+-- triggers that fill those keys on insert, the functions the SQL calls, and the one row every installation holds.
+-- The web tables (ITEM_*) and the columns that the project's own migrations add (WEB_WBLOGINS.item_*) come from those
+-- migrations (SqlMigrationRunner). The script is sent as one batch (scripts/db.sh, TestDatabases), so function bodies
+-- keep their semicolons.
 
--- HLKOMMUNIKATION: kinds of communication entries
+-- ADRESSEN: addresses of companies and other contacts; NR from SEQ_GEN_ADRESSEN (GetNextId)
+CREATE TABLE ADRESSEN (
+    NR INT NOT NULL,
+    KURZBEZ VARCHAR(100),
+    NAME VARCHAR(100),
+    VORNAME VARCHAR(100),
+    ZUSATZ VARCHAR(100),
+    NAME_2 VARCHAR(100),
+    NAME_3 VARCHAR(100),
+    STRASSE VARCHAR(100),
+    ORT VARCHAR(100),
+    TITEL VARCHAR(100),
+    TEL_ANZEIGE VARCHAR(100),
+    TEL2_ANZEIGE VARCHAR(100),
+    FAX_ANZEIGE VARCHAR(100),
+    EMAIL_ANZEIGE VARCHAR(100),
+    ANREDE VARCHAR(100),
+    GESCHLECHT VARCHAR(100),
+    ANSPRACHE VARCHAR(100),
+    NATION VARCHAR(100),
+    BERUF VARCHAR(100),
+    BANKBEZ VARCHAR(100),
+    BLZ VARCHAR(100),
+    KONTO VARCHAR(100),
+    KONTOINH VARCHAR(100),
+    BEARBEITER VARCHAR(100),
+    BEARBDATUM DATETIME,
+    NAME_VORNAME VARCHAR(100),
+    WWW_ANZEIGE VARCHAR(100),
+    TYP VARCHAR(100),
+    AUSWAHL VARCHAR(100),
+    EINGANG DATETIME,
+    "CHANGE" DATETIME,
+    BRANCHE VARCHAR(100),
+    MOBIL_ANZEIGE VARCHAR(100),
+    FAX2_ANZEIGE VARCHAR(100),
+    Info TEXT,
+    BIC VARCHAR(100),
+    IBAN VARCHAR(100),
+    Adrwahl1 VARCHAR(100),
+    Adrwahl2 VARCHAR(100),
+    Adrwahl3 VARCHAR(100),
+    Adrwahl4 VARCHAR(100),
+    Adrwahl5 VARCHAR(100),
+    Adrwahl6 VARCHAR(100),
+    Adrwahl7 VARCHAR(100),
+    Adrwahl8 VARCHAR(100),
+    Adrwahl9 VARCHAR(100),
+    Adrwahl0 VARCHAR(100),
+    Erstelltdatum DATETIME,
+    Erstelltvon VARCHAR(100),
+    Progheft INT,
+    Progheftbem VARCHAR(100),
+    Gebdat DATETIME,
+    Nowerbung VARCHAR(100),
+    H_Kategorie VARCHAR(100),
+    H_Preis_EZ DOUBLE,
+    H_Preis_DZ DOUBLE,
+    H_Besonderheiten VARCHAR(100),
+    H_Info TEXT,
+    H_Anfahrttext TEXT,
+    H_Anfahrtlink VARCHAR(100),
+    Name_Titel VARCHAR(100),
+    Spmarketing VARCHAR(100),
+    Bescherw VARCHAR(100),
+    Ustid VARCHAR(100),
+    Newsl_Erlaubt VARCHAR(100),
+    Newsl_Erlart VARCHAR(100),
+    Newsl_Anlbearb VARCHAR(100),
+    Newsl_Anldatum DATETIME,
+    Newsl_Bemerk TEXT,
+    Versand VARCHAR(100),
+    Bemerkung TEXT,
+    Abteilung VARCHAR(100),
+    Progheftveram DATETIME,
+    Mandant INT,
+    Verstorben VARCHAR(100),
+    Adrwahl11 VARCHAR(100),
+    Adrwahl12 VARCHAR(100),
+    Adrwahl13 VARCHAR(100),
+    Adrwahl14 VARCHAR(100),
+    Adrwahl15 VARCHAR(100),
+    Adrwahl16 VARCHAR(100),
+    Sepa VARCHAR(100),
+    Rvkennzeichnung INT,
+    Rvkonto VARCHAR(100),
+    Rvkostenstelle VARCHAR(100),
+    Ortsteil VARCHAR(100),
+    Kdnr_Extern VARCHAR(100),
+    Istcaterer VARCHAR(100),
+    Cateringsatz DOUBLE,
+    Cateringbemerkung TEXT,
+    Dse_Unterschrieben_Datum DATETIME,
+    Dse_Unterschrieben_Bearbeiter VARCHAR(100),
+    Dse_Unterschrieben_Weg VARCHAR(100),
+    Dse_Widerrufen_Datum DATETIME,
+    Dse_Widerrufen_Bearbeiter VARCHAR(100),
+    Dse_Widerrufen_Weg VARCHAR(100),
+    PRIMARY KEY (NR)
+);
+
+-- ADR_PERS: contact persons of an address; ID from SEQ_GEN_ADR_PERS (GetNextId)
+CREATE TABLE ADR_PERS (
+    ID INT NOT NULL,
+    Adrnr INT,
+    Name VARCHAR(255),
+    Vorname VARCHAR(255),
+    Zusatz1 VARCHAR(255),
+    Zusatz2 VARCHAR(255),
+    Strasse VARCHAR(255),
+    Ort VARCHAR(255),
+    Geschlecht VARCHAR(255),
+    Anrede VARCHAR(255),
+    Ansprache VARCHAR(255),
+    Zimmer VARCHAR(255),
+    Stelle VARCHAR(255),
+    Telefon VARCHAR(255),
+    Mobil VARCHAR(255),
+    Fax VARCHAR(255),
+    Email VARCHAR(255),
+    Info TEXT,
+    Bearbeiter VARCHAR(255),
+    Bearbdatum DATETIME,
+    Titel VARCHAR(255),
+    Nation VARCHAR(255),
+    Typ VARCHAR(255),
+    Gebdatadr DATETIME,
+    Sort INT,
+    Info_Intern TEXT,
+    Zustmitarb VARCHAR(255),
+    Newsl_Erlaubt VARCHAR(255),
+    Newsl_Anlbearb VARCHAR(255),
+    Newsl_Anldatum DATETIME,
+    Newsl_Erlart VARCHAR(255),
+    Newsl_Bemerk TEXT,
+    Erstelltdatum DATETIME,
+    Erstelltvon VARCHAR(255),
+    Brat_Pass VARCHAR(255),
+    Flowfactdsn VARCHAR(255),
+    Dienst_Adr VARCHAR(255),
+    Vertreterid INT,
+    Praktikumansprid INT,
+    Inaktiv VARCHAR(255),
+    Dse_Unterschrieben_Datum DATETIME,
+    Dse_Unterschrieben_Bearbeiter VARCHAR(255),
+    Dse_Unterschrieben_Weg VARCHAR(255),
+    Dse_Widerrufen_Datum DATETIME,
+    Dse_Widerrufen_Bearbeiter VARCHAR(255),
+    Dse_Widerrufen_Weg VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- ALTERNAT: alternative courses of a course
+CREATE TABLE ALTERNAT (
+    KNR VARCHAR(255),
+    ALTERNATIVKURS VARCHAR(255),
+    ID INT NOT NULL,
+    lfd INT,
+    PRIMARY KEY (ID)
+);
+
+-- ALTERSKL: age groups
+CREATE TABLE ALTERSKL (
+    ID INT NOT NULL,
+    KENNZ INT,
+    TEXT TEXT,
+    VON SMALLINT,
+    BIS SMALLINT,
+    PRIMARY KEY (ID)
+);
+
+-- ANW: attendance of a booking (ABELEGID) on a course date (AKTID); ID from ANW_ID_GEN
+CREATE TABLE ANW (
+    ID INT NOT NULL,
+    ABELEGID INT,
+    AKTID INT,
+    ASTATUS VARCHAR(255),
+    ABEMERKUNG TEXT,
+    AFEHLMINANFANG INT,
+    AFEHLMINENDE INT,
+    APROGRESSCHECK VARCHAR(255),
+    AHAUSAUFGABEN VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    AAMSCODE VARCHAR(255),
+    AUNTERSCHRIFT VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- ANW_HL_GRUENDE: attendance reasons and what they count as
+CREATE TABLE ANW_HL_GRUENDE (
+    Id INT NOT NULL,
+    Status VARCHAR(255),
+    Schluessel VARCHAR(255),
+    Bemerkung TEXT,
+    Farbe INT,
+    Anwesend VARCHAR(255),
+    Entschuldigt VARCHAR(255),
+    Unentschuldigt VARCHAR(255),
+    Bearbeiter VARCHAR(255),
+    Bearbdatum DATETIME,
+    Erfasstvon VARCHAR(255),
+    Erfasstam DATETIME,
+    PRIMARY KEY (Id)
+);
+
+-- ANW_PROTOCOL: former attendance entries (the columns of ANW); ID from ANW_PROTOCOL_ID_GEN
+CREATE TABLE ANW_PROTOCOL (
+    ID INT NOT NULL,
+    ABELEGID INT,
+    AKTID INT,
+    ASTATUS VARCHAR(255),
+    ABEMERKUNG TEXT,
+    AFEHLMINANFANG INT,
+    AFEHLMINENDE INT,
+    APROGRESSCHECK VARCHAR(255),
+    AHAUSAUFGABEN VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    AAMSCODE VARCHAR(255),
+    AUNTERSCHRIFT VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- AST: attendance states with their description (AttendanceRepository)
+CREATE TABLE AST (
+    ASTATUS VARCHAR(10) NOT NULL,
+    BEZEICHNU VARCHAR(255),
+    NEUN INT,
+    AENDERT INT,
+    PRIMARY KEY (ASTATUS)
+);
+
+-- AST_EN: attendance states, English descriptions
+CREATE TABLE AST_EN (
+    ASTATUS VARCHAR(10) NOT NULL,
+    BEZEICHNU VARCHAR(255),
+    NEUN INT,
+    AENDERT INT,
+    PRIMARY KEY (ASTATUS)
+);
+
+-- BELEGUNG: bookings of participants (TNR) in courses (KNR); ID from SEQ_GEN_BELEGUNG (GetNextId)
+CREATE TABLE BELEGUNG (
+    ID INT NOT NULL,
+    KNR VARCHAR(100),
+    TNR INT,
+    ZAHLNR DOUBLE,
+    ZAHLART VARCHAR(100),
+    ENTGELT DECIMAL(18,4),
+    BET_OFFEN DECIMAL(18,4),
+    BELEGNR VARCHAR(100),
+    BMS SMALLINT,
+    RCHG_DATUM DATETIME,
+    STATUS_1 VARCHAR(100),
+    STATUS_2 VARCHAR(100),
+    BEMERKUNG TEXT,
+    ANM_DATUM DATETIME,
+    BEARBEITER VARCHAR(100),
+    BEARBDATUM DATETIME,
+    DGFHDGH VARCHAR(100),
+    KASSENZ DOUBLE,
+    BANK VARCHAR(100),
+    KONTO VARCHAR(100),
+    BLZ VARCHAR(100),
+    KONTO_INH VARCHAR(100),
+    BETRAG DECIMAL(18,4),
+    TEIL_REAL SMALLINT,
+    DRUCKUEBERW DATETIME,
+    DRUCKANMELD DATETIME,
+    VKZ VARCHAR(100),
+    FIRMA INT,
+    RCHGNR DOUBLE,
+    ANMELDEART VARCHAR(100),
+    EINTRITT DATETIME,
+    AUSTRITT DATETIME,
+    RATENZAHLUNGJN VARCHAR(100),
+    UEBERN_JN VARCHAR(100),
+    UEBERN_VON DATETIME,
+    UEBERN_BIS DATETIME,
+    PLATZ_BIS DATETIME,
+    HistorieKrit1 VARCHAR(100),
+    HistorieKrit2 VARCHAR(100),
+    HistorieKrit3 VARCHAR(100),
+    HistorieKrit4 VARCHAR(100),
+    HistorieKrit5 VARCHAR(100),
+    HistorieKrit6 VARCHAR(100),
+    BIC VARCHAR(100),
+    IBAN VARCHAR(100),
+    Erm_Grund INT,
+    Anreise_Am DATETIME,
+    Anreise_Um VARCHAR(100),
+    Anreise_Info TEXT,
+    Abreise_Am DATETIME,
+    Abreise_Um VARCHAR(100),
+    Abreise_Info TEXT,
+    Hotel_Name1 VARCHAR(100),
+    Hotel_Name2 VARCHAR(100),
+    Hotel_Name3 VARCHAR(100),
+    Hotel_Name4 VARCHAR(100),
+    Hotel_Nr INT,
+    Hotel_Von DATETIME,
+    Hotel_Bis DATETIME,
+    Hotel_Preis DOUBLE,
+    Hotel_Info TEXT,
+    Hotel_Bez VARCHAR(100),
+    Hotel_Bearb VARCHAR(100),
+    Hotel_BearbDat DATETIME,
+    Fruehstueck VARCHAR(100),
+    Bemerk_Ext TEXT,
+    MF_AnwTag1 VARCHAR(100),
+    MF_FehlStdN DOUBLE,
+    MF_FehlStdV DOUBLE,
+    MF_FehlStdK DOUBLE,
+    g_auftraggeb VARCHAR(100),
+    MahnSperreJN VARCHAR(100),
+    MahnSperreBis DATETIME,
+    MF_OK VARCHAR(100),
+    MF_BEMERKUNG TEXT,
+    mf_ordteiln VARCHAR(100),
+    tnr_ma INT,
+    historiekrit7 VARCHAR(100),
+    historiekrit8 VARCHAR(100),
+    historiekrit9 VARCHAR(100),
+    historiekrit10 VARCHAR(100),
+    historiekrit11 VARCHAR(100),
+    historiekrit12 VARCHAR(100),
+    historiekrit13 VARCHAR(100),
+    historiekrit14 VARCHAR(100),
+    historiekrit15 VARCHAR(100),
+    historiekrit16 VARCHAR(100),
+    gebuehr_ab DATETIME,
+    mf_wiederholernr VARCHAR(100),
+    abwzpid INT,
+    info TEXT,
+    matura VARCHAR(100),
+    zimmertyp INT,
+    dzname VARCHAR(100),
+    raucher VARCHAR(100),
+    hotel_beztn VARCHAR(100),
+    sepa VARCHAR(100),
+    rabatt_txt VARCHAR(100),
+    kasse_2 DOUBLE,
+    vertreterid INT,
+    lsgeplantam DATETIME,
+    epayment_id INT,
+    ANM_QUELLE VARCHAR(100),
+    BEZUG INT,
+    storn_geb DECIMAL(18,4),
+    FP_GESCHWISTERNAME VARCHAR(100),
+    FP_FIRMA INT,
+    FP_TEILNAHME_TEXT TEXT,
+    FP_HEIMWEG_TEXT TEXT,
+    FP_FOTO_JN VARCHAR(100),
+    FP_OHNE_AUFSICHT_JN VARCHAR(100),
+    VEGETARISCH_JN VARCHAR(100),
+    ALLERGIEN_JN VARCHAR(100),
+    ALLERGIEN_TEXT TEXT,
+    KRANKHEITEN_TEXT TEXT,
+    ANMZAHLART INT,
+    FIRMABELEGID INT,
+    NURONLINE VARCHAR(100),
+    PRIMARY KEY (ID)
+);
+
+-- BENUTZER: staff users (branches)
+CREATE TABLE BENUTZER (
+    ID INT NOT NULL,
+    KENNUNG VARCHAR(255),
+    NAME VARCHAR(255),
+    VORNAME VARCHAR(255),
+    EMAIL VARCHAR(255),
+    Inaktiv VARCHAR(255),
+    webnichtuebersicht VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- BENUTZER_AA: change and consent data of the staff users
+CREATE TABLE BENUTZER_AA (
+    ID INT NOT NULL,
+    BEARBDATUM DATETIME,
+    BEARBEITER VARCHAR(255),
+    DSE_UNTERSCHRIEBEN_DATUM DATETIME,
+    DSE_UNTERSCHRIEBEN_BEARBEITER VARCHAR(255),
+    DSE_UNTERSCHRIEBEN_WEG VARCHAR(255),
+    DSE_WIDERRUFEN_DATUM DATETIME,
+    DSE_WIDERRUFEN_BEARBEITER VARCHAR(255),
+    DSE_WIDERRUFEN_WEG VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- BEZIEHUNG: links between two records (type and number each); id from SEQ_AUTO_BEZIEHUNG
+CREATE TABLE BEZIEHUNG (
+    id INT NOT NULL,
+    TYP1 VARCHAR(255),
+    NR1 INT,
+    TYP2 VARCHAR(255),
+    NR2 INT,
+    BEZID INT,
+    GUELTIG_VON DATETIME,
+    GUELTIG_BIS DATETIME,
+    MASTER VARCHAR(255),
+    ABGLEICH VARCHAR(255),
+    BEMERKUNG TEXT,
+    PRIO1 INT,
+    PRIO2 INT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    vorschlag VARCHAR(255),
+    PRIMARY KEY (id)
+);
+
+-- DAT_DOC: document log of persons and courses; LfdNr from SEQ_AUTO_DAT_DOC
+CREATE TABLE DAT_DOC (
+    LfdNr INT NOT NULL,
+    Nr VARCHAR(255),
+    Typ VARCHAR(255),
+    Datum DATETIME,
+    Knr VARCHAR(255),
+    Beschreibung TEXT,
+    DatNamVorlage VARCHAR(255),
+    PfadVorlage VARCHAR(255),
+    DatNamDok VARCHAR(255),
+    PfadDok VARCHAR(255),
+    VersandtAls VARCHAR(255),
+    DokumentTyp VARCHAR(255),
+    Em_Betreff VARCHAR(255),
+    INFO TEXT,
+    Em_Text TEXT,
+    TypTxt VARCHAR(255),
+    ansprechid INT,
+    datnamnr INT,
+    easydocref VARCHAR(255),
+    verantwortlicher VARCHAR(255),
+    kategorieid INT,
+    uebernkurskopie VARCHAR(255),
+    em_adresse VARCHAR(255),
+    angebotsid INT,
+    versandviamail VARCHAR(255),
+    VersandtAm DATETIME,
+    VersandtVom VARCHAR(255),
+    bearbeitetam DATETIME,
+    bearbeitetvon VARCHAR(255),
+    erfasstam DATETIME,
+    PRIMARY KEY (LfdNr)
+);
+
+-- DOKUMENTEWEB: documents offered on the web; Id from SEQ_AUTO_DOKUMENTEWEB
+CREATE TABLE DOKUMENTEWEB (
+    Id INT NOT NULL,
+    Knr VARCHAR(255),
+    Bezeichnung VARCHAR(255),
+    Bemerkung TEXT,
+    Internet VARCHAR(255),
+    Bearbeiter VARCHAR(255),
+    Bearbdatum DATETIME,
+    PRIMARY KEY (Id)
+);
+
+-- DOZENTEN: lecturers; NR from SEQ_GEN_DOZENTEN (GetNextId)
+CREATE TABLE DOZENTEN (
+    NR INT NOT NULL,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    ErstelltDatum DATETIME,
+    ERSTELLTVON VARCHAR(255),
+    SUCHBEGRIFF VARCHAR(255),
+    NAME VARCHAR(255),
+    VORNAME VARCHAR(255),
+    TYP VARCHAR(255),
+    ZUSATZ VARCHAR(255),
+    ZUSATZ2 VARCHAR(255),
+    ORT VARCHAR(255),
+    STRASSE VARCHAR(255),
+    TEL_ANZEIGE VARCHAR(255),
+    TEL2_ANZEIGE VARCHAR(255),
+    FAX_ANZEIGE VARCHAR(255),
+    EMAIL_ANZEIGE VARCHAR(255),
+    GESCHLECHT VARCHAR(255),
+    GEBURTSTAG DATETIME,
+    ENTFERNUNG SMALLINT,
+    BANKBEZ VARCHAR(255),
+    KONTO VARCHAR(255),
+    BLZ VARCHAR(255),
+    NATION VARCHAR(255),
+    STAATSANG VARCHAR(255),
+    BERUF VARCHAR(255),
+    KONTOINH VARCHAR(255),
+    PERSONALNR VARCHAR(255),
+    INAKTIV VARCHAR(255),
+    INFO TEXT,
+    Infostream LONGBLOB,
+    INFO_INTERN TEXT,
+    Info_Intern_Stream LONGBLOB,
+    NAME_VORNAME VARCHAR(255),
+    ANSPRACHE VARCHAR(255),
+    ANREDE VARCHAR(255),
+    MOBIL_ANZEIGE VARCHAR(255),
+    FAX2_ANZEIGE VARCHAR(255),
+    STEUERNR VARCHAR(255),
+    BIC VARCHAR(255),
+    IBAN VARCHAR(255),
+    USTIDNR VARCHAR(255),
+    NAME_TITEL VARCHAR(255),
+    Newsl_Erlaubt VARCHAR(255),
+    Newsl_Erlart VARCHAR(255),
+    Newsl_AnlBearb VARCHAR(255),
+    Newsl_AnlDatum DATETIME,
+    Newsl_Bemerk TEXT,
+    KUENSTLERNAME VARCHAR(255),
+    PROFIL VARCHAR(255),
+    SEPA VARCHAR(255),
+    PRIMARY KEY (NR)
+);
+
+-- DOZENTEN2: more lecturer data, by NR
+CREATE TABLE DOZENTEN2 (
+    NR INT NOT NULL,
+    DEPUTAT_ZUSATZ DOUBLE,
+    BEAMERVORHANDEN VARCHAR(255),
+    ARBEIT VARCHAR(255),
+    VHSCLOUD_SPERRE VARCHAR(255),
+    VHSCLOUD_EMAIL VARCHAR(255),
+    DSE_UNTERSCHRIEBEN_DATUM DATETIME,
+    DSE_UNTERSCHRIEBEN_BEARBEITER VARCHAR(255),
+    DSE_UNTERSCHRIEBEN_WEG VARCHAR(255),
+    DSE_WIDERRUFEN_DATUM DATETIME,
+    DSE_WIDERRUFEN_BEARBEITER VARCHAR(255),
+    DSE_WIDERRUFEN_WEG VARCHAR(255),
+    PRIMARY KEY (NR)
+);
+
+-- DOZ_KURS: lecturer assignments to courses with fees and travel costs
+CREATE TABLE DOZ_KURS (
+    ID INT NOT NULL,
+    TYP VARCHAR(100),
+    KURS VARCHAR(100),
+    LFDNR SMALLINT,
+    DOZENT INT,
+    ZAHLNR DOUBLE,
+    HONFAKTOR DOUBLE,
+    HONSATZ DOUBLE,
+    FAHRTFAKTOR SMALLINT,
+    FAHRTENTFERNUNG SMALLINT,
+    FAHRTKMSATZ DOUBLE,
+    FAHRTDOPPELT SMALLINT,
+    SPESEN DOUBLE,
+    SPESEN_GRD VARCHAR(100),
+    HONBEZAHLT DOUBLE,
+    HONVORSCH DOUBLE,
+    HONVDAT DATETIME,
+    HON_BELEG VARCHAR(100),
+    HAUPT VARCHAR(100),
+    VERTRAG VARCHAR(100),
+    VERTRTAGE VARCHAR(100),
+    VERTRDRUCK VARCHAR(100),
+    BEARBEITER VARCHAR(100),
+    BEARBDATUM DATETIME,
+    DRUCKDAT DATETIME,
+    DRUCKTAGE VARCHAR(100),
+    HONORG DOUBLE,
+    HONORG2 DOUBLE,
+    BESPRECH DATETIME,
+    ABGESCHL VARCHAR(100),
+    ZURUECK DATETIME,
+    ABWAUFWANDKTO VARCHAR(100),
+    ABWAUFWANDKST VARCHAR(100),
+    HONORARBEZ VARCHAR(100),
+    Essen VARCHAR(100),
+    Uebern_von DATETIME,
+    Uebern_bis DATETIME,
+    Zimmer VARCHAR(100),
+    Uebern VARCHAR(100),
+    Info TEXT,
+    PROGHEFT VARCHAR(100),
+    HonMonatsweise VARCHAR(100),
+    Kontrolle VARCHAR(100),
+    KontrolleAm DATETIME,
+    KontrolleVon VARCHAR(100),
+    AenderungRP VARCHAR(100),
+    AenderungRPAm DATETIME,
+    AenderungRPVon VARCHAR(100),
+    Abschlag_Sperre VARCHAR(100),
+    Hon_Frei_Datum DATETIME,
+    Hon_Frei_Bearb VARCHAR(100),
+    Fruehstueck VARCHAR(100),
+    Anreise_am DATETIME,
+    Anreise_um VARCHAR(100),
+    Anreise_info TEXT,
+    Abreise_am DATETIME,
+    Abreise_um VARCHAR(100),
+    Abreise_info TEXT,
+    Hotel_name1 VARCHAR(100),
+    Hotel_name2 VARCHAR(100),
+    Hotel_name3 VARCHAR(100),
+    Hotel_name4 VARCHAR(100),
+    Hotel_nr INT,
+    Hotel_von DATETIME,
+    Hotel_bis DATETIME,
+    Hotel_info TEXT,
+    Hotel_preis DOUBLE,
+    Hotel_bez VARCHAR(100),
+    Hotel_bearb VARCHAR(100),
+    Hotel_bearbdat DATETIME,
+    hn_status VARCHAR(100),
+    fk_status VARCHAR(100),
+    sp_status VARCHAR(100),
+    Tnl_Druck DATETIME,
+    Tnl_Rueck DATETIME,
+    Web_Druck INT,
+    ho_angebot DOUBLE,
+    fk_angebot DOUBLE,
+    sp_angebot DOUBLE,
+    mwst_h INT,
+    mwst_f INT,
+    mwst_s INT,
+    keinhonorar VARCHAR(100),
+    vertrversand DATETIME,
+    druckvon VARCHAR(100),
+    vertrversandvon VARCHAR(100),
+    zurueckvon VARCHAR(100),
+    tnl_rueckvon VARCHAR(100),
+    externeinfo TEXT,
+    interneinfo TEXT,
+    ohneanztnl VARCHAR(100),
+    webdarst VARCHAR(100),
+    progheftdarst VARCHAR(100),
+    webtitel VARCHAR(100),
+    webtiteltext TEXT,
+    webberuf VARCHAR(100),
+    webberuftext TEXT,
+    progtitel VARCHAR(100),
+    progtiteltext TEXT,
+    progberuf VARCHAR(100),
+    progberuftext TEXT,
+    vertrfreivon VARCHAR(100),
+    vertrfreiam DATETIME,
+    nofeedback VARCHAR(100),
+    honintern VARCHAR(100),
+    internes_hon VARCHAR(100),
+    sozpflicht_fk VARCHAR(100),
+    sozpflicht_sp VARCHAR(100),
+    zimmertyp INT,
+    dzname VARCHAR(100),
+    raucher VARCHAR(100),
+    hotel_beztn VARCHAR(100),
+    krit1 VARCHAR(100),
+    krit2 VARCHAR(100),
+    krit3 VARCHAR(100),
+    krit4 VARCHAR(100),
+    krit5 VARCHAR(100),
+    krit6 VARCHAR(100),
+    krit7 VARCHAR(100),
+    krit8 VARCHAR(100),
+    krit9 VARCHAR(100),
+    krit10 VARCHAR(100),
+    krit11 VARCHAR(100),
+    krit12 VARCHAR(100),
+    krit13 VARCHAR(100),
+    krit14 VARCHAR(100),
+    krit15 VARCHAR(100),
+    krit16 VARCHAR(100),
+    art VARCHAR(100),
+    ohnedozfoto VARCHAR(100),
+    isleiter VARCHAR(100),
+    rchg_datum DATETIME,
+    rchg_nr VARCHAR(100),
+    zielinfo TEXT,
+    rv_inps DATETIME,
+    honitalienkey INT,
+    inailgrundlage DOUBLE,
+    ab_inps DATETIME,
+    abw_tage INT,
+    Vertrag_Aend VARCHAR(100),
+    Freigabe_Bis_H DATETIME,
+    Freigabe_Bis_F DATETIME,
+    Freigabe_Bis_S DATETIME,
+    Vertrag_Freigabe_Am DATETIME,
+    Vertrag_Freigabe_Von VARCHAR(100),
+    Fachgebietsleitung VARCHAR(100),
+    Projektleitung VARCHAR(100),
+    Stadtbereichsleitung VARCHAR(100),
+    Reklamation_Dat DATETIME,
+    Reklamation_Von VARCHAR(100),
+    Webquali VARCHAR(100),
+    Webqualitext TEXT,
+    Webqualidoz INT,
+    Progquali VARCHAR(100),
+    Progqualitext TEXT,
+    Progqualidoz INT,
+    Honsatzprotag DOUBLE,
+    Registrantkey VARCHAR(100),
+    Webinarlink VARCHAR(100),
+    Kein_Vorschlag_Raumplan VARCHAR(100),
+    Vhscloudaktiv VARCHAR(100),
+    PRIMARY KEY (ID)
+);
+
+-- EMAILANHANG: e-mail attachments; id from SEQ_AUTO_EMAILANHANG
+CREATE TABLE EMAILANHANG (
+    id INT NOT NULL,
+    filepath VARCHAR(255),
+    emailid INT,
+    PRIMARY KEY (id)
+);
+
+-- EMAILXML: orders received as XML mail
+CREATE TABLE EMAILXML (
+    ID INT NOT NULL,
+    TYP VARCHAR(100),
+    NAME VARCHAR(100),
+    VORNAME VARCHAR(100),
+    STRASSE VARCHAR(100),
+    ORT VARCHAR(100),
+    GESCHLECHT VARCHAR(100),
+    BERUF VARCHAR(100),
+    GEBDATUM DATETIME,
+    GEBJAHR VARCHAR(100),
+    TNR INT,
+    STATUS INT,
+    NAME_TITEL VARCHAR(100),
+    WBLOGIN VARCHAR(100),
+    ZUSATZ VARCHAR(100),
+    ZUSATZ2 VARCHAR(100),
+    ZUSATZ3 VARCHAR(100),
+    BIC VARCHAR(100),
+    IBAN VARCHAR(100),
+    KONTONR VARCHAR(100),
+    BLZ VARCHAR(100),
+    BANKBEZ VARCHAR(100),
+    KONTOINH VARCHAR(100),
+    KEINEBANKVERBINDUNG VARCHAR(100),
+    NEWSL_ERLAUBT VARCHAR(100),
+    NEWSL_BEMERK TEXT,
+    BEARBEITER VARCHAR(100),
+    BEARBDATUM DATETIME,
+    EWAHL VARCHAR(100),
+    ALTERSKLASSE VARCHAR(100),
+    RECHADR1 VARCHAR(100),
+    RECHADR2 VARCHAR(100),
+    RECHADR3 VARCHAR(100),
+    RECHADR4 VARCHAR(100),
+    RECHADR5 VARCHAR(100),
+    RECHADR6 VARCHAR(100),
+    ERM_GRUND INT,
+    ERM_PROZ INT,
+    BEMERKUNG TEXT,
+    STATUSINFO TEXT,
+    EINGELESEN DATETIME,
+    STAATSANG VARCHAR(100),
+    MITGLIEDNR VARCHAR(100),
+    AUSWEISNR VARCHAR(100),
+    AUSWEISDAT DATETIME,
+    ARBAMTNR VARCHAR(100),
+    SESSIONID VARCHAR(100),
+    SESSIONTIME INT,
+    GEBURTSORT VARCHAR(100),
+    INBEARB VARCHAR(100),
+    NATION VARCHAR(100),
+    SONDERWESSEN VARCHAR(100),
+    AUSBILDUNG VARCHAR(100),
+    SCHULABSCH VARCHAR(100),
+    STUDIUM VARCHAR(100),
+    ARBEIT VARCHAR(100),
+    BUNDESLAND VARCHAR(100),
+    PERS_NR VARCHAR(100),
+    KRIT1 VARCHAR(100),
+    KRIT2 VARCHAR(100),
+    KRIT3 VARCHAR(100),
+    KRIT4 VARCHAR(100),
+    KRIT5 VARCHAR(100),
+    KRIT6 VARCHAR(100),
+    KRIT7 VARCHAR(100),
+    KRIT8 VARCHAR(100),
+    KRIT9 VARCHAR(100),
+    KRIT10 VARCHAR(100),
+    KRIT11 VARCHAR(100),
+    KRIT12 VARCHAR(100),
+    KRIT13 VARCHAR(100),
+    KRIT14 VARCHAR(100),
+    KRIT15 VARCHAR(100),
+    KRIT16 VARCHAR(100),
+    LAST_ERTEILT DATETIME,
+    ERZIEHUNGSBERNAME VARCHAR(100),
+    ERZIEHUNGSBERVORNAME VARCHAR(100),
+    ERZIEHUNGSBERTNR INT,
+    ABTEILUNG VARCHAR(100),
+    ORGAEINH VARCHAR(100),
+    MANDATAM DATETIME,
+    SOZARBEITGEBER VARCHAR(100),
+    ZUGEORDNET_MANUELL VARCHAR(100),
+    KESSEL_GUID INT,
+    KESSEL_LMS_OK VARCHAR(100),
+    MARK_BENUTZER VARCHAR(100),
+    SVNR VARCHAR(100),
+    KOMMPRIO INT,
+    SPENDENBETRAG DOUBLE,
+    ORT_GEPRUEFT INT,
+    ANM_QUELLE VARCHAR(100),
+    HOMEOFFICE VARCHAR(100),
+    SOZPOSITION VARCHAR(100),
+    PAYONLINE VARCHAR(100),
+    EPAY_TID VARCHAR(100),
+    EPAY_TYPE VARCHAR(100),
+    EPAY_AMOUNT DOUBLE,
+    EPAY_INSTITUTION VARCHAR(100),
+    EPAY_EXPIRY VARCHAR(100),
+    EPAY_CARDHOLDER VARCHAR(100),
+    EPAY_BLZ VARCHAR(100),
+    EPAY_BANK VARCHAR(100),
+    EPAY_BIC VARCHAR(100),
+    EPAY_IBAN VARCHAR(100),
+    EPAY_KONTOINHABER VARCHAR(100),
+    EPAY_KONTONR VARCHAR(100),
+    EPAY_ORDERTIME DATETIME,
+    EPAY_PAYERID VARCHAR(100),
+    EPAY_FEEAMOUNT DOUBLE,
+    EPAY_STATE VARCHAR(100),
+    EPAY_PENDINGREASON VARCHAR(100),
+    EPAY_TID_MERCHANT VARCHAR(100),
+    PRIMARY KEY (ID)
+);
+
+-- EMAILXMLATTACH: attachments of the XML mail orders
+CREATE TABLE EMAILXMLATTACH (
+    ID INT NOT NULL,
+    EMAILID INT,
+    FILENAME VARCHAR(255),
+    TYP VARCHAR(255),
+    CONTENT VARCHAR(255),
+    BESCHREIBUNG TEXT,
+    NACHWEIS VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- EMAILXMLHOTEL: hotel bookings of the XML mail orders
+CREATE TABLE EMAILXMLHOTEL (
+    ID INT NOT NULL,
+    UEBERNACHTUNG_JN VARCHAR(255),
+    ZIMMERART VARCHAR(255),
+    ZIMMERGEBUEHR DOUBLE,
+    DZ_STATT_EZ_OK VARCHAR(255),
+    DZ_MIT VARCHAR(255),
+    SW_ZIMMER VARCHAR(255),
+    ESSEN_JN VARCHAR(255),
+    KEIN_FRUEHSTUECK VARCHAR(255),
+    KEIN_ABENDESSEN VARCHAR(255),
+    SW_ESSEN VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    EMAILKURSID INT,
+    KEINE_WEITERGABE_NAME VARCHAR(255),
+    ESSENGEBUEHR DOUBLE,
+    PRIMARY KEY (ID)
+);
+
+-- EMAILXMLKENNZ: marks of the XML mail orders
+CREATE TABLE EMAILXMLKENNZ (
+    ID INT NOT NULL,
+    EMAILID INT,
+    KENNZ INT,
+    KENNZTEXT TEXT,
+    PRIMARY KEY (ID)
+);
+
+-- EMAILXMLKOMM: communication entries of the XML mail orders
+CREATE TABLE EMAILXMLKOMM (
+    ID INT NOT NULL,
+    EMAILID INT,
+    KOMMART VARCHAR(255),
+    KOMMBEZ VARCHAR(255),
+    KOMMWERT VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- EMAILXMLKURSE: courses of the XML mail orders
+CREATE TABLE EMAILXMLKURSE (
+    ID INT NOT NULL,
+    EMAILID INT,
+    KURSNUMMER VARCHAR(255),
+    STATUS VARCHAR(255),
+    ZAHLART VARCHAR(255),
+    KURSGEBUEHR DOUBLE,
+    ABW_KURSGEB DOUBLE,
+    ABW_KONTONR VARCHAR(255),
+    ABW_BLZ VARCHAR(255),
+    ABW_BANKBEZ VARCHAR(255),
+    ABW_KONTOINH VARCHAR(255),
+    ABW_TNR INT,
+    ANZAHL INT,
+    BELEGID INT,
+    BELEGHISTORIE1 VARCHAR(255),
+    BELEGHISTORIE2 VARCHAR(255),
+    BELEGHISTORIE3 VARCHAR(255),
+    BELEGHISTORIE4 VARCHAR(255),
+    BELEGHISTORIE5 VARCHAR(255),
+    BELEGHISTORIE6 VARCHAR(255),
+    INBEARB VARCHAR(255),
+    ZAHLPLAN INT,
+    GUTHABENVERWENDEN VARCHAR(255),
+    ABW_BIC VARCHAR(255),
+    ABW_IBAN VARCHAR(255),
+    ABW_STRASSE VARCHAR(255),
+    ABW_PLZ VARCHAR(255),
+    ABW_ORT VARCHAR(255),
+    ABW_EMAIL VARCHAR(255),
+    ABW_MANDATAM DATETIME,
+    ABW_NAME VARCHAR(255),
+    ABW_VORNAME VARCHAR(255),
+    ABW_TELEFON VARCHAR(255),
+    BERATUNG_TAG_ID INT,
+    GUTSCHEIN_EMPFAENGER VARCHAR(255),
+    IS_GUTSCHEIN VARCHAR(255),
+    GUTSCHEIN_ID INT,
+    ABW_TITEL VARCHAR(255),
+    ABW_GESCHLECHT VARCHAR(255),
+    ANMELDEART VARCHAR(255),
+    GRILLH_ANZ_ERW INT,
+    GRILLH_ANZ_KINDER INT,
+    ABW_GEBDAT DATETIME,
+    PRIMARY KEY (ID)
+);
+
+-- EMAILXMLKWERB: advertising answers of the XML mail orders
+CREATE TABLE EMAILXMLKWERB (
+    ID INT NOT NULL,
+    EMAILID INT,
+    KWERBUNGTYP VARCHAR(255),
+    KWERBUNGWERT VARCHAR(255),
+    KWERBUNGBEMERKUNG TEXT,
+    PRIMARY KEY (ID)
+);
+
+-- EMAILXMLWEITERE: further persons of the XML mail orders
+CREATE TABLE EMAILXMLWEITERE (
+    ID INT NOT NULL,
+    EMAILKURSID INT,
+    EMAILSTAMMID INT,
+    TYP VARCHAR(255),
+    KURSGEBUEHR DOUBLE,
+    BELEGID INT,
+    BELEGHISTORIE1 VARCHAR(255),
+    BELEGHISTORIE2 VARCHAR(255),
+    BELEGHISTORIE3 VARCHAR(255),
+    BELEGHISTORIE4 VARCHAR(255),
+    BELEGHISTORIE5 VARCHAR(255),
+    BELEGHISTORIE6 VARCHAR(255),
+    ZAHLPLAN INT,
+    GUTHABENVERWENDEN VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- EPAYMENT: online payments; Id from SEQ_AUTO_EPAYMENT
+CREATE TABLE EPAYMENT (
+    Id INT NOT NULL,
+    emailxmlid INT,
+    payonline VARCHAR(255),
+    tid VARCHAR(255),
+    type VARCHAR(255),
+    amount DECIMAL(18,4),
+    institution VARCHAR(255),
+    expiry VARCHAR(255),
+    cardholder VARCHAR(255),
+    blz VARCHAR(255),
+    bank VARCHAR(255),
+    bic VARCHAR(255),
+    iban VARCHAR(255),
+    kontoinhaber VARCHAR(255),
+    kontonr VARCHAR(255),
+    ordertime DATETIME,
+    payerid VARCHAR(255),
+    feeamount DECIMAL(18,4),
+    zubuchen DECIMAL(18,4),
+    payment_complete VARCHAR(255),
+    authorizationID VARCHAR(255),
+    captures INT,
+    payed DECIMAL(18,4),
+    authorizationTime DATETIME,
+    PRIMARY KEY (Id)
+);
+
+-- ERMAESS: discount reasons
+CREATE TABLE ERMAESS (
+    ID INT NOT NULL,
+    NR SMALLINT,
+    TEXT TEXT,
+    PROZENTE DOUBLE,
+    KURZ VARCHAR(255),
+    gueltigbis DATETIME,
+    ungueltig VARCHAR(255),
+    mandant INT,
+    sperreweb VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    erfasstam DATETIME,
+    erfasstvon VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- FOTO: pictures of persons, courses and venues; ID from SEQ_AUTO_FOTO
+CREATE TABLE FOTO (
+    ID INT NOT NULL,
+    TYP VARCHAR(255),
+    NR INT,
+    GRAFIK LONGBLOB,
+    GRAFIK2 LONGBLOB,
+    GRAFIK3 LONGBLOB,
+    GRAFIK4 LONGBLOB,
+    GRAFIK5 LONGBLOB,
+    GRAFIK6 LONGBLOB,
+    KNR VARCHAR(255),
+    BRSTATUS1 VARCHAR(255),
+    BRSTATUS2 VARCHAR(255),
+    BRSTATUS3 VARCHAR(255),
+    BRSTATUS4 VARCHAR(255),
+    BRSTATUS5 VARCHAR(255),
+    BRSTATUS6 VARCHAR(255),
+    UNTERTITEL1 VARCHAR(255),
+    UNTERTITEL2 VARCHAR(255),
+    UNTERTITEL3 VARCHAR(255),
+    UNTERTITEL4 VARCHAR(255),
+    UNTERTITEL5 VARCHAR(255),
+    UNTERTITEL6 VARCHAR(255),
+    ANZEIGEWEB1 VARCHAR(255),
+    ANZEIGEWEB2 VARCHAR(255),
+    ANZEIGEWEB3 VARCHAR(255),
+    ANZEIGEWEB4 VARCHAR(255),
+    ANZEIGEWEB5 VARCHAR(255),
+    ANZEIGEWEB6 VARCHAR(255),
+    BESCHREIBUNG_BF1 TEXT,
+    BESCHREIBUNG_BF2 TEXT,
+    BESCHREIBUNG_BF3 TEXT,
+    BESCHREIBUNG_BF4 TEXT,
+    BESCHREIBUNG_BF5 TEXT,
+    BESCHREIBUNG_BF6 TEXT,
+    ANZEIGEPROGHEFT1 VARCHAR(255),
+    ANZEIGEPROGHEFT2 VARCHAR(255),
+    ANZEIGEPROGHEFT3 VARCHAR(255),
+    ANZEIGEPROGHEFT4 VARCHAR(255),
+    ANZEIGEPROGHEFT5 VARCHAR(255),
+    ANZEIGEPROGHEFT6 VARCHAR(255),
+    COPYRIGHT1 VARCHAR(255),
+    COPYRIGHT2 VARCHAR(255),
+    COPYRIGHT3 VARCHAR(255),
+    COPYRIGHT4 VARCHAR(255),
+    COPYRIGHT5 VARCHAR(255),
+    COPYRIGHT6 VARCHAR(255),
+    BEZUGSQUELLE1 VARCHAR(255),
+    BEZUGSQUELLE2 VARCHAR(255),
+    BEZUGSQUELLE3 VARCHAR(255),
+    BEZUGSQUELLE4 VARCHAR(255),
+    BEZUGSQUELLE5 VARCHAR(255),
+    BEZUGSQUELLE6 VARCHAR(255),
+    BEARBEITER1 VARCHAR(255),
+    BEARBDATUM1 DATETIME,
+    ERFASSTVON1 VARCHAR(255),
+    ERFASSTAM1 DATETIME,
+    BEARBEITER2 VARCHAR(255),
+    BEARBDATUM2 DATETIME,
+    ERFASSTVON2 VARCHAR(255),
+    ERFASSTAM2 DATETIME,
+    BEARBEITER3 VARCHAR(255),
+    BEARBDATUM3 DATETIME,
+    ERFASSTVON3 VARCHAR(255),
+    ERFASSTAM3 DATETIME,
+    BEARBEITER4 VARCHAR(255),
+    BEARBDATUM4 DATETIME,
+    ERFASSTVON4 VARCHAR(255),
+    ERFASSTAM4 DATETIME,
+    BEARBEITER5 VARCHAR(255),
+    BEARBDATUM5 DATETIME,
+    ERFASSTVON5 VARCHAR(255),
+    ERFASSTAM5 DATETIME,
+    BEARBEITER6 VARCHAR(255),
+    BEARBDATUM6 DATETIME,
+    ERFASSTVON6 VARCHAR(255),
+    ERFASSTAM6 DATETIME,
+    VIDFREIGABE1 VARCHAR(255),
+    VIDFREIGABE2 VARCHAR(255),
+    VIDFREIGABE3 VARCHAR(255),
+    VIDFREIGABE4 VARCHAR(255),
+    VIDFREIGABE5 VARCHAR(255),
+    VIDFREIGABE6 VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- GESCHL: genders with salutations
+CREATE TABLE GESCHL (
+    ID INT NOT NULL,
+    KURZ VARCHAR(255),
+    LANG VARCHAR(255),
+    KURZANREDE VARCHAR(255),
+    ANREDE VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- GRUNDSYS: the basic settings of the institution, one row
+CREATE TABLE GRUNDSYS (
+    USTDMIN SMALLINT,
+    RUNDUNG SMALLINT,
+    VHSKURZ VARCHAR(255),
+    VHSLANG VARCHAR(255),
+    VHSBEZ VARCHAR(255),
+    VHSBEZ2 VARCHAR(255),
+    VHSSTR VARCHAR(255),
+    VHSORT VARCHAR(255),
+    VHSTEL VARCHAR(255),
+    VHSFAX VARCHAR(255),
+    VHSINET VARCHAR(255),
+    VHSHOMEPAGE VARCHAR(255),
+    VHSNR VARCHAR(255),
+    LAND_NR VARCHAR(255),
+    DVV_NR VARCHAR(255),
+    BUNDESLAND VARCHAR(255),
+    VHSBANK1 VARCHAR(255),
+    VHSBANK2 VARCHAR(255),
+    VHSBANK3 VARCHAR(255),
+    VHSKTO1 VARCHAR(255),
+    VHSKTO2 VARCHAR(255),
+    VHSKTO3 VARCHAR(255),
+    VHSBLZ1 VARCHAR(255),
+    VHSBLZ2 VARCHAR(255),
+    VHSBLZ3 VARCHAR(255),
+    HistorieKrit1 VARCHAR(255),
+    HistorieKrit2 VARCHAR(255),
+    HistorieKrit3 VARCHAR(255),
+    HistorieKrit4 VARCHAR(255),
+    BTyp1 VARCHAR(255),
+    BTyp2 VARCHAR(255),
+    BTyp3 VARCHAR(255),
+    BTyp4 VARCHAR(255),
+    KHK_DebNextNo BIGINT
+);
+
+-- GUTSCHEINE: vouchers; id from SEQ_AUTO_GUTSCHEINE
+CREATE TABLE GUTSCHEINE (
+    id INT NOT NULL,
+    code VARCHAR(255),
+    nummer VARCHAR(255),
+    betrag DECIMAL(18,4),
+    betrag_offen DECIMAL(18,4),
+    web_offen DECIMAL(18,4),
+    gueltig_von DATETIME,
+    gueltig_bis DATETIME,
+    gekauft_von INT,
+    gekauft_am DATETIME,
+    gesendet_am DATETIME,
+    bonus VARCHAR(255),
+    name_empfaenger VARCHAR(255),
+    zahlart VARCHAR(255),
+    beleg_id VARCHAR(255),
+    geloescht VARCHAR(255),
+    PRIMARY KEY (id)
+);
+
+-- GUTSCHEINEPROTOKOLL: bookings on vouchers; id from SEQ_AUTO_GUTSCHEINEPROTOKOLL
+CREATE TABLE GUTSCHEINEPROTOKOLL (
+    id INT NOT NULL,
+    gutscheinid INT,
+    datum DATETIME,
+    bearbeiter VARCHAR(255),
+    bemerkung TEXT,
+    betrag DECIMAL(18,4),
+    belegid INT,
+    typ VARCHAR(255),
+    woher VARCHAR(255),
+    PRIMARY KEY (id)
+);
+
+-- HLBEZIEHUNG: kinds of relations between persons; id from SEQ_GEN_HLBEZIEHUNG (GetNextId)
+CREATE TABLE HLBEZIEHUNG (
+    id INT NOT NULL,
+    bez1 VARCHAR(255),
+    bez2 VARCHAR(255),
+    art INT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    erfasstam DATETIME,
+    erfasstvon VARCHAR(255),
+    PRIMARY KEY (id)
+);
+
+-- HLGEBARTEN: kinds of fees
+CREATE TABLE HLGEBARTEN (
+    ID INT NOT NULL,
+    SCHLUESSEL INT,
+    TEXT TEXT,
+    ERMAESSIGBAR VARCHAR(255),
+    ERMAESSIGT DOUBLE,
+    KONTO VARCHAR(255),
+    KOSTENST VARCHAR(255),
+    KOSTENTR VARCHAR(255),
+    BETRAG DOUBLE,
+    VORSCHLAG VARCHAR(255),
+    MWST INT,
+    DP VARCHAR(255),
+    Kalk_UE VARCHAR(255),
+    Preisgr1 DOUBLE,
+    Preisgr2 DOUBLE,
+    Preisgr3 DOUBLE,
+    Preisgr4 DOUBLE,
+    Preisgr5 DOUBLE,
+    Preisgr6 DOUBLE,
+    Bearbdatum DATETIME,
+    Bearbeiter VARCHAR(255),
+    Erfasstam DATETIME,
+    Erfasstvon VARCHAR(255),
+    Pauschalgebuehr VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- HLGRUNDSYS: further basic settings as name/value pairs
+CREATE TABLE HLGRUNDSYS (
+    feld VARCHAR(255) NOT NULL,
+    wert VARCHAR(255),
+    PRIMARY KEY (feld)
+);
+
+-- HLKOMMUNIKATION: kinds of communication entries; ID from SEQ_GEN_HLKOMMUNIKATION (GetNextId)
 CREATE TABLE HLKOMMUNIKATION (
     ID INT NOT NULL,
-    Bezeichner VARCHAR(100),
-    Art VARCHAR(100),
-    Druck VARCHAR(100),
-    Vorschlag VARCHAR(100),
+    Bezeichner VARCHAR(255),
+    Art VARCHAR(255),
+    Druck VARCHAR(255),
+    Vorschlag VARCHAR(255),
     Sort INT,
     BEARBDATUM DATETIME,
-    BEARBEITER VARCHAR(100),
+    BEARBEITER VARCHAR(255),
     erfasstam DATETIME,
-    erfasstvon VARCHAR(100),
+    erfasstvon VARCHAR(255),
     PRIMARY KEY (ID)
 );
 
--- KOMMUNIKATION: communication entries (phone, mail, web login) of participants (NR)
+-- HLKURS_PLANUNG: steps of the course planning workflow
+CREATE TABLE HLKURS_PLANUNG (
+    Id INT NOT NULL,
+    Typ VARCHAR(255),
+    Kuerzel VARCHAR(255),
+    Bezeichnung VARCHAR(255),
+    Sort INT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    Erfasstam DATETIME,
+    Erfasstvon VARCHAR(255),
+    PRIMARY KEY (Id)
+);
+
+-- HLVORNAMEN: first names with their gender
+CREATE TABLE HLVORNAMEN (
+    id INT NOT NULL,
+    Vorname VARCHAR(255),
+    Geschlecht VARCHAR(255),
+    erfasstam DATETIME,
+    erfasstvon VARCHAR(255),
+    bearbdatum DATETIME,
+    bearbeiter VARCHAR(255),
+    PRIMARY KEY (id)
+);
+
+-- KATEGORIEN: course categories; id from SEQ_AUTO_kategorien
+CREATE TABLE KATEGORIEN (
+    id INT NOT NULL,
+    bezeichnung VARCHAR(255),
+    vaterid INT,
+    knrVon VARCHAR(255),
+    knrBis VARCHAR(255),
+    KategorieTyp VARCHAR(255),
+    Position INT,
+    Beschreibung TEXT,
+    AllgKnr VARCHAR(255),
+    BuchKnr VARCHAR(255),
+    anmartenflag INT,
+    mandant INT,
+    sperreweb VARCHAR(255),
+    freigabeprogheft VARCHAR(255),
+    PRIMARY KEY (id)
+);
+
+-- KENNZ: marks (Kennzeichen) that can be set on records
+CREATE TABLE KENNZ (
+    ID INT NOT NULL,
+    KENNZ INT,
+    TEXT TEXT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    warnung VARCHAR(255),
+    erfasstam DATETIME,
+    erfasstvon VARCHAR(255),
+    sort INT,
+    PRIMARY KEY (ID)
+);
+
+-- KENNZ_AD: marks of addresses
+CREATE TABLE KENNZ_AD (
+    NR VARCHAR(255),
+    TYP VARCHAR(255),
+    KENNZ SMALLINT,
+    TEXT TEXT,
+    nr_int INT
+);
+
+-- KINDER: children booked with a participant
+CREATE TABLE KINDER (
+    ID INT NOT NULL,
+    KNR VARCHAR(255),
+    TNR INT,
+    ANM_LFDNR INT,
+    GEBDAT DATETIME,
+    VORNAME VARCHAR(255),
+    NAME VARCHAR(255),
+    TEXT TEXT,
+    Ausschluss VARCHAR(255),
+    wohnort VARCHAR(255),
+    eintrittsdatum DATETIME,
+    PRIMARY KEY (ID)
+);
+
+-- KOMMUNIKATION: communication entries (phone, mail, web login) of persons; ID from SEQ_GEN_KOMMUNIKATION (GetNextId)
 CREATE TABLE KOMMUNIKATION (
     ID INT NOT NULL,
-    NR VARCHAR(100),
-    Typ VARCHAR(100),
-    Bezeichner VARCHAR(100),
-    Wert VARCHAR(100),
-    Art VARCHAR(100),
-    Druck VARCHAR(100),
+    NR VARCHAR(255),
+    Typ VARCHAR(255),
+    Bezeichner VARCHAR(255),
+    Wert VARCHAR(255),
+    Art VARCHAR(255),
+    Druck VARCHAR(255),
     Export VARCHAR(255),
     Sort INT,
-    wert_ziffern VARCHAR(100),
+    wert_ziffern VARCHAR(255),
     PRIMARY KEY (ID)
 );
 
--- STAMMBV: bank accounts; keys from SEQ_AUTO_STAMMBV
+-- KURSE: courses, keyed by the course number
+CREATE TABLE KURSE (
+    NR VARCHAR(255) NOT NULL,
+    TYP VARCHAR(255),
+    BEGINN_DAT DATETIME,
+    ENDE_DAT DATETIME,
+    ORT VARCHAR(255),
+    ANM_ENDE DATETIME,
+    DAUER VARCHAR(255),
+    FOLGEKURS VARCHAR(255),
+    AUSSENST VARCHAR(255),
+    SEMESTER VARCHAR(255),
+    AUSFALL VARCHAR(255),
+    FACHB_DVV VARCHAR(255),
+    KURZBEZ VARCHAR(255),
+    BEGINN VARCHAR(255),
+    ENDE VARCHAR(255),
+    GEBUEHR DECIMAL(18,4),
+    TEIL_MAX INT,
+    TEIL_MIN INT,
+    TEIL_AKT INT,
+    TEIL_WART INT,
+    KURS_ART VARCHAR(255),
+    KART_KEY VARCHAR(255),
+    KOOP_KEY VARCHAR(255),
+    ANRECHEN VARCHAR(255),
+    STUNDENANZ DOUBLE,
+    FIBUKTO_1 VARCHAR(255),
+    FIBUKTO_2 VARCHAR(255),
+    FIBUKTO_3 VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    BIS_MAX VARCHAR(255),
+    FIBUKOST_1 VARCHAR(255),
+    FIBUKOST_2 VARCHAR(255),
+    FIBUKOST_3 VARCHAR(255),
+    VORG_KURS VARCHAR(255),
+    ABW_ANRECHEN VARCHAR(255),
+    HPM VARCHAR(255),
+    TITEL VARCHAR(255),
+    VORSPANN VARCHAR(255),
+    NACHSPANN VARCHAR(255),
+    INDIVIDTERMINE VARCHAR(255),
+    MATERIAL VARCHAR(255),
+    INFO TEXT,
+    Kursinfo LONGBLOB,
+    GEB_KIND DECIMAL(18,4),
+    GEB_ZUSKIND DECIMAL(18,4),
+    InternetAktiv VARCHAR(255),
+    InternetVon DATETIME,
+    InternetBis DATETIME,
+    AlterVon DOUBLE,
+    AlterBis DOUBLE,
+    ErstelltDatum DATETIME,
+    ERSTELLTVON VARCHAR(255),
+    WebInfo TEXT,
+    Webinfostream LONGBLOB,
+    WebFlags INT,
+    TerminDarstWeb VARCHAR(255),
+    GebuehrErgaenzText TEXT,
+    KeineWebAnmeld VARCHAR(255),
+    websuchbegriffe VARCHAR(255),
+    PRIMARY KEY (NR)
+);
+
+-- KURSE2: online and webinar data of the courses
+CREATE TABLE KURSE2 (
+    Nr VARCHAR(255) NOT NULL,
+    Vhscloud_Weitergabe VARCHAR(255),
+    Vhscloud_Aktiv VARCHAR(255),
+    Vhscloud_Kurscode VARCHAR(255),
+    Webinarkey VARCHAR(255),
+    Webinar_Link VARCHAR(255),
+    Webinar_Rufnummer VARCHAR(255),
+    Webinar_Tncode VARCHAR(255),
+    Webinar VARCHAR(255),
+    Webinar_Meetingid VARCHAR(255),
+    Webinar_Passwort VARCHAR(255),
+    Webinar_Softwareid INT,
+    Tnonlinemax INT,
+    Onlinemeetingid INT,
+    Dvv_Digitalinhalt TEXT,
+    Onlineinfostream LONGBLOB,
+    Onlineinfotext TEXT,
+    PRIMARY KEY (Nr)
+);
+
+-- KURSE_AA: change data of the courses
+CREATE TABLE KURSE_AA (
+    Nr VARCHAR(255) NOT NULL,
+    Zielgruppe VARCHAR(255),
+    Voraussetzungen VARCHAR(255),
+    Ziel VARCHAR(255),
+    Methode VARCHAR(255),
+    Anmelde VARCHAR(255),
+    Kostenfreitxt VARCHAR(255),
+    SchulArt INT,
+    BildungsArt INT,
+    AbschlussArt INT,
+    AbschlussBez VARCHAR(255),
+    knr_extern VARCHAR(255),
+    monataltvon INT,
+    monataltbis INT,
+    anm_beginn DATETIME,
+    anm_begtxt VARCHAR(255),
+    anm_begsperre INT,
+    anm_begmanu VARCHAR(255),
+    anm_endtxt VARCHAR(255),
+    anm_endsperre INT,
+    PRIMARY KEY (Nr)
+);
+
+-- KURSE_KATEGORIEN: courses in categories; id from SEQ_AUTO_kurse_kategorien
+CREATE TABLE KURSE_KATEGORIEN (
+    id INT NOT NULL,
+    knr VARCHAR(255),
+    kategorie_id INT,
+    freigabeprogheft VARCHAR(255),
+    PRIMARY KEY (id)
+);
+
+-- KURSGRUPPE: main courses and their sub-courses; ID from SEQ_AUTO_KURSGRUPPE
+CREATE TABLE KURSGRUPPE (
+    ID INT NOT NULL,
+    BEARBDATUM DATETIME,
+    BEARBEITER VARCHAR(255),
+    HAUPTKURS VARCHAR(255),
+    UNTERKURS VARCHAR(255),
+    STANDARD VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- KURSORTE: venues and rooms
+CREATE TABLE KURSORTE (
+    NR INT NOT NULL,
+    ORT VARCHAR(255),
+    STRASSE VARCHAR(255),
+    TELEFON VARCHAR(255),
+    FAX VARCHAR(255),
+    BEZ VARCHAR(255),
+    SCHULE VARCHAR(255),
+    STOCK VARCHAR(255),
+    RAUM_NR VARCHAR(255),
+    MKTEXT TEXT,
+    PLATZ SMALLINT,
+    QM DOUBLE,
+    FER_KAL SMALLINT,
+    KOST_TAG DOUBLE,
+    KOST_STD DOUBLE,
+    HAUSMEISTER1 VARCHAR(255),
+    HAUSMEISTER2 VARCHAR(255),
+    HAUSMEISTER3 VARCHAR(255),
+    AUSSENSTELLE VARCHAR(255),
+    PROGHEFT1 VARCHAR(255),
+    PROGHEFT2 VARCHAR(255),
+    DOPPEL VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    MOBILTEL VARCHAR(255),
+    GEBAEUDE_LFDNR INT,
+    INFO TEXT,
+    HINWEIS TEXT,
+    EigenerRaum VARCHAR(255),
+    VerweisWWW VARCHAR(255),
+    Freivon1 DATETIME,
+    Freivon2 DATETIME,
+    Freivon3 DATETIME,
+    Freivon4 DATETIME,
+    Freivon5 DATETIME,
+    Freivon6 DATETIME,
+    Freivon7 DATETIME,
+    Freibis1 DATETIME,
+    Freibis2 DATETIME,
+    Freibis3 DATETIME,
+    Freibis4 DATETIME,
+    Freibis5 DATETIME,
+    Freibis6 DATETIME,
+    Freibis7 DATETIME,
+    FreiFerkal INT,
+    MieteUE DOUBLE,
+    MieteTag DOUBLE,
+    Bemerkung TEXT,
+    ErstelltDatum DATETIME,
+    ERSTELLTVON VARCHAR(255),
+    Internet VARCHAR(255),
+    EMail VARCHAR(255),
+    Hausmeister4 VARCHAR(255),
+    HausmAdrNr INT,
+    NichtVerfuegbar VARCHAR(255),
+    Art VARCHAR(255),
+    AnfahrtBeschreibung TEXT,
+    AnfahrtLink VARCHAR(255),
+    krit1 VARCHAR(255),
+    krit2 VARCHAR(255),
+    krit3 VARCHAR(255),
+    krit4 VARCHAR(255),
+    krit5 VARCHAR(255),
+    krit6 VARCHAR(255),
+    lasa_barriere VARCHAR(255),
+    warnhinweis TEXT,
+    mktext_bf TEXT,
+    strasse_bf VARCHAR(255),
+    ort_bf VARCHAR(255),
+    mandant INT,
+    bezgrafik VARCHAR(255),
+    nichtweb VARCHAR(255),
+    raumreservgesperrt VARCHAR(255),
+    einzugsbereich VARCHAR(255),
+    heizungzone INT,
+    barrierefrei VARCHAR(255),
+    krit7 VARCHAR(255),
+    krit8 VARCHAR(255),
+    krit9 VARCHAR(255),
+    krit10 VARCHAR(255),
+    krit11 VARCHAR(255),
+    krit12 VARCHAR(255),
+    krit13 VARCHAR(255),
+    krit14 VARCHAR(255),
+    krit15 VARCHAR(255),
+    krit16 VARCHAR(255),
+    kost_pauschal DOUBLE,
+    mietepauschal DOUBLE,
+    lasa_barrieretxt VARCHAR(255),
+    tuerzone INT,
+    ranzprognoanz VARCHAR(255),
+    region VARCHAR(255),
+    rvvermieter INT,
+    rvsatz DOUBLE,
+    rvsatzart INT,
+    mf_zulassnr VARCHAR(255),
+    kost_htstd DOUBLE,
+    kost_abend DOUBLE,
+    miethtue DOUBLE,
+    mietabend DOUBLE,
+    kost_mwst INT,
+    mietbar VARCHAR(255),
+    progheft3 VARCHAR(255),
+    PRIMARY KEY (NR)
+);
+
+-- KURSTAGE: course dates; ID from SEQ_GEN_KURSTAGE (GetNextId)
+CREATE TABLE KURSTAGE (
+    ID INT NOT NULL,
+    KNR VARCHAR(255),
+    DATUM DATETIME,
+    ZEIT_BEG DATETIME,
+    ZEIT_ENDE DATETIME,
+    ORT VARCHAR(255),
+    DNR INT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    AUSF VARCHAR(255),
+    MINUTEN SMALLINT,
+    PAUSE SMALLINT,
+    MEDIEN1 VARCHAR(255),
+    MEDIEN2 VARCHAR(255),
+    MEDIEN3 VARCHAR(255),
+    MEDIEN4 VARCHAR(255),
+    MEDIEN5 VARCHAR(255),
+    MEDIEN6 VARCHAR(255),
+    MEDIEN7 VARCHAR(255),
+    MEDIEN8 VARCHAR(255),
+    MEDIEN9 VARCHAR(255),
+    HONORARBETRAG DOUBLE,
+    HONORARUE DOUBLE,
+    WOTAG INT,
+    TEXT TEXT,
+    QualiID INT,
+    FachID INT,
+    DeputatID INT,
+    ih_zeitinfo TEXT,
+    ih_angebotinfo TEXT,
+    gh_versendung VARCHAR(255),
+    kosten DOUBLE,
+    bestuhlungid INT,
+    il_level INT,
+    il_stufe INT,
+    il_unit INT,
+    il_anw_ok VARCHAR(255),
+    karenzvor INT,
+    karenznach INT,
+    raumzugriff VARCHAR(255),
+    rzbearbeiter VARCHAR(255),
+    rzbearbdatum DATETIME,
+    ktbearbeitet VARCHAR(255),
+    progresscheck VARCHAR(255),
+    hausarbeit VARCHAR(255),
+    unterrichtsinhalt TEXT,
+    themen VARCHAR(255),
+    keypoint VARCHAR(255),
+    erfasstam DATETIME,
+    erfasstvon VARCHAR(255),
+    medientext TEXT,
+    klassenbuchtext TEXT,
+    geprueft VARCHAR(255),
+    geprueftvon VARCHAR(255),
+    geprueftam DATETIME,
+    klassenbuchueok INT,
+    klassenbuchabwue DOUBLE,
+    klassenbuchgrund VARCHAR(255),
+    keine_raum_ue VARCHAR(255),
+    ranzprognoanz VARCHAR(255),
+    ranzprogktbem VARCHAR(255),
+    ranzprogkttit VARCHAR(255),
+    ranzprogkttxt VARCHAR(255),
+    bewirtung VARCHAR(255),
+    pausebeginn DATETIME,
+    bestuhlung VARCHAR(255),
+    rechnungseingang DATETIME,
+    PRIMARY KEY (ID)
+);
+
+-- KURS_ABWGEB: course-specific fee variants; Id from SEQ_AUTO_KURS_ABWGEB
+CREATE TABLE KURS_ABWGEB (
+    Id INT NOT NULL,
+    KNR VARCHAR(255),
+    BESCHREIBUNG TEXT,
+    FILTER VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    Info TEXT,
+    Tn_Von INT,
+    Tn_Bis INT,
+    Zusatz VARCHAR(255),
+    Progheftdarst VARCHAR(255),
+    Webdarst VARCHAR(255),
+    Sort INT,
+    Ungueltig VARCHAR(255),
+    PRIMARY KEY (Id)
+);
+
+-- KURS_GEB: fees of the courses; ID from SEQ_AUTO_KURS_GEB
+CREATE TABLE KURS_GEB (
+    ID INT NOT NULL,
+    KNR VARCHAR(255),
+    SCHLUESSEL INT,
+    GEBART INT,
+    GEBUEHR DECIMAL(18,4),
+    ERM_GEB DECIMAL(18,4),
+    ERMAESSIGBAR VARCHAR(255),
+    BEZEICHNUNG VARCHAR(255),
+    KONTO VARCHAR(255),
+    KOSTENST VARCHAR(255),
+    KOSTENTR VARCHAR(255),
+    MWST INT,
+    FAELLIGKEIT DATETIME,
+    DP VARCHAR(255),
+    BEARBDATUM DATETIME,
+    BEARBEITER VARCHAR(255),
+    info TEXT,
+    fortlaufend VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- KURS_PLANUNG: planning workflow steps of a course; Id from SEQ_GEN_HLKURS_PLANUNG
+CREATE TABLE KURS_PLANUNG (
+    Id INT NOT NULL,
+    Knr VARCHAR(255),
+    Tnrefuk INT,
+    Hlid INT,
+    Bemerkung TEXT,
+    Eintragvon VARCHAR(255),
+    Eintragam DATETIME,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    PRIMARY KEY (Id)
+);
+
+-- K_ZIELGR: target groups
+CREATE TABLE K_ZIELGR (
+    ID INT NOT NULL,
+    KENNZ VARCHAR(255),
+    TEXT TEXT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    erfasstam DATETIME,
+    erfasstvon VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- MVHSAPPMESSAGE: messages sent to the app, with their delivery status
+CREATE TABLE MVHSAPPMESSAGE (
+    ID INT NOT NULL,
+    SUCCESS INT,
+    VERSANDSTATUS VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- MWST: VAT rates
+CREATE TABLE MWST (
+    ID INT NOT NULL,
+    SCHLUESSEL INT,
+    TEXT TEXT,
+    PROZENTE DOUBLE,
+    ANTEIL DOUBLE,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    ERFASSTAM DATETIME,
+    ERFASSTVON VARCHAR(255),
+    FIBU_KENNZ VARCHAR(255),
+    INAKTIV VARCHAR(255),
+    RKSVTYP INT,
+    CATEGORY_CODE INT,
+    EXEMPTION_REASON VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- NEWSL_FB: newsletter subjects of persons; Id from SEQ_AUTO_NEWSL_FB
+CREATE TABLE NEWSL_FB (
+    Id INT NOT NULL,
+    Nr VARCHAR(255),
+    Typ VARCHAR(255),
+    Kennz VARCHAR(255),
+    BEARBDATUM DATETIME,
+    BEARBEITER VARCHAR(255),
+    PRIMARY KEY (Id)
+);
+
+-- ONLINEMEETINGS: online meeting access data per course; Id from Onlinemeetings_Id_GEN
+CREATE TABLE ONLINEMEETINGS (
+    Id INT NOT NULL,
+    Kursnr VARCHAR(255),
+    Link VARCHAR(255),
+    Meetingid VARCHAR(255),
+    Passwort VARCHAR(255),
+    Rufnummer VARCHAR(255),
+    Tncode VARCHAR(255),
+    Modcode VARCHAR(255),
+    PRIMARY KEY (Id)
+);
+
+-- PROTOKOLLSTAMM: change log: table, field, old and new content; Id from SEQ_AUTO_PROTOKOLLSTAMM
+CREATE TABLE PROTOKOLLSTAMM (
+    Id INT NOT NULL,
+    SATZ VARCHAR(255),
+    TABELLE VARCHAR(255),
+    FELD VARCHAR(255),
+    INHALTALT TEXT,
+    INHALTNEU TEXT,
+    BESCHREIBUNG TEXT,
+    BEMERKUNG TEXT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    Nr VARCHAR(255),
+    PRIMARY KEY (Id)
+);
+
+-- RECHNUNG: invoices; ID from SEQ_GEN_Rechnung (GetNextId)
+CREATE TABLE RECHNUNG (
+    ID INT NOT NULL,
+    Zahlnummer INT,
+    Belegid INT,
+    Typ VARCHAR(255),
+    Betrag DOUBLE,
+    Datum DATETIME,
+    Bearbeiter VARCHAR(255),
+    Bearbdatum DATETIME,
+    Bemerkung TEXT,
+    Gebucht VARCHAR(255),
+    Mwstbetrag DOUBLE,
+    Refrchg INT,
+    Belegnummer VARCHAR(255),
+    Eingetragenam DATETIME,
+    Eingetragenvon VARCHAR(255),
+    Fibu_Betrag DOUBLE,
+    Fibu VARCHAR(255),
+    Abw_Nr INT,
+    Zpf INT,
+    Anrede VARCHAR(255),
+    Name1 VARCHAR(255),
+    Name2 VARCHAR(255),
+    Name3 VARCHAR(255),
+    Strasse VARCHAR(255),
+    Ort VARCHAR(255),
+    Nation VARCHAR(255),
+    Pers_Nr VARCHAR(255),
+    Kassenz VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- STAMMBV: bank accounts of persons; id from SEQ_AUTO_STAMMBV
 CREATE TABLE STAMMBV (
     id INT NOT NULL,
-    typ VARCHAR(100),
+    typ VARCHAR(255),
     nr INT,
-    blz VARCHAR(100),
-    konto VARCHAR(100),
-    bankbez VARCHAR(100),
-    iban VARCHAR(100),
-    bic VARCHAR(100),
+    blz VARCHAR(255),
+    konto VARCHAR(255),
+    bankbez VARCHAR(255),
+    iban VARCHAR(255),
+    bic VARCHAR(255),
     lfd INT,
-    ls_jn VARCHAR(100),
+    ls_jn VARCHAR(255),
     ls_von DATETIME,
     ls_bis DATETIME,
     bemerkung TEXT,
-    inhaber VARCHAR(100),
-    filter VARCHAR(100),
-    sepa VARCHAR(100),
-    mandatbem VARCHAR(100),
-    mandatid VARCHAR(100),
-    mandatvon VARCHAR(100),
+    inhaber VARCHAR(255),
+    filter VARCHAR(255),
+    sepa VARCHAR(255),
+    mandatbem VARCHAR(255),
+    mandatid VARCHAR(255),
+    mandatvon VARCHAR(255),
     mandatam DATETIME,
     ERSTELLTAM DATETIME,
-    ERSTELLTVON VARCHAR(100),
-    BEARBEITER VARCHAR(100),
+    ERSTELLTVON VARCHAR(255),
+    BEARBEITER VARCHAR(255),
     BEARBDATUM DATETIME,
     PRIMARY KEY (id)
 );
 
--- TEILNEHM: participants
+-- STICHWOR: keywords of the courses
+CREATE TABLE STICHWOR (
+    ID INT NOT NULL,
+    KNR VARCHAR(255),
+    STICHWORT VARCHAR(255),
+    INFO TEXT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    PRIMARY KEY (ID)
+);
+
+-- SWITCH: the switches of the installation, a column per switch
+CREATE TABLE SWITCH (
+    S78 VARCHAR(100),
+    S525 VARCHAR(100)
+);
+
+-- TEILNEHM: participants; NR from SEQ_GEN_TEILNEHM (GetNextId)
 CREATE TABLE TEILNEHM (
     NR INT NOT NULL,
-    SUCHBEGRIFF VARCHAR(100),
+    SUCHBEGRIFF VARCHAR(255),
     NAME VARCHAR(255),
     VORNAME VARCHAR(255),
-    ZUSATZ VARCHAR(100),
-    ZUSATZ2 VARCHAR(100),
+    ZUSATZ VARCHAR(255),
+    ZUSATZ2 VARCHAR(255),
     ORT VARCHAR(255),
     STRASSE VARCHAR(255),
-    TEL_ANZEIGE VARCHAR(100),
-    TEL2_ANZEIGE VARCHAR(100),
-    FAX_ANZEIGE VARCHAR(100),
+    TEL_ANZEIGE VARCHAR(255),
+    TEL2_ANZEIGE VARCHAR(255),
+    FAX_ANZEIGE VARCHAR(255),
     EMAIL_ANZEIGE VARCHAR(255),
-    GESCHLECHT VARCHAR(100),
+    GESCHLECHT VARCHAR(255),
     GEBDAT DATETIME,
-    GEBJAHR VARCHAR(100),
-    ALTERSKL VARCHAR(100),
-    BERUF VARCHAR(100),
-    BANKBEZ VARCHAR(100),
-    KONTO VARCHAR(100),
-    BLZ VARCHAR(100),
+    GEBJAHR VARCHAR(255),
+    ALTERSKL VARCHAR(255),
+    BERUF VARCHAR(255),
+    BANKBEZ VARCHAR(255),
+    KONTO VARCHAR(255),
+    BLZ VARCHAR(255),
     ERM_GRUND SMALLINT,
     ERM_ENDE DATETIME,
     ERM_PROZ SMALLINT,
     GUTHABEN DOUBLE,
     KONTONAME VARCHAR(255),
     KZ_TEXT TEXT,
-    PERS_NR VARCHAR(100),
-    ANSPRACHE VARCHAR(100),
-    BEARBEITER VARCHAR(100),
+    PERS_NR VARCHAR(255),
+    ANSPRACHE VARCHAR(255),
+    BEARBEITER VARCHAR(255),
     BEARBDATUM DATETIME,
-    NATION VARCHAR(100),
-    STAATSANG VARCHAR(100),
-    BUNDESLAND VARCHAR(100),
-    FIRMA_TEL VARCHAR(100),
-    RCHG_ADR_1 VARCHAR(100),
-    RCHG_ADR_2 VARCHAR(100),
-    RCHG_ADR_3 VARCHAR(100),
-    RCHG_ADR_4 VARCHAR(100),
-    RCHG_ADR_5 VARCHAR(100),
-    RCHG_ADR_6 VARCHAR(100),
-    RCHG_ADR_7 VARCHAR(100),
+    NATION VARCHAR(255),
+    STAATSANG VARCHAR(255),
+    BUNDESLAND VARCHAR(255),
+    FIRMA_TEL VARCHAR(255),
+    RCHG_ADR_1 VARCHAR(255),
+    RCHG_ADR_2 VARCHAR(255),
+    RCHG_ADR_3 VARCHAR(255),
+    RCHG_ADR_4 VARCHAR(255),
+    RCHG_ADR_5 VARCHAR(255),
+    RCHG_ADR_6 VARCHAR(255),
+    RCHG_ADR_7 VARCHAR(255),
     GEBURTSORT VARCHAR(255),
     LAST_ERTEILT DATETIME,
     NAME_VORNAME VARCHAR(255),
-    ANREDE VARCHAR(100),
-    MOBIL_ANZEIGE VARCHAR(100),
+    ANREDE VARCHAR(255),
+    MOBIL_ANZEIGE VARCHAR(255),
     INFO_INTERN TEXT,
-    BIC VARCHAR(100),
-    IBAN VARCHAR(100),
+    BIC VARCHAR(255),
+    IBAN VARCHAR(255),
     ErstelltDatum DATETIME,
-    ErstelltVon VARCHAR(100),
-    KRIT1 VARCHAR(100),
-    GEBURTSLAND VARCHAR(100),
+    ErstelltVon VARCHAR(255),
+    KRIT1 VARCHAR(255),
+    GEBURTSLAND VARCHAR(255),
     NAME_TITEL VARCHAR(255),
-    TITEL VARCHAR(255),
-    Newsl_Erlaubt VARCHAR(100),
-    Newsl_Erlart VARCHAR(100),
-    Newsl_AnlBearb VARCHAR(100),
+    Newsl_Erlaubt VARCHAR(255),
+    Newsl_Erlart VARCHAR(255),
+    Newsl_AnlBearb VARCHAR(255),
     Newsl_AnlDatum DATETIME,
     Newsl_Bemerk TEXT,
-    MF_MUTTERSPR VARCHAR(100),
-    anm_sperre VARCHAR(100),
-    SEPA VARCHAR(100),
-    sprache VARCHAR(100),
+    MF_MUTTERSPR VARCHAR(255),
+    anm_sperre VARCHAR(255),
+    SEPA VARCHAR(255),
+    sprache VARCHAR(255),
     rchg_adr_nr INT,
+    TITEL VARCHAR(255),
     PRIMARY KEY (NR)
 );
 
--- WEB_WBLOGINS: web logins; keys from SEQ_AUTO_WEB_WBLOGINS
+-- TEILNEHM2: more participant data, by NR
+CREATE TABLE TEILNEHM2 (
+    NR INT NOT NULL,
+    INAKTIV VARCHAR(255),
+    HOMEOFFICE VARCHAR(255),
+    ARBEITBULANDID INT,
+    ID_HEROLD INT,
+    ANZAHL_MITARBEITER INT,
+    ANZAHL_LEHRLINGE INT,
+    GROESSE_UMSATZ INT,
+    RCHG_SPLIT VARCHAR(255),
+    VHSCLOUD_SPERRE VARCHAR(255),
+    VHSCLOUD_EMAIL VARCHAR(255),
+    DSE_UNTERSCHRIEBEN_DATUM DATETIME,
+    DSE_UNTERSCHRIEBEN_BEARBEITER VARCHAR(255),
+    DSE_UNTERSCHRIEBEN_WEG VARCHAR(255),
+    DSE_WIDERRUFEN_DATUM DATETIME,
+    DSE_WIDERRUFEN_BEARBEITER VARCHAR(255),
+    DSE_WIDERRUFEN_WEG VARCHAR(255),
+    PRIMARY KEY (NR)
+);
+
+-- TERMINE: appointments and to-dos; ID from SEQ_GEN_TERMINE (GetNextId)
+CREATE TABLE TERMINE (
+    ID INT NOT NULL,
+    NR VARCHAR(255),
+    TYP VARCHAR(255),
+    DATUM DATETIME,
+    VORLAGE DATETIME,
+    VORLUHR DATETIME,
+    TEXT TEXT,
+    WER VARCHAR(255),
+    ART VARCHAR(255),
+    INFO TEXT,
+    LOESCHEN DATETIME,
+    ERLEDIGT VARCHAR(255),
+    ADRESSE VARCHAR(255),
+    TNORT VARCHAR(255),
+    NACHR_ART VARCHAR(255),
+    PRIVAT VARCHAR(255),
+    WIEDERRHYTHMUS VARCHAR(255),
+    WIEDERHOLUNGBIS DATETIME,
+    Kurskopie VARCHAR(255),
+    Bezugsdat VARCHAR(255),
+    "Offset" INT,
+    Woher INT,
+    Mitarbeiter VARCHAR(255),
+    ansprechpartner VARCHAR(255),
+    ansprechid INT,
+    letzterdruckvon VARCHAR(255),
+    letzterdruckam DATETIME,
+    todo VARCHAR(255),
+    frist VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    ErstelltVon VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- TUSR1: attendance reasons per course date (AttendanceRepository)
+CREATE TABLE TUSR1 (
+    KEY1 INT,
+    KEY2 VARCHAR(10),
+    DATUM DATETIME,
+    HOUR INT,
+    MINUTES INT,
+    HINWEIS TEXT
+);
+
+-- TUSR1_EN: attendance reasons per course date, English
+CREATE TABLE TUSR1_EN (
+    KEY1 INT,
+    KEY2 VARCHAR(10),
+    DATUM DATETIME,
+    HOUR INT,
+    MINUTES INT,
+    HINWEIS TEXT
+);
+
+-- VERANART: kinds of events
+CREATE TABLE VERANART (
+    ID INT NOT NULL,
+    KENNZ VARCHAR(255),
+    TEXT TEXT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    WebFilter VARCHAR(255),
+    WebText TEXT,
+    WebStdFilter VARCHAR(255),
+    erfasstam DATETIME,
+    erfasstvon VARCHAR(255),
+    kurstag_stat VARCHAR(255),
+    veranartlang VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- VERL_KZ: status codes
+CREATE TABLE VERL_KZ (
+    ID INT NOT NULL,
+    KENNZ VARCHAR(255),
+    TEXT TEXT,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    erfasstam DATETIME,
+    erfasstvon VARCHAR(255),
+    PRIMARY KEY (ID)
+);
+
+-- WEB_KURSHIGHLIGHTS: course highlights on the web
+CREATE TABLE WEB_KURSHIGHLIGHTS (
+    knr VARCHAR(255) NOT NULL,
+    gewichtung INT,
+    von DATETIME,
+    bis DATETIME,
+    PRIMARY KEY (knr)
+);
+
+-- WEB_USERS: web users of participants (DbExtensions.ResetOracleDb)
+CREATE TABLE WEB_USERS (
+    ID INT NOT NULL,
+    TNR INT,
+    PRIMARY KEY (ID)
+);
+
+-- WEB_WBLOGINS: web logins of participants; id from SEQ_AUTO_WEB_WBLOGINS
 CREATE TABLE WEB_WBLOGINS (
     id INT NOT NULL,
-    login VARCHAR(100),
+    login VARCHAR(255),
     password VARCHAR(255),
     tnr INT,
     name VARCHAR(255),
@@ -144,30 +2071,30 @@ CREATE TABLE WEB_WBLOGINS (
     name_titel VARCHAR(255),
     strasse VARCHAR(255),
     ort VARCHAR(255),
-    geschlecht VARCHAR(100),
-    bankbez VARCHAR(100),
-    blz VARCHAR(100),
-    kontonr VARCHAR(100),
-    kontoinh VARCHAR(100),
-    bic VARCHAR(100),
-    iban VARCHAR(100),
-    newsl_erlaubt VARCHAR(100),
+    geschlecht VARCHAR(255),
+    bankbez VARCHAR(255),
+    blz VARCHAR(255),
+    kontonr VARCHAR(255),
+    kontoinh VARCHAR(255),
+    bic VARCHAR(255),
+    iban VARCHAR(255),
+    newsl_erlaubt VARCHAR(255),
     newsl_bemerk TEXT,
     gebdatum DATETIME,
-    gebjahr VARCHAR(100),
+    gebjahr VARCHAR(255),
     erm_grund INT,
     bemerkung TEXT,
-    beruf VARCHAR(100),
-    nurplz VARCHAR(100),
+    beruf VARCHAR(255),
+    nurplz VARCHAR(255),
     nurort VARCHAR(255),
-    nurhausnr VARCHAR(100),
+    nurhausnr VARCHAR(255),
     nurstrasse VARCHAR(255),
     salt VARCHAR(255),
     pw_geaendert DATETIME,
-    tel VARCHAR(100),
-    tel2 VARCHAR(100),
-    fax VARCHAR(100),
-    mobil VARCHAR(100),
+    tel VARCHAR(255),
+    tel2 VARCHAR(255),
+    fax VARCHAR(255),
+    mobil VARCHAR(255),
     email VARCHAR(255),
     gueltig_von DATETIME,
     gueltig_bis DATETIME,
@@ -175,66 +2102,242 @@ CREATE TABLE WEB_WBLOGINS (
     PRIMARY KEY (id)
 );
 
--- ZAHLUNG: payments
+-- ZAHLUNG: payments and fees due; ID from SEQ_GEN_ZAHLUNG (GetNextId)
 CREATE TABLE ZAHLUNG (
     ID INT NOT NULL,
-    KNR VARCHAR(100),
+    BELEGID INT,
+    KNR VARCHAR(255),
     TNR INT,
-    TYP VARCHAR(100),
-    BEARBEITER VARCHAR(100),
+    TYP VARCHAR(255),
+    BEARBEITER VARCHAR(255),
     BEARBDATUM DATETIME,
-    ART VARCHAR(100),
+    ART VARCHAR(255),
     GEB_ART INT,
-    SOLL_IST VARCHAR(100),
+    SOLL_IST VARCHAR(255),
     ZAHL_AUS_ID INT,
     DATUM DATETIME,
-    UHRZEIT VARCHAR(100),
+    UHRZEIT VARCHAR(255),
     TEXT TEXT,
-    BELEG VARCHAR(100),
+    BELEG VARCHAR(255),
     BETRAG DECIMAL(18,4),
-    KONTO VARCHAR(100),
-    KOSTENST VARCHAR(100),
-    KOSTENTR VARCHAR(100),
+    KONTO VARCHAR(255),
+    KOSTENST VARCHAR(255),
+    KOSTENTR VARCHAR(255),
     FAELLIGKEIT DATETIME,
     FAKTOR DECIMAL(18,4),
     EINZELPREIS DECIMAL(18,4),
     MWST INT,
     ABW_NR INT,
-    ABW_TYP VARCHAR(100),
-    DP VARCHAR(100),
-    ZBJahr VARCHAR(100),
+    ABW_TYP VARCHAR(255),
+    DP VARCHAR(255),
+    ZBJahr VARCHAR(255),
     ZBLfdNr INT,
     ZBDruckID INT,
     Zahlnummer INT,
-    Status VARCHAR(100),
+    Status VARCHAR(255),
     preiskat INT,
     kursgeb_id INT,
     org_zahlid INT,
     kasse_id INT,
     rchg_info TEXT,
     rchg_sort INT,
-    intern VARCHAR(100),
-    asvg VARCHAR(100),
+    intern VARCHAR(255),
+    asvg VARCHAR(255),
     belegid_tn INT,
-    konto2 VARCHAR(100),
-    zahlart VARCHAR(100),
+    konto2 VARCHAR(255),
+    zahlart VARCHAR(255),
     zpf INT,
     bankid INT,
     matid INT,
-    ih_honart VARCHAR(100),
+    ih_honart VARCHAR(255),
     ih_dkid INT,
     ih_rpid INT,
     quittung_id INT,
+    gutscheinid INT,
     PRIMARY KEY (ID)
 );
 
+-- ZAHLUNG_EXT: third-party providers of payments
+CREATE TABLE ZAHLUNG_EXT (
+    zahlung_id INT,
+    drittanbieter_id INT
+);
+
+-- ZAHL_AUS: outgoing payments; ID from SEQ_GEN_ZAHL_AUS (GetNextId)
+CREATE TABLE ZAHL_AUS (
+    ID INT NOT NULL,
+    ZAHLNR INT,
+    PERSTYP VARCHAR(255),
+    PERSNR INT,
+    KURS VARCHAR(255),
+    NAME_0 VARCHAR(255),
+    NAME_1 VARCHAR(255),
+    VERWENZW_0 VARCHAR(255),
+    VERWENZW_1 VARCHAR(255),
+    VERWENZW_2 VARCHAR(255),
+    BETRAG DOUBLE,
+    BLZ VARCHAR(255),
+    KONTO VARCHAR(255),
+    TYP VARCHAR(255),
+    GEN_DAT DATETIME,
+    XFER_DATUM DATETIME,
+    KORE_KTO VARCHAR(255),
+    KORE_KST VARCHAR(255),
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    Netto DOUBLE,
+    Iban VARCHAR(255),
+    Bic VARCHAR(255),
+    Sepa VARCHAR(255),
+    Mandatrefid VARCHAR(255),
+    Vwz_Sepa VARCHAR(255),
+    Storno_Am DATETIME,
+    bankbez VARCHAR(255),
+    mandant INT,
+    PRIMARY KEY (ID)
+);
+
+-- ZAHL_EIN: incoming payments and direct debits
+CREATE TABLE ZAHL_EIN (
+    ZAHLNR INT,
+    ID INT NOT NULL,
+    PERSTYP VARCHAR(255),
+    PERSNR INT,
+    KURS VARCHAR(255),
+    NAME_0 VARCHAR(255),
+    NAME_1 VARCHAR(255),
+    VERWENZW_0 VARCHAR(255),
+    VERWENZW_1 VARCHAR(255),
+    VERWENZW_2 VARCHAR(255),
+    BETRAG DOUBLE,
+    GEN_DAT DATETIME,
+    XFER_DATUM DATETIME,
+    BEARBEITER VARCHAR(255),
+    BEARBDATUM DATETIME,
+    Netto DOUBLE,
+    Iban VARCHAR(255),
+    Bic VARCHAR(255),
+    Sepa VARCHAR(255),
+    Mandatrefid VARCHAR(255),
+    Faelligkeit DATETIME,
+    Glaeubiger_Id VARCHAR(255),
+    Vwz_Sepa VARCHAR(255),
+    ABW_TNR INT,
+    PRIMARY KEY (ID)
+);
+
+-- ---- Views ----
+
+-- PARTICIPANT: the participants of the bookings, by person number, with their names (AttendanceRepository)
+CREATE VIEW PARTICIPANT AS
+SELECT b.ID AS BELEGID, b.KNR, t.NR AS PNR, t.VORNAME, t.NAME AS NACHNAME
+FROM BELEGUNG b JOIN TEILNEHM t ON t.NR = b.TNR;
+
 -- ---- Sequences ----
 
--- SEQ_GEN_KOMMUNIKATION: keys of KOMMUNIKATION
-CREATE SEQUENCE SEQ_GEN_KOMMUNIKATION;
+CREATE SEQUENCE ANW_ID_GEN; -- keys of ANW
+CREATE SEQUENCE ANW_PROTOCOL_ID_GEN; -- keys of ANW_PROTOCOL
+CREATE SEQUENCE Onlinemeetings_Id_GEN; -- keys of ONLINEMEETINGS
+CREATE SEQUENCE SEQ_AUTO_BEZIEHUNG; -- keys of BEZIEHUNG
+CREATE SEQUENCE SEQ_AUTO_DAT_DOC; -- keys of DAT_DOC
+CREATE SEQUENCE SEQ_AUTO_DOKUMENTEWEB; -- keys of DOKUMENTEWEB
+CREATE SEQUENCE SEQ_AUTO_EMAILANHANG; -- keys of EMAILANHANG
+CREATE SEQUENCE SEQ_AUTO_EPAYMENT; -- keys of EPAYMENT
+CREATE SEQUENCE SEQ_AUTO_FOTO; -- keys of FOTO
+CREATE SEQUENCE SEQ_AUTO_GUTSCHEINE; -- keys of GUTSCHEINE
+CREATE SEQUENCE SEQ_AUTO_GUTSCHEINEPROTOKOLL; -- keys of GUTSCHEINEPROTOKOLL
+CREATE SEQUENCE SEQ_AUTO_kategorien; -- keys of KATEGORIEN
+CREATE SEQUENCE SEQ_AUTO_kurse_kategorien; -- keys of KURSE_KATEGORIEN
+CREATE SEQUENCE SEQ_AUTO_KURSGRUPPE; -- keys of KURSGRUPPE
+CREATE SEQUENCE SEQ_AUTO_KURS_ABWGEB; -- keys of KURS_ABWGEB
+CREATE SEQUENCE SEQ_AUTO_KURS_GEB; -- keys of KURS_GEB
+CREATE SEQUENCE SEQ_AUTO_NEWSL_FB; -- keys of NEWSL_FB
+CREATE SEQUENCE SEQ_AUTO_PROTOKOLLSTAMM; -- keys of PROTOKOLLSTAMM
+CREATE SEQUENCE SEQ_AUTO_STAMMBV; -- keys of STAMMBV
+CREATE SEQUENCE SEQ_AUTO_WEB_WBLOGINS; -- keys of WEB_WBLOGINS
+CREATE SEQUENCE SEQ_GEN_ADRESSEN; -- keys of ADRESSEN (GetNextId)
+CREATE SEQUENCE SEQ_GEN_ADR_PERS; -- keys of ADR_PERS (GetNextId)
+CREATE SEQUENCE SEQ_GEN_BELEGUNG; -- keys of BELEGUNG (GetNextId)
+CREATE SEQUENCE SEQ_GEN_DOZENTEN; -- keys of DOZENTEN (GetNextId)
+CREATE SEQUENCE SEQ_GEN_HLBEZIEHUNG; -- keys of HLBEZIEHUNG (GetNextId)
+CREATE SEQUENCE SEQ_GEN_HLKOMMUNIKATION; -- keys of HLKOMMUNIKATION (GetNextId)
+CREATE SEQUENCE SEQ_GEN_HLKURS_PLANUNG; -- keys of KURS_PLANUNG
+CREATE SEQUENCE SEQ_GEN_KOMMUNIKATION; -- keys of KOMMUNIKATION (GetNextId)
+CREATE SEQUENCE SEQ_GEN_KURSTAGE; -- keys of KURSTAGE (GetNextId)
+CREATE SEQUENCE SEQ_GEN_Rechnung; -- keys of RECHNUNG (GetNextId)
+CREATE SEQUENCE SEQ_GEN_TEILNEHM; -- keys of TEILNEHM (GetNextId)
+CREATE SEQUENCE SEQ_GEN_TERMINE; -- keys of TERMINE (GetNextId)
+CREATE SEQUENCE SEQ_GEN_ZAHLUNG; -- keys of ZAHLUNG (GetNextId)
+CREATE SEQUENCE SEQ_GEN_ZAHL_AUS; -- keys of ZAHL_AUS (GetNextId)
 
--- SEQ_AUTO_STAMMBV: keys of STAMMBV
-CREATE SEQUENCE SEQ_AUTO_STAMMBV;
+-- ---- Triggers ----
 
--- SEQ_AUTO_WEB_WBLOGINS: keys of WEB_WBLOGINS
-CREATE SEQUENCE SEQ_AUTO_WEB_WBLOGINS;
+-- An insert without a key (NULL or 0) takes the next value of the key's sequence, as the Oracle insert triggers do;
+-- the dialect then reads it back with CURRVAL.
+CREATE TRIGGER TR_ANW_ID BEFORE INSERT ON ANW FOR EACH ROW
+    SET NEW.ID = CASE WHEN NEW.ID IS NULL OR NEW.ID = 0 THEN NEXT VALUE FOR ANW_ID_GEN ELSE NEW.ID END;
+CREATE TRIGGER TR_ANW_PROTOCOL_ID BEFORE INSERT ON ANW_PROTOCOL FOR EACH ROW
+    SET NEW.ID = CASE WHEN NEW.ID IS NULL OR NEW.ID = 0 THEN NEXT VALUE FOR ANW_PROTOCOL_ID_GEN ELSE NEW.ID END;
+CREATE TRIGGER TR_BEZIEHUNG_ID BEFORE INSERT ON BEZIEHUNG FOR EACH ROW
+    SET NEW.id = CASE WHEN NEW.id IS NULL OR NEW.id = 0 THEN NEXT VALUE FOR SEQ_AUTO_BEZIEHUNG ELSE NEW.id END;
+CREATE TRIGGER TR_DAT_DOC_ID BEFORE INSERT ON DAT_DOC FOR EACH ROW
+    SET NEW.LfdNr = CASE WHEN NEW.LfdNr IS NULL OR NEW.LfdNr = 0 THEN NEXT VALUE FOR SEQ_AUTO_DAT_DOC ELSE NEW.LfdNr END;
+CREATE TRIGGER TR_DOKUMENTEWEB_ID BEFORE INSERT ON DOKUMENTEWEB FOR EACH ROW
+    SET NEW.Id = CASE WHEN NEW.Id IS NULL OR NEW.Id = 0 THEN NEXT VALUE FOR SEQ_AUTO_DOKUMENTEWEB ELSE NEW.Id END;
+CREATE TRIGGER TR_EMAILANHANG_ID BEFORE INSERT ON EMAILANHANG FOR EACH ROW
+    SET NEW.id = CASE WHEN NEW.id IS NULL OR NEW.id = 0 THEN NEXT VALUE FOR SEQ_AUTO_EMAILANHANG ELSE NEW.id END;
+CREATE TRIGGER TR_EPAYMENT_ID BEFORE INSERT ON EPAYMENT FOR EACH ROW
+    SET NEW.Id = CASE WHEN NEW.Id IS NULL OR NEW.Id = 0 THEN NEXT VALUE FOR SEQ_AUTO_EPAYMENT ELSE NEW.Id END;
+CREATE TRIGGER TR_FOTO_ID BEFORE INSERT ON FOTO FOR EACH ROW
+    SET NEW.ID = CASE WHEN NEW.ID IS NULL OR NEW.ID = 0 THEN NEXT VALUE FOR SEQ_AUTO_FOTO ELSE NEW.ID END;
+CREATE TRIGGER TR_GUTSCHEINE_ID BEFORE INSERT ON GUTSCHEINE FOR EACH ROW
+    SET NEW.id = CASE WHEN NEW.id IS NULL OR NEW.id = 0 THEN NEXT VALUE FOR SEQ_AUTO_GUTSCHEINE ELSE NEW.id END;
+CREATE TRIGGER TR_GUTSCHEINEPROTOKOLL_ID BEFORE INSERT ON GUTSCHEINEPROTOKOLL FOR EACH ROW
+    SET NEW.id = CASE WHEN NEW.id IS NULL OR NEW.id = 0 THEN NEXT VALUE FOR SEQ_AUTO_GUTSCHEINEPROTOKOLL ELSE NEW.id END;
+CREATE TRIGGER TR_KATEGORIEN_ID BEFORE INSERT ON KATEGORIEN FOR EACH ROW
+    SET NEW.id = CASE WHEN NEW.id IS NULL OR NEW.id = 0 THEN NEXT VALUE FOR SEQ_AUTO_kategorien ELSE NEW.id END;
+CREATE TRIGGER TR_KURSE_KATEGORIEN_ID BEFORE INSERT ON KURSE_KATEGORIEN FOR EACH ROW
+    SET NEW.id = CASE WHEN NEW.id IS NULL OR NEW.id = 0 THEN NEXT VALUE FOR SEQ_AUTO_kurse_kategorien ELSE NEW.id END;
+CREATE TRIGGER TR_KURSGRUPPE_ID BEFORE INSERT ON KURSGRUPPE FOR EACH ROW
+    SET NEW.ID = CASE WHEN NEW.ID IS NULL OR NEW.ID = 0 THEN NEXT VALUE FOR SEQ_AUTO_KURSGRUPPE ELSE NEW.ID END;
+CREATE TRIGGER TR_KURS_ABWGEB_ID BEFORE INSERT ON KURS_ABWGEB FOR EACH ROW
+    SET NEW.Id = CASE WHEN NEW.Id IS NULL OR NEW.Id = 0 THEN NEXT VALUE FOR SEQ_AUTO_KURS_ABWGEB ELSE NEW.Id END;
+CREATE TRIGGER TR_KURS_GEB_ID BEFORE INSERT ON KURS_GEB FOR EACH ROW
+    SET NEW.ID = CASE WHEN NEW.ID IS NULL OR NEW.ID = 0 THEN NEXT VALUE FOR SEQ_AUTO_KURS_GEB ELSE NEW.ID END;
+CREATE TRIGGER TR_KURS_PLANUNG_ID BEFORE INSERT ON KURS_PLANUNG FOR EACH ROW
+    SET NEW.Id = CASE WHEN NEW.Id IS NULL OR NEW.Id = 0 THEN NEXT VALUE FOR SEQ_GEN_HLKURS_PLANUNG ELSE NEW.Id END;
+CREATE TRIGGER TR_NEWSL_FB_ID BEFORE INSERT ON NEWSL_FB FOR EACH ROW
+    SET NEW.Id = CASE WHEN NEW.Id IS NULL OR NEW.Id = 0 THEN NEXT VALUE FOR SEQ_AUTO_NEWSL_FB ELSE NEW.Id END;
+CREATE TRIGGER TR_ONLINEMEETINGS_ID BEFORE INSERT ON ONLINEMEETINGS FOR EACH ROW
+    SET NEW.Id = CASE WHEN NEW.Id IS NULL OR NEW.Id = 0 THEN NEXT VALUE FOR Onlinemeetings_Id_GEN ELSE NEW.Id END;
+CREATE TRIGGER TR_PROTOKOLLSTAMM_ID BEFORE INSERT ON PROTOKOLLSTAMM FOR EACH ROW
+    SET NEW.Id = CASE WHEN NEW.Id IS NULL OR NEW.Id = 0 THEN NEXT VALUE FOR SEQ_AUTO_PROTOKOLLSTAMM ELSE NEW.Id END;
+CREATE TRIGGER TR_STAMMBV_ID BEFORE INSERT ON STAMMBV FOR EACH ROW
+    SET NEW.id = CASE WHEN NEW.id IS NULL OR NEW.id = 0 THEN NEXT VALUE FOR SEQ_AUTO_STAMMBV ELSE NEW.id END;
+CREATE TRIGGER TR_WEB_WBLOGINS_ID BEFORE INSERT ON WEB_WBLOGINS FOR EACH ROW
+    SET NEW.id = CASE WHEN NEW.id IS NULL OR NEW.id = 0 THEN NEXT VALUE FOR SEQ_AUTO_WEB_WBLOGINS ELSE NEW.id END;
+
+-- ---- Functions ----
+
+-- angemeldet_anz: the bookings of a course that take a seat (STATUS_1 blank, A, T or P, as CourseMapping.RequiresSeat;
+-- TRIM gives NULL for a blank text in ORACLE mode)
+CREATE FUNCTION angemeldet_anz(p_knr VARCHAR2) RETURN NUMBER AS
+    n NUMBER;
+BEGIN
+    SELECT COUNT(*) INTO n FROM BELEGUNG
+    WHERE KNR = p_knr AND (TRIM(STATUS_1) IS NULL OR LOWER(TRIM(STATUS_1)) IN ('a', 't', 'p'));
+    RETURN n;
+END;
+
+-- angemeldet_wart: the bookings of a course on its waiting list (STATUS_1 W, as CourseMapping.IsWaitingList)
+CREATE FUNCTION angemeldet_wart(p_knr VARCHAR2) RETURN NUMBER AS
+    n NUMBER;
+BEGIN
+    SELECT COUNT(*) INTO n FROM BELEGUNG WHERE KNR = p_knr AND LOWER(TRIM(STATUS_1)) = 'w';
+    RETURN n;
+END;
+
+-- ---- Rows ----
+
+-- GRUNDSYS: the one row of the institution (GlobalInfos.BaseGRUNDSYS reads it; 45 minutes a lesson, the code's default)
+INSERT INTO GRUNDSYS (USTDMIN) VALUES (45);
