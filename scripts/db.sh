@@ -57,7 +57,8 @@ create)
     mariadb -uroot -h127.0.0.1 -P"$port" --init-command="SET SESSION sql_mode='$mode'" "$db" < "$schema"
     bin="$PWD/006_cyvivanConnect/bin/Debug"
     # csharp (Mono's C# shell) exits with 0 even where the code throws: success is the line it prints.
-    out=$(MONO_PATH="$bin" csharp -r:"$bin/cyvivan.Connect.ServiceInterface.dll" -r:"$bin/cyvivan.Connect.ServiceModel.dll" -e "
+    # RabbitMQ.Client is named first: csharp would otherwise bind Mono's own older copy beside csharp.exe.
+    out=$(MONO_PATH="$bin" csharp -r:"$bin/RabbitMQ.Client.dll" -r:"$bin/cyvivan.Connect.ServiceInterface.dll" -r:"$bin/cyvivan.Connect.ServiceModel.dll" -e "
         var info = cyvivan.Connect.ServiceInterface.Migrations.SqlMigrationRunner.MigrateToLatest(new cyvivan.Connect.ServiceModel.TargetSystemConfig {
             ConnectionString = \"$(url)Database=$db;\", DbType = cyvivan.Connect.ServiceModel.DbTypeEnum.$dbtype,
             TargetType = cyvivan.Connect.ServiceModel.TargetSystemEnum.$target });
