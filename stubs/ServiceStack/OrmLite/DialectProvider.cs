@@ -243,9 +243,13 @@ namespace ServiceStack.OrmLite
         private static readonly Regex Top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+(TOP\s*(\(\s*(\d+)\s*\)|(\d+)))", RegexOptions.IgnoreCase);
         private static readonly Regex IsNull = new Regex(@"\bISNULL(\s*\()", RegexOptions.IgnoreCase);
         private static readonly Regex ColonParam = new Regex(@"(?<![:\w]):(\w+)");
+        private static readonly Regex TableFunction = new Regex(@"\bFROM\s+((?:dbo\.)?(fn\w+))\s*\(([^()]*)\)", RegexOptions.IgnoreCase);
         private static readonly Regex DbmsRandom = new Regex(@"\bdbms_random\.value\b", RegexOptions.IgnoreCase);
 
-        /// <summary>SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL.</summary>
+        /// <summary>
+        /// SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL; a table-valued
+        /// function fnX(a, b), which MariaDB lacks, is read from the view fnX with its arguments in ARG1, ARG2.
+        /// </summary>
         public static string ForSqlServer(string sql)
         {
             var masked = Mask(sql, true);
@@ -258,6 +262,12 @@ namespace ServiceStack.OrmLite
             }
             foreach (Match m in IsNull.Matches(masked))
                 edits.Add((m.Index, 6, "IFNULL"));
+            foreach (Match m in TableFunction.Matches(masked))
+            {
+                var args = sql.Substring(m.Groups[3].Index, m.Groups[3].Length).Split(',');
+                var where = string.Join(" AND ", args.Select((a, i) => $"ARG{i + 1} = {a.Trim()}"));
+                edits.Add((m.Index, m.Length, $"FROM (SELECT * FROM {m.Groups[1].Value} WHERE {where}) {m.Groups[2].Value}"));
+            }
             return Apply(sql, edits);
         }
 
