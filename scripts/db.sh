@@ -56,7 +56,7 @@ create)
         -e "DROP DATABASE IF EXISTS $db; CREATE DATABASE $db CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci"
     # One batch, as TestDatabases sends it: the client splits at no delimiter, so function bodies keep their ';'.
     mariadb -uroot -h127.0.0.1 -P"$port" --init-command="SET SESSION sql_mode='$mode'" --delimiter='/*no delimiter*/' "$db" < "$schema"
-    bin="$PWD/006_cyvivanConnect/bin/Debug"
+    bin="$PWD/006_cyvivanConnect/bin/Release"
     # csharp (Mono's C# shell) exits with 0 even where the code throws: success is the line it prints. RabbitMQ.Client
     # is named first, or Mono binds the older one of its GAC.
     out=$(MONO_PATH="$bin" csharp -r:"$bin/RabbitMQ.Client.dll" -r:"$bin/cyvivan.Connect.ServiceInterface.dll" -r:"$bin/cyvivan.Connect.ServiceModel.dll" -e "

@@ -1,14 +1,14 @@
 #!/usr/bin/env bash
-# Builds the solution, starts the private MariaDB (scripts/db.sh) and RabbitMQ (scripts/mq.sh), runs all tests
+# Builds the solution (Release: Debug builds of the updater only ping the local service), starts the private MariaDB (scripts/db.sh) and RabbitMQ (scripts/mq.sh), runs all tests
 # on Mono, stops both. The tests find the database through CYVIVAN_TEST_DB (a MySqlConnector connection string
 # without a database) and the broker through CYVIVAN_TEST_MQ (an amqp:// address).
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 
-dotnet build Backend.sln -nologo -clp:ErrorsOnly
+dotnet build Backend.sln -c Release -nologo -clp:ErrorsOnly
 trap 'scripts/mq.sh stop; scripts/db.sh stop' EXIT
 CYVIVAN_TEST_DB="$(scripts/db.sh start)"
 CYVIVAN_TEST_MQ="$(scripts/mq.sh start)"
 export CYVIVAN_TEST_DB CYVIVAN_TEST_MQ
-dotnet test Backend.sln --no-build -nologo "$@"
+dotnet test Backend.sln -c Release --no-build -nologo "$@"

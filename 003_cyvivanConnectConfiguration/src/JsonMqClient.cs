@@ -4,14 +4,12 @@ using System.Linq;
 using System.Net.Security;
 using System.Net.Sockets;
 using cyvivan.Connect.MQ;
-using cyvivan.Connect.LISSY;
-using cyvivan.Connect.Privoria;
 using cyvivan.Connect.ServiceModel;
 using ServiceStack.Text;
 using cyvivan.Connect.ServiceInterface;
 using ServiceStack.Logging;
 
-namespace cyvivan.Connect.Configuration
+namespace cyvivan.Connect.MQ
 {
     /// <summary>
     /// Specialized RabbitMQ client for json.
@@ -30,6 +28,14 @@ namespace cyvivan.Connect.Configuration
         /// <param name="defaultExchange">Name of the exchange to use or empty to use the default exchange.</param>
         public JsonMqClient(MqChannelFactory factory, string defaultExchange)
             : base(factory, defaultExchange, obj => JsonSerializer.SerializeToString(obj), (s, t) => JsonSerializer.DeserializeFromString(s, t))
+        {
+        }
+
+        /// <summary>
+        /// Creates a new instance that sends requests to each of the given exchanges.
+        /// </summary>
+        public JsonMqClient(MqChannelFactory factory, string[] exchanges)
+            : base(factory, exchanges, obj => JsonSerializer.SerializeToString(obj), (s, t) => JsonSerializer.DeserializeFromString(s, t))
         {
         }
 

@@ -421,7 +421,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// Writes the file only if something changed, so an up-to-date config keeps its timestamp
         /// and formatting.
         /// </summary>
-        public static bool UpgradeAppConfig(string configPath, string targetFramework = ".NETFramework,Version=v4.7.2")
+        public static bool UpgradeAppConfig(this string configPath, string targetFramework = ".NETFramework,Version=v4.7.2")
         {
             var res = false;
             var xdoc = XDocument.Load(configPath);

@@ -12,6 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using cyvivan.Connect.MQ;
 using cyvivan.Connect.ServiceInterface;
+using cyvivan.Connect.ServiceInterface.Migrations;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.Updater

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace cyvivan.Connect.ServiceInterface
+namespace cyvivan.Connect
 {
     /// <summary>
     /// Static helpers for retrying an action and for running work on a pool thread with an optional
