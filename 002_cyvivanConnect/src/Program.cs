@@ -54,7 +54,7 @@ namespace cyvivan.Connect
                         s.ConstructUsing(name => new cyvivanConnectService());     
                         // Embedded resources are served from the assembly holding
                         // cyvivanConnectAppHostExtensions.
-                        s.WhenStarted(tc => tc.Start(concurrentSyncToWP: true, resourcePathProvider: (appHost) => new ResourceVirtualPathProvider(appHost, typeof(cyvivanConnectAppHostExtensions))));
+                        s.WhenStarted(tc => tc.Start(resourcePathProviderFactory: (appHost) => new ResourceVirtualPathProvider(appHost, typeof(cyvivanConnectAppHostExtensions))));
                         s.WhenStopped(tc => tc.Stop());                       
                     });
                     x.SetDescription("cyvivan.Connect - Kommunikationsdienst zwischen Kursverwaltungsprogramm und Homepage"); 

@@ -10,8 +10,6 @@ using System.Reflection;
 using System.Threading;
 using cyvivan.Connect.MQ;
 using cyvivan.Connect.ServiceInterface;
-using cyvivan.Connect.ServiceInterface.NewsService;
-using cyvivan.Connect.ServiceInterface.WordpressService;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect

@@ -34,5 +34,21 @@ namespace cyvivan.Connect
                 return false;
             return options.Any(opt => comparer.Equals(input, opt));
         }
+
+        /// <summary>
+        /// The object as gzip-compressed UTF-8 JSON.
+        /// </summary>
+        public static byte[] ToCompressedJsonBytes<T>(this T obj)
+        {
+            var json = System.Text.Encoding.UTF8.GetBytes(ServiceStack.Text.JsonSerializer.SerializeToString(obj));
+            using (var output = new System.IO.MemoryStream())
+            {
+                using (var gzip = new System.IO.Compression.GZipStream(output, System.IO.Compression.CompressionMode.Compress))
+                {
+                    gzip.Write(json, 0, json.Length);
+                }
+                return output.ToArray();
+            }
+        }
     }
 }

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using cyvivan.Connect.ServiceInterface;
-using cyvivan.Connect.ServiceInterface.EventSourcing;
-using cyvivan.Connect.ServiceInterface.Shared;
 using ServiceStack;
 using ServiceStack.Logging;
 using ServiceStack.Messaging;

@@ -380,6 +380,39 @@ namespace cyvivan.Connect.MessageService
 			}
 		}
 
+		/// <summary>
+		/// Pending messages are bodies of T's own table whose job is not acked yet. Each one found gets
+		/// updateEntity and its job updateJob, both saved; returns how many were found.
+		/// </summary>
+		public int EditPendingMessage<T>(Expression<Func<T, bool>> filter, Action<T> updateEntity, Action<SqlMessageQueueItem> updateJob) where T : ServiceStack.Model.IHasId<int>
+		{
+			using (var storage = this._dbConnectionFactory())
+			{
+				var db = storage.Connection;
+				var count = 0;
+				foreach (var entity in db.Select(filter))
+				{
+					var contentId = entity.Id;
+					var job = db.Single<SqlMessageQueueItem>(x => x.ContentType == typeof(T) && x.ContentId == contentId && x.Acked == false);
+					if (job == null)
+						continue;
+
+					count++;
+					if (updateEntity != null)
+					{
+						updateEntity(entity);
+						db.Update(entity);
+					}
+					if (updateJob != null)
+					{
+						updateJob(job);
+						db.Update(job);
+					}
+				}
+				return count;
+			}
+		}
+
 		public List<SendEmail> GetMails(long dataContextId)
 		{
 			using (var storage = this._dbConnectionFactory())
