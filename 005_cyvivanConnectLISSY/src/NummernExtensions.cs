@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using ServiceStack;
 using ServiceStack.OrmLite;
 using cyvivan.Connect.ServiceInterface;
@@ -9,31 +8,18 @@ using cyvivan.Connect.ServiceModel;
 namespace cyvivan.Connect.LISSY
 {
     /// <summary>
-    /// LISSY's ids and number ranges. Ids come from the one-row table NEXTID (report ids from
-    /// NEXTREPID), which holds the last id handed out; numbers come from the ranges of table NR.
+    /// LISSY's ids and number ranges. Ids come from the sequence dbo.sq_NextId (report ids from
+    /// the one-row table NEXTREPID, which holds the last one handed out); numbers come from the
+    /// ranges of table NR.
     /// </summary>
     public static class NummernExtensions
     {
-        private static readonly ConditionalWeakTable<IOrmLiteDbContext, Queue<int>> s_reservedIds = new ConditionalWeakTable<IOrmLiteDbContext, Queue<int>>();
-
         /// <summary>
-        /// The next free id. When the context holds no reserved ids, <paramref name="count"/> ids
-        /// are taken from NEXTID at once and the rest is kept for the next calls on this context.
+        /// The next free id. count is the number of ids the caller is about to draw; the sequence
+        /// hands out each one atomically, so it needs no reservation.
         /// </summary>
-        public static int GetNextId(this IOrmLiteDbContext db, int count = 1)
-        {
-            var reserved = s_reservedIds.GetOrCreateValue(db);
-            lock (reserved)
-            {
-                if (reserved.Count == 0)
-                {
-                    var last = Reserve(db, "NEXTID", Math.Max(1, count));
-                    for (var id = last - Math.Max(1, count) + 1; id <= last; id++)
-                        reserved.Enqueue(id);
-                }
-                return reserved.Dequeue();
-            }
-        }
+        public static int GetNextId(this IOrmLiteDbContext db, int count = 1) =>
+            db.Connection.SqlScalar<int>("select next value for dbo.sq_NextId");
 
         /// <summary>The next id of a report (table NEXTREPID).</summary>
         public static int GetNextREPId(this IOrmLiteDbContext db) => Reserve(db, "NEXTREPID", 1);
