@@ -6,6 +6,10 @@ namespace cyvivan.Connect.LISSY
 	[Schema("dbo")]
 	public class CONF2LOG
 	{
+		[Alias("CONF2LOG_ID")]
+		[AutoIncrement]
+		public int Id { get; set; }
+
 		public int? CONFID { get; set; }
 		public int? LOGID { get; set; }
 		public int? MSK { get; set; }

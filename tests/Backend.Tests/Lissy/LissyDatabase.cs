@@ -3,6 +3,7 @@ using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 using ServiceStack.OrmLite;
 using ServiceStack.OrmLite.SqlServer;
+using ServiceStack.VirtualPath;
 
 namespace Backend.Tests.Lissy
 {
@@ -27,13 +28,16 @@ namespace Backend.Tests.Lissy
                     ExportOptions = new ExportOptions(),
                     NotificationOptions = new NotificationOptions(),
                     MandateOptions = new MandateOptions(),
-                    UserAccountOptions = new UserAccountOptions(),
+                    UserAccountOptions = new UserAccountOptions { PromotionalUseStrategy = PromotionalUseStrategy.None },
                     LecturerAccountOptions = new LecturerAccountOptions(),
                     CourseRequestOptions = new CourseRequestOptions(),
+                    SearchOptions = new SearchOptionsConfig(),
                 },
                 Shared = new SharedConfiguration(),
                 Institution = new Institution { Name = "Volkshochschule Musterstadt" },
             };
+            ConfigManager.SqlTemplates = new FileSystemSqlTemplateRepository(Config,
+                new cyvivanVirtualPathProvider(null, new ResourceVirtualPathProvider(null, typeof(FileSystemSqlTemplateRepository))));
             Db = new DbContext(Factory, State, Config);
         }
 
