@@ -36,8 +36,10 @@ namespace Backend.Tests.Lissy
                 Shared = new SharedConfiguration(),
                 Institution = new Institution { Name = "Volkshochschule Musterstadt" },
             };
-            ConfigManager.SqlTemplates = new FileSystemSqlTemplateRepository(Config,
-                new cyvivanVirtualPathProvider(null, new ResourceVirtualPathProvider(null, typeof(FileSystemSqlTemplateRepository))));
+            // The templates and scripts embedded in 006, as the service reads them without a program folder.
+            var templates = new cyvivanVirtualPathProvider(null, new ResourceVirtualPathProvider(null, typeof(FileSystemSqlTemplateRepository)));
+            ConfigManager.SqlTemplates = new FileSystemSqlTemplateRepository(Config, templates);
+            ConfigManager.ScriptRepository = new FileSystemScriptRepository(templates);
             Db = new DbContext(Factory, State, Config);
         }
 

@@ -1,0 +1,1 @@
+KURS.KURS_ID in (@CourseId)
