@@ -74,7 +74,7 @@ namespace cyvivan.Connect.Privoria
             userAccount.LinkedPersons = GetLinkedPersons(dbContext, userAccountId, privoriaEntity.IsCompany());
 
             // all adresses for this user
-            var allPersonIds = userAccount.GetAllPersonIds(addAccountId: true, personsOnly: false, allContacts: true);
+            var allPersonIds = userAccount.GetAllPersonIds(true, false, true);
             // Every person id the account refers to (the account itself, bank holders, recipients,
             // links and contacts) is loaded as a person. A missing one throws from GetPersonById.
             foreach (var personId in allPersonIds)
@@ -314,7 +314,7 @@ namespace cyvivan.Connect.Privoria
                 }
 
                 // save user infos
-                foreach (var p in userAccount.PersonList.GetChangedEntries(addParentAsWell: true))
+                foreach (var p in userAccount.PersonList.GetChangedEntries(true))
                 {
                     var teiln = default(TPrivoriaEntity);
                     if (privoriaDict.ContainsKey(p.Id.LocalId))

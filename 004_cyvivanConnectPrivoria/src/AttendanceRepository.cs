@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ServiceStack.Logging;
 using ServiceStack.OrmLite;
 using cyvivan.Connect.Privoria.Entities;
 using cyvivan.Connect.ServiceInterface;
@@ -11,8 +12,10 @@ namespace cyvivan.Connect.Privoria
     /// <summary>
     /// Repository for attendance data
     /// </summary>
-    public class AttendanceRepository : AttendanceRepositoryBase
+    public partial class AttendanceRepository : AttendanceRepositoryBase
     {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(AttendanceRepository));
+
         /// <summary>
         /// Not read by any method in this class.
         /// </summary>
@@ -28,7 +31,6 @@ namespace cyvivan.Connect.Privoria
         /// <param name="dbContext">Datenbank context</param>
         /// <param name="courseId">Id of the course</param>
         /// <param name="attendance">Attendance properties</param>
-        override
         public void UpdateAttendances(IOrmLiteDbContext dbContext, int courseId, CourseAttendances attendance)
         {
             /*
@@ -196,7 +198,6 @@ namespace cyvivan.Connect.Privoria
         /// <param name="dbContext">Database context</param>
         /// <param name="courseId">Id of the course</param>
         /// <returns>Returns a course attendance object that holds info about dates and attendance status for the respective course attendees</returns>
-        override
         public CourseAttendances GetAttendances(IOrmLiteDbContext dbContext, int courseId, CourseExportContext exportContext)
         {
             // Dates marked "V" and attendance with status 13, 6, 9, 5 or 10 are excluded at every
@@ -351,12 +352,7 @@ namespace cyvivan.Connect.Privoria
                                                atts.All(a => a.ANW.KONFERFOLG != 8) ? AttendanceConfirmationStatus.Interrupted :
                                                AttendanceConfirmationStatus.Unknown
                                    },
-                                   PersonId = new GlobalId
-                                   {
-                                       LocalId = g.Info.PERSON.PNR,
-                                       LocalIdSpecified = true,
-                                       Owner = "UserLocalId"
-                                   }
+                                   PersonId = new GlobalId(null, null, g.Info.PERSON.PNR)
                                })
 
             .ToArray()

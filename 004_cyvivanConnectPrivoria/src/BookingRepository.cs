@@ -13,6 +13,7 @@ using CooperationCourse = cyvivan.Connect.ServiceModel.CooperationCourse;
 using CooperationVendor = cyvivan.Connect.ServiceModel.CooperationVendor;
 using Person = cyvivan.Connect.ServiceModel.Person;
 using RegistrationMode = cyvivan.Connect.ServiceModel.RegistrationMode;
+using CourseType = cyvivan.Connect.ServiceModel.OrderDetailType;
 using ServiceStack.OrmLite;
 
 namespace cyvivan.Connect.Privoria
@@ -106,7 +107,7 @@ namespace cyvivan.Connect.Privoria
                     belegung.KONTO = odCtx.Order.BankAccount.AccountNumber;
                     belegung.BIC = odCtx.Order.BankAccount.Bic;
                     belegung.IBAN = odCtx.Order.BankAccount.Iban;
-                    belegung.BANK = odCtx.Order.BankAccount.BankName.Truncate(30, useAbbreviation: true);
+                    belegung.BANK = odCtx.Order.BankAccount.BankName.Truncate(30, addEllipsis: true);
                     // "S" for sepa is set only when an IBAN is present. Without an IBAN the field
                     // keeps its previous value.
                     if (!odCtx.Order.BankAccount.Iban.IsNullOrEmpty())
@@ -201,7 +202,7 @@ namespace cyvivan.Connect.Privoria
                 {
                     // A link is needed only if someone other than the account owner takes part, or
                     // if one attendee books more than one seat.
-                    if (orderDetail.GetAllPersonIds(treatUnspecifiedAsMainPerson: true).Any(id => id != internalOrder.UserAccountId) || orderDetail.Attendants.Any(att => att.Quantity > 1))
+                    if (orderDetail.Attendants.Select(att => att.PersonId.IsEmpty() ? internalOrder.UserAccountId : att.PersonId).Any(id => id != internalOrder.UserAccountId) || orderDetail.Attendants.Any(att => att.Quantity > 1))
                     {
                         ctx.ExplicitlyLinked = true;
                         ctx.ExplicitlyLinkedPayer = internalOrder.UserAccount.GetPerson(internalOrder.UserAccountId);
@@ -214,7 +215,7 @@ namespace cyvivan.Connect.Privoria
             var accounts = isPrivoriaV5 ? ctx.CompanyMode : ctx.ExplicitlyLinked;
             // True when the payer is not among the attendees. With the empty GlobalId as payer,
             // this is true whenever no attendee has the empty id.
-            var missingAccounts = orderDetail.GetAllPersonIds(treatUnspecifiedAsMainPerson: true).All(id => id != ctx.ExplicitlyLinkedPayerId);
+            var missingAccounts = orderDetail.Attendants.Select(att => att.PersonId.IsEmpty() ? internalOrder.UserAccountId : att.PersonId).All(id => id != ctx.ExplicitlyLinkedPayerId);
             if (ctx.ExplicitlyLinked)
             {
                 if (accounts && missingAccounts)
@@ -289,7 +290,7 @@ namespace cyvivan.Connect.Privoria
                 {
                     internalOrder.AddProtocol(Localization.Booking.TreatMainPersonAsCompanyHeader,
                         Localization.Booking.TreatMainPersonAsCompanyBody.Fmt(internalOrder.UserAccount, orderDetail.Course),
-                        translationKey: "info.booking.mode.company");                    
+                        routingKey: "info.booking.mode.company");                    
                 }
             }
 
@@ -356,7 +357,7 @@ namespace cyvivan.Connect.Privoria
                 // price. For a single unit both are cleared.
                 SetRegularFee(zahlung, attendee.Quantity, fee.RegularFee);
             }
-            if (attendee.IsDiscounted() == true && attendee.Fees.AppliedDiscount.CanApplyDiscountOnFee(fee))
+            if (attendee.IsDiscounted() == true && BookingExtensions.CanApplyDiscountOnFee(attendee.Fees.AppliedDiscount, fee))
             {
                 // A restrictive discount with no source, or with the user's default discount as
                 // its source, is booked as a manual discount. Every other discount is booked as a
@@ -385,7 +386,7 @@ namespace cyvivan.Connect.Privoria
                     // The "(erm. <id>)" marker in the text is what IsDiscounted later looks for to
                     // rebuild the original amount and the reduction. The text is kept to 60
                     // characters.
-                    zahlung.TEXT = StringHelper.AppendIfNotEmpty(zahlung.TEXT, $"(erm. {attendee.Fees.AppliedDiscount.DiscountDetails.Id})", appendBefore: " ").Truncate(60);
+                    zahlung.TEXT = StringHelper.AppendIfNotEmpty(zahlung.TEXT, $"(erm. {attendee.Fees.AppliedDiscount.DiscountDetails.Id})", delimiter: " ").Truncate(60);
                     zahlung.BETRAG = remainingTotal;
                     yield return zahlung;
                 }
@@ -465,7 +466,7 @@ namespace cyvivan.Connect.Privoria
                 {
                     OrmLiteOrderRepositoryBase<BELEGUNG>.log.Error($"XML Anmeldung für Benutzer(main) {internalOrder.UserAccount} konnte nicht angelegt werden.", ex);
                     internalOrder.AddProtocol("XML Anmeldung", $"XML Anmeldung für Benutzer(main) {internalOrder.UserAccount} konnte nicht angelegt werden.",
-                        translationKey: "error.booking.xml.course", recipient: ProtocolRecipient.All);
+                        routingKey: "error.booking.xml.course", recipient: ProtocolRecipient.All);
                 }
             }
 
@@ -483,7 +484,7 @@ namespace cyvivan.Connect.Privoria
                 {
                     OrmLiteOrderRepositoryBase<BELEGUNG>.log.Error($"XML Anmeldung für Benutzer(abw) {internalOrder.UserAccount} zu Kurs {odInfo.OrderDetail.Course} konnte nicht angelegt werden.", ex);
                     internalOrder.AddProtocol("XML Anmeldung", $"XML Anmeldung für Benutzer(abw) {internalOrder.UserAccount} zu Kurs {odInfo.OrderDetail.Course} konnte nicht angelegt werden.",
-                        translationKey: "error.booking.xml.course", recipient: ProtocolRecipient.All);
+                        routingKey: "error.booking.xml.course", recipient: ProtocolRecipient.All);
                     odInfo.OrderDetail.BookingStatus = BookingStatus.Failed;
                 }
             }
@@ -589,7 +590,7 @@ namespace cyvivan.Connect.Privoria
                 if (creditCardInfo != null)
                 {
                     epayment.type = epaymentTransactionInfo.PaymentMethod;
-                    epayment.institution = creditCardInfo.Type.Truncate(100, useAbbreviation: true);
+                    epayment.institution = creditCardInfo.Type.Truncate(100, addEllipsis: true);
                     if (!creditCardInfo.LastName.IsNullOrEmpty())
                     {
                         epayment.cardholder = "{0} {1}".Fmt(creditCardInfo.FirstName, creditCardInfo.LastName);
@@ -642,14 +643,14 @@ namespace cyvivan.Connect.Privoria
                                 {
                                     log.Warn($"Rechnung konnte nicht erstellt werden da es bereits eine Rechnung existiert. Belegung: {belegung.Id} (Tan: {order.Tan}, TN: {belegung.TNR}, KNR: {belegung.KNR})");
                                     order.AddProtocol("Rechnung nicht erstellt", $"Rechnung konnte nicht erstellt werden da es bereits eine Rechnung existiert. (Tan: {order.Tan}, TN: {belegung.TNR}, KNR: {belegung.KNR})",
-                                                translationKey: "warn.booking.invoice.created");
+                                                routingKey: "warn.booking.invoice.created");
                                     createInvoice = false;
                                 }
                                 else if (person == null)
                                 {
                                     log.Error($"Rechnung konnte nicht erstellt werden da ZPF nicht gefunden wurde. Belegung: {belegung.Id} (Tan: {order.Tan}, TN: {belegung.TNR}, KNR: {belegung.KNR})");
                                     order.AddProtocol("Rechnung nicht erstellt", $"Rechnung konnte nicht erstellt werden da ZPF nicht gefunden wurde (Tan: {order.Tan}, TN: {belegung.TNR}, KNR: {belegung.KNR})",
-                                                translationKey: "error.booking.invoice.created");
+                                                routingKey: "error.booking.invoice.created");
                                     createInvoice = false;
                                 }
                                 else
@@ -670,7 +671,7 @@ namespace cyvivan.Connect.Privoria
                                             createInvoice = false;
                                             log.Error($"Rechnung konnte nicht erstellt werden da Zahl oder Belegnummer nicht geladen werden konnten. Belegung: {belegung.Id} (Tan: {order.Tan}, TN: {belegung.TNR}, KNR: {belegung.KNR})");
                                             order.AddProtocol("Rechnung nicht erstellt", $"Rechnung konnte nicht erstellt werden da Zahl oder Belegnummer nicht geladen werden konnten. (Tan: {order.Tan}, TN: {belegung.TNR}, KNR: {belegung.KNR})",
-                                                translationKey: "error.booking.invoice.created");
+                                                routingKey: "error.booking.invoice.created");
                                         }
                                         else
                                         {
@@ -814,7 +815,7 @@ namespace cyvivan.Connect.Privoria
 
                                     order.AddProtocol(Localization.Epayment.PaymentRecordedHeader,
                                         Localization.Epayment.PaymentRecordedBody.Fmt(betrag, epaymentTransactionInfo.TransactionId, orderDetail.Course),
-                                        translationKey: "sucess.booking.payment.recorded", recipient: ProtocolRecipient.All);
+                                        routingKey: "sucess.booking.payment.recorded", recipient: ProtocolRecipient.All);
                                 }
                             }
 
@@ -859,7 +860,7 @@ namespace cyvivan.Connect.Privoria
                                 log.Info($"Rechnung erstellt Id: {rechnung.Id}, Beleg:{rechnung.Belegnummer} (Tan: {order.Tan}, TN: {belegung.TNR}, KNR: {belegung.KNR})");
                                 order.AddProtocol(Localization.Epayment.InvoiceCreatedHeader,
                                       Localization.Epayment.InvoiceCreatedBody.Fmt(belegung.KNR, belegung.TNR, nextRechnungsNr, nextBelegNr),
-                                      translationKey: "sucess.booking.invoice.created");
+                                      routingKey: "sucess.booking.invoice.created");
                             }
                             
                             dbContext.Connection.Update(belegung);
@@ -1410,7 +1411,7 @@ namespace cyvivan.Connect.Privoria
                 STATUS_1 = "A",
                 ANMELDEART = string.IsNullOrEmpty(ConfigurationManager.Settings.BookingOptions.BookingSource) ? "I" : ConfigurationManager.Settings.BookingOptions.BookingSource,
                 BEZUG = 1,
-                BEMERKUNG = "Guthabenumwandlung mit SamplePortal".Truncate(255, useAbbreviation: true),
+                BEMERKUNG = "Guthabenumwandlung mit SamplePortal".Truncate(255, addEllipsis: true),
                 Erm_Grund = -1,
                 DGFHDGH = "I",
                 ENTGELT = kmpWert,

@@ -15,7 +15,7 @@ namespace cyvivan.Connect.Privoria
     /// <summary>
     /// Serves staff web logins, lecturer search and lecturer contracts from the course database.
     /// </summary>
-    public class BranchRepository : IBranchRepository, IInternalLoginRepository, ILoginRepository, IPrivoriaRepository
+    public partial class BranchRepository : IBranchRepository, IInternalLoginRepository, ILoginRepository, IPrivoriaRepository
     {
         public IConfigurationManager ConfigurationManager { get; set; }
         public cyvivanConnectState State { get; set; }

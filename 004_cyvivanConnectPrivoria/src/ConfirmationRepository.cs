@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using cyvivan.Connect.Privoria.Entities;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
+using cyvivan.Platform.ServiceModel;
 
 namespace cyvivan.Connect.Privoria
 {
@@ -11,7 +12,7 @@ namespace cyvivan.Connect.Privoria
     /// Privoria variant of the confirmation query; it hides the base GetCategoryConfirmations with
     /// "new", so only calls through this type reach it.
     /// </summary>
-    public class ConfirmationRepository : ConfirmationRepositoryBase
+    public partial class ConfirmationRepository : ConfirmationRepositoryBase
     {
         new public async Task<List<CourseConfirmation>> GetCategoryConfirmations(IOrmLiteDbContext dbContext, GlobalId globalOrgId, CourseExportContext exportCtx, ICyvivanDataApi cyvivanApi, ConfirmationQueryFilter queryFilter, bool detailed)
         {
@@ -40,7 +41,7 @@ namespace cyvivan.Connect.Privoria
 
             // Distinct KEY3 values become the user ids looked up through the data API.
             var relevantUserIds = (await relevantAnwQry.GroupBy(x => x.ANW.KEY3).Select(x => x.Key).ToListAsync())
-                .Select(x => new GlobalId { LocalId = x }).ToArray();
+                .Select(x => new GlobalId(null, null, x)).ToArray();
 
             var courseUsers = (await cyvivanApi.Users(new Users { Ids = relevantUserIds },
                 UserMappingOption.ForCourseConfirmation(exportCtx.ContactMedium)))?.Results ?? new List<Person>();

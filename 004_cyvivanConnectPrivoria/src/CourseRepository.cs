@@ -12,8 +12,6 @@ using ServiceStack.OrmLite;
 using ServiceStack.Text;
 using cyvivan.Connect.Privoria.Entities;
 using cyvivan.Connect.ServiceInterface;
-using cyvivan.Connect.ServiceInterface.GrundSys;
-using cyvivan.Connect.ServiceInterface.PortalSys;
 using static cyvivan.Connect.ServiceInterface.ScriptHelper;
 using cyvivan.Connect.ServiceModel;
 

@@ -1,10 +1,10 @@
 using ServiceStack.Logging;
+using ServiceStack;
 using ServiceStack.OrmLite;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq.Expressions;
-using cyvivan.Courses.Domain;
 using cyvivan.Connect.Privoria.Entities;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
@@ -53,7 +53,7 @@ namespace cyvivan.Connect.Privoria
         private static TId GetNextId<T, TId>(this IOrmLiteDbContext dbContext)
         {
             // get random number for lock identification
-            int lockNr = RandomHelper.GetInt(minValue: 1, maxValue: 999999);
+            int lockNr = RandomHelper.GetInt(1, 999999);
 
             // get name for sequence 
             string seqName = $"GEN_{ModelDefinition<T>.Definition.ModelName}";
@@ -119,7 +119,7 @@ namespace cyvivan.Connect.Privoria
             }
 
             // get random number for lock identification
-            int lockNr = RandomHelper.GetInt(minValue: 1000, maxValue: 999999);
+            int lockNr = RandomHelper.GetInt(1000, 999999);
 
             // get name for sequence 
             string seqName = $"GEN_{ModelDefinition<T>.Definition.ModelName}";
@@ -439,7 +439,7 @@ namespace cyvivan.Connect.Privoria
         /// <summary>
         /// Bestätigt und setzt Schritte im Workflow.
         /// </summary>
-        public static void ChangeWorkflowStep(this IOrmLiteDbContext db, string courseNumber, string shortCode, bool confirm, string note)
+        public static void ChangeWorkflowStep(this IOrmLiteDbContext db, string courseNumber, string shortCode, bool confirm, string note = null)
         {
             // Unlike GetWorflowStep, an unknown short code throws here, because there is no step
             // to confirm or reset.

@@ -13,7 +13,7 @@ using Path = System.IO.Path;
 
 namespace cyvivan.Connect.Privoria
 {
-    public class DocumentExchangeRepository : IDocumentExchangeRepository
+    public partial class DocumentExchangeRepository : IDocumentExchangeRepository
     {
         private readonly IConfigurationManager _configurationManager;
         private readonly cyvivanConnectState _state;

@@ -5,7 +5,6 @@ using ServiceStack;
 using ServiceStack.Logging;
 using ServiceStack.OrmLite;
 using cyvivan.Connect.Privoria.Entities;
-using cyvivan.Connect.Reporting.Common;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 
@@ -211,13 +210,13 @@ namespace cyvivan.Connect.Privoria
 				// the digit count is 4.
 				return new HlGrundSysContainer
 				{
-					LSMandatTNPrae = tmp.Extract("LSMandatTNPrae"),
-					LSMandatTNPost = tmp.Extract("LSMandatTNPost"),
+					LSMandatTNPrae = tmp.Extract("LSMandatTNPrae", ""),
+					LSMandatTNPost = tmp.Extract("LSMandatTNPost", ""),
 					LSMandatTNStellen = tmp.Extract("LSMandatTNStellen", s => s.ToInt(), 4),
 
 
-					BelegNrRchgPrae = tmp.Extract("BelegNrRchgPrae"),
-					BelegNrRchgSuff = tmp.Extract("BelegNrRchgSuff"),
+					BelegNrRchgPrae = tmp.Extract("BelegNrRchgPrae", ""),
+					BelegNrRchgSuff = tmp.Extract("BelegNrRchgSuff", ""),
 
 					// Gutschein.
 					Gutschein_CodeGrossbuchstaben = tmp.Extract("Gutschein_CodeGrossbuchstaben", true),

@@ -1,3 +1,4 @@
+using ServiceStack;
 using ServiceStack.OrmLite;
 using System;
 using System.Linq;

@@ -8,8 +8,8 @@ using ServiceStack.Logging;
 using ServiceStack.OrmLite;
 using cyvivan.Connect.Privoria.Entities;
 using cyvivan.Connect.ServiceInterface;
-using cyvivan.Connect.ServiceInterface.Extensions;
 using cyvivan.Connect.ServiceInterface.Localization;
+using UserAccount = cyvivan.Connect.ServiceModel.UserAccount;
 using cyvivan.Connect.ServiceModel;
 
 namespace cyvivan.Connect.Privoria

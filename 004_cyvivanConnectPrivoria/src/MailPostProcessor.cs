@@ -14,7 +14,7 @@ namespace cyvivan.Connect.Privoria
     /// Writes an archive record into DAT_DOC for each kind of sent message; every record uses -1
     /// for angebotsid and ansprechid, meaning no linked offer or contact person.
     /// </summary>
-    public class MailPostProcessor : IMailPostProcessor
+    public partial class MailPostProcessor : IMailPostProcessor
     {
         public IConfigurationManager ConfigurationManager { get; set; }
 

@@ -14,7 +14,7 @@ namespace cyvivan.Connect.Privoria
     /// lecturers keep their own records, everyone else becomes a contact under one shared address
     /// record.
     /// </summary>
-    public class NewsletterRepository : NewsletterRepositoryBase
+    public partial class NewsletterRepository : NewsletterRepositoryBase
     {
         public override void Subscribe(IOrmLiteDbContext DbContext, SubscribeNewsletter data)
         {
@@ -90,7 +90,7 @@ namespace cyvivan.Connect.Privoria
                     Titel = data.Title,
                     Vorname = data.FirstName,
                     Name = data.LastName.WithDefault(data.Email),
-                    Geschlecht = data.Gender.MapGenderToPrivoria(),
+                    Geschlecht = data.Gender.MapGenderToPrivoria(true),
                     Gebdatadr = data.DateofBirth,
                     Ort = data.PostalCode + " " + data.City,
                     Newsl_Anlbearb = ConfigurationManager.Settings.TargetSystemOptions.UserId,
@@ -124,7 +124,7 @@ namespace cyvivan.Connect.Privoria
                 // Keeps the stored name when no new one is sent, and uses the e-mail when the
                 // stored name is null or empty.
                 topicContact.Name = data.LastName.WithDefault((topicContact.Name ?? data.Email).WithDefault(data.Email));
-                topicContact.Geschlecht = data.Gender.WithDefault(topicContact.Geschlecht).MapGenderToPrivoria();
+                topicContact.Geschlecht = data.Gender.WithDefault(topicContact.Geschlecht).MapGenderToPrivoria(true);
                 // Date of birth is overwritten unconditionally, so a sign-up without one clears
                 // the stored value.
                 topicContact.Gebdatadr = data.DateofBirth;

@@ -62,6 +62,9 @@ namespace cyvivan.Connect.Privoria
 
             var container = appHost.GetContainer();
 
+            // The repositories cast the context to PrivoriaDbContext (DbContextFactory asks for this creator).
+            container.Register<DbContextCreator>((factory, state, config, readOnly) => new PrivoriaDbContext(factory, state, config, readOnly));
+
             container.RegisterAutoWired<GlobalInfos>();
 
             container.Register<IHashProvider>(new PrivoriaHashProvider());

@@ -13,7 +13,7 @@ namespace cyvivan.Connect.Privoria
     /// Report post-processor for this database. Lecturer contract preparation currently changes
     /// nothing.
     /// </summary>
-    public class ReportPostProcessor : IReportPostProcessor
+    public partial class ReportPostProcessor : IReportPostProcessor
     {
         private readonly IConfigurationManager _configurationManager;
         private readonly cyvivanConnectState _state;

@@ -38,7 +38,7 @@ namespace cyvivan.Connect.Privoria
                     // Resource templates are copied out and the copy's path is used; the
                     // referenced raw file is copied as UTF-16 with ".original" appended when it
                     // sits beside it.
-                    template.Path = CopyResourceFile(file, template.Culture);
+                    template.Path = CopyResourceFile(file, template.Culture, System.Text.Encoding.UTF8);
 
                     var nestedFile = file.Directory.GetFile(Path.GetFileName(template.RawTemplate.Path));
                     if (nestedFile.Exists())
@@ -92,9 +92,9 @@ namespace cyvivan.Connect.Privoria
         }
 
         public override void ImportReportFile(IOrmLiteDbContext dbContext, string reportId, string fileName,
-            string base64Content, string culture = DefaultCulture)
+            string base64Content, string culture = DEFAULT_CULTURE)
         {
-            culture = culture.WithDefault(DefaultCulture);
+            culture = culture.WithDefault(DEFAULT_CULTURE);
             var content = Convert.FromBase64String(base64Content);
             // The file name comes from the caller, so it is resolved inside the culture folder
             // under ReportTemplates and rejected if it climbs out.
@@ -107,7 +107,7 @@ namespace cyvivan.Connect.Privoria
 
         public override void DeleteReportFile(IOrmLiteDbContext dbContext, string fileName)
         {
-            var reportDir = ResolveFileInside(Path.Combine("ReportTemplates", DefaultCulture, "Templates"), fileName);
+            var reportDir = ResolveFileInside(Path.Combine("ReportTemplates", DEFAULT_CULTURE, "Templates"), fileName);
             if (reportDir.Exists)
             {
                 ArchiveFile(reportDir.FullName, "ReportTemplates");
@@ -129,7 +129,7 @@ namespace cyvivan.Connect.Privoria
             return new FileInfo(fullPath);
         }
 
-        private static string GenerateId(string name, string culture = DefaultCulture)
+        private static string GenerateId(string name, string culture = DEFAULT_CULTURE)
         {
             return $"{culture}--{Path.GetFileNameWithoutExtension(name)}";
         }
@@ -166,10 +166,10 @@ namespace cyvivan.Connect.Privoria
             // when no tag carries the prefix.
             if(template.Tags == null)
             {
-                template.Tags = new List<string> { $"{ConfigConstants.TopicTagPrefix}none" };
-            } else if(!template.Tags.Any(tag => tag.StartsWith(ConfigConstants.TopicTagPrefix)))
+                template.Tags = new List<string> { $"{ReportConstants.TAG_TOPIC_BASE}none" };
+            } else if(!template.Tags.Any(tag => tag.StartsWith(ReportConstants.TAG_TOPIC_BASE)))
             {
-                template.Tags.Add($"{ConfigConstants.TopicTagPrefix}none");
+                template.Tags.Add($"{ReportConstants.TAG_TOPIC_BASE}none");
             }
             return template;
         }

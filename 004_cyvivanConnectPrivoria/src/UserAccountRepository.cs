@@ -12,6 +12,7 @@ using cyvivan.Connect.ServiceModel;
 using cyvivan.Connect.ServiceInterface;
 using static cyvivan.Connect.ServiceInterface.BookingExtensions;
 using cyvivan.Connect.ServiceInterface.Localization;
+using UserAccount = cyvivan.Connect.ServiceModel.UserAccount;
 using ServiceStack;
 using cyvivan.Connect.Privoria.Entities;
 using static cyvivan.Connect.ServiceInterface.DbExtensions;
@@ -20,7 +21,7 @@ using System.Data.SqlClient;
 
 namespace cyvivan.Connect.Privoria
 {
-    public class UserAccountRepository : AccountRepositoryBase<Person, UserAccount, TEILNEHM>, IUserAccountRepository, ILoginRepository
+    public partial class UserAccountRepository : AccountRepositoryBase<Person, UserAccount, TEILNEHM>, IUserAccountRepository, ILoginRepository
     {
         public IDiscountDetailsRepository DiscountDetailsRepository { get; set; }
 
@@ -465,7 +466,7 @@ namespace cyvivan.Connect.Privoria
             if (sqlTemplate != null && !string.IsNullOrWhiteSpace(sqlTemplate.Statement))
             {
                 var sqlParams = new { person_id = userAccountId.LocalId.ToInt() };
-                var res = dbContext.DynamicQuery(sqlTemplate.Statement, sqlParams, keywordMode: false);
+                var res = dbContext.DynamicQuery(sqlTemplate.Statement, sqlParams, false);
                 return res?.ToList();
             }
             return null;
@@ -476,7 +477,7 @@ namespace cyvivan.Connect.Privoria
             var userId = mainUserAccountId.LocalId.ToInt();
             var q = dbContext.Connection.From<KURSTAGE>().Join<KURSTAGE, BELEGUNG>((t, b) => t.KNR == b.KNR && b.TNR == userId);
 
-            var dates = dbContext.Connection.Select(q, (KURSTAGE x, int i) => CourseMapping.ToCourseDate(x, i, State.VendorId)).ToList();
+            var dates = dbContext.Connection.Select(q).Select((KURSTAGE x, int i) => CourseMapping.ToCourseDate(x, i, State.VendorId)).ToList();
             return dates;
         }
 
@@ -531,7 +532,7 @@ namespace cyvivan.Connect.Privoria
             // Candidate ids are processed in batches of 50 so that each IN list stays bounded.
             foreach (var candBatch in personsDic.Keys.BatchesOf(50))
             {
-                var param = GetCourseIdsParameterDic(dbContext, candBatch);
+                var param = dbContext.GetCourseIdsParameterDic(candBatch);
                 // The batch's parameter fragment replaces the "SearchBanks" variable. The bank SQL
                 // was already evaluated above, so it is not affected.
                 parameters["SearchBanks"] = param.SqlFragment;
@@ -599,7 +600,7 @@ namespace cyvivan.Connect.Privoria
             //teilnehmer mit ebenfalls batchen, auch wenn die wahrscheinlichkeit einer verletzung unwahrscheinlich erscheint
             foreach (var batch in candidateDic.Keys.BatchesOf(50))
             {
-                var param = GetCourseIdsParameterDic(dbContext, batch);
+                var param = dbContext.GetCourseIdsParameterDic(batch);
                 // The fragment is stored under the template-specific name, and again under
                 // "SearchPersonSubselect" for the relation query below.
                 parameters[template_id_subselect_relations] = param.SqlFragment;
@@ -653,7 +654,7 @@ namespace cyvivan.Connect.Privoria
             if (sqlTemplate != null && !string.IsNullOrWhiteSpace(sqlTemplate.Statement))
             {
                 var sqlParams = new { person_id = person.Id.LocalId.ToInt() };
-                person.DynamicData = dbContext.DynamicQuery(sqlTemplate.Statement, sqlParams, keywordMode: false).FirstOrDefault();
+                person.DynamicData = dbContext.DynamicQuery(sqlTemplate.Statement, sqlParams, false).FirstOrDefault();
             }
 
             sqlTemplate = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "AdditionalDiscounts", SqlCommandType.Query);
@@ -912,7 +913,7 @@ namespace cyvivan.Connect.Privoria
         protected override void OnPersonWrite(IOrmLiteDbContext dbContext, UserAccount user, Person person, SetAccountOptions options = null)
         {
             // Keys containing ":" are never written. Only plain keys become SQL parameters.
-            if (person.DynamicData.NotNullOrEmpty() && person.DynamicData.Any(dynData => !dynData.Key.Contains(":")))
+            if (!person.DynamicData.IsNullOrEmpty() && person.DynamicData.Any(dynData => !dynData.Key.Contains(":")))
             {
                 var sqlTemplate = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "SetDynamicData", SqlCommandType.Query);
                 var sqlTemplateParams = ConfigurationManager.SqlTemplates.GetQuery("UserAccount", "DynamicDataParamsList", SqlCommandType.Query);

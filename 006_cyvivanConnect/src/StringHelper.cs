@@ -923,7 +923,7 @@ namespace cyvivan.Connect
             return combinedArray;
         }
 
-        public static byte[] ToRVFBytes(string input)
+        public static byte[] ToRVFBytes(this string input)
         {
             if (string.IsNullOrWhiteSpace(input))
             {

@@ -26,5 +26,9 @@ namespace cyvivan.Connect.ServiceModel
 		/// </summary>
 		[DataMember]
 		public IDictionary<string, string[]> Variations { get; set; }
+
+		// Attendance export of the Privoria plug-in (AttendanceRepository.GetAttendances); not part of the data contract.
+		public CourseDateAttendance[] AttendanceRecords { get; set; }
+		public AttendanceConfirmation Confirmation { get; set; }
 	}    
 }

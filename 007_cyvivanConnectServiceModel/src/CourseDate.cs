@@ -54,6 +54,13 @@ namespace cyvivan.Connect.ServiceModel
 		[DataMember]
 		public DbChangeAction DbChangeAction { get; set; }
 
+		// Attendance export of the Privoria plug-in (AttendanceRepository.GetAttendances); not part of the data contract.
+		public int? LocationId { get; set; }
+		public int? RoomId { get; set; }
+		public int? Minutes { get; set; }
+		public bool MinutesSpecified { get; set; }
+		public bool StartDateSpecified { get; set; }
+
 		/// <summary>
 		/// Combines only the date and time fields and BreakTime, so dates differing only in venue,
 		/// lecturer or note get the same value; a null date counts as DateTime.MinValue.

@@ -48,6 +48,11 @@ namespace cyvivan.Connect.ServiceModel
 	[DataContract]
 	public class AttendanceReason
 	{
+		// Reason rows of the Privoria plug-in (TUSR1: note, hours, minutes); not part of the data contract.
+		public string Comment { get; set; }
+		public int? Hours { get; set; }
+		public int? Minutes { get; set; }
+
 		/// <summary>
 		/// Die (in CYVIVAN-Datenverwaltung) eindeutige Id des Grunds
 		/// </summary>

@@ -22,6 +22,15 @@ namespace cyvivan.Connect.ServiceModel
             return report?.Tags != null && report.Tags.Any(x => tag.Equals(x?.Trim(), StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>
+        /// The group a report's documents are filed under: the name after the group tag's prefix, else the fallback group.
+        /// </summary>
+        public static string GetReportGroupKey(this InternalReport report)
+        {
+            var tag = report?.Tags?.Select(x => x?.Trim()).FirstOrDefault(x => x != null && x.StartsWith(ReportConstants.TAG_GROUP_BASE, StringComparison.OrdinalIgnoreCase));
+            return string.IsNullOrEmpty(tag) || tag.Length == ReportConstants.TAG_GROUP_BASE.Length ? ReportConstants.TAG_GROUP_FALLBACK : tag.Substring(ReportConstants.TAG_GROUP_BASE.Length);
+        }
+
         public static bool IsContract(this InternalReport report) => report.HasTag(ReportConstants.TAG_FUNCTION_CONTRACT);
 
         public static bool RequiresApproval(this InternalReport report) => report.HasTag(ReportConstants.TAG_POSTPROCESS_REQUIRES_APPROVAL);

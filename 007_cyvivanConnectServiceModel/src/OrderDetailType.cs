@@ -104,5 +104,8 @@ public enum OrderDetailType
     Invoice = 33554432, // 2^25
 
     [EnumMember]
-    CreditNote = 67108864 // 2^26
+    CreditNote = 67108864, // 2^26
+
+    [EnumMember]
+    Publication = 134217729 // 2^27 + 1
 }

@@ -26,5 +26,16 @@ namespace cyvivan.Connect.Privoria.Entities
         public DateTime? BEARBDATUM { get; set; }
         public string AAMSCODE { get; set; }
         public string AUNTERSCHRIFT { get; set; }
+
+        // Read and written by the attendance code (AttendanceRepository, ConfirmationRepository): remaining status,
+        // person, stage, late minutes, confirmation result, booking, status type and the user key of the web platform.
+        public int? ANWSTATUS { get; set; }
+        public int BPTID { get; set; }
+        public int? NSTUFE { get; set; }
+        public int? MINUTEN { get; set; }
+        public int? KONFERFOLG { get; set; }
+        public int BELEGID { get; set; }
+        public string ASTATUSTYP { get; set; }
+        public string KEY3 { get; set; }
     }
 }

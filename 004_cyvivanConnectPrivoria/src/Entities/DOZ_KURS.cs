@@ -1,7 +1,6 @@
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
 using System;
-using cyvivan.Connect.Core.Attributes;
 
 namespace cyvivan.Connect.Privoria.Entities
 {

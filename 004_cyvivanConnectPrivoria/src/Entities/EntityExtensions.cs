@@ -71,7 +71,7 @@ namespace cyvivan.Connect.Privoria.Entities
             string currentGeschlecht = teilOrDoz.GESCHLECHT?.ToUpper();
 
             // Map gender.
-            teilOrDoz.GESCHLECHT = UserAccountMapping.Truncate(p?.Gender, 1).ToUpper().MapGenderToPrivoria();
+            teilOrDoz.GESCHLECHT = UserAccountMapping.Truncate(p?.Gender, 1).ToUpper().MapGenderToPrivoria(true);
 
             // Any change in gender, name or title forces the salutation to be rebuilt rather than
             // reusing p.Salutation. p is dereferenced here without a null check.

@@ -1,7 +1,6 @@
 using ServiceStack.DataAnnotations;
 using ServiceStack.DesignPatterns.Model;
 using ServiceStack.FluentValidation;
-using cyvivan.Connect.ServiceModel.Interface;
 
 namespace cyvivan.Connect.Privoria.Entities
 {

@@ -1,4 +1,5 @@
 using ServiceStack.DataAnnotations;
+using ServiceStack;
 using ServiceStack.Text;
 
 namespace cyvivan.Connect.Privoria.Entities

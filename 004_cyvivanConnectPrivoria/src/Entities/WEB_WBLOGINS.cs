@@ -2,7 +2,6 @@ using System;
 using ServiceStack;
 using ServiceStack.DataAnnotations;
 using ServiceStack.Model;
-using cyvivan.Connect.ServiceModel.Privoria;
 
 namespace cyvivan.Connect.Privoria.Entities
 {

@@ -244,7 +244,7 @@ namespace cyvivan.Connect.Privoria.Entities
                 // In whole-order mode, a course goes in if it is a main module of type Module, or
                 // if the main person is among its attendants.
                 var odInfos =
-                order.GetOrderDetailInfos().Where(x => (x.OrderDetail.IsMainModule && x.OrderDetail.Type == Type.Module)
+                order.GetOrderDetailInfos().Where(x => (x.OrderDetail.IsMainModule && x.OrderDetail.Type == OrderDetailType.Module)
                                                        || (x.OrderDetail.HasAttendants && x.OrderDetail.Attendants.Any(a => a.PersonId == mainPerson.PersonId))
                                                        );
 

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using ServiceStack;
 using ServiceStack.DataAnnotations;
 using ServiceStack.Model;
-using cyvivan.Connect.ServiceModel.Privoria;
 
 namespace cyvivan.Connect.Privoria.Entities
 {

@@ -1,7 +1,6 @@
 using ServiceStack;
 using ServiceStack.DataAnnotations;
 using ServiceStack.Model;
-using cyvivan.Connect.ServiceModel.Privoria;
 
 namespace cyvivan.Connect.Privoria.Entities
 {

@@ -33,6 +33,12 @@ namespace cyvivan.Connect.ServiceInterface
 
         public ICourseStatusProcessingOptions StatusProcessingOptions { get; set; }
 
+        /// <summary>Language of exported texts (the Privoria attendance export reads English tables for "en").</summary>
+        public string Language { get; set; }
+
+        /// <summary>Contact data that confirmations are delivered by (Privoria course confirmations).</summary>
+        public ContactEntryType ContactMedium { get; set; }
+
         public CourseExportContext(
 			IOrmLiteDbContext dbContext,
 			ISqlTemplateRepository sqlTemplates,

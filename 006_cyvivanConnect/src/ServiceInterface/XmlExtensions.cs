@@ -28,6 +28,22 @@ namespace cyvivan.Connect.ServiceInterface
                 return new DataContractSerializer(type).ReadObject(reader);
         }
 
+        /// <summary>Writes the object's XML form to the file (report templates).</summary>
+        public static void SerializeToCdataXmlFile<T>(this T obj, string path) => File.WriteAllText(path, obj.SerializeToCdataXml(typeof(T)), Encoding.UTF8);
+
+        /// <summary>Reads an object from its XML form; an unreadable text throws when throwOnError is set, else gives the default.</summary>
+        public static T DeserializeObject<T>(this string xml, bool throwOnError)
+        {
+            try
+            {
+                return (T)DeserializeObject(xml, typeof(T));
+            }
+            catch (Exception) when (!throwOnError)
+            {
+                return default(T);
+            }
+        }
+
         public static string GetAttribute(this XElement element, string name) => element?.Attribute(name)?.Value;
     }
 }

@@ -164,6 +164,10 @@ namespace ServiceStack.OrmLite
             return dbConn.UpdateFields(obj, fields, where);
         }
 
+        /// <summary>The same with the field list typed as object (explicit type argument, e.g. UpdateOnly&lt;T&gt;(obj, x => new { x.A }, where: ...)).</summary>
+        public static int UpdateOnly<T>(this IDbConnection dbConn, T obj, Expression<Func<T, object>> onlyFields, Expression<Func<T, bool>> where = null)
+            => dbConn.UpdateOnly<T, object>(obj, onlyFields, where);
+
         /// <summary>UPDATE of the fields the initializer sets, e.g. () => new T { A = 1 }, where the filter holds.</summary>
         public static int UpdateOnly<T>(this IDbConnection dbConn, Expression<Func<T>> updateFields, Expression<Func<T, bool>> where = null)
         {
