@@ -210,7 +210,8 @@ namespace cyvivan.Connect.Privoria
                 return;
 
             var belegungen = dbContext.Connection.SelectByIds<BELEGUNG>(ids);
-            var zahlungen = dbContext.Connection.Select<ZAHLUNG>(z => ids.Contains(z.BELEGID.Value)).ToLookup(z => z.BELEGID);
+            var belegIds = ids.Select(x => (int?)x).ToList();
+            var zahlungen = dbContext.Connection.Select<ZAHLUNG>(z => belegIds.Contains(z.BELEGID)).ToLookup(z => z.BELEGID);
             var summaries = belegungen.ToDictionary(b => b.Id.ToString(), b => MapToAttendeeSummary(b, zahlungen[b.Id].ToList()));
 
             foreach (var info in attInfos)
@@ -272,8 +273,8 @@ namespace cyvivan.Connect.Privoria
         public override GetRegistrationStatusResponse GetRegistrationStatus(IOrmLiteDbContext dbContext, IEnumerable<GlobalId> courseIds, IEnumerable<GlobalId> personIds)
         {
             var courseNumbers = courseIds.Safe().Select(x => x.LocalId).ToList();
-            var personNumbers = personIds.Safe().Select(x => x.ToInt()).ToList();
-            var belegungen = dbContext.Connection.Select<BELEGUNG>(b => courseNumbers.Contains(b.KNR) && personNumbers.Contains(b.TNR.Value));
+            var personNumbers = personIds.Safe().Select(x => (int?)x.ToInt()).ToList();
+            var belegungen = dbContext.Connection.Select<BELEGUNG>(b => courseNumbers.Contains(b.KNR) && personNumbers.Contains(b.TNR));
 
             return new GetRegistrationStatusResponse
             {
@@ -307,7 +308,8 @@ namespace cyvivan.Connect.Privoria
                 return new List<InternalOrder>();
 
             var ids = belegungen.Select(b => b.Id).ToList();
-            var zahlungen = dbContext.Connection.Select<ZAHLUNG>(z => ids.Contains(z.BELEGID.Value)).ToLookup(z => z.BELEGID);
+            var belegIds = ids.Select(x => (int?)x).ToList();
+            var zahlungen = dbContext.Connection.Select<ZAHLUNG>(z => belegIds.Contains(z.BELEGID)).ToLookup(z => z.BELEGID);
             return belegungen.Select(b => MapToVirtualOrderWithZahlungen(b, zahlungen[b.Id].ToList())).ToList();
         }
 
@@ -341,9 +343,9 @@ namespace cyvivan.Connect.Privoria
             if (registrations.IsNullOrEmpty())
                 return null;
 
-            var ids = registrations.Select(b => b.Id).ToList();
+            var ids = registrations.Select(b => (int?)b.Id).ToList();
             var today = DateTime.Today;
-            return dbContext.Connection.Select<ZAHLUNG>(z => ids.Contains(z.BELEGID.Value) && z.SOLL_IST == "S")
+            return dbContext.Connection.Select<ZAHLUNG>(z => ids.Contains(z.BELEGID) && z.SOLL_IST == "S")
                 .Where(z => z.FAELLIGKEIT.HasValue && z.FAELLIGKEIT.Value != Constants.MINDATE && z.FAELLIGKEIT.Value <= today)
                 .Sum(z => z.BETRAG.GetValueOrDefault());
         }

@@ -1,5 +1,5 @@
 // Stand-in for ServiceStack.OrmLite: typed SELECT builder. Lambdas become SQL (operators, null and bool
-// comparisons, Contains/StartsWith/EndsWith/ToLower/ToUpper, Enumerable.Contains as IN); sub-expressions
+// comparisons, Contains/StartsWith/EndsWith/ToLower/ToUpper, Enumerable.Contains and list.Contains as IN); sub-expressions
 // that do not touch a column are evaluated in process and written as values by the dialect's GetQuotedValue.
 using System;
 using System.Collections;
@@ -297,6 +297,14 @@ namespace ServiceStack.OrmLite
             {
                 var column = Visit(call.Arguments[1]);
                 var values = ((IEnumerable)Evaluate(call.Arguments[0]) ?? new object[0]).Cast<object>().Select(v => _dialect.GetQuotedValue(v, column.Field?.FieldType ?? v?.GetType() ?? typeof(object))).ToList();
+                return $"{column.Sql} IN ({(values.Count == 0 ? "NULL" : string.Join(", ", values))})";
+            }
+            if (m.Name == "Contains" && !m.IsStatic && call.Arguments.Count == 1 && call.Object != null
+                && call.Object.Type != typeof(string) && typeof(IEnumerable).IsAssignableFrom(call.Object.Type))
+            {
+                // list.Contains(x.Field), as Enumerable.Contains
+                var column = Visit(call.Arguments[0]);
+                var values = ((IEnumerable)Evaluate(call.Object) ?? new object[0]).Cast<object>().Select(v => _dialect.GetQuotedValue(v, column.Field?.FieldType ?? v?.GetType() ?? typeof(object))).ToList();
                 return $"{column.Sql} IN ({(values.Count == 0 ? "NULL" : string.Join(", ", values))})";
             }
             if (call.Object != null && call.Object.Type == typeof(string))
