@@ -30,7 +30,7 @@ namespace Backend.Tests.Privoria
             var pathProvider = new cyvivanVirtualPathProvider(null,
                 new ResourceVirtualPathProvider(null, typeof(FileSystemSqlTemplateRepository)),
                 new FileSystemVirtualPathProvider(null, ProgramDir));
-            ConfigurationManager = new ConfigurationManager(null, null, new FileSystemSqlTemplateRepository(Config, pathProvider), null, null)
+            ConfigurationManager = new ConfigurationManager(null, null, new FileSystemSqlTemplateRepository(Config, pathProvider), null, new FileSystemScriptRepository(pathProvider))
             {
                 Settings = new Settings
                 {

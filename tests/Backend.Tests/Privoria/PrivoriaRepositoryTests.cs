@@ -115,6 +115,27 @@ namespace Backend.Tests.Privoria
         }
 
         [Fact]
+        public void CourseQueryByIdSplitsTitleAndVenueAddressAndSumsTheFees()
+        {
+            _db.Connection.Insert(new KURSORTE { NR = 7, BEZ = "Alte Schule", STRASSE = "Schulweg 5", ORT = "12345 Musterstadt" });
+            _db.Connection.Insert(new KURSE { NR = "K200", SEMESTER = "2030/1", TITEL = "Aquarell\r\nfür Anfänger\r\nmit Material", TEIL_MAX = 12, BEGINN_DAT = new DateTime(2030, 3, 4), ORT = "7" });
+            _db.Connection.Insert(new KURS_GEB { KNR = "K200", BEZEICHNUNG = "Kursgebühr", GEBUEHR = 60m, SCHLUESSEL = 1 });
+            _db.Connection.Insert(new KURS_GEB { KNR = "K200", BEZEICHNUNG = "Material", GEBUEHR = 15m, SCHLUESSEL = 2 });
+            foreach (var day in new[] { 4, 11 })
+                _db.Connection.Insert(new KURSTAGE { ID = _db.GetNextId<KURSTAGE>(), KNR = "K200", DATUM = new DateTime(2030, 3, day) });
+
+            var course = _host.Resolve<ICourseRepository>().GetCourseDetails(_db, new[] { "K200" }).Single();
+
+            Assert.Equal(("K200", "Aquarell", "für Anfänger", "mit Material"), (course.CourseId, course.Title, course.SubTitle, course.SubTitle2));
+            Assert.Equal((75m, 12), (course.RegularFee, course.MaxAttend));
+            Assert.Equal(new[] { "Kursgebühr", "Material" }, course.Fees.Select(f => f.Description));
+            Assert.Equal(2, course.Dates.Count);
+            var venue = course.Venues.Single();
+            Assert.Equal(("Alte Schule", "Schulweg", "5", "12345", "Musterstadt"), (venue.Name, venue.Street, venue.StreetNumber, venue.PostalCode, venue.City));
+            Assert.Empty(_host.Resolve<ICourseRepository>().GetCourseDetails(_db, new[] { "K999" }));
+        }
+
+        [Fact]
         public void AttendanceOfACourseDateIsWrittenOnceFromTypeOrReason()
         {
             var repository = _host.Resolve<IAttendanceRepository>();

@@ -1,0 +1,1 @@
+k.InternetAktiv = 'J'

@@ -1,0 +1,1 @@
+k.NR IN (@CourseId)
