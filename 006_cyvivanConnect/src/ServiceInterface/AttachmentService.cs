@@ -1,41 +1,53 @@
 using System;
 using System.IO;
-using System.Linq;
-using ServiceStack.Logging;
+using System.Text;
+using ServiceStack;
+using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 
-namespace cyvivan.Connect.ServiceInterface
+namespace cyvivan.Connect.Privoria
 {
     /// <summary>
-    /// Uploaded attachments wait in the temporary folder Temp\Attachments (named "{id}_{file
-    /// name}") until an order takes them; the maintenance clean-up removes them after a day.
+    /// Attachments uploaded before an order is placed: kept as {Id}.pdf in the temporary folder "Attachments", where
+    /// UserAccountRepository.PersistAttachment takes them into the documents of the person when the order is booked.
     /// </summary>
     public class AttachmentService : IAttachmentService
     {
-        private static readonly ILog s_log = LogManager.GetLogger(typeof(AttachmentService));
-
-        public static string TempDir => PathHelper.GetSubFolder(PathHelper.CyvivanConnect_TempDir, "Attachments");
+        private static DirectoryInfo TempDir => Directory.CreateDirectory(Path.Combine(PathHelper.CyvivanConnect_TempDir, "Attachments"));
 
         /// <summary>
-        /// Saves the file and returns its description with a new id and the path. No OCR engine
-        /// is at hand, so an OCR request leaves OcrText empty.
+        /// Stores the file under a new id (unless the attachment has one); with ocr the text of its pages is read into
+        /// OcrText.
         /// </summary>
         public AttachmentInfo AddTempAttachment(string data64, AttachmentInfo attachment, bool ocr)
         {
-            attachment = attachment ?? new AttachmentInfo();
-            attachment.Id = Guid.NewGuid().ToString("N");
-            attachment.FullPath = Path.Combine(TempDir, attachment.Id + "_" + PathHelper.ClearFileName(Path.GetFileName(attachment.FileName ?? string.Empty), "_"));
-            File.WriteAllBytes(attachment.FullPath, Convert.FromBase64String(data64));
+            attachment.ThrowIfNull(nameof(attachment));
+            if (string.IsNullOrWhiteSpace(attachment.Id))
+                attachment.Id = Guid.NewGuid().ToString("N");
+
+            var path = Path.Combine(TempDir.FullName, attachment.Id + ".pdf");
+            File.WriteAllBytes(path, Convert.FromBase64String(data64));
+            attachment.FullPath = path;
+
             if (ocr)
-                s_log.Debug($"OCR requested for attachment {attachment.Id}; none available.");
+            {
+                var pdf = new QuickPdfLibrary1311();
+                var text = new StringBuilder();
+                if (pdf.LoadFromFile(path) == 1)
+                {
+                    for (var page = 1; page <= pdf.PageCount(); page++)
+                        text.AppendLine(pdf.ExtractFilePageText(path, "", page, 0));
+                }
+                attachment.OcrText = text.ToString().Trim();
+            }
+
+            attachment.ValidationStatus = ValidationStatus.Valid;
             return attachment;
         }
 
         public void DeleteTempAttachmentsById(string attachmentId)
         {
-            if (string.IsNullOrWhiteSpace(attachmentId))
-                return;
-            foreach (var file in new DirectoryInfo(TempDir).GetFiles(attachmentId + "_*").ToList())
+            foreach (var file in TempDir.GetFiles(Path.GetFileName(attachmentId) + ".*"))
                 file.Delete();
         }
     }

@@ -1,8 +1,7 @@
 namespace cyvivan.Connect.ServiceInterface
 {
     /// <summary>
-    /// A row of the SQL template UserAccount/AdditionalDiscounts: a further discount (id or name
-    /// for IDiscountDetailsRepository.TryGetDiscountByNameOrId) a person may use.
+    /// A row of the SQL template UserAccount/AdditionalDiscounts: a discount (name or id) that a person is entitled to.
     /// </summary>
     public class UserDiscount
     {
