@@ -5,7 +5,7 @@ using ServiceStack;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 
-namespace cyvivan.Connect.Privoria
+namespace cyvivan.Connect.ServiceInterface
 {
     /// <summary>
     /// Attachments uploaded before an order is placed: kept as {Id}.pdf in the temporary folder "Attachments", where
