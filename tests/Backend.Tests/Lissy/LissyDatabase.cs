@@ -37,7 +37,7 @@ namespace Backend.Tests.Lissy
                 Institution = new Institution { Name = "Volkshochschule Musterstadt" },
             };
             // The templates and scripts embedded in 006, as the service reads them without a program folder.
-            var templates = new cyvivanVirtualPathProvider(null, new ResourceVirtualPathProvider(null, typeof(FileSystemSqlTemplateRepository)));
+            var templates = new cyvivanVirtualPathProvider(null, new ResourceVirtualPathProvider(null, typeof(cyvivan.Connect.cyvivanConnectAppHostExtensions)));
             ConfigManager.SqlTemplates = new FileSystemSqlTemplateRepository(Config, templates);
             ConfigManager.ScriptRepository = new FileSystemScriptRepository(templates);
             Db = new DbContext(Factory, State, Config);

@@ -34,7 +34,7 @@ namespace Backend.Tests.Lissy
                 container.Register<IDbConnectionFactory>(_lissy.Factory);
                 container.Register(new DbContextFactory(this));
                 container.Register<IDbContextFactory>(container.Resolve<DbContextFactory>());
-                container.Register(new cyvivanVirtualPathProvider(this, new ResourceVirtualPathProvider(this, typeof(FileSystemSqlTemplateRepository))));
+                container.Register(new cyvivanVirtualPathProvider(this, new ResourceVirtualPathProvider(this, typeof(cyvivan.Connect.cyvivanConnectAppHostExtensions))));
                 container.Register<IPathProvider>(new PathProvider(Path.GetTempPath()));
                 container.RegisterAutoWiredAs<MssqlSqlDialectHelper, ISqlDialectHelper>();
                 Plugins.Add(new LissyPlugin(_lissy.ConfigManager));

@@ -28,7 +28,7 @@ namespace Backend.Tests.Privoria
             Config.UserId = "WEB";
             Directory.CreateDirectory(ProgramDir);
             var pathProvider = new cyvivanVirtualPathProvider(null,
-                new ResourceVirtualPathProvider(null, typeof(FileSystemSqlTemplateRepository)),
+                new ResourceVirtualPathProvider(null, typeof(cyvivan.Connect.cyvivanConnectAppHostExtensions)),
                 new FileSystemVirtualPathProvider(null, ProgramDir));
             ConfigurationManager = new ConfigurationManager(null, null, new FileSystemSqlTemplateRepository(Config, pathProvider), null, new FileSystemScriptRepository(pathProvider))
             {

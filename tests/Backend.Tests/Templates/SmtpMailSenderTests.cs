@@ -13,7 +13,7 @@ namespace Backend.Tests.Templates
     public class SmtpMailSenderTests
     {
         /// <summary>Accepts one SMTP session on 127.0.0.1 and returns the commands and the message as sent.</summary>
-        private static async Task<string> RunSmtpSink(TcpListener listener)
+        internal static async Task<string> RunSmtpSink(TcpListener listener)
         {
             using (var client = await listener.AcceptTcpClientAsync())
             using (var stream = client.GetStream())

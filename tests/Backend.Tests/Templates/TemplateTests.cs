@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using cyvivan.Connect;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 using ServiceStack.IO;
@@ -17,7 +18,7 @@ namespace Backend.Tests.Templates
         {
             Directory.CreateDirectory(_programDir);
             return new cyvivanVirtualPathProvider(null,
-                new ResourceVirtualPathProvider(null, typeof(FileSystemSqlTemplateRepository)),
+                new ResourceVirtualPathProvider(null, typeof(cyvivanConnectAppHostExtensions)),
                 new FileSystemVirtualPathProvider(null, _programDir));
         }
 
