@@ -90,7 +90,7 @@ namespace Backend.Tests
                 ? new SqlServerOrmLiteDialectProvider()
                 : (IOrmLiteDialectProvider)new OracleOrmLiteDialectProvider(false, true);
 
-        private static string RepositoryRoot()
+        internal static string RepositoryRoot()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Backend.sln")))

@@ -34,7 +34,7 @@ namespace Backend.Tests.Service
         /// </summary>
         public const string Collection = "Service host";
 
-        private class TestServiceHost : AppHostHttpListenerBase
+        internal class TestServiceHost : AppHostHttpListenerBase
         {
             private readonly CancellationTokenSource _cts = new CancellationTokenSource();
             private readonly string _configPath;
@@ -70,7 +70,7 @@ namespace Backend.Tests.Service
             }
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -88,7 +88,7 @@ namespace Backend.Tests.Service
             return path;
         }
 
-        private static Settings CreateSettings(TargetSystemConfig database, int smtpPort = 25) => new Settings
+        internal static Settings CreateSettings(TargetSystemConfig database, int smtpPort = 25) => new Settings
         {
             TargetSystemOptions = database,
             SmtpConfig = new SmtpConfig { Server = "127.0.0.1", Port = smtpPort, Timeout = 10000 },

@@ -418,7 +418,7 @@ namespace cyvivan.Connect.Updater
                     var hasFramework472Result = Extensions.HasFramework472();
 
                     if (!hasFramework472Result.Valid) {
-                        throw new Exception($".Net Framework 4.7.2 either not installed or could not be detected. (Reason: {hasFramework472Result.Valid})");
+                        throw new Exception($".Net Framework 4.7.2 either not installed or could not be detected. (Reason: {hasFramework472Result.Reason})");
                     }
 
                     s_log.Debug(".Net Framework 4.7.2 detected.");
