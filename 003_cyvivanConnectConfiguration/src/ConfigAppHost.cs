@@ -401,27 +401,27 @@ namespace cyvivan.Connect.Configuration
                 var xmlDoc = XDocument.Load(CONFIG_PATH);
                 XElement xmlAppSettings = xmlDoc.Root.Element("appSettings");
 
-                xmlAppSettings.SaveSetting("MqEnabled", settings.EnableMQ);
-                xmlAppSettings.SaveSetting("HttpListenTo", settings.ListenToPort);
+                xmlAppSettings.saveSetting("MqEnabled", settings.EnableMQ);
+                xmlAppSettings.saveSetting("HttpListenTo", settings.ListenToPort);
 
-                xmlAppSettings.SaveSetting("BookingOptions", settings.BookingOptions);
-                xmlAppSettings.SaveSetting("ExportOptions", settings.ExportOptions);
-                xmlAppSettings.SaveSetting("GlobalOptions", settings.GlobalOptions);
-                xmlAppSettings.SaveSetting("MandateOptions", settings.MandateOptions);
-                xmlAppSettings.SaveSetting("NotificationOptions", settings.NotificationOptions);
-                xmlAppSettings.SaveSetting("Pop3Options", settings.Pop3LegacyImportOrderOptions);
-                xmlAppSettings.SaveSetting("RabbitMqConfig", settings.RabbitMqConfig);
-                xmlAppSettings.SaveSetting("SearchOptions", settings.SearchOptions);
-                xmlAppSettings.SaveSetting("SmtpConfig", settings.SmtpConfig);
-                xmlAppSettings.SaveSetting("BulkSmtpConfig", settings.BulkSmtpConfig);
-                xmlAppSettings.SaveSetting("TargetSystemConfig", settings.TargetSystemOptions);
-                xmlAppSettings.SaveSetting("TestOptions", settings.TestOptions);
-                xmlAppSettings.SaveSetting("UserAccountOptions", settings.UserAccountOptions);
-                xmlAppSettings.SaveSetting("LecturerAccountOptions", settings.LecturerAccountOptions);
-                xmlAppSettings.SaveSetting("ActionUrls", settings.ActionUrls);
-                xmlAppSettings.SaveSetting("QrCodeOptions", settings.QrCodeOptions);
-                xmlAppSettings.SaveSetting("CourseRequestOptions", settings.CourseRequestOptions);
-                xmlAppSettings.SaveSetting("AuditOptions", settings.AuditOptions);
+                xmlAppSettings.saveSetting("BookingOptions", settings.BookingOptions);
+                xmlAppSettings.saveSetting("ExportOptions", settings.ExportOptions);
+                xmlAppSettings.saveSetting("GlobalOptions", settings.GlobalOptions);
+                xmlAppSettings.saveSetting("MandateOptions", settings.MandateOptions);
+                xmlAppSettings.saveSetting("NotificationOptions", settings.NotificationOptions);
+                xmlAppSettings.saveSetting("Pop3Options", settings.Pop3LegacyImportOrderOptions);
+                xmlAppSettings.saveSetting("RabbitMqConfig", settings.RabbitMqConfig);
+                xmlAppSettings.saveSetting("SearchOptions", settings.SearchOptions);
+                xmlAppSettings.saveSetting("SmtpConfig", settings.SmtpConfig);
+                xmlAppSettings.saveSetting("BulkSmtpConfig", settings.BulkSmtpConfig);
+                xmlAppSettings.saveSetting("TargetSystemConfig", settings.TargetSystemOptions);
+                xmlAppSettings.saveSetting("TestOptions", settings.TestOptions);
+                xmlAppSettings.saveSetting("UserAccountOptions", settings.UserAccountOptions);
+                xmlAppSettings.saveSetting("LecturerAccountOptions", settings.LecturerAccountOptions);
+                xmlAppSettings.saveSetting("ActionUrls", settings.ActionUrls);
+                xmlAppSettings.saveSetting("QrCodeOptions", settings.QrCodeOptions);
+                xmlAppSettings.saveSetting("CourseRequestOptions", settings.CourseRequestOptions);
+                xmlAppSettings.saveSetting("AuditOptions", settings.AuditOptions);
 
                 // Saves over the file in place; if an exception happens before this point, nothing
                 // has been written.

@@ -68,7 +68,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// The entry is updated if the key exists and created otherwise, so saving the same key
         /// twice never adds a second entry.
         /// </summary>
-        public static void saveSetting<T>(XElement appSettings, string key, T item)
+        public static void saveSetting<T>(this XElement appSettings, string key, T item)
         {
             var appEntry = appSettings.Elements("add").FirstOrDefault(e => e.GetAttribute("key") == key);
 
