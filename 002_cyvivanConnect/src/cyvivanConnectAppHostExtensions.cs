@@ -132,6 +132,8 @@ namespace cyvivan.Connect
                 {
                     configManager.Institution = plugin.LoadInstitution(db);
                     plugin.PostProcessSettings(db, settings);
+                    // The version the update checks and version-bound queries read; too old a database stops the start.
+                    state.DbVersion = container.Resolve<IMaintenanceRepository>().GetDbVersion(db, true);
                     foreach (var item in db.Connection.Select<ItemStates>(x => x.ExportTarget == settings.ExportOptions.ExportTarget))
                         state.SetItemState(item);
                 }

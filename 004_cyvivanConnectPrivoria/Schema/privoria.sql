@@ -1836,6 +1836,13 @@ CREATE TABLE RECHNUNG (
     PRIMARY KEY (ID)
 );
 
+-- SQLAenderungen: the change log of the schema; the version of its newest row is the database version (MaintenanceRepository.GetDbVersion)
+CREATE TABLE SQLAenderungen (
+    ID INT NOT NULL,
+    VERSION VARCHAR(20),
+    PRIMARY KEY (ID)
+);
+
 -- STAMMBV: bank accounts of persons; id from SEQ_AUTO_STAMMBV
 CREATE TABLE STAMMBV (
     id INT NOT NULL,
@@ -2357,3 +2364,6 @@ END;
 
 -- GRUNDSYS: the one row of the institution (GlobalInfos.BaseGRUNDSYS reads it; 45 minutes a lesson, the code's default)
 INSERT INTO GRUNDSYS (USTDMIN) VALUES (45);
+
+-- SQLAenderungen: the Privoria version this schema stands for (with a final dot, which GetDbVersion strips)
+INSERT INTO SQLAenderungen (ID, VERSION) VALUES (1, '5.2.11.');

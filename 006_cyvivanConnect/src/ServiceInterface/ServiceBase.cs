@@ -12,8 +12,8 @@ namespace cyvivan.Connect.ServiceInterface
     /// </summary>
     public abstract class ServiceBase : Service
     {
-        /// <summary>The updater, relative to the service folder.</summary>
-        public const string UPDATER_PATH = @"Updater\cyvivan.Connect.Updater.exe";
+        /// <summary>The updater in the service folder (the current directory), as a full path: Mono starts a relative one only when it is executable.</summary>
+        public static string UPDATER_PATH => System.IO.Path.GetFullPath(System.IO.Path.Combine("Updater", "cyvivan.Connect.Updater.exe"));
 
         protected static readonly ILog log = LogManager.GetLogger(typeof(ServiceBase));
 

@@ -1,0 +1,292 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+using System.Xml.XPath;
+using Backend.Tests.Service;
+using cyvivan.Connect.ServiceInterface;
+using cyvivan.Connect.ServiceModel;
+using ICSharpCode.SharpZipLib.Zip;
+using RabbitMQ.Client;
+using ServiceStack;
+using ServiceStack.Caching;
+using ServiceStack.OrmLite;
+using ServiceStack.Text;
+using Xunit;
+
+namespace Backend.Tests.Jobs
+{
+    /// <summary>
+    /// The administration jobs (jobs.md 6-14, 47-53) over HTTP against one running service on a Privoria database. The
+    /// service runs in a scratch service folder, which is also the current directory (the jobs read
+    /// cyvivan.Connect.exe.config, Logs\ and Updater\ from there), with the built updater in Updater\ and the private
+    /// broker of CYVIVAN_TEST_MQ for the updater's replies.
+    /// </summary>
+    [Collection(ServiceHostTests.Collection)]
+    public class AdminTests : IClassFixture<AdminTests.AdminHost>
+    {
+        private readonly AdminHost _host;
+
+        public AdminTests(AdminHost host)
+        {
+            _host = host;
+        }
+
+        public sealed class AdminHost : IDisposable
+        {
+            public readonly string Dir = Path.Combine(Path.GetTempPath(), "cyvivan.Connect-admin-" + Guid.NewGuid().ToString("N"));
+            public readonly TargetSystemConfig Database = TestDatabases.CreatePrivoria("jobs_admin");
+            public readonly Uri Broker = new Uri(Environment.GetEnvironmentVariable("CYVIVAN_TEST_MQ")
+                                                 ?? throw new InvalidOperationException("CYVIVAN_TEST_MQ is not set; run scripts/test.sh"));
+            public readonly string Url = $"http://127.0.0.1:{ServiceHostTests.FreePort()}/";
+            internal readonly ServiceHostTests.TestServiceHost Host;
+            private readonly string _previousDir = Environment.CurrentDirectory;
+
+            public AdminHost()
+            {
+                var updater = Path.Combine(TestDatabases.RepositoryRoot(), "008_Updater", "bin", "Release");
+                foreach (var file in Directory.GetFiles(updater, "*", SearchOption.AllDirectories))
+                {
+                    var target = Path.Combine(Dir, "Updater", file.Substring(updater.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+                // The shipped config (log4net section, appSettings) with the settings of this test.
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cyvivan.Connect.exe.config"), ConfigPath);
+                var credentials = Broker.UserInfo.Split(':');
+                var settings = ServiceHostTests.CreateSettings(Database);
+                settings.RabbitMqConfig = new RabbitMqConfig { Host = Broker.Host, Port = Broker.Port, Username = credentials[0], Password = credentials[1] };
+                new AppConfigSettingsRepository(ConfigPath).Save(settings);
+
+                Environment.CurrentDirectory = Dir;
+                JwtHelper.Secret = "admin-jobs";
+                Host = new ServiceHostTests.TestServiceHost(ConfigPath, enableMq: false);
+                Host.Init();
+                Host.Start(Url);
+            }
+
+            public string ConfigPath => Path.Combine(Dir, "cyvivan.Connect.exe.config");
+
+            /// <summary>Posts the DTO to /json/reply/{Dto} (or the path) and returns the status and body.</summary>
+            public (HttpStatusCode Status, string Body) Send(object dto, string token = null, string path = null)
+            {
+                var request = (HttpWebRequest)WebRequest.Create(Url + (path ?? "json/reply/" + dto.GetType().Name));
+                request.Method = "POST";
+                request.ContentType = MimeTypes.Json;
+                if (token != null)
+                    request.Headers["Authorization"] = "Bearer " + token;
+                var body = Encoding.UTF8.GetBytes(JsonSerializer.SerializeToString(dto, dto.GetType()));
+                using (var stream = request.GetRequestStream())
+                    stream.Write(body, 0, body.Length);
+                try
+                {
+                    using (var response = (HttpWebResponse)request.GetResponse())
+                        return (response.StatusCode, new StreamReader(response.GetResponseStream()).ReadToEnd());
+                }
+                catch (WebException ex) when (ex.Response is HttpWebResponse error)
+                {
+                    using (error)
+                        return (error.StatusCode, new StreamReader(error.GetResponseStream()).ReadToEnd());
+                }
+            }
+
+            /// <summary>The response of a request that succeeds.</summary>
+            public T Call<T>(object dto, string token = null)
+            {
+                var (status, body) = Send(dto, token);
+                Assert.True(status == HttpStatusCode.OK, $"{dto.GetType().Name}: {(int)status} {body}");
+                return body.FromJson<T>();
+            }
+
+            /// <summary>The status and error of a request that fails.</summary>
+            public (HttpStatusCode Status, ResponseStatus Error) Fail(object dto, string token = null)
+            {
+                var (status, body) = Send(dto, token);
+                Assert.NotEqual(HttpStatusCode.OK, status);
+                return (status, body.FromJson<ErrorResponse>()?.ResponseStatus);
+            }
+
+            public void Dispose()
+            {
+                try
+                {
+                    Host.Stop();
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = _previousDir;
+                    Directory.Delete(Dir, true);
+                }
+            }
+        }
+
+        private static string Token(params UserAccountRole[] roles) =>
+            JwtHelper.CreateUserSession(new GlobalId("1", GlobalId.PersonType, "1"), "1", DateTime.Now.AddHours(1),
+                new SessionData { UserName = "admin", ClientId = "web" }, roles);
+
+        /// <summary>Waits up to 20 s for the next message in the queue.</summary>
+        private static T Next<T>(IModel channel, string queue)
+        {
+            for (var i = 0; i < 200; i++, Thread.Sleep(100))
+            {
+                var msg = channel.BasicGet(queue, autoAck: true);
+                if (msg != null)
+                    return JsonSerializer.DeserializeFromString<T>(Encoding.UTF8.GetString(msg.Body.ToArray()));
+            }
+            throw new TimeoutException("nothing arrived in " + queue);
+        }
+
+        // Job 6
+        [Fact]
+        public void HealthCheckAnswersPingsAndTestAdditions()
+        {
+            Assert.Equal("Pong", _host.Call<PingResponse>(new Ping()).Message);
+            var (status, body) = _host.Send(new[] { new Ping(), new Ping() }, path: "json/reply/Ping[]");
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(new[] { "Pong (0)", "Pong (1)" }, body.FromJson<PingResponse[]>().Select(x => x.Message));
+
+            Assert.Equal("PONG! AUTH!", _host.Call<PingAuthenticatedResponse>(new PingAuthenticated(), Token(UserAccountRole.User)).Message);
+            Assert.Equal(HttpStatusCode.Unauthorized, _host.Fail(new PingAuthenticated()).Status);
+
+            var sum = _host.Call<AdditionResponse>(new Addition { A = 2, B = 3, Message = "Hallo" });
+            Assert.Equal(5, sum.Result);
+            Assert.Equal("You said: 'Hallo'", sum.Message);
+            // The validator rejects summands outside 0..100 before the service runs; CauseError throws on purpose.
+            var (invalid, validation) = _host.Fail(new Addition { A = 101, B = 3 });
+            Assert.Equal(HttpStatusCode.BadRequest, invalid);
+            Assert.Equal("A", validation.Errors.Single().FieldName);
+            Assert.Equal("TEST_ERROR", _host.Fail(new Addition { A = 1, B = 1, CauseError = true }).Error.ErrorCode);
+        }
+
+        // Job 7
+        [Fact]
+        public void DiagnosticsListErrorsZipTheLogsAndSetTheLogLevel()
+        {
+            Assert.Equal(Enum.GetValues(typeof(ValidationErrorCode)).Length,
+                _host.Call<GetValidationErrorsResponse>(new GetValidationErrors()).ValidationErrors.Count);
+
+            // The newest MaxFiles of Logs\*. (Updater\cyvivan.Connect.Updater.log is looked up with a backslash, which
+            // Mono does not read as a separator: on Mono the updater's log is not in the zip.)
+            var logs = Directory.CreateDirectory(Path.Combine(_host.Dir, "Logs")).FullName;
+            foreach (var (name, age) in new[] { ("cyvivan.Connect.log.2", 2), ("cyvivan.Connect.log.1", 1), ("cyvivan.Connect.log", 0) })
+            {
+                File.WriteAllText(Path.Combine(logs, name), name);
+                File.SetLastWriteTime(Path.Combine(logs, name), DateTime.Now.AddDays(-age));
+            }
+            var zip = Convert.FromBase64String(_host.Call<GetLogsResponse>(new GetLogs { MaxFiles = 2 }).Data64);
+            using (var archive = new ZipFile(new MemoryStream(zip)))
+                Assert.Equal(new[] { "cyvivan.Connect.log", "cyvivan.Connect.log.1" },
+                    archive.Cast<ZipEntry>().Select(e => Path.GetFileName(e.Name)).OrderBy(x => x));
+
+            _host.Call<SetLogLevelResponse>(new SetLogLevel { LogLevel = "debug", EnableCombitLog = true });
+            var config = XDocument.Load(_host.ConfigPath);
+            Assert.Equal("debug", config.XPathSelectElement("/configuration/log4net/root/priority").Attribute("value").Value);
+            Assert.Equal("1", config.XPathSelectElement("/configuration/appSettings/add[@key='ListLabel EnableDebug']").Attribute("value").Value);
+            Assert.Equal(HttpStatusCode.BadRequest, _host.Fail(new SetLogLevel { LogLevel = "TRACE" }).Status);
+        }
+
+        // Job 7
+        [Fact]
+        public void CleanUpRemovesOldTempFilesAndFlushesTheCache()
+        {
+            var old = Path.Combine(PathHelper.CyvivanConnect_TempDir, "admin-old.tmp");
+            var recent = Path.Combine(PathHelper.CyvivanConnect_TempDir, "admin-recent.tmp");
+            File.WriteAllText(old, "");
+            File.SetCreationTime(old, DateTime.Now.AddHours(-2));
+            File.SetLastWriteTime(old, DateTime.Now.AddHours(-2));
+            File.WriteAllText(recent, "");
+            try
+            {
+                _host.Call<CleanUpTempDirResponse>(new CleanUpTempDir());
+                Assert.False(File.Exists(old));
+                Assert.True(File.Exists(recent));
+            }
+            finally
+            {
+                File.Delete(old);
+                File.Delete(recent);
+            }
+
+            var cache = _host.Host.Resolve<ICacheClient>();
+            cache.Set("admin-key", "value", TimeSpan.FromHours(1));
+            _host.Call<FlushCashResponse>(new FlushCash());
+            Assert.Null(cache.Get<string>("admin-key"));
+        }
+
+        // Job 8
+        [Fact]
+        public void RestartHandsTheRequestToTheUpdater()
+        {
+            using (var connection = new ConnectionFactory { Uri = _host.Broker }.CreateConnection())
+            using (var channel = connection.CreateModel())
+            {
+                var queue = channel.QueueDeclare("", durable: false, exclusive: true, autoDelete: true).QueueName;
+                var response = _host.Call<RestartServiceResponse>(new RestartService { ResponseQueueName = queue });
+                Assert.Equal("Restart request was passed to update tool.", response.Message);
+
+                // The updater got the service's name and broker; on Mono it stops at the missing service control manager.
+                var reply = Next<RestartServiceResponse>(channel, queue);
+                Assert.True(reply.IsLastMessage);
+                Assert.StartsWith($"Could not restart service '{ProcessHelper.GetDefaultServiceName()}'", reply.Message);
+            }
+        }
+
+        // Job 9
+        [Fact]
+        public void UpdateCopiesAServicePackageItselfAndHandsTheOthersToTheUpdater()
+        {
+            var package = new MemoryStream();
+            using (var zip = new ZipOutputStream(package) { IsStreamOwner = false })
+            {
+                foreach (var (name, content) in new[]
+                         {
+                             ("_update.xml", new UpdateFilesInfo { CopyFiles = new List<string> { "admin-update.txt" } }.ToXml()),
+                             ("admin-update.txt", "1.0.1"),
+                         })
+                {
+                    zip.PutNextEntry(new ZipEntry(name));
+                    var bytes = Encoding.UTF8.GetBytes(content);
+                    zip.Write(bytes, 0, bytes.Length);
+                }
+            }
+            var current = typeof(cyvivan.Connect.cyvivanConnectAppHostExtensions).Assembly.GetName().Version;
+            UpdateService Request(UpdateType type, Version version = null, string checksum = null) => new UpdateService
+            {
+                UpdateType = type, NewWsVersion = (version ?? new Version(current.Major, current.Minor, current.Build + 1)).ToString(),
+                RequiredWsVersion = current.ToString(), RequiredPrivoriaVersion = "5.0",
+                PackageDataBase64 = Convert.ToBase64String(package.ToArray()), Checksum = checksum,
+            };
+            var copied = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "admin-update.txt");
+            using (var connection = new ConnectionFactory { Uri = _host.Broker }.CreateConnection())
+            using (var channel = connection.CreateModel())
+            {
+                try
+                {
+                    Assert.Equal("AlreadyCurrentVersion", _host.Fail(Request(UpdateType.Service_localOnly, current)).Error.ErrorCode);
+                    Assert.Equal("Could not verify update package.", _host.Fail(Request(UpdateType.Service_localOnly, checksum: "00")).Error.Message);
+
+                    Assert.Equal("Update completed.", _host.Call<UpdateServiceResponse>(Request(UpdateType.Service_localOnly)).Message);
+                    Assert.Equal("1.0.1", File.ReadAllText(copied));
+
+                    // The updater's answers go to the type's in-queue (ReplyToQueue is no [DataMember]); on Mono it stops at
+                    // its .NET 4.7.2 registry check.
+                    channel.ExchangeDeclare("mx.servicestack", ExchangeType.Direct, durable: true);
+                    var queue = channel.QueueDeclare("", durable: false, exclusive: true, autoDelete: true).QueueName;
+                    channel.QueueBind(queue, "mx.servicestack", "mq:RestartServiceResponse.inq");
+                    Assert.Equal("Update request was passed to update tool.", _host.Call<UpdateServiceResponse>(Request(UpdateType.Both)).Message);
+                    Assert.StartsWith($"Could not perform update '{ProcessHelper.GetDefaultServiceName()}'", Next<RestartServiceResponse>(channel, queue).Message);
+                }
+                finally
+                {
+                    File.Delete(copied);
+                    if (Directory.Exists(Path.Combine(PathHelper.CyvivanConnect_TempDir, "updatePackage")))
+                        Directory.Delete(Path.Combine(PathHelper.CyvivanConnect_TempDir, "updatePackage"), true);
+                }
+            }
+        }
+    }
+}
