@@ -41,9 +41,8 @@ namespace cyvivan.Connect.ServiceInterface
             this.TargetSystem = config.TargetType;
             this._config = config;
 
-            // Oracle configurations filter the template folders by the MsSql dialect name. New
-            // files in SetCommand still go under an ORACLE folder, because that path is built from
-            // _config.DbType.
+            // Oracle configurations filter the template folders by the MsSql dialect name, and
+            // SetCommand writes new files there.
             if (config.DbType == DbTypeEnum.Oracle)
             {
                 this.SqlDialect = DbTypeEnum.MSSQL;
@@ -430,7 +429,7 @@ namespace cyvivan.Connect.ServiceInterface
                 // could point outside the template folder. The check below rejects any such path.
                 var dir = System.IO.Path.GetFullPath(System.IO.Path.Combine(baseDir, sqlCommand.Group,
                                                  _config.TargetType == TargetSystemEnum.Privoria? "PRIVORIA" : "LISSY",
-                                                 _config.DbType.IsOracle() ? "ORACLE" : "MSSQL"));
+                                                 SqlDialect.IsOracle() ? "ORACLE" : "MSSQL"));
                 var file = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir, fileName));
                 // The file must sit directly in dir, so separators inside Name are also rejected.
                 if (!IsInsideFolder(baseDir, dir) ||

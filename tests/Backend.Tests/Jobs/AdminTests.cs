@@ -22,9 +22,10 @@ namespace Backend.Tests.Jobs
 {
     /// <summary>
     /// The administration jobs (jobs.md 6-14, 47-53) over HTTP against one running service on a Privoria database. The
-    /// service runs in a scratch service folder, which is also the current directory (the jobs read
-    /// cyvivan.Connect.exe.config, Logs\ and Updater\ from there), with the built updater in Updater\ and the private
-    /// broker of CYVIVAN_TEST_MQ for the updater's replies.
+    /// test's program folder is the service folder and the current directory, as for the service (the jobs read
+    /// cyvivan.Connect.exe.config, Logs\ and Updater\ from there): it gets the built updater in Updater\ and the
+    /// settings of the test in cyvivan.Connect.exe.config (restored afterwards). The updater answers through the private
+    /// broker of CYVIVAN_TEST_MQ.
     /// </summary>
     [Collection(ServiceHostTests.Collection)]
     public class AdminTests : IClassFixture<AdminTests.AdminHost>
@@ -38,13 +39,14 @@ namespace Backend.Tests.Jobs
 
         public sealed class AdminHost : IDisposable
         {
-            public readonly string Dir = Path.Combine(Path.GetTempPath(), "cyvivan.Connect-admin-" + Guid.NewGuid().ToString("N"));
+            public readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
             public readonly TargetSystemConfig Database = TestDatabases.CreatePrivoria("jobs_admin");
             public readonly Uri Broker = new Uri(Environment.GetEnvironmentVariable("CYVIVAN_TEST_MQ")
                                                  ?? throw new InvalidOperationException("CYVIVAN_TEST_MQ is not set; run scripts/test.sh"));
             public readonly string Url = $"http://127.0.0.1:{ServiceHostTests.FreePort()}/";
             internal readonly ServiceHostTests.TestServiceHost Host;
             private readonly string _previousDir = Environment.CurrentDirectory;
+            private readonly string _shippedConfig;
 
             public AdminHost()
             {
@@ -53,10 +55,10 @@ namespace Backend.Tests.Jobs
                 {
                     var target = Path.Combine(Dir, "Updater", file.Substring(updater.Length + 1));
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    File.Copy(file, target);
+                    File.Copy(file, target, true);
                 }
                 // The shipped config (log4net section, appSettings) with the settings of this test.
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cyvivan.Connect.exe.config"), ConfigPath);
+                _shippedConfig = File.ReadAllText(ConfigPath);
                 var credentials = Broker.UserInfo.Split(':');
                 var settings = ServiceHostTests.CreateSettings(Database);
                 settings.RabbitMqConfig = new RabbitMqConfig { Host = Broker.Host, Port = Broker.Port, Username = credentials[0], Password = credentials[1] };
@@ -119,7 +121,8 @@ namespace Backend.Tests.Jobs
                 finally
                 {
                     Environment.CurrentDirectory = _previousDir;
-                    Directory.Delete(Dir, true);
+                    File.WriteAllText(ConfigPath, _shippedConfig);
+                    Directory.Delete(Path.Combine(Dir, "Updater"), true);
                 }
             }
         }
@@ -177,10 +180,17 @@ namespace Backend.Tests.Jobs
                 File.WriteAllText(Path.Combine(logs, name), name);
                 File.SetLastWriteTime(Path.Combine(logs, name), DateTime.Now.AddDays(-age));
             }
-            var zip = Convert.FromBase64String(_host.Call<GetLogsResponse>(new GetLogs { MaxFiles = 2 }).Data64);
-            using (var archive = new ZipFile(new MemoryStream(zip)))
-                Assert.Equal(new[] { "cyvivan.Connect.log", "cyvivan.Connect.log.1" },
-                    archive.Cast<ZipEntry>().Select(e => Path.GetFileName(e.Name)).OrderBy(x => x));
+            try
+            {
+                var zip = Convert.FromBase64String(_host.Call<GetLogsResponse>(new GetLogs { MaxFiles = 2 }).Data64);
+                using (var archive = new ZipFile(new MemoryStream(zip)))
+                    Assert.Equal(new[] { "cyvivan.Connect.log", "cyvivan.Connect.log.1" },
+                        archive.Cast<ZipEntry>().Select(e => Path.GetFileName(e.Name)).OrderBy(x => x));
+            }
+            finally
+            {
+                RemoveFromProgramFolder("Logs");
+            }
 
             _host.Call<SetLogLevelResponse>(new SetLogLevel { LogLevel = "debug", EnableCombitLog = true });
             var config = XDocument.Load(_host.ConfigPath);
@@ -261,6 +271,7 @@ namespace Backend.Tests.Jobs
                 PackageDataBase64 = Convert.ToBase64String(package.ToArray()), Checksum = checksum,
             };
             var copied = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "admin-update.txt");
+            var tempFiles = Directory.GetFiles(PathHelper.CyvivanConnect_TempDir);
             using (var connection = new ConnectionFactory { Uri = _host.Broker }.CreateConnection())
             using (var channel = connection.CreateModel())
             {
@@ -282,10 +293,146 @@ namespace Backend.Tests.Jobs
                 }
                 finally
                 {
-                    File.Delete(copied);
-                    if (Directory.Exists(Path.Combine(PathHelper.CyvivanConnect_TempDir, "updatePackage")))
-                        Directory.Delete(Path.Combine(PathHelper.CyvivanConnect_TempDir, "updatePackage"), true);
+                    RemoveFromProgramFolder("admin-update.txt", Path.Combine("Temp", "updatePackage"));
+                    foreach (var zip in Directory.GetFiles(PathHelper.CyvivanConnect_TempDir).Except(tempFiles))
+                        File.Delete(zip);
                 }
+            }
+        }
+
+        // Job 10
+        [Fact]
+        public void ConfigurationIsReadSavedAndExportedToThePlatform()
+        {
+            var settings = _host.Call<GetConfigResponse>(new GetConfig()).Configuration;
+            Assert.Equal(_host.Database.ConnectionString, settings.TargetSystemOptions.ConnectionString);
+            settings.ExportOptions.UploadUserName = "vhs-muster";
+            _host.Call<SetConfigResponse>(new SetConfig { Configuration = settings });
+            Assert.Equal("vhs-muster", new AppConfigSettingsRepository(_host.ConfigPath).Load().ExportOptions.UploadUserName);
+
+            using (var db = TestDatabases.Open(_host.Database))
+                db.ExecuteSql("insert into ERMAESS (ID, TEXT, PROZENTE) values (1, 'Schüler', 50); insert into ERMAESS (ID, TEXT, PROZENTE, sperreweb) values (2, 'Personal', 100, 'J')");
+            using (var connection = new ConnectionFactory { Uri = _host.Broker }.CreateConnection())
+            using (var channel = connection.CreateModel())
+            {
+                // The platform's side: it answers the export in the queue configs with the vendor id.
+                channel.QueueDeclare("configs", durable: false, exclusive: false, autoDelete: false);
+                try
+                {
+                    var platform = System.Threading.Tasks.Task.Run(() =>
+                    {
+                        for (var i = 0; i < 200; i++, Thread.Sleep(100))
+                        {
+                            var msg = channel.BasicGet("configs", autoAck: true);
+                            if (msg == null)
+                                continue;
+                            channel.BasicPublish("", msg.BasicProperties.ReplyTo, channel.CreateBasicProperties(),
+                                Encoding.UTF8.GetBytes(new ConfigExportResponse { VendorId = "4711" }.ToJson()));
+                            return Encoding.UTF8.GetString(msg.Body.ToArray()).FromJson<ConfigExport>();
+                        }
+                        throw new TimeoutException("no config export");
+                    });
+                    Assert.Equal("4711", _host.Call<ConfigExportResponse>(new ConfigExport()).VendorId);
+                    var export = platform.Result;
+                    Assert.Equal("vhs-muster", export.Username);
+                    Assert.Equal("Schüler", export.Shared.UserDiscounts.Single().Justification);
+                    Assert.Equal("4711", _host.Call<GetStatusResponse>(new GetStatus()).Status.VendorId);
+                }
+                finally
+                {
+                    channel.QueueDelete("configs");
+                }
+            }
+        }
+
+        /// <summary>Deletes what a test wrote to the program folder: the files or folders and their archived copies in BACKUP.</summary>
+        private static void RemoveFromProgramFolder(params string[] paths)
+        {
+            foreach (var path in paths.Select(p => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, p)))
+            {
+                if (Directory.Exists(path))
+                    Directory.Delete(path, true);
+                File.Delete(path);
+                foreach (var backup in Directory.GetFiles(PathHelper.CyvivanConnect_BackupDir, "*_" + Path.GetFileName(path), SearchOption.AllDirectories))
+                    File.Delete(backup);
+            }
+        }
+
+        // Job 11
+        [Fact]
+        public void SqlTemplatesAreListedCreatedChangedAndDeleted()
+        {
+            Assert.Contains(_host.Call<AllSqlTemplatesResponse>(new AllSqlTemplates { Group = "Variables" }).Templates, x => x.Name == "CourseIdWhere");
+            Assert.Equal("k.InternetAktiv = 'J'", _host.Call<GetSqlTemplateResponse>(
+                new GetSqlTemplate { Group = "Variables", Name = "CourseIdWhere", Type = SqlCommandType.Variable }).SqlCommand.Statement.Trim());
+            try
+            {
+                var get = new GetSqlTemplate { Group = "Admin", Name = "OpenCourses" };
+                foreach (var statement in new[] { "select NR from KURSE", "select NR from KURSE where InternetAktiv = 'J'" })
+                {
+                    _host.Call<SetSqlTemplateResponse>(new SetSqlTemplate
+                    {
+                        SqlCommand = new SqlCommand { Group = "Admin", Name = "OpenCourses", Statement = statement },
+                        DbChangeAction = DbChangeAction.insert,
+                    });
+                    _host.Call<ResetSqlTemplatesCacheResponse>(new ResetSqlTemplatesCache());
+                    var saved = _host.Call<GetSqlTemplateResponse>(get).SqlCommand;
+                    Assert.Equal(statement, saved.Statement);
+                    Assert.True(saved.IsCustom);
+                }
+
+                _host.Call<DeleteSqlTemplateResponse>(new DeleteSqlTemplate { Group = "Admin", Name = "OpenCourses" });
+                _host.Call<ResetSqlTemplatesCacheResponse>(new ResetSqlTemplatesCache());
+                Assert.Equal(nameof(KeyNotFoundException), _host.Fail(get).Error.ErrorCode);
+                // The deleted file is archived.
+                Assert.Equal("select NR from KURSE where InternetAktiv = 'J'", File.ReadAllText(Directory
+                    .GetFiles(Path.Combine(PathHelper.CyvivanConnect_BackupDir, "SqlTemplates"), "*_QUERY_01_OpenCourses.sql").OrderBy(x => x).Last()));
+            }
+            finally
+            {
+                RemoveFromProgramFolder(Path.Combine("SqlTemplates", "Admin"), "QUERY_01_OpenCourses.sql");
+            }
+        }
+
+        // Job 12
+        [Fact]
+        public void MailTemplatesVariablesFilesAndReportsAreManaged()
+        {
+            try
+            {
+                // A template: the embedded one, then a custom copy, then the embedded one again.
+                var template = _host.Call<GetMailTemplateResponse>(new GetMailTemplate { Name = "general.tmpl", Culture = "de-DE" }).Template;
+                Assert.False(template.IsCustom);
+                template.Subject = "Nachricht der VHS: $Subject";
+                _host.Call<SetMailTemplateResponse>(new SetMailTemplate { Template = template, DbChangeAction = DbChangeAction.update });
+                var custom = _host.Call<AllMailTemplatesResponse>(new AllMailTemplates { Culture = "de-DE" }).Templates.Single(x => x.Name == "general.tmpl");
+                Assert.True(custom.IsCustom);
+                Assert.Equal("Nachricht der VHS: $Subject", custom.Subject);
+                _host.Call<DeleteMailTemplateResponse>(new DeleteMailTemplate { Name = "general.tmpl" });
+                Assert.False(_host.Call<GetMailTemplateResponse>(new GetMailTemplate { Name = "general.tmpl", Culture = "de-DE" }).Template.IsCustom);
+
+                // A variable.
+                _host.Call<SetMailVariableResponse>(new SetMailVariable { Variable = new MailVariable { Name = "Hotline", Culture = "de-DE", Value = "0800 123" } });
+                Assert.Equal("0800 123", _host.Call<AllMailVariablesResponse>(new AllMailVariables { Culture = "de-DE" }).Variables.Single(x => x.Name == "Hotline").Value);
+                _host.Call<DeleteMailVariableResponse>(new DeleteMailVariable { Name = "Hotline" });
+                Assert.DoesNotContain(_host.Call<AllMailVariablesResponse>(new AllMailVariables { Culture = "de-DE" }).Variables, x => x.Name == "Hotline");
+
+                // A file: an HTML body uploaded to de-DE is a mail report; the export of a template zips its file.
+                _host.Call<PostMailFileResponse>(new PostMailFile { FileName = "kursinfo.html", Content64 = Convert.ToBase64String(Encoding.UTF8.GetBytes("<p>$Subject</p>")) });
+                Assert.Contains("de-DE/kursinfo.html", _host.Call<AllMailFilesResponse>(new AllMailFiles()).FileNames);
+                Assert.Equal("general", _host.Call<GetMailFilesResponse>(new GetMailFiles { Name = "general.tmpl" }).FileName);
+                Assert.Contains(_host.Call<AllMailReportsResponse>(new AllMailReports()).MailReports, x => x.Name == "kursinfo" && x.Culture == "de-DE");
+                Assert.Equal("<p>Testnachricht</p>", _host.Send(new GetReportPreview { Name = "kursinfo", Culture = "de-DE" }).Body);
+                // Saved and deleted by its key (culture#name).
+                _host.Call<SetMailReportResponse>(new SetMailReport { Name = "de-DE#kursinfo", Report = "<p>$MailTo</p>" });
+                Assert.Equal("<p>$MailTo</p>", _host.Send(new GetMailReport { Name = "kursinfo", Culture = "de-DE" }).Body);
+                _host.Call<DeleteMailReportResponse>(new DeleteMailReport { Name = "de-DE#kursinfo" });
+                Assert.DoesNotContain("de-DE/kursinfo.html", _host.Call<AllMailFilesResponse>(new AllMailFiles()).FileNames);
+            }
+            finally
+            {
+                RemoveFromProgramFolder(Path.Combine("MailTemplates", "de-DE", "general.tmpl"), Path.Combine("MailTemplates", "de-DE", "Hotline.var"),
+                    Path.Combine("MailTemplates", "de-DE", "kursinfo.html"));
             }
         }
     }

@@ -39,7 +39,7 @@ namespace Backend.Tests.Templates
             var custom = repository.GetQuery("Config", "ComboboxItems");
             Assert.True(custom.IsCustom);
             Assert.Equal("select 'Anrede' as Type, 'Frau' as Value", custom.Statement);
-            Assert.Equal(2, repository.GetAllQueries("Config").Count);
+            Assert.Equal(3, repository.GetAllQueries("Config").Count);
         }
 
         [Fact]

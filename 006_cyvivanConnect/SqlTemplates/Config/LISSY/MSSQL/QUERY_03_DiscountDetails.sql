@@ -1,0 +1,2 @@
+select ERMGRUPPEN_ID as Id, 'relative' as Type, SATZ as Rate, BEZ as Justification
+from ERMGRUPPEN
