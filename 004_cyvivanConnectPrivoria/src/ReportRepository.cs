@@ -79,7 +79,7 @@ namespace cyvivan.Connect.Privoria
         public override void DeleteReportTemplate(IOrmLiteDbContext dbContext, string reportId)
         {
             var container = GetReportTemplateContainer(dbContext, reportId);
-            ArchiveFile(container.Path, "ReportTemplates");
+            ArchiveFile(container.Path, "ReportTemplates", true);
         }
 
         public override List<string> PrepareExport(IOrmLiteDbContext dbContext, string reportId)
@@ -110,7 +110,7 @@ namespace cyvivan.Connect.Privoria
             var reportDir = ResolveFileInside(Path.Combine("ReportTemplates", DEFAULT_CULTURE, "Templates"), fileName);
             if (reportDir.Exists)
             {
-                ArchiveFile(reportDir.FullName, "ReportTemplates");
+                ArchiveFile(reportDir.FullName, "ReportTemplates", true);
                 return;
             }
 

@@ -64,6 +64,9 @@ namespace Backend.Tests.Jobs
                 settings.RabbitMqConfig = new RabbitMqConfig { Host = Broker.Host, Port = Broker.Port, Username = credentials[0], Password = credentials[1] };
                 new AppConfigSettingsRepository(ConfigPath).Save(settings);
 
+                // As in an installed service: the report folder exists when the service starts, so it is watched.
+                Directory.CreateDirectory(Path.Combine(Dir, "ReportTemplates", "de-DE", "Templates"));
+                Directory.CreateDirectory(Path.Combine(Dir, "ScriptTemplates"));
                 Environment.CurrentDirectory = Dir;
                 JwtHelper.Secret = "admin-jobs";
                 Host = new ServiceHostTests.TestServiceHost(ConfigPath, enableMq: false);
@@ -123,6 +126,7 @@ namespace Backend.Tests.Jobs
                     Environment.CurrentDirectory = _previousDir;
                     File.WriteAllText(ConfigPath, _shippedConfig);
                     Directory.Delete(Path.Combine(Dir, "Updater"), true);
+                    Directory.Delete(Path.Combine(Dir, "ReportTemplates"), true);
                 }
             }
         }
@@ -433,6 +437,77 @@ namespace Backend.Tests.Jobs
             {
                 RemoveFromProgramFolder(Path.Combine("MailTemplates", "de-DE", "general.tmpl"), Path.Combine("MailTemplates", "de-DE", "Hotline.var"),
                     Path.Combine("MailTemplates", "de-DE", "kursinfo.html"));
+            }
+        }
+
+        // Job 14
+        [Fact]
+        public void ScriptTemplatesAreCustomizedAndReset()
+        {
+            Assert.Contains(_host.Call<AllScriptsResponse>(new AllScripts()).Scripts, x => x.Name == "04-SettingsPost");
+            var get = new GetScript { Name = "05-CancellationTerms" };
+            var script = _host.Call<GetScriptResponse>(get).Script;
+            Assert.False(script.IsCustom);
+            try
+            {
+                script.Content = "public class CancellationTerms { }";
+                _host.Call<SetScriptResponse>(new SetScript { Script = script, DbChangeAction = DbChangeAction.update });
+                Assert.Equal(script.Content, Eventually(() => _host.Call<GetScriptResponse>(get).Script, x => x.IsCustom).Content);
+                _host.Call<ResetScriptResponse>(new ResetScript { Name = "05-CancellationTerms" });
+                Assert.False(Eventually(() => _host.Call<GetScriptResponse>(get).Script, x => !x.IsCustom).IsCustom);
+                Assert.Equal("NotFoundException", _host.Fail(new GetScript { Name = "06-Unbekannt" }).Error.ErrorCode);
+            }
+            finally
+            {
+                RemoveFromProgramFolder(Path.Combine("ScriptTemplates", "05-CancellationTerms.cstmpl"));
+            }
+        }
+
+        /// <summary>The value once it is done (up to 10 s): what a service learns from its folder watchers.</summary>
+        private static T Eventually<T>(Func<T> get, Func<T, bool> done)
+        {
+            var value = get();
+            for (var i = 0; i < 100 && !done(value); i++, Thread.Sleep(100))
+                value = get();
+            return value;
+        }
+
+        // Job 13
+        [Fact]
+        public void ReportTemplatesAndFilesAreImportedChangedExportedAndDeleted()
+        {
+            try
+            {
+                var report = new InternalReport
+                {
+                    Name = "Kursliste", Path = "ReportTemplates/de-DE/Templates/Kursliste.lst", SqlMain = "select NR from KURSE",
+                    Roles = new List<UserAccountRole> { UserAccountRole.All },
+                };
+                _host.Call<PostReportFileResponse>(new PostReportFile { FileName = "Templates/Kursliste.lst", Content64 = Convert.ToBase64String(new byte[] { 1, 2 }) });
+                _host.Call<PostReportFileResponse>(new PostReportFile { FileName = "Kursliste.rtmpl", Content64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(report.SerializeToCdataXml())) });
+                var all = new AllReportTemplates { Culture = "de-DE" };
+                Assert.Equal("de-DE--Kursliste", Eventually(() => _host.Call<AllReportTemplatesResponse>(all).Templates, x => x.Any()).Single().Id);
+
+                var get = new GetReportTemplate { ReportId = "de-DE--Kursliste" };
+                report = _host.Call<GetReportTemplateResponse>(get).Template;
+                report.SqlMain = "select NR from KURSE where InternetAktiv = 'J'";
+                _host.Call<SetReportTemplateResponse>(new SetReportTemplate { Template = report });
+                Assert.Equal(report.SqlMain, Eventually(() => _host.Call<GetReportTemplateResponse>(get).Template.SqlMain, x => x == report.SqlMain));
+
+                var export = _host.Call<GetReportFilesResponse>(new GetReportFiles { ReportId = "de-DE--Kursliste" });
+                Assert.Equal("Kursliste", export.FileName);
+                using (var archive = new ZipFile(new MemoryStream(Convert.FromBase64String(export.Content64))))
+                    Assert.Equal(new[] { "Kursliste.lst", "Kursliste.rtmpl" }, archive.Cast<ZipEntry>().Select(e => Path.GetFileName(e.Name)).OrderBy(x => x));
+
+                _host.Call<DeleteReportFileResponse>(new DeleteReportFile { Name = "Kursliste.lst" });
+                Assert.Equal(nameof(FileNotFoundException), _host.Fail(new DeleteReportFile { Name = "Kursliste.lst" }).Error.ErrorCode);
+                _host.Call<DeleteReportTemplateResponse>(new DeleteReportTemplate { ReportId = "de-DE--Kursliste" });
+                Assert.Empty(Eventually(() => _host.Call<AllReportTemplatesResponse>(all).Templates, x => !x.Any()));
+            }
+            finally
+            {
+                RemoveFromProgramFolder(Path.Combine("ReportTemplates", "de-DE", "Kursliste.rtmpl"),
+                    Path.Combine("ReportTemplates", "de-DE", "Templates", "Kursliste.lst"));
             }
         }
     }
