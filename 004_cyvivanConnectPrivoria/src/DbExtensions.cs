@@ -549,7 +549,7 @@ namespace cyvivan.Connect.Privoria
 
                     delete from kinder where name like 'Mustermann%'
                     delete from kurse_aa where nr in (select nr from kurse where TITEL like 'Testkurs%')
-                    delete from kurstage where knr not in (select nr from kurse where TITEL like 'Testkurs%')
+                    delete from kurstage where knr in (select nr from kurse where TITEL like 'Testkurs%')
                     delete from kurse where TITEL like 'Testkurs%'
 
                 ";
@@ -595,7 +595,7 @@ namespace cyvivan.Connect.Privoria
             dbContext.Connection.ExecuteSql("delete from kinder where name like 'Mustermann%'");
 
             dbContext.Connection.ExecuteSql("delete from kurse_aa where nr in (select nr from kurse where TITEL like 'Testkurs%')");
-            dbContext.Connection.ExecuteSql("delete from kurstage where knr not in (select nr from kurse where TITEL like 'Testkurs%')");
+            dbContext.Connection.ExecuteSql("delete from kurstage where knr in (select nr from kurse where TITEL like 'Testkurs%')");
             dbContext.Connection.ExecuteSql("delete from kurse where TITEL like 'Testkurs%'");
         }
 

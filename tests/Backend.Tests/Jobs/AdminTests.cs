@@ -62,6 +62,10 @@ namespace Backend.Tests.Jobs
                 var credentials = Broker.UserInfo.Split(':');
                 var settings = ServiceHostTests.CreateSettings(Database);
                 settings.RabbitMqConfig = new RabbitMqConfig { Host = Broker.Host, Port = Broker.Port, Username = credentials[0], Password = credentials[1] };
+                settings.NotificationOptions.MailNotificationRecipients = new List<MailNotificationRecipient>
+                {
+                    new MailNotificationRecipient { Email = "admin@vhs.example", MatchPattern = @"^warn\.admin\." },
+                };
                 new AppConfigSettingsRepository(ConfigPath).Save(settings);
 
                 // As in an installed service: the report folder exists when the service starts, so it is watched.
@@ -75,6 +79,9 @@ namespace Backend.Tests.Jobs
             }
 
             public string ConfigPath => Path.Combine(Dir, "cyvivan.Connect.exe.config");
+
+            /// <summary>A connection of the service's own factory (its dialect).</summary>
+            public System.Data.IDbConnection Db() => Host.Resolve<ServiceStack.Data.IDbConnectionFactory>().OpenDbConnection();
 
             /// <summary>Posts the DTO to /json/reply/{Dto} (or the path) and returns the status and body.</summary>
             public (HttpStatusCode Status, string Body) Send(object dto, string token = null, string path = null)
@@ -509,6 +516,107 @@ namespace Backend.Tests.Jobs
                 RemoveFromProgramFolder(Path.Combine("ReportTemplates", "de-DE", "Kursliste.rtmpl"),
                     Path.Combine("ReportTemplates", "de-DE", "Templates", "Kursliste.lst"));
             }
+        }
+
+        // Job 47 (SendEmail itself runs in ServiceHostTests, through the SQL job queue)
+        [Fact]
+        public void MailQueueRecordsReceiptsResendsAndClearsOldMailData()
+        {
+            SendEmail Mail(int monthsAgo) => new SendEmail
+            {
+                TemplateName = "general.tmpl", Culture = "de-DE", Success = true, ProcessedAt = DateTime.Today.AddMonths(-monthsAgo),
+                DataContextType = typeof(GeneralMailContext), DataContext = new GeneralMailContext { MailTo = "anna@example.org" },
+            };
+            SendEmail old = Mail(7), recent = Mail(1);
+            using (var db = _host.Db())
+            {
+                db.Save(old);
+                db.Save(recent);
+                // Sent by another instance (WS_InstanceId), so this service's job worker leaves it alone.
+                db.Insert(new SqlMessageQueueItem
+                {
+                    MessageId = Guid.NewGuid(), ContentType = typeof(SendEmail), ContentId = old.Id, WS_InstanceId = 99,
+                    Fetched = true, Acked = true, Attempts = 3, DueDate = old.ProcessedAt, Priority = 1,
+                });
+            }
+
+            _host.Call<ReceivedMailResponse>(new ReceivedMail { MessageId = old.Id });
+            _host.Call<ResendMailResponse>(new ResendMail { MessageId = old.Id });
+            Assert.Equal(1, _host.Call<ClearMailContextResponse>(new ClearMailContext { Months = 6 }).Count);
+            Assert.Equal(HttpStatusCode.BadRequest, _host.Fail(new ClearMailContext { Months = 0 }).Status);
+
+            using (var db = _host.Db())
+            {
+                Assert.NotNull(db.SingleById<SendEmail>(old.Id).ReceivedAt);
+                Assert.Null(db.SingleById<SendEmail>(old.Id).DataContext);
+                Assert.NotNull(db.SingleById<SendEmail>(recent.Id).DataContext);
+                var job = db.Single<SqlMessageQueueItem>(x => x.ContentId == old.Id && x.ContentType == typeof(SendEmail));
+                Assert.False(job.Acked);
+                Assert.False(job.Fetched);
+                Assert.Equal(0, job.Attempts);
+            }
+        }
+
+        // Job 48 (the manager's rules: ServiceInterface/NotificationTests)
+        [Fact]
+        public void AdminNotificationIsMailedToTheMatchingRecipient()
+        {
+            _host.Call<SendNotificationResponse>(new SendNotification { RoutingKey = "warn.admin.disk", Header = "Speicher knapp", Body = "Noch 1 GB frei." });
+            Assert.Equal(HttpStatusCode.BadRequest, _host.Fail(new SendNotification { RoutingKey = "warn.admin.disk", Header = "Speicher knapp" }).Status);
+
+            using (var db = _host.Db())
+            {
+                // The data context is stored as text (JSV).
+                var mail = db.Select<SendEmail>(x => x.TemplateName == "general.tmpl")
+                    .Select(x => TypeSerializer.DeserializeFromString<GeneralMailContext>((string)x.DataContext)).Single(x => x.Subject == "Speicher knapp");
+                Assert.Equal("admin@vhs.example", mail.MailTo);
+                Assert.Equal("Noch 1 GB frei.", mail.Body);
+            }
+        }
+
+        // Job 49
+        [Fact]
+        public void DatabaseMaintenanceCleansResetsSavesTheStateAndRunsQueries()
+        {
+            using (var db = _host.Db())
+                db.ExecuteSql(@"insert into TEILNEHM (NR, NAME) values (901, 'Mustermann');
+                    insert into TEILNEHM (NR, NAME) values (902, 'Schmidt');
+                    insert into WEB_WBLOGINS (id, login, tnr) values (901, 'max', 903);
+                    insert into KURSE (NR, TITEL) values ('T1', 'Testkurs Englisch');
+                    insert into KURSE (NR, TITEL) values ('K1', 'Englisch A1');
+                    insert into KURSTAGE (ID, KNR) values (1, 'T1');
+                    insert into KURSTAGE (ID, KNR) values (2, 'K1');
+                    insert into SQLAenderungen (ID, VERSION) values (2, '5.3.1.')");
+            var oldJob = new SqlMessageQueueItem
+            {
+                MessageId = Guid.NewGuid(), ContentType = typeof(SqlGenericMessage), CreatedDate = DateTime.Today.AddDays(-91), Acked = true, Priority = 1,
+                WS_InstanceId = _host.Host.Resolve<IConfigurationManager>().Settings.ExportOptions.ExportTarget,
+            };
+            using (var db = _host.Db())
+                db.Insert(oldJob);
+
+            // The login of a participant that no longer exists, and the generic job of more than 90 days.
+            Assert.Equal(1, _host.Call<CleanUpDatabaseResponse>(new CleanUpDatabase()).RemovedLogins);
+            // The generated test data (participants Mustermann, courses Testkurs with their dates).
+            _host.Call<ResetTestdataResponse>(new ResetTestdata());
+            using (var db = _host.Db())
+            {
+                Assert.Equal(0, db.Count<SqlMessageQueueItem>(x => x.MessageId == oldJob.MessageId));
+                Assert.Equal(new[] { "Schmidt" }, db.Column<string>("select NAME from TEILNEHM where NR in (901, 902)"));
+                Assert.Equal(new[] { "K1" }, db.Column<string>("select NR from KURSE where NR in ('T1', 'K1')"));
+                Assert.Equal(new[] { "K1" }, db.Column<string>("select KNR from KURSTAGE where ID in (1, 2)"));
+            }
+
+            // The state goes to ITEM_STATES; the database version is read again.
+            _host.Call<SaveStateResponse>(new SaveState());
+            Assert.Equal("5.3.1", _host.Call<GetStatusResponse>(new GetStatus()).Status.DbVersion);
+            Assert.True(Convert.ToInt64(TestDatabases.Scalar(_host.Database, "select count(*) from ITEM_STATES where \"key\" = 'LastMailSent'")) > 0);
+
+            var query = new ExecuteCustomQuery { Statement = "select NR, NAME from TEILNEHM where NAME = 'Schmidt'" };
+            Assert.Equal(HttpStatusCode.Unauthorized, _host.Fail(query).Status);
+            var table = _host.Call<ExecuteCustomQueryResponse>(query, Token(UserAccountRole.ServiceManagement)).Tables.Single();
+            Assert.Equal(new[] { "NR", "NAME" }, table.Columns.Select(x => x.Name.ToUpper()));
+            Assert.Equal("Schmidt", table.Rows.Single()[1]?.ToString());
         }
     }
 }

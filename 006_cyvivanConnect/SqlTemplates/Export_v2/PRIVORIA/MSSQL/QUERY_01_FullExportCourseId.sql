@@ -1,0 +1,1 @@
+select k.NR from KURSE k where @CourseIdWhere
