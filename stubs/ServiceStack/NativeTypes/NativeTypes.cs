@@ -132,7 +132,8 @@ namespace ServiceStack.NativeTypes
             var result = new MetadataTypes();
             var seen = new HashSet<Type>();
             var pending = new Queue<Type>();
-            foreach (var op in _meta.Operations.Where(o => IsVisible(o.ServiceType) && IsExported(o.RequestType)))
+            // A batch (an array of a request DTO, e.g. Ping[]) is no type of its own.
+            foreach (var op in _meta.Operations.Where(o => !o.RequestType.IsArray && IsVisible(o.ServiceType) && IsExported(o.RequestType)))
             {
                 var response = op.ResponseType != null && IsExported(op.ResponseType) ? op.ResponseType : null;
                 result.Operations.Add(new MetadataOperationType { Request = ToType(op.RequestType), Response = response == null ? null : ToType(response) });

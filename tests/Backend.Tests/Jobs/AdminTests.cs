@@ -161,6 +161,7 @@ namespace Backend.Tests.Jobs
             Assert.Equal("Pong", _host.Call<PingResponse>(new Ping()).Message);
             var (status, body) = _host.Send(new[] { new Ping(), new Ping() }, path: "json/reply/Ping[]");
             Assert.Equal(HttpStatusCode.OK, status);
+            var (_, java) = _host.Send(new ServiceStack.NativeTypes.TypesJava(), path: "types/java");
             Assert.Equal(new[] { "Pong (0)", "Pong (1)" }, body.FromJson<PingResponse[]>().Select(x => x.Message));
 
             Assert.Equal("PONG! AUTH!", _host.Call<PingAuthenticatedResponse>(new PingAuthenticated(), Token(UserAccountRole.User)).Message);
@@ -617,6 +618,65 @@ namespace Backend.Tests.Jobs
             var table = _host.Call<ExecuteCustomQueryResponse>(query, Token(UserAccountRole.ServiceManagement)).Tables.Single();
             Assert.Equal(new[] { "NR", "NAME" }, table.Columns.Select(x => x.Name.ToUpper()));
             Assert.Equal("Schmidt", table.Rows.Single()[1]?.ToString());
+        }
+
+        // Job 50
+        [Fact]
+        public void ClientTypesAreGeneratedForCSharpAndJava()
+        {
+            var metadata = _host.Call<MetadataTypes>(new ServiceStack.NativeTypes.TypesMetadata());
+            Assert.Contains(metadata.Operations, x => x.Request.Name == nameof(Ping));
+            Assert.DoesNotContain(metadata.Types, x => x.Name == nameof(SendPushNotification));
+
+            var (status, csharp) = _host.Send(new ServiceStack.NativeTypes.TypesCSharp(), path: "types/csharp");
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Contains("public class Ping : RequestBase<PingResponse>, IReturn<PingResponse>", csharp);
+            Assert.DoesNotContain("class Ping[]", csharp);
+            // The Java client gets the mail's data context type as a name.
+            var java = _host.Send(new ServiceStack.NativeTypes.TypesJava(), path: "types/java").Body;
+            Assert.Contains("public static class Ping extends RequestBase<PingResponse> implements IReturn<PingResponse>", java);
+            Assert.Contains("public String dataContextType = null;", java);
+        }
+
+        // Job 52
+        [Fact]
+        public void BulkJobQueuesAMailPerRowOfItsQuery()
+        {
+            using (var db = _host.Db())
+                db.ExecuteSql("insert into TEILNEHM (NR, NAME, VORNAME) values (951, 'Bulk', 'Berta'); insert into TEILNEHM (NR, NAME, VORNAME) values (952, 'Bulk', 'Bernd')");
+            try
+            {
+                _host.Call<SetSqlTemplateResponse>(new SetSqlTemplate
+                {
+                    SqlCommand = new SqlCommand
+                    {
+                        Group = "BulkNotifications", Name = "Erinnerung",
+                        Statement = "select t.NR as DataContextId, concat(lower(t.VORNAME), '@example.org') as MailTo, t.VORNAME as FirstName from TEILNEHM t where t.NAME = 'Bulk'",
+                    },
+                    DbChangeAction = DbChangeAction.insert,
+                });
+                _host.Call<ResetSqlTemplatesCacheResponse>(new ResetSqlTemplatesCache());
+
+                var request = new SendBulkMails { Name = "Erinnerung", SqlTemplate = "Erinnerung", MailTemplate = "general.tmpl", NoBulkLog = true };
+                var response = _host.Call<SendBulkMailsResponse>(request);
+                Assert.Equal((2, 0), (response.Count, response.Errors));
+                // A test run sends the first row to the test recipient only.
+                request.TestRun = true;
+                request.TestRunOptions = new BulkTestRunOptions { Limit = 1, MailTo = "test@vhs.example" };
+                Assert.Equal(1, _host.Call<SendBulkMailsResponse>(request).Count);
+
+                using (var db = _host.Db())
+                {
+                    var mails = db.Select<SendEmail>(x => x.DataContextType == typeof(DynamicMailContext))
+                        .Select(x => TypeSerializer.DeserializeFromString<DynamicMailContext>((string)x.DataContext)).ToList();
+                    Assert.Equal(new[] { "berta@example.org", "bernd@example.org", "test@vhs.example" }.OrderBy(x => x), mails.Select(x => x.MailTo).OrderBy(x => x));
+                    Assert.Equal("Berta", mails.Single(x => x.MailTo == "berta@example.org").Data["FirstName"]?.ToString());
+                }
+            }
+            finally
+            {
+                RemoveFromProgramFolder(Path.Combine("SqlTemplates", "BulkNotifications"), "QUERY_01_Erinnerung.sql");
+            }
         }
     }
 }
