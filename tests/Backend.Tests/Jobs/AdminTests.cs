@@ -161,7 +161,6 @@ namespace Backend.Tests.Jobs
             Assert.Equal("Pong", _host.Call<PingResponse>(new Ping()).Message);
             var (status, body) = _host.Send(new[] { new Ping(), new Ping() }, path: "json/reply/Ping[]");
             Assert.Equal(HttpStatusCode.OK, status);
-            var (_, java) = _host.Send(new ServiceStack.NativeTypes.TypesJava(), path: "types/java");
             Assert.Equal(new[] { "Pong (0)", "Pong (1)" }, body.FromJson<PingResponse[]>().Select(x => x.Message));
 
             Assert.Equal("PONG! AUTH!", _host.Call<PingAuthenticatedResponse>(new PingAuthenticated(), Token(UserAccountRole.User)).Message);
