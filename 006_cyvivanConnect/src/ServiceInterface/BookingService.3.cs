@@ -137,6 +137,7 @@ namespace cyvivan.Connect.ServiceInterface
                             }
                         }
                         break;
+                    case PaymentMethod.banktransfer:
                     case PaymentMethod.cash:
                         break;
                     default:

@@ -25,6 +25,7 @@ namespace cyvivan.Connect.Migrations.Shared
                 // The same builder is handed over once per provider name.
                 CreateTable("sqlserver", createTable);
                 CreateTable("oracle", createTable);
+                IfDatabase("oracle").Create.Sequence("ITEM_PORTAL_ORDERS_ID_GEN");
             }
         }
 

@@ -46,6 +46,7 @@ namespace cyvivan.Connect.Migrations.Shared
                 // Both providers get the same column list from one builder.
                 CreateTable("sqlserver", createTable);
                 CreateTable("oracle", createTable);
+                IfDatabase("oracle").Create.Sequence("ITEM_PORTAL_REGS_ID_GEN");
             }
         }
 

@@ -1,0 +1,126 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Text;
+using Backend.Tests.Service;
+using cyvivan.Connect.ServiceInterface;
+using cyvivan.Connect.ServiceModel;
+using ServiceStack;
+using ServiceStack.Data;
+using ServiceStack.OrmLite;
+using ServiceStack.Text;
+
+namespace Backend.Tests.Jobs
+{
+    /// <summary>
+    /// A running service (ServiceHostTests.TestServiceHost over the composition root) on a fresh course database of one
+    /// plug-in, whose state holds vendor 7; requests go over HTTP to /json/reply/{Dto} with a session token.
+    /// </summary>
+    public abstract class BookingJobHost : IDisposable
+    {
+        public const string Vendor = "7";
+        private readonly string _configPath;
+        private readonly ServiceHostTests.TestServiceHost _host;
+
+        protected BookingJobHost(TargetSystemConfig database, Action<Settings> configure = null)
+        {
+            Database = database;
+            JwtHelper.Secret = "booking-jobs";
+            if (Environment.GetEnvironmentVariable("JB_DEBUGLOG") != null) // DEBUG-ONLY
+            {
+                ServiceStack.Logging.LogManager.LogFactory = new ServiceStack.Logging.Log4Net.Log4NetFactory(false);
+                var appender = new log4net.Appender.FileAppender { File = Environment.GetEnvironmentVariable("JB_DEBUGLOG"), Layout = new log4net.Layout.PatternLayout("%date %-5level %logger - %message%newline%exception"), AppendToFile = true };
+                appender.ActivateOptions();
+                log4net.Config.BasicConfigurator.Configure(appender);
+            }
+            var settings = ServiceHostTests.CreateSettings(database);
+            settings.NotificationOptions.ShouldSendConfirmationMail = true;
+            configure?.Invoke(settings);
+            _configPath = ServiceHostTests.WriteConfig(settings);
+            _host = new ServiceHostTests.TestServiceHost(_configPath, enableMq: false);
+            _host.Init();
+            // The vendor id as a config export left it in the saved state, which the start reads.
+            using (var db = Open())
+                db.Insert(new ItemStates { ExportTarget = 0, Key = "VendorId", Value = Vendor, Timestamp = DateTime.Now });
+            Url = $"http://127.0.0.1:{ServiceHostTests.FreePort()}/";
+            _host.Start(Url);
+        }
+
+        public TargetSystemConfig Database { get; }
+        public string Url { get; }
+
+        public T Resolve<T>() => _host.Resolve<T>();
+
+        /// <summary>A connection through the service's own connection factory.</summary>
+        public IDbConnection Open() => _host.Resolve<IDbConnectionFactory>().OpenDbConnection();
+
+        public static GlobalId Person(object localId) => new GlobalId(Vendor, GlobalId.PersonType, localId.ToString());
+
+        public static GlobalId Course(object localId) => new GlobalId(Vendor, GlobalId.CourseType, localId.ToString());
+
+        /// <summary>A session token of the web platform for the user with the roles.</summary>
+        public static SessionData Session(GlobalId user, params UserAccountRole[] roles) => new SessionData
+        {
+            SessionId = JwtHelper.CreateUserSession(user, Vendor, DateTime.Now.AddHours(1), new SessionData { UserName = "web" },
+                roles.Length == 0 ? new[] { UserAccountRole.User } : roles)
+        };
+
+        /// <summary>POSTs the request to /json/reply/{Dto}; the status code and the response (the error response on failure).</summary>
+        public (int Status, T Response) Send<T>(IReturn<T> request)
+        {
+            var http = (HttpWebRequest)WebRequest.Create(Url + "json/reply/" + request.GetType().Name);
+            http.Method = "POST";
+            http.ContentType = "application/json";
+            http.Timeout = 60000;
+            var body = Encoding.UTF8.GetBytes(JsonSerializer.SerializeToString(request, request.GetType()));
+            using (var stream = http.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)http.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse error)
+            {
+                response = error;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                var text = reader.ReadToEnd();
+                LastBody = text;
+                return ((int)response.StatusCode, string.IsNullOrEmpty(text) ? default(T) : text.FromJson<T>());
+            }
+        }
+
+        /// <summary>The body of the last answer.</summary>
+        public string LastBody { get; private set; }
+
+        /// <summary>Sends the request and expects success (200, or 204 for an empty answer).</summary>
+        public T Call<T>(IReturn<T> request)
+        {
+            var (status, response) = Send(request);
+            if (status != 200 && status != 204)
+                throw new Xunit.Sdk.XunitException($"{request.GetType().Name}: {status} {LastBody}");
+            return response;
+        }
+
+        public void Dispose()
+        {
+            _host.Stop();
+            _host.Dispose();
+            File.Delete(_configPath);
+        }
+    }
+
+    public sealed class PrivoriaJobHost : BookingJobHost
+    {
+        public PrivoriaJobHost() : base(TestDatabases.CreatePrivoria("jobs_booking")) { }
+    }
+
+    public sealed class LissyJobHost : BookingJobHost
+    {
+        public LissyJobHost() : base(TestDatabases.CreateLissy()) { }
+    }
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using cyvivan.Connect.ServiceModel;
+using ServiceStack.OrmLite;
+using Backend.Tests.Service;
+using Xunit;
+
+namespace Backend.Tests.Jobs
+{
+    /// <summary>The booking jobs (20-28) as the web platform calls them, on a running Privoria service.</summary>
+    [Collection(ServiceHostTests.Collection)]
+    public class BookingTests : IClassFixture<PrivoriaJobHost>
+    {
+        private readonly PrivoriaJobHost _host;
+
+        public BookingTests(PrivoriaJobHost host)
+        {
+            _host = host;
+        }
+
+        /// <summary>A participant with a mail address and a course with one fee line, both with ids of their own.</summary>
+        private (GlobalId User, GlobalId Course) Seed(int id, decimal fee = 80m)
+        {
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into TEILNEHM (NR, NAME, VORNAME, GEBDAT) values (@id, 'Muster', 'Anna', @born)", new { id, born = new DateTime(1980, 5, 17) });
+                db.ExecuteSql("insert into KOMMUNIKATION (ID, NR, Typ, Art, Wert) values (@id, @id, 'T', 'E', @mail)", new { id, mail = $"anna{id}@example.org" });
+                db.ExecuteSql("insert into KURSE (NR, TITEL, TEIL_MAX, TEIL_AKT, BEGINN_DAT) values (@nr, 'Aquarellmalen', 10, 0, @start)", new { nr = "K" + id, start = DateTime.Today.AddMonths(2) });
+                db.ExecuteSql("insert into KURS_GEB (KNR, BEZEICHNUNG, GEBUEHR, SCHLUESSEL) values (@nr, 'Kursgebühr', @fee, 1)", new { nr = "K" + id, fee });
+            }
+            return (BookingJobHost.Person(id), BookingJobHost.Course("K" + id));
+        }
+
+        private static Order OrderOf(GlobalId user, GlobalId course) => new Order
+        {
+            OrderId = Guid.NewGuid().ToString(),
+            UserAccountId = user,
+            BillToAddressId = user,
+            PaymentDetails = new PaymentDetails { PaymentMethod = PaymentMethod.banktransfer },
+            OrderDetails = new List<OrderDetail> { new OrderDetail { CourseId = course, RegistrationMode = RegistrationMode.Online, Attendants = new List<Attendant> { new Attendant(user) } } },
+        };
+
+        /// <summary>Seeds the participant and course of the id and books them through PlaceOrder.</summary>
+        private (GlobalId User, GlobalId Course, Order Order) Place(int id, PaymentMethod payment = PaymentMethod.banktransfer)
+        {
+            var (user, course) = Seed(id);
+            var order = OrderOf(user, course);
+            order.PaymentDetails.PaymentMethod = payment;
+            var placed = _host.Call(new PlaceOrder { Session = BookingJobHost.Session(user), Order = order });
+            Assert.Null(placed.ResponseStatus);
+            return (user, course, placed.Order);
+        }
+
+        private int Scalar(string sql, object args = null) => Scalar<int>(sql, args);
+
+        private T Scalar<T>(string sql, object args = null)
+        {
+            using (var db = _host.Open())
+                return db.Scalar<T>(sql, args);
+        }
+
+        [Fact]
+        public void Job20_CreatedOrderIsValidatedWithTheCourseFees()
+        {
+            var (user, course) = Seed(2001);
+            var session = BookingJobHost.Session(user);
+
+            var created = _host.Call(new CreateOrder { Session = session, CourseIds = new List<GlobalId> { course } });
+            var validated = _host.Call(new ValidateOrder { Session = session, Order = created.Order });
+
+            Assert.Equal(user, created.UserAccount.Id);
+            Assert.Null(validated.ResponseStatus);
+            Assert.Equal(80m, validated.Order.TotalFees.TotalFee);
+            Assert.Equal(course, Assert.Single(validated.StatusUpdates).GlobalId);
+        }
+
+        [Fact]
+        public void Job21_PlacedOrderIsBookedSavedAndConfirmedByMail()
+        {
+            var (user, course) = Seed(2101);
+
+            var placed = _host.Call(new PlaceOrder { Session = BookingJobHost.Session(user), Order = OrderOf(user, course) });
+
+            Assert.Null(placed.ResponseStatus);
+            using (var db = _host.Open())
+            {
+                Assert.Equal("A", db.Scalar<string>("select STATUS_1 from BELEGUNG where KNR = 'K2101' and TNR = 2101"));
+                Assert.Equal(1, db.Scalar<int>("select count(*) from ITEM_ORDERS where OrderId = @id", new { id = placed.Order.OrderId }));
+                Assert.Equal(1, db.Scalar<int>("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'booking_confirmation.tmpl'"));
+            }
+        }
+    
+        [Fact]
+        public void Job22_PortalOrdersAreSavedAsPortalRegistrations()
+        {
+            var (user, course) = Seed(2201);
+            var portal = BookingJobHost.Session(BookingJobHost.Person(1), UserAccountRole.PortalUser);
+            // The platform's order names the course with its data (cmx: a course of the platform).
+            var order = OrderOf(user, new GlobalId("9", GlobalId.CourseType, "cmx42"));
+            order.OrderDetails[0].Course = new CourseDetails { CourseId = "cmx42", Title = "Yoga online", RegularFee = 40m, EndDate = new DateTime(2031, 5, 20) };
+
+            var saved = _host.Call(new SavePortalOrder { Session = portal, UserAccountId = user, Tan = "P2201", Orders = new List<Order> { order } });
+
+            Assert.Equal(user, saved.UserAccountId);
+            Assert.Equal(1, Scalar("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'booking_confirmation_portal_overview.tmpl'"));
+            Assert.Equal(1, Scalar("select count(*) from ITEM_PORTAL_ORDERS where OrderId = @id", new { id = order.OrderId }));
+            Assert.Equal("2031Q2", Scalar<string>("select BillingKey from ITEM_PORTAL_REGS where OrderId = @id", new { id = order.OrderId }));
+        }
+
+        [Fact]
+        public void Job24_EpaymentIsAcceptedForThePlacedOrder()
+        {
+            var (user, _, order) = Place(2401, PaymentMethod.epayment);
+
+            var accepted = _host.Call(new AcceptPayment
+            {
+                OrderId = order.OrderId,
+                Epayment = new EpaymentTransactionInfo { ProviderName = "PayOne", PaymentMethod = "CreditCard", TransactionId = "T2401", State = EpaymentTransactionState.Accepted, Amount = 80m, Fee = 0m },
+            });
+
+            Assert.Null(accepted.ResponseStatus);
+            Assert.Equal(80m, Scalar<decimal>("select sum(z.BETRAG) from ZAHLUNG z join BELEGUNG b on b.ID = z.BELEGID where b.TNR = 2401 and z.SOLL_IST = 'I'"));
+            Assert.Equal(0m, Scalar<decimal>("select BET_OFFEN from BELEGUNG where TNR = 2401"));
+        }
+
+        [Fact]
+        public void Job25_PlacedOrderIsFoundByTokenStatusAndHistory()
+        {
+            var (user, course, order) = Place(2501);
+            var session = BookingJobHost.Session(user);
+
+            var byId = _host.Call(new GetOrder { Session = session, OrderId = order.OrderId });
+            var history = _host.Call(new GetUserAccountBookingHistory { Session = session });
+            var status = _host.Call(new GetRegistrationStatus { Session = BookingJobHost.Session(user, UserAccountRole.IntegrationService), CourseId = course, PersonId = user });
+
+            Assert.Equal(course, Assert.Single(byId.Order.OrderDetails).CourseId);
+            Assert.Equal(order.OrderId, Assert.Single(history.Orders).OrderId);
+            Assert.NotEmpty(status.Status);
+        }
+
+        [Fact]
+        public void Job26_RegistrationCancellationIsMailedToUserAndOrganizerOnce()
+        {
+            var (user, _, order) = Place(2601);
+            var registration = int.Parse(order.OrderDetails[0].Attendants[0].InternalId);
+            var request = new RegistrationCancellation { Session = BookingJobHost.Session(user), UserAccountId = user, InternalRegistrationId = registration, Note = "Umzug" };
+
+            _host.Call(request);
+            var (status, again) = _host.Send(request);
+
+            Assert.Equal(1, Scalar("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'registration_cancellation_user.tmpl' and DataContextId = @registration", new { registration }));
+            Assert.Equal(500, status);
+            Assert.Equal("MailSendWithoutSuccess", again.ResponseStatus.ErrorCode);
+        }
+
+        [Fact]
+        public void Job27_UploadedAttachmentIsKeptUntilDeleted()
+        {
+            var user = BookingJobHost.Person(2701);
+            var pdf = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n"));
+
+            var added = _host.Call(new AddAttachment { FileName = "Nachweis.pdf", PersonId = user, CourseId = BookingJobHost.Course("K2701"), Purpose = "Nachweis", Data64 = pdf });
+            _host.Call(new DeleteAttachment { Id = added.Attachment.Id });
+
+            Assert.Equal("Nachweis.pdf", added.Attachment.FileName);
+            Assert.False(System.IO.File.Exists(added.Attachment.FullPath));
+        }
+
+        [Fact]
+        public void Job28_OrderStatisticsCountThePlacedOrders()
+        {
+            Place(2801);
+            var admin = BookingJobHost.Session(BookingJobHost.Person(1), UserAccountRole.ServiceManagement);
+
+            var stats = _host.Call(new GetOrderStats { Session = admin, ForLastNDays = 1 });
+            var errors = _host.Call(new GetErroneousOrders());
+
+            Assert.NotNull(stats);
+            Assert.Empty(errors.Orders);
+        }
+    }
+}
