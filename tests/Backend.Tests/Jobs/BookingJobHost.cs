@@ -3,6 +3,9 @@ using System.Data;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
+using cyvivan.Connect.MQ;
+using RabbitMQ.Client;
 using Backend.Tests.Service;
 using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
@@ -17,13 +20,15 @@ namespace Backend.Tests.Jobs
     /// A running service (ServiceHostTests.TestServiceHost over the composition root) on a fresh course database of one
     /// plug-in, whose state holds vendor 7; requests go over HTTP to /json/reply/{Dto} with a session token.
     /// </summary>
-    public abstract class BookingJobHost : IDisposable
+    public class BookingJobHost : IDisposable
     {
         public const string Vendor = "7";
         private readonly string _configPath;
         private readonly ServiceHostTests.TestServiceHost _host;
 
-        protected BookingJobHost(TargetSystemConfig database, Action<Settings> configure = null)
+        private readonly Uri _broker;
+
+        public BookingJobHost(TargetSystemConfig database, bool enableMq = false, Action<Settings> configure = null)
         {
             Database = database;
             JwtHelper.Secret = "booking-jobs";
@@ -36,9 +41,15 @@ namespace Backend.Tests.Jobs
             }
             var settings = ServiceHostTests.CreateSettings(database);
             settings.NotificationOptions.ShouldSendConfirmationMail = true;
+            if (enableMq)
+            {
+                _broker = new Uri(Environment.GetEnvironmentVariable("CYVIVAN_TEST_MQ") ?? throw new InvalidOperationException("CYVIVAN_TEST_MQ is not set; run scripts/test.sh"));
+                var credentials = _broker.UserInfo.Split(':');
+                settings.RabbitMqConfig = new RabbitMqConfig { Host = _broker.Host, Port = _broker.Port, Username = credentials[0], Password = credentials[1] };
+            }
             configure?.Invoke(settings);
             _configPath = ServiceHostTests.WriteConfig(settings);
-            _host = new ServiceHostTests.TestServiceHost(_configPath, enableMq: false);
+            _host = new ServiceHostTests.TestServiceHost(_configPath, enableMq);
             _host.Init();
             // The vendor id as a config export left it in the saved state, which the start reads.
             using (var db = Open())
@@ -65,6 +76,16 @@ namespace Backend.Tests.Jobs
             SessionId = JwtHelper.CreateUserSession(user, Vendor, DateTime.Now.AddHours(1), new SessionData { UserName = "web" },
                 roles.Length == 0 ? new[] { UserAccountRole.User } : roles)
         };
+
+        /// <summary>Publishes a one-way request to the broker as the web platform does, once the service consumes its queue.</summary>
+        public void Publish<T>(T request)
+        {
+            var factory = new ConnectionFactory { Uri = _broker };
+            ServiceHostTests.WaitForConsumer(factory, typeof(T).FirstAttribute<MqRequestAttribute>().Queue + ".req");
+            using (var channels = new MqChannelFactory(factory, CancellationToken.None))
+            using (var client = new JsonMqClient(channels, "mx.servicestack"))
+                client.Publish(request, null);
+        }
 
         /// <summary>POSTs the request to /json/reply/{Dto}; the status code and the response (the error response on failure).</summary>
         public (int Status, T Response) Send<T>(IReturn<T> request)
@@ -116,7 +137,7 @@ namespace Backend.Tests.Jobs
 
     public sealed class PrivoriaJobHost : BookingJobHost
     {
-        public PrivoriaJobHost() : base(TestDatabases.CreatePrivoria("jobs_booking")) { }
+        public PrivoriaJobHost() : base(TestDatabases.CreatePrivoria("jobs_booking"), enableMq: true) { }
     }
 
     public sealed class LissyJobHost : BookingJobHost

@@ -92,6 +92,18 @@ namespace Backend.Tests.Jobs
         }
     
         [Fact]
+        public void Job21_OneWayOrderFromTheBrokerIsBooked()
+        {
+            var (user, course) = Seed(2102);
+
+            _host.Publish(new PlaceOneWayUserOrder { Session = BookingJobHost.Session(user), Order = OrderOf(user, course) });
+
+            for (var i = 0; i < 100 && Scalar("select count(*) from BELEGUNG where KNR = 'K2102' and TNR = 2102") == 0; i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal("A", Scalar<string>("select STATUS_1 from BELEGUNG where KNR = 'K2102' and TNR = 2102"));
+        }
+
+        [Fact]
         public void Job22_PortalOrdersAreSavedAsPortalRegistrations()
         {
             var (user, course) = Seed(2201);

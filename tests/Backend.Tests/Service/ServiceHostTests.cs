@@ -193,7 +193,7 @@ namespace Backend.Tests.Service
         }
 
         /// <summary>Waits up to 10 s until the service consumes the queue.</summary>
-        private static void WaitForConsumer(ConnectionFactory factory, string queue)
+        internal static void WaitForConsumer(ConnectionFactory factory, string queue)
         {
             using (var connection = factory.CreateConnection())
             {
