@@ -87,6 +87,35 @@ namespace Backend.Tests.Jobs
                 client.Publish(request, null);
         }
 
+        /// <summary>
+        /// Plays the web platform's API until disposed: answers each request that the service sends to exchange
+        /// mx.servicestack with the routing key, on the request's reply queue.
+        /// </summary>
+        public IDisposable AnswerApi<TRequest>(string routingKey, Func<TRequest, object> answer)
+        {
+            var connection = new ConnectionFactory { Uri = _broker }.CreateConnection();
+            var channel = connection.CreateModel();
+            var queue = channel.QueueDeclare().QueueName;
+            channel.QueueBind(queue, "mx.servicestack", routingKey);
+            var consumer = new RabbitMQ.Client.Events.EventingBasicConsumer(channel);
+            consumer.Received += (sender, e) =>
+            {
+                var request = JsonSerializer.DeserializeFromString<TRequest>(Encoding.UTF8.GetString(e.Body.ToArray()));
+                var reply = channel.CreateBasicProperties();
+                reply.Headers = new System.Collections.Generic.Dictionary<string, object> { ["__TypeId__"] = typeof(TRequest).Name };
+                channel.BasicPublish("", e.BasicProperties.ReplyTo, reply, Encoding.UTF8.GetBytes(JsonSerializer.SerializeToString(answer(request))));
+            };
+            channel.BasicConsume(queue, true, consumer);
+            return new Disposer(() => { channel.Dispose(); connection.Dispose(); });
+        }
+
+        private sealed class Disposer : IDisposable
+        {
+            private readonly Action _dispose;
+            public Disposer(Action dispose) { _dispose = dispose; }
+            public void Dispose() => _dispose();
+        }
+
         /// <summary>POSTs the request to /json/reply/{Dto}; the status code and the response (the error response on failure).</summary>
         public (int Status, T Response) Send<T>(IReturn<T> request)
         {
