@@ -49,9 +49,11 @@ namespace ServiceStack.OrmLite
                 // A column name that comes twice (SELECT a.*, b.ID ...) fills the field once: from the first column.
                 if (fields[i] != null && Array.IndexOf(fields, fields[i], 0, i) >= 0) fields[i] = null;
             }
+            // A model whose only constructor takes optional parameters is built with their defaults.
+            var ctor = typeof(T).GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault(c => c.GetParameters().All(p => p.IsOptional));
             while (reader.Read())
             {
-                var row = Activator.CreateInstance<T>();
+                var row = ctor == null ? Activator.CreateInstance<T>() : (T)ctor.Invoke(ctor.GetParameters().Select(p => p.DefaultValue).ToArray());
                 for (var i = 0; i < fields.Length; i++)
                     if (fields[i] != null) dialect.SetDbValue(fields[i], reader, i, row);
                 list.Add(row);

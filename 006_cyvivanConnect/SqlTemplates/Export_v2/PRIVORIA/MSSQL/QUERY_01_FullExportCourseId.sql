@@ -1,0 +1,1 @@
+SELECT k.NR FROM KURSE k WHERE @CourseIdWhere
