@@ -165,9 +165,9 @@ namespace cyvivan.Connect.Privoria
             }
 
             // Add trailing slash for direct comparision and path-building.
-            if (!destDir.EndsWith("\\"))
+            if (!destDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                destDir = destDir + "\\";
+                destDir = destDir + Path.DirectorySeparatorChar;
             }
 
             if (!Directory.Exists(destDir))

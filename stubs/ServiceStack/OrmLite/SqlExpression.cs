@@ -243,6 +243,9 @@ namespace ServiceStack.OrmLite
                                 ?? throw new NotSupportedException($"{p.Type.Name}.{m.Member.Name} is no column");
                     return new Part { Sql = _params[p](field), Field = field };
                 }
+                // x.Column.Value of a nullable column is the column.
+                case MemberExpression m when m.Member.Name == "Value" && m.Expression != null && Nullable.GetUnderlyingType(m.Expression.Type) != null:
+                    return Visit(m.Expression);
                 case UnaryExpression u when u.NodeType == ExpressionType.Convert || u.NodeType == ExpressionType.ConvertChecked:
                     return Visit(u.Operand);
                 case UnaryExpression u when u.NodeType == ExpressionType.Not:

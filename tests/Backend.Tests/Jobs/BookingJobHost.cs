@@ -25,22 +25,15 @@ namespace Backend.Tests.Jobs
         public const string Vendor = "7";
         private readonly string _configPath;
         private readonly ServiceHostTests.TestServiceHost _host;
-
         private readonly Uri _broker;
 
         public BookingJobHost(TargetSystemConfig database, bool enableMq = false, Action<Settings> configure = null)
         {
-            Database = database;
             JwtHelper.Secret = "booking-jobs";
-            if (Environment.GetEnvironmentVariable("JB_DEBUGLOG") != null) // DEBUG-ONLY
-            {
-                ServiceStack.Logging.LogManager.LogFactory = new ServiceStack.Logging.Log4Net.Log4NetFactory(false);
-                var appender = new log4net.Appender.FileAppender { File = Environment.GetEnvironmentVariable("JB_DEBUGLOG"), Layout = new log4net.Layout.PatternLayout("%date %-5level %logger - %message%newline%exception"), AppendToFile = true };
-                appender.ActivateOptions();
-                log4net.Config.BasicConfigurator.Configure(appender);
-            }
             var settings = ServiceHostTests.CreateSettings(database);
             settings.NotificationOptions.ShouldSendConfirmationMail = true;
+            // Uploaded documents go to a folder of their own.
+            settings.LecturerAccountOptions = new LecturerAccountOptions { DocumentsBasePath = DocumentsDir };
             if (enableMq)
             {
                 _broker = new Uri(Environment.GetEnvironmentVariable("CYVIVAN_TEST_MQ") ?? throw new InvalidOperationException("CYVIVAN_TEST_MQ is not set; run scripts/test.sh"));
@@ -58,10 +51,8 @@ namespace Backend.Tests.Jobs
             _host.Start(Url);
         }
 
-        public TargetSystemConfig Database { get; }
+        public string DocumentsDir { get; } = Path.Combine(Path.GetTempPath(), "cyvivan-documents-" + Guid.NewGuid().ToString("N"));
         public string Url { get; }
-
-        public T Resolve<T>() => _host.Resolve<T>();
 
         /// <summary>A connection through the service's own connection factory.</summary>
         public IDbConnection Open() => _host.Resolve<IDbConnectionFactory>().OpenDbConnection();
@@ -161,6 +152,8 @@ namespace Backend.Tests.Jobs
             _host.Stop();
             _host.Dispose();
             File.Delete(_configPath);
+            if (Directory.Exists(DocumentsDir))
+                Directory.Delete(DocumentsDir, true);
         }
     }
 
@@ -171,6 +164,7 @@ namespace Backend.Tests.Jobs
 
     public sealed class LissyJobHost : BookingJobHost
     {
-        public LissyJobHost() : base(TestDatabases.CreateLissy()) { }
+        // LISSY's person mapping takes no PromotionalUseStrategy.Ignore (the settings' default).
+        public LissyJobHost() : base(TestDatabases.CreateLissy(), configure: s => s.UserAccountOptions = new UserAccountOptions { PromotionalUseStrategy = PromotionalUseStrategy.None }) { }
     }
 }

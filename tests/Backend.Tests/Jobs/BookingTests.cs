@@ -182,14 +182,14 @@ namespace Backend.Tests.Jobs
         [Fact]
         public void Job28_OrderStatisticsCountThePlacedOrders()
         {
-            Place(2801);
+            var (_, _, order) = Place(2801);
             var admin = BookingJobHost.Session(BookingJobHost.Person(1), UserAccountRole.ServiceManagement);
 
-            var stats = _host.Call(new GetOrderStats { Session = admin, ForLastNDays = 1 });
-            var errors = _host.Call(new GetErroneousOrders());
+            var stats = _host.Call(new GetOrderStats { Session = admin, ForLastNDays = 1 }).OrderStats;
+            var errors = _host.Call(new GetErroneousOrders()).Orders;
 
-            Assert.NotNull(stats);
-            Assert.Empty(errors.Orders);
+            Assert.Contains(stats, x => x.BookingStatus == BookingStatus.Completed && !x.Guest && x.Count > 0);
+            Assert.DoesNotContain(errors ?? new List<ExtendedOrder>(), x => x.OrderId == order.OrderId);
         }
     }
 }

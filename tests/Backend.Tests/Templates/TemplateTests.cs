@@ -28,6 +28,7 @@ namespace Backend.Tests.Templates
             var repository = new FileSystemSqlTemplateRepository(new TargetSystemConfig { TargetType = TargetSystemEnum.LISSY, DbType = DbTypeEnum.MSSQL }, CreatePathProvider());
 
             var embedded = repository.GetQuery("Config", "ComboboxItems");
+            var count = repository.GetAllQueries("Config").Count;
             Assert.False(embedded.IsCustom);
             Assert.Equal("", embedded.Statement);
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => repository.GetQuery("Config", "ComboboxItems", SqlCommandType.Variable));
@@ -39,7 +40,7 @@ namespace Backend.Tests.Templates
             var custom = repository.GetQuery("Config", "ComboboxItems");
             Assert.True(custom.IsCustom);
             Assert.Equal("select 'Anrede' as Type, 'Frau' as Value", custom.Statement);
-            Assert.Equal(2, repository.GetAllQueries("Config").Count);
+            Assert.Equal(count, repository.GetAllQueries("Config").Count);
         }
 
         [Fact]

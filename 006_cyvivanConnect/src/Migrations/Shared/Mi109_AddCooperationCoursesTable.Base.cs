@@ -41,6 +41,7 @@ namespace cyvivan.Connect.Migrations.Shared
                 // schemas keep identical columns.
                 CreateTable("sqlserver", table);
                 CreateTable("oracle", table);
+                IfDatabase("oracle").Create.Sequence("ITEM_V2G_COURSES_ID_GEN");
             }
                
             // Each table is checked on its own, so a partly applied run still creates the tables
