@@ -1,0 +1,170 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using cyvivan.Connect.MQ;
+using RabbitMQ.Client;
+using Backend.Tests.Service;
+using cyvivan.Connect.ServiceInterface;
+using cyvivan.Connect.ServiceModel;
+using ServiceStack;
+using ServiceStack.Data;
+using ServiceStack.OrmLite;
+using ServiceStack.Text;
+
+namespace Backend.Tests.Jobs
+{
+    /// <summary>
+    /// A running service (ServiceHostTests.TestServiceHost over the composition root) on a fresh course database of one
+    /// plug-in, whose state holds vendor 7; requests go over HTTP to /json/reply/{Dto} with a session token.
+    /// </summary>
+    public class BookingJobHost : IDisposable
+    {
+        public const string Vendor = "7";
+        private readonly string _configPath;
+        private readonly ServiceHostTests.TestServiceHost _host;
+        private readonly Uri _broker;
+
+        public BookingJobHost(TargetSystemConfig database, bool enableMq = false, Action<Settings> configure = null)
+        {
+            JwtHelper.Secret = "booking-jobs";
+            var settings = ServiceHostTests.CreateSettings(database);
+            settings.NotificationOptions.ShouldSendConfirmationMail = true;
+            // Uploaded documents go to a folder of their own.
+            settings.LecturerAccountOptions = new LecturerAccountOptions { DocumentsBasePath = DocumentsDir };
+            if (enableMq)
+            {
+                _broker = new Uri(Environment.GetEnvironmentVariable("CYVIVAN_TEST_MQ") ?? throw new InvalidOperationException("CYVIVAN_TEST_MQ is not set; run scripts/test.sh"));
+                var credentials = _broker.UserInfo.Split(':');
+                settings.RabbitMqConfig = new RabbitMqConfig { Host = _broker.Host, Port = _broker.Port, Username = credentials[0], Password = credentials[1] };
+            }
+            configure?.Invoke(settings);
+            _configPath = ServiceHostTests.WriteConfig(settings);
+            _host = new ServiceHostTests.TestServiceHost(_configPath, enableMq);
+            _host.Init();
+            // The vendor id as a config export left it in the saved state, which the start reads.
+            using (var db = Open())
+                db.Insert(new ItemStates { ExportTarget = 0, Key = "VendorId", Value = Vendor, Timestamp = DateTime.Now });
+            Url = $"http://127.0.0.1:{ServiceHostTests.FreePort()}/";
+            _host.Start(Url);
+        }
+
+        public string DocumentsDir { get; } = Path.Combine(Path.GetTempPath(), "cyvivan-documents-" + Guid.NewGuid().ToString("N"));
+        public string Url { get; }
+
+        /// <summary>A connection through the service's own connection factory.</summary>
+        public IDbConnection Open() => _host.Resolve<IDbConnectionFactory>().OpenDbConnection();
+
+        public static GlobalId Person(object localId) => new GlobalId(Vendor, GlobalId.PersonType, localId.ToString());
+
+        public static GlobalId Course(object localId) => new GlobalId(Vendor, GlobalId.CourseType, localId.ToString());
+
+        /// <summary>A session token of the web platform for the user with the roles.</summary>
+        public static SessionData Session(GlobalId user, params UserAccountRole[] roles) => new SessionData
+        {
+            SessionId = JwtHelper.CreateUserSession(user, Vendor, DateTime.Now.AddHours(1), new SessionData { UserName = "web" },
+                roles.Length == 0 ? new[] { UserAccountRole.User } : roles)
+        };
+
+        /// <summary>Publishes a one-way request to the broker as the web platform does, once the service consumes its queue.</summary>
+        public void Publish<T>(T request)
+        {
+            var factory = new ConnectionFactory { Uri = _broker };
+            ServiceHostTests.WaitForConsumer(factory, typeof(T).FirstAttribute<MqRequestAttribute>().Queue + ".req");
+            using (var channels = new MqChannelFactory(factory, CancellationToken.None))
+            using (var client = new JsonMqClient(channels, "mx.servicestack"))
+                client.Publish(request, null);
+        }
+
+        /// <summary>
+        /// Plays the web platform's API until disposed: answers each request that the service sends to exchange
+        /// mx.servicestack with the routing key, on the request's reply queue.
+        /// </summary>
+        public IDisposable AnswerApi<TRequest>(string routingKey, Func<TRequest, object> answer)
+        {
+            var connection = new ConnectionFactory { Uri = _broker }.CreateConnection();
+            var channel = connection.CreateModel();
+            var queue = channel.QueueDeclare().QueueName;
+            channel.QueueBind(queue, "mx.servicestack", routingKey);
+            var consumer = new RabbitMQ.Client.Events.EventingBasicConsumer(channel);
+            consumer.Received += (sender, e) =>
+            {
+                var request = JsonSerializer.DeserializeFromString<TRequest>(Encoding.UTF8.GetString(e.Body.ToArray()));
+                var reply = channel.CreateBasicProperties();
+                reply.Headers = new System.Collections.Generic.Dictionary<string, object> { ["__TypeId__"] = typeof(TRequest).Name };
+                channel.BasicPublish("", e.BasicProperties.ReplyTo, reply, Encoding.UTF8.GetBytes(JsonSerializer.SerializeToString(answer(request))));
+            };
+            channel.BasicConsume(queue, true, consumer);
+            return new Disposer(() => { channel.Dispose(); connection.Dispose(); });
+        }
+
+        private sealed class Disposer : IDisposable
+        {
+            private readonly Action _dispose;
+            public Disposer(Action dispose) { _dispose = dispose; }
+            public void Dispose() => _dispose();
+        }
+
+        /// <summary>POSTs the request to /json/reply/{Dto}; the status code and the response (the error response on failure).</summary>
+        public (int Status, T Response) Send<T>(IReturn<T> request)
+        {
+            var http = (HttpWebRequest)WebRequest.Create(Url + "json/reply/" + request.GetType().Name);
+            http.Method = "POST";
+            http.ContentType = "application/json";
+            http.Timeout = 60000;
+            var body = Encoding.UTF8.GetBytes(JsonSerializer.SerializeToString(request, request.GetType()));
+            using (var stream = http.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)http.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse error)
+            {
+                response = error;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                var text = reader.ReadToEnd();
+                LastBody = text;
+                return ((int)response.StatusCode, string.IsNullOrEmpty(text) ? default(T) : text.FromJson<T>());
+            }
+        }
+
+        /// <summary>The body of the last answer.</summary>
+        public string LastBody { get; private set; }
+
+        /// <summary>Sends the request and expects success (200, or 204 for an empty answer).</summary>
+        public T Call<T>(IReturn<T> request)
+        {
+            var (status, response) = Send(request);
+            if (status != 200 && status != 204)
+                throw new Xunit.Sdk.XunitException($"{request.GetType().Name}: {status} {LastBody}");
+            return response;
+        }
+
+        public void Dispose()
+        {
+            _host.Stop();
+            _host.Dispose();
+            File.Delete(_configPath);
+            if (Directory.Exists(DocumentsDir))
+                Directory.Delete(DocumentsDir, true);
+        }
+    }
+
+    public sealed class PrivoriaJobHost : BookingJobHost
+    {
+        public PrivoriaJobHost() : base(TestDatabases.CreatePrivoria("jobs_booking"), enableMq: true) { }
+    }
+
+    public sealed class LissyJobHost : BookingJobHost
+    {
+        // LISSY's person mapping takes no PromotionalUseStrategy.Ignore (the settings' default).
+        public LissyJobHost() : base(TestDatabases.CreateLissy(), configure: s => s.UserAccountOptions = new UserAccountOptions { PromotionalUseStrategy = PromotionalUseStrategy.None }) { }
+    }
+}
