@@ -245,10 +245,15 @@ namespace ServiceStack.OrmLite
         private static readonly Regex ColonParam = new Regex(@"(?<![:\w]):(\w+)");
         private static readonly Regex TableFunction = new Regex(@"\bFROM\s+((?:dbo\.)?(fn\w+))\s*\(([^()]*)\)", RegexOptions.IgnoreCase);
         private static readonly Regex DbmsRandom = new Regex(@"\bdbms_random\.value\b", RegexOptions.IgnoreCase);
+        private static readonly Regex TempTable = new Regex(@"(?<![\w@#$])#(\w+)");
+        private static readonly Regex CreateTempTable = new Regex(@"\bCREATE(?=\s+TABLE\s+#)", RegexOptions.IgnoreCase);
+        private static readonly Regex StatementBlock = new Regex(@"^(\s*BEGIN[ \t]*\r?\n)[\s\S]*?(\r?\n\s*END\s*;?\s*)$", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL; a table-valued
-        /// function fnX(a, b), which MariaDB lacks, is read from the view fnX with its arguments in ARG1, ARG2.
+        /// function fnX(a, b), which MariaDB lacks, is read from the view fnX with its arguments in ARG1, ARG2; a local
+        /// temporary table #name is the session's temporary table `#name` (CREATE TABLE #name creates it TEMPORARY); a
+        /// command that is one BEGIN ... END statement block runs as the statements in it.
         /// </summary>
         public static string ForSqlServer(string sql)
         {
@@ -267,6 +272,16 @@ namespace ServiceStack.OrmLite
                 var args = sql.Substring(m.Groups[3].Index, m.Groups[3].Length).Split(',');
                 var where = string.Join(" AND ", args.Select((a, i) => $"ARG{i + 1} = {a.Trim()}"));
                 edits.Add((m.Index, m.Length, $"FROM (SELECT * FROM {m.Groups[1].Value} WHERE {where}) {m.Groups[2].Value}"));
+            }
+            foreach (Match m in TempTable.Matches(masked))
+                edits.Add((m.Index, m.Length, $"`{m.Value}`"));
+            foreach (Match m in CreateTempTable.Matches(masked))
+                edits.Add((m.Index + m.Length, 0, " TEMPORARY"));
+            var block = StatementBlock.Match(masked);
+            if (block.Success)
+            {
+                edits.Add((block.Groups[1].Index, block.Groups[1].Length, ""));
+                edits.Add((block.Groups[2].Index, block.Groups[2].Length, ""));
             }
             return Apply(sql, edits);
         }

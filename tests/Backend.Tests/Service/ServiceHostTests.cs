@@ -80,7 +80,7 @@ namespace Backend.Tests.Service
         }
 
         /// <summary>A config file holding the settings as the settings editor writes them.</summary>
-        private static string WriteConfig(Settings settings)
+        internal static string WriteConfig(Settings settings)
         {
             var path = Path.Combine(Path.GetTempPath(), "cyvivan.Connect-" + Guid.NewGuid().ToString("N") + ".exe.config");
             new XDocument(new XElement("configuration", new XElement("appSettings"))).Save(path);

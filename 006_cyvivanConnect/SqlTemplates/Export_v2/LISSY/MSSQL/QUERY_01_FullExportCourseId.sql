@@ -1,0 +1,1 @@
+select KURS.KURS_ID from KURS where @CourseIdWhere

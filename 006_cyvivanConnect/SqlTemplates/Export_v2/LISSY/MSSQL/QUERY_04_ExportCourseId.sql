@@ -1,0 +1,1 @@
+select kurs_id from #t1
