@@ -263,7 +263,7 @@ namespace ServiceStack.OrmLite
             {
                 var top = m.Groups[2];
                 edits.Add((top.Index, top.Length, ""));
-                edits.Add((ScopeEnd(masked, m.Index), 0, " LIMIT " + (m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value)));
+                edits.Add((ScopeEnd(masked, sql, m.Index), 0, " LIMIT " + (m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value)));
             }
             foreach (Match m in IsNull.Matches(masked))
                 edits.Add((m.Index, 6, "IFNULL"));
@@ -311,7 +311,7 @@ namespace ServiceStack.OrmLite
         }
 
         /// <summary>Where the statement that starts at 'from' ends: its closing parenthesis, or the end (before a trailing ';').</summary>
-        private static int ScopeEnd(string masked, int from)
+        private static int ScopeEnd(string masked, string sql, int from)
         {
             var depth = 0;
             for (var i = from; i < masked.Length; i++)
@@ -320,7 +320,7 @@ namespace ServiceStack.OrmLite
                 else if (masked[i] == ')' && --depth < 0) return i;
             }
             var end = masked.Length;
-            while (end > from && (char.IsWhiteSpace(masked[end - 1]) || masked[end - 1] == ';')) end--;
+            while (end > from && (char.IsWhiteSpace(sql[end - 1]) || sql[end - 1] == ';')) end--;
             return end;
         }
 

@@ -5,10 +5,12 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Backend.Tests.Lissy;
 using Backend.Tests.Service;
+using cyvivan.Connect.ServiceInterface;
 using cyvivan.Connect.ServiceModel;
 using RabbitMQ.Client;
 using ServiceStack;
@@ -92,19 +94,25 @@ namespace Backend.Tests.Jobs
 
             /// <summary>Waits for the summary, takes the packages and answers; null when no summary came within the time.</summary>
             public (T Summary, List<T> Packages) Import<T>(object answer, int timeoutMs = 30000) where T : ExportResponseBase
+                => Import<T>(_ => answer, timeoutMs);
+
+            public (T Summary, List<T> Packages) Import<T>(Func<List<T>, object> answer, int timeoutMs = 30000) where T : ExportResponseBase
             {
-                var summary = Get<T>(_queue, timeoutMs);
+                var summary = Take<T>(_queue, timeoutMs);
                 if (summary == null)
                     return (null, null);
                 var packages = new List<T>();
-                for (T package; (package = Get<T>(summary.DataQueueName, 0)) != null;)
+                for (T package; (package = Take<T>(summary.DataQueueName, 0)) != null;)
                     packages.Add(package);
                 var properties = _channel.CreateBasicProperties();
-                _channel.BasicPublish("", summary.CommQueueName, properties, Encoding.UTF8.GetBytes(answer.ToJson()));
+                _channel.BasicPublish("", summary.CommQueueName, properties, Encoding.UTF8.GetBytes(answer(packages).ToJson()));
                 return (summary, packages);
             }
 
-            private T Get<T>(string queue, int timeoutMs)
+            /// <summary>The next message of the platform's queue; null when none came within the time.</summary>
+            public T Take<T>(int timeoutMs = 30000) => Take<T>(_queue, timeoutMs);
+
+            private T Take<T>(string queue, int timeoutMs)
             {
                 for (var waited = 0; ; waited += 100)
                 {
@@ -119,7 +127,8 @@ namespace Backend.Tests.Jobs
                                 gzip.CopyTo(plain);
                                 body = plain.ToArray();
                             }
-                        return Encoding.UTF8.GetString(body).FromJson<T>();
+                        // Exported lists name their subtypes (CourseVenue in Venues): read as the base types.
+                        return Regex.Replace(Encoding.UTF8.GetString(body), @"""__type"":""[^""]*"",?", "").FromJson<T>();
                     }
                     if (waited >= timeoutMs)
                         return default;
@@ -179,19 +188,165 @@ namespace Backend.Tests.Jobs
             lissy.Exec("insert into WEB (web_id, sid, freigabe, anmeldung) values (@id, @id, 'J', 'J')", new { id });
         }
 
-        /// <summary>Job 17: course details by id, and by semester and number.</summary>
+        /// <summary>Job 16: an uploaded lecturer image goes to the platform with the full image export, and after a change with the diff export.</summary>
         [Fact]
-        public void LooksUpACourseByIdAndByNumber()
+        public void UploadsALecturerImageAndExportsItToThePlatform()
         {
             using (var lissy = new LissyDatabase())
             {
                 CourseTests.InsertCourse(lissy);
                 WithService(lissy.Config, url =>
                 {
+                    JwtHelper.Secret = "courses-secret";
+                    var token = JwtHelper.CreateUserSession(new GlobalId("7", GlobalId.PersonType, "1"), "7", DateTime.Now.AddHours(1), new SessionData { UserName = "admin" }, UserAccountRole.Admin);
+                    var image = new ImageContainer { OwnerType = OwnerType.Lecturer, DbChangeAction = DbChangeAction.insert, ImageData64 = RedPng, Title = "Jorge López" };
+                    var saved = Post<SaveImageResponse>(url, new SaveImage { OwnerId = new GlobalId("7", GlobalId.LecturerType, "500"), ImageContainer = image }, token).ImageContainer;
+                    Assert.Equal(DbChangeAction.inserted, saved.DbChangeAction);
+
+                    using (var platform = new Platform("images"))
+                    {
+                        ImageContainer Export(ImageExportRequestBase request)
+                        {
+                            var call = Task.Run(() => Post<ImageExportResponse>(url, request));
+                            var (_, packages) = platform.Import<ImageExportResponse>(images => new ImageImportApiResponse
+                            {
+                                Success = true,
+                                Files = images.Select(i => new FileUploadDetails { Id = new GlobalId("7", GlobalId.ImageType, i.ImageContainer.ImageId), Url = "https://cdn.example/" + i.ImageContainer.ImageId }).ToList(),
+                            });
+                            Assert.Equal(1, call.Result.Stats.ImageCount);
+                            return Assert.Single(packages).ImageContainer;
+                        }
+
+                        var exported = Export(new FullImageExport { ToMqServer = true });
+                        Assert.Equal(saved.ImageId, exported.ImageId);
+                        Assert.Equal(OwnerType.Lecturer, exported.OwnerType);
+                        Assert.Equal("500", exported.SID.LocalId);
+                        Assert.Equal("image/png", exported.ContentType);
+                        Assert.Equal("https://cdn.example/" + saved.ImageId, lissy.Scalar<string>("select URL from ITEM_WEB_CHANGES where TABLENAME = 'ImageContainer'"));
+
+                        saved.DbChangeAction = DbChangeAction.update;
+                        saved.ImageData64 = BluePng;
+                        Post<SaveImageResponse>(url, new SaveImage { OwnerId = saved.SID, ImageContainer = saved }, token);
+                        var changed = Export(new DiffImageExport { ToMqServer = true });
+                        Assert.Equal(DbChangeAction.update, changed.DbChangeAction);
+                    }
+                });
+            }
+        }
+
+        private const string RedPng = "iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGM4IScHRAwQCgAfJgQRoo8irwAAAABJRU5ErkJggg==";
+        private const string BluePng = "iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGOQkzsBRAwQCgAZ1gQRShBSHAAAAABJRU5ErkJggg==";
+
+        /// <summary>Job 17: course details by id and by number, a random visible course, and the conditional lookup of a successor course.</summary>
+        [Fact]
+        public void LooksUpCourses()
+        {
+            using (var lissy = new LissyDatabase())
+            {
+                CourseTests.InsertCourse(lissy);
+                InsertCourse(lissy, 600);
+                lissy.Exec("update WEB set freigabe = 'N' where sid = 600");
+                // 600 follows 500, where person 42 is registered.
+                lissy.Exec("update KURS set FOLGE_ID = 600 where KURS_ID = 500");
+                lissy.Exec("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, STATUS) values (1, 500, 42, 'Angemeldet')");
+                WithService(lissy.Config, url =>
+                {
                     var byId = Post<GetCourseDetailsResponse>(url, new GetCourseDetails { CourseId = new GlobalId("7", GlobalId.CourseType, "500") });
                     Assert.Equal("Spanisch für Anfänger", Assert.Single(byId.CourseList).Title);
                     var byNumber = Post<GetCourseDetailsResponse>(url, new GetCourseDetails { Semester = "2030H", CourseNumber = "241-100" });
                     Assert.Equal("500", Assert.Single(byNumber.CourseList).CourseId);
+                    Assert.Equal("500", Post<GetRandomCourseDetailsResponse>(url, new GetRandomCourseDetails()).CourseDetails.CourseId);
+
+                    ConditionalCourseLookup Successor(int personId) => new ConditionalCourseLookup
+                    {
+                        Name = "CheckRegistrationToPredecessor",
+                        Parameters = new List<CourseQueryParam> { new CourseQueryParam { Name = "courseId", Value = "600" }, new CourseQueryParam { Name = "personId", Value = personId } },
+                    };
+                    Assert.Equal("Italienisch A1", Assert.Single(Post<ConditionalCourseLookupResponse>(url, Successor(42)).CourseDetails).Title);
+                    Assert.Contains("does not return any data", Assert.Throws<InvalidOperationException>(() => Post<ConditionalCourseLookupResponse>(url, Successor(43))).Message);
+                });
+            }
+        }
+
+        /// <summary>Job 18: the dates of a month with their venue, the venues with their number of courses; at most 31 days.</summary>
+        [Fact]
+        public void ListsTheCourseDatesAndVenuesOfAMonth()
+        {
+            using (var lissy = new LissyDatabase())
+            {
+                CourseTests.InsertCourse(lissy);
+                lissy.Exec("insert into VERRAUM (VERRAUM_ID, RAUM, RNR) values (9, 'Raum Lindenhof', '1.01')");
+                lissy.Exec("insert into RAUM2KURS (RAUM2KURS_ID, KURS_ID, VERRAUM_ID, HAUPT) values (1, 500, 9, 'J')");
+                WithService(lissy.Config, url =>
+                {
+                    var september = new GetCourseDateDetails { From = new DateTime(2030, 9, 1), To = new DateTime(2030, 9, 30), IncludeVenueDetails = true };
+                    var dates = Post<GetCourseDateDetailsResponse>(url, september);
+                    Assert.Equal(new[] { "Spanisch für Anfänger", "Spanisch für Anfänger" }, dates.Dates.Select(d => d["Title"].ToString()));
+                    Assert.Equal("Raum Lindenhof", Assert.Single(dates.Venues)["Name"].ToString());
+
+                    var venues = Post<GetCourseVenuesResponse>(url, new GetCourseVenues { From = september.From, To = september.To });
+                    var venue = Assert.Single(venues.Venues);
+                    Assert.Equal(1, venue.Count);
+                    Assert.Equal("1.01", venue.Venue["RoomNumber"].ToString());
+
+                    september.To = new DateTime(2030, 10, 15);
+                    Assert.Contains("nicht mehr als 31 Tage", Assert.Throws<InvalidOperationException>(() => Post<GetCourseDateDetailsResponse>(url, september)).Message);
+                });
+            }
+        }
+
+        /// <summary>Job 19: the platform geocodes the venues that a course export asks it to locate; the next export carries the location.</summary>
+        [Fact]
+        public void ImportsTheGeocodedVenuesOfACourseExport()
+        {
+            using (var lissy = new LissyDatabase())
+            {
+                CourseTests.InsertCourse(lissy);
+                lissy.Exec("insert into FIRMA_DATA (FIRMA_ID) values (20)");
+                lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, FIRMA_ID, STRASSE, PLZ, ORT) values (20, 20, 'Lindenstraße 5', '79098', 'Freiburg')");
+                lissy.Exec("insert into VERRAUM (VERRAUM_ID, RAUM, FIRMA_ID) values (9, 'Raum Lindenhof', 20)");
+                lissy.Exec("insert into RAUM2KURS (RAUM2KURS_ID, KURS_ID, VERRAUM_ID, HAUPT) values (1, 500, 9, 'J')");
+                WithService(lissy.Config, url =>
+                {
+                    using (var platform = new Platform("mq:ExportResponseV2.inq"))
+                    using (var geocoder = new Platform("locate"))
+                    {
+                        var export = new FullExport { ToMqServer = true, ExportCourses = true, ExportVenues = true, AddGeoData = true };
+                        var call = Task.Run(() => Post<CourseExportResponse>(url, export));
+                        var locate = geocoder.Take<VenueDetailLocatingImport>();
+                        platform.Import<CourseExportResponse>(new CourseImportApiResponse { Success = true });
+                        call.Wait();
+                        Assert.Contains("Freiburg", Assert.Single(locate.GeoRequests));
+
+                        locate.ApiResponse = new ImportApiResponseBase { Success = true };
+                        locate.GeoResponseJsons = new List<string>
+                        {
+                            new GeoMapQuestResponse
+                            {
+                                Results = new List<GeoMapQuestResponse.Result>
+                                {
+                                    new GeoMapQuestResponse.Result
+                                    {
+                                        Locations = new List<GeoMapQuestResponse.Result.ResponseLocation>
+                                        {
+                                            new GeoMapQuestResponse.Result.ResponseLocation { GeocodeQualityCode = "P1AAA", LatLng = new GeoMapQuestRequest.Coords(47.99f, 7.85f) },
+                                        },
+                                    },
+                                },
+                            }.ToJson(),
+                        };
+                        Post<VenueDetailLocatingImportResponse>(url, locate);
+                        var details = lissy.Db.Connection.Single<ITEM_VENUEDETAILS>(x => x.VenueId == 9);
+                        Assert.True(details.Success);
+                        Assert.Equal(100, details.GeoScore);
+
+                        call = Task.Run(() => Post<CourseExportResponse>(url, export));
+                        var (_, packages) = platform.Import<CourseExportResponse>(new CourseImportApiResponse { Success = true });
+                        call.Wait();
+                        var venue = Assert.Single(packages.SelectMany(p => p.Venues ?? new List<Venue>()));
+                        Assert.Equal(47.99f, venue.GeoLocation.lat, 2);
+                        Assert.Null(geocoder.Take<VenueDetailLocatingImport>(0));
+                    }
                 });
             }
         }

@@ -1,6 +1,7 @@
 select concat('', VERRAUM.VERRAUM_ID) as VenueId, RAUM2KURS.KURS_ID as CourseId, VERRAUM.RAUM as Name, VERRAUM.RNR as RoomNumber,
-    VERRAUM.STOCKWERK as Floor, 1 as Visible
+    VERRAUM.STOCKWERK as Floor, FIRMA.STRASSE as Street, FIRMA.PLZ as PostalCode, FIRMA.ORT as City, 1 as Visible
 from RAUM2KURS
 inner join VERRAUM on VERRAUM.VERRAUM_ID = RAUM2KURS.VERRAUM_ID
+left outer join FIRMA on FIRMA.FIRMA_ID = VERRAUM.FIRMA_ID
 where RAUM2KURS.KURS_ID in (@CourseId)
 order by RAUM2KURS.KURS_ID, RAUM2KURS.HAUPT desc
