@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Backend.Tests.Lissy;
 using Backend.Tests.Service;
 using cyvivan.Connect.ServiceInterface;
+using cyvivan.Connect.ServiceInterface.Promotions.Models;
 using cyvivan.Connect.ServiceModel;
 using RabbitMQ.Client;
 using ServiceStack;
@@ -347,6 +348,177 @@ namespace Backend.Tests.Jobs
                         Assert.Equal(47.99f, venue.GeoLocation.lat, 2);
                         Assert.Null(geocoder.Take<VenueDetailLocatingImport>(0));
                     }
+                });
+            }
+        }
+
+        /// <summary>Job 42: newsletter sign-up by e-mail with double opt-in, then the unsubscription.</summary>
+        [Fact]
+        public void SubscribesToTheNewsletterByDoubleOptInAndUnsubscribes()
+        {
+            using (var lissy = new LissyDatabase())
+            {
+                WithService(lissy.Config, url =>
+                {
+                    byte? Consent() => lissy.Db.Connection.Column<byte>("select STATUS from EINWILLIGUNG where SID_DATA = 'lena@example.org' and TYP = 'Newsletter'").Cast<byte?>().SingleOrDefault();
+
+                    Post<SubscribeNewsletterResponse>(url, new SubscribeNewsletter { Email = "lena@example.org", FirstName = "Lena", LastName = "Berger" });
+                    var confirmation = lissy.Db.Connection.Single<Confirmation>(x => x.DataContextId == "lena@example.org");
+                    Assert.Equal(confirmation.Id, lissy.Db.Connection.Single<SendEmail>(x => x.TemplateName == "newsletter_doi.tmpl").DataContextId);
+                    Assert.Null(Consent());
+
+                    Post<ConfirmNewsletterDOIResponse>(url, new ConfirmNewsletterDOI { Token = confirmation.Token });
+                    Assert.Equal((byte)1, Consent());
+
+                    Post<UnsubscribeNewsletterResponse>(url, new UnsubscribeNewsletter { Email = "lena@example.org" });
+                    Assert.Equal((byte)0, Consent());
+                }, settings =>
+                {
+                    settings.NotificationOptions.EnableNewsletterDOI = true;
+                    settings.ActionUrls = new ActionUrls { DoubleOptInUrl = "https://www.example.org/newsletter" };
+                });
+            }
+        }
+
+        /// <summary>Job 43: the newsletter contacts to the platform, all and then the changed ones; the platform's unsubscribers are applied.</summary>
+        [Fact]
+        public void ExportsTheNewsletterContactsToThePlatform()
+        {
+            using (var lissy = new LissyDatabase())
+            {
+                lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, VORNAME, NAME, EMAIL) values (30, 'Anna', 'Muster', 'anna@example.org')");
+                lissy.Exec("insert into EINWILLIGUNG (SID, SID_TYP, SID_DATA, TYP, STATUS, BEARBEITET_AM) values " +
+                           "(30, 'Adresse', null, 'Newsletter', 1, '2020-01-01'), (0, 'Data', 'tom@example.org', 'Newsletter', 1, '2020-01-01')");
+                WithService(lissy.Config, url =>
+                {
+                    using (var platform = new Platform("contacts"))
+                    {
+                        List<string> Export(ContactExportRequestBase request, params Unsubscriber[] unsubscribers)
+                        {
+                            var call = Task.Run(() => Post<ContactExportResponse>(url, request));
+                            var (_, packages) = platform.Import<ContactExportResponse>(new ContactImportApiResponse
+                            {
+                                Success = true, LastUnsubscriberImportDate = DateTime.Now, Unsubscriber = unsubscribers.ToList(),
+                            });
+                            Assert.Contains("Api Import successfull", call.Result.ResponseStatus.Message);
+                            return Assert.Single(packages).Contacts.Select(c => c.EMail).OrderBy(x => x).ToList();
+                        }
+
+                        Assert.Equal(new[] { "anna@example.org", "tom@example.org" },
+                            Export(new FullContactExport { ToMqServer = true }, new Unsubscriber { ExternalId = "30.A", EMail = "anna@example.org" }));
+                        Assert.Equal(0, lissy.Scalar<int>("select STATUS from EINWILLIGUNG where SID = 30"));
+
+                        lissy.Exec("insert into EINWILLIGUNG (SID, SID_TYP, SID_DATA, TYP, STATUS, BEARBEITET_AM) values (0, 'Data', 'mia@example.org', 'Newsletter', 1, getdate())");
+                        Assert.Equal(new[] { "mia@example.org" }, Export(new DiffContactExport { ToMqServer = true }));
+                    }
+                });
+            }
+        }
+
+        /// <summary>Job 44: the lecturer opens the course's channel and posts; the attendee sees it unread, views it and has read it.</summary>
+        [Fact]
+        public void ChatsInTheChannelOfACourse()
+        {
+            using (var lissy = new LissyDatabase())
+            {
+                CourseTests.InsertCourse(lissy);
+                lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, TEILN_ID, VORNAME, NAME) values (42, 42, 'Lena', 'Berger')");
+                lissy.Exec("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, STATUS) values (1, 500, 42, 'Angemeldet')");
+                // The vendor id the platform gave the service (ConfigExport), as the state keeps it.
+                lissy.Exec("insert into ITEM_STATES (export_target, [key], [value], last_modified_at) values (0, 'VendorId', '7', getdate())");
+                WithService(lissy.Config, url =>
+                {
+                    JwtHelper.Secret = "courses-secret";
+                    var lecturer = new GlobalId("7", GlobalId.LecturerType, "500");
+                    var attendee = new GlobalId("7", GlobalId.PersonType, "42");
+                    var lecturerToken = JwtHelper.CreateLecturerSession(lecturer, "7", DateTime.Now.AddHours(1), "lopez", "web");
+                    var attendeeToken = JwtHelper.CreateUserSession(attendee, "7", DateTime.Now.AddHours(1), new SessionData { UserName = "lena" }, UserAccountRole.User);
+
+                    var channel = Post<JoinChannelResponse>(url, new JoinChannel { UserId = lecturer, Topic = "Course", TopicId = new GlobalId("7", GlobalId.CourseType, "500") }, lecturerToken).Channel;
+                    Assert.Equal("Spanisch für Anfänger", channel.Name);
+                    Post<CreatePostResponse>(url, new CreatePost { UserId = lecturer, ChannelId = channel.Id, Message = "Bitte ein Wörterbuch mitbringen." }, lecturerToken);
+
+                    Assert.Equal(1, Post<GetChannelsResponse>(url, new GetChannels { UserId = attendee }, attendeeToken).TotalUnreadPosts);
+                    var view = Post<ViewChannelResponse>(url, new ViewChannel { UserId = attendee, ChannelId = channel.Id }, attendeeToken);
+                    Assert.Equal("Bitte ein Wörterbuch mitbringen.", Assert.Single(view.Content).Message);
+                    Assert.Equal("Jorge López", Assert.Single(view.ChannelMembers).Alias);
+                    Assert.Equal(0, Post<GetChannelsResponse>(url, new GetChannels { UserId = attendee }, attendeeToken).TotalUnreadPosts);
+                });
+            }
+        }
+
+        /// <summary>Job 45: the platform stores a questionnaire, reads it back and sends an attendee's answers to it.</summary>
+        [Fact]
+        public void StoresAFeedbackQuestionnaireAndItsAnswers()
+        {
+            using (var lissy = new LissyDatabase())
+            {
+                WithService(lissy.Config, url =>
+                {
+                    var questionnaire = new FeedbackQuestionnaire
+                    {
+                        Name = "Kursbewertung", ExternalId = "fb-1",
+                        Questions = new List<FeedbackQuestion>
+                        {
+                            new FeedbackQuestion
+                            {
+                                Name = "Wie zufrieden waren Sie?", Position = 1, ExternalId = "q1", Kind = "choice",
+                                Options = new List<FeedbackQuestionOption> { new FeedbackQuestionOption { Value = "1", Description = "sehr" }, new FeedbackQuestionOption { Value = "2", Description = "gut" } },
+                            },
+                            new FeedbackQuestion { Name = "Anmerkungen", Position = 2, ExternalId = "q2", Kind = "text" },
+                        },
+                    };
+                    var saved = Assert.Single(Post<SetFeedbackQuestionnaireResponse>(url, new SetFeedbackQuestionnaire
+                    {
+                        DbChangeAction = DbChangeAction.insert, Questionnaires = new List<FeedbackQuestionnaire> { questionnaire },
+                    }).Results);
+                    Assert.Equal("fb-1", saved.ExternalId);
+
+                    var read = Post<GetFeedbackQuestionnaireResponse>(url, new GetFeedbackQuestionnaire { ExternalId = "fb-1" }).Questionnaire;
+                    Assert.Equal(saved.Id, read.Id);
+                    Assert.Equal(new[] { "Wie zufrieden waren Sie?", "Anmerkungen" }, read.Questions.Select(q => q.Name));
+                    Assert.Equal(new[] { "sehr", "gut" }, read.Questions[0].Options.Select(o => o.Description));
+
+                    Post<SetFeedbackResultResponse>(url, new SetFeedbackResult
+                    {
+                        Results = new List<FeedbackResponse>
+                        {
+                            new FeedbackResponse
+                            {
+                                ExternalId = "r1", ExternalQuestionnaireId = "fb-1",
+                                Sender = new GlobalId("7", GlobalId.PersonType, "42"), Target = new GlobalId("7", GlobalId.CourseType, "500"),
+                                Answers = new List<FeedbackAnswer>
+                                {
+                                    new FeedbackAnswer { ExternalQuestionId = "q1", OptionId = read.Questions[0].Options[0].Id, Value = "1" },
+                                    new FeedbackAnswer { ExternalQuestionId = "q2", Value = "Sehr anschaulich." },
+                                },
+                            },
+                        },
+                    });
+                    Assert.Equal(new[] { read.Questions[0].Id.LocalId + ":1", read.Questions[1].Id.LocalId + ":Sehr anschaulich." },
+                        lissy.Db.Connection.Column<string>("select concat(QUESTION_ID, ':', VALUE) from ITEM_FEEDBACK_RESP_VALUES order by QUESTION_ID"));
+                });
+            }
+        }
+
+        /// <summary>Job 46: a customer's promotion code is valid until the customer has redeemed it as often as the promotion allows.</summary>
+        [Fact]
+        public void ValidatesAPromotionCodePerCustomer()
+        {
+            using (var lissy = new LissyDatabase())
+            {
+                var promotionId = lissy.Db.Connection.Insert(new ITEM_PROMOTION { NAME = "Sommeraktion", ACTIVE = true, DISCOUNT_RATE = 25, USAGE_LIMIT_PER_CUSTOMER = 1, CREATED_AT = DateTime.Now }, selectIdentity: true);
+                var codeId = lissy.Db.Connection.Insert(new ITEM_PROMOTION_CODE { PROMOTION_ID = promotionId, CODE = "SOMMER25", CREATED = DateTime.Now }, selectIdentity: true);
+                WithService(lissy.Config, url =>
+                {
+                    JwtHelper.Secret = "courses-secret";
+                    var token = JwtHelper.CreateUserSession(new GlobalId("7", GlobalId.PersonType, "42"), "7", DateTime.Now.AddHours(1), new SessionData { UserName = "lena" }, UserAccountRole.User);
+
+                    var info = Post<ValidatePromotionCodeResponse>(url, new ValidatePromotionCode { Code = "SOMMER25" }, token).CodeInfo;
+                    Assert.Equal("Sommeraktion", info.PromotionName);
+
+                    lissy.Db.Connection.Insert(new ITEM_PROMOTION_CODE_USAGE { CODE_ID = codeId, OWNER_TYPE = GlobalId.PersonType, OWNER_ID = "42", ORDER_ID = 1, REDEEMED_AT = DateTime.Now });
+                    Assert.Contains("SOMMER25", Assert.Throws<InvalidOperationException>(() => Post<ValidatePromotionCodeResponse>(url, new ValidatePromotionCode { Code = "SOMMER25" }, token)).Message);
                 });
             }
         }
