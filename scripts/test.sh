@@ -1,14 +1,15 @@
 #!/usr/bin/env bash
-# Builds the solution (Release: Debug builds of the updater only ping the local service), starts the private MariaDB (scripts/db.sh) and RabbitMQ (scripts/mq.sh), runs all tests
-# on Mono, stops both. The tests find the database through CYVIVAN_TEST_DB (a MySqlConnector connection string
-# without a database) and the broker through CYVIVAN_TEST_MQ (an amqp:// address).
+# Builds the solution (Release: Debug builds of the updater only ping the local service), starts the private MariaDB (scripts/db.sh), RabbitMQ (scripts/mq.sh)
+# and CUPS (scripts/cups.sh), runs all tests on Mono, stops them. The tests find the database through CYVIVAN_TEST_DB (a MySqlConnector connection
+# string without a database), the broker through CYVIVAN_TEST_MQ (an amqp:// address), the printer queue through CUPS_SERVER (its socket).
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 
 dotnet build Backend.sln -c Release -nologo -clp:ErrorsOnly
-trap 'scripts/mq.sh stop; scripts/db.sh stop' EXIT
+trap 'scripts/cups.sh stop; scripts/mq.sh stop; scripts/db.sh stop' EXIT
 CYVIVAN_TEST_DB="$(scripts/db.sh start)"
 CYVIVAN_TEST_MQ="$(scripts/mq.sh start)"
-export CYVIVAN_TEST_DB CYVIVAN_TEST_MQ
+CUPS_SERVER="$(scripts/cups.sh start)"
+export CYVIVAN_TEST_DB CYVIVAN_TEST_MQ CUPS_SERVER
 dotnet test Backend.sln -c Release --no-build -nologo "$@"

@@ -352,6 +352,80 @@ namespace Backend.Tests.Jobs
             }
         }
 
+        /// <summary>
+        /// Job 41: released LISSY reports (their layouts in LLDir): the admin lists them and prints one for a course number,
+        /// the lecturer prints the one released to lecturers for a course. List &amp; Label prints through the printer queue of
+        /// the private CUPS server (CUPS_SERVER).
+        /// </summary>
+        [Fact]
+        public void PrintsReportsOfTheCourses()
+        {
+            var llDir = Path.Combine(Path.GetTempPath(), "LL-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(llDir);
+            File.WriteAllText(Path.Combine(llDir, "kursliste.lst"), "Kursliste");
+            using (var lissy = new LissyDatabase())
+            {
+                CourseTests.InsertCourse(lissy);
+                InsertCourse(lissy, 600);
+                lissy.Exec("insert into REP (REP_ID, REP_FLABEL, REP_DATEI, REP_FORTYP, REP_SELECT, REP_SELVAR, REP_WEBFREIGABE, REP_AKTIV, REP_NOTRANSLATOR) values " +
+                           "(900, 'Kursliste', 'kursliste', 'lst', 'select KURS.KNR, KURS.TITEL1 from KURS @WHERE', @list, 'J', 'J', 'J'), " +
+                           "(901, 'Kursblatt', 'kursliste', 'lst', 'select KURS.KNR, KURS.TITEL1 from KURS inner join DOZENT2KURS on DOZENT2KURS.KURS_ID = KURS.KURS_ID @WHERE', @sheet, 'J', 'J', 'J')",
+                    // The filters of a report: their labels, fields and types, one line each.
+                    new { list = "Kurs-Nr.\r\nKURS.KNR\r\nC", sheet = "KURS_ID\r\nKURS.KURS_ID\r\nN" });
+                // The lecturers' group holds a right on the course sheet.
+                lissy.Exec("insert into BGRP (BGRP_ID, BGRP_BEZ) values (3, 'dozenten')");
+                lissy.Exec("insert into BGRP_REP_RECHT (BGRP_ID, REP_ID, RECHT_ID) values (3, 901, 5)");
+                try
+                {
+                    WithService(lissy.Config, url =>
+                    {
+                        JwtHelper.Secret = "courses-secret";
+                        var admin = JwtHelper.CreateUserSession(new GlobalId("7", GlobalId.StafferType, "1"), "7", DateTime.Now.AddHours(1), new SessionData { UserName = "admin" }, UserAccountRole.Admin);
+                        var lecturer = JwtHelper.CreateLecturerSession(new GlobalId("7", GlobalId.LecturerType, "500"), "7", DateTime.Now.AddHours(1), "lopez", "web");
+                        var reports = Post<GetAvailableReportsResponse>(url, new GetAvailableReports(), admin).Reports;
+                        Assert.Equal(new[] { "Kursblatt", "Kursliste" }, reports.Select(r => r.Name).OrderBy(x => x));
+
+                        var report = reports.Single(r => r.Name == "Kursliste");
+                        report.Filters = new List<ReportFilter> { new ReportFilter { Name = "Kurs-Nr.", Value = "241-100" } };
+                        var text = PdfText(Post<PrintReportResponse>(url, new PrintReport { Report = report }, admin).Data);
+                        Assert.Contains("Spanisch A1", text);
+                        Assert.DoesNotContain("Italienisch", text);
+
+                        var sheet = Post<PrintReportResponse>(url, new PrintLecturerReport { ReportId = "901", CourseId = new GlobalId("7", GlobalId.CourseType, "500") }, lecturer);
+                        Assert.Contains("241-100", PdfText(sheet.Data));
+                    }, settings =>
+                    {
+                        settings.NotificationOptions.LLDir = llDir;
+                        // The reports' document archive (LISSY's OLE folder) must exist.
+                        settings.NotificationOptions.LissyOleDirUnc = llDir;
+                    });
+                }
+                finally
+                {
+                    Directory.Delete(llDir, true);
+                }
+            }
+        }
+
+        private static string PdfText(string base64)
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(file, Convert.FromBase64String(base64));
+                using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", $"\"{file}\" -") { RedirectStandardOutput = true, UseShellExecute = false }))
+                {
+                    var text = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return text;
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         /// <summary>Job 42: newsletter sign-up by e-mail with double opt-in, then the unsubscription.</summary>
         [Fact]
         public void SubscribesToTheNewsletterByDoubleOptInAndUnsubscribes()
