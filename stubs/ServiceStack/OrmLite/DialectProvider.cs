@@ -245,10 +245,15 @@ namespace ServiceStack.OrmLite
         private static readonly Regex ColonParam = new Regex(@"(?<![:\w]):(\w+)");
         private static readonly Regex TableFunction = new Regex(@"\bFROM\s+((?:dbo\.)?(fn\w+))\s*\(([^()]*)\)", RegexOptions.IgnoreCase);
         private static readonly Regex DbmsRandom = new Regex(@"\bdbms_random\.value\b", RegexOptions.IgnoreCase);
+        private static readonly Regex TempTable = new Regex(@"(?<![\w@#$])#(\w+)");
+        private static readonly Regex CreateTempTable = new Regex(@"\bCREATE(?=\s+TABLE\s+#)", RegexOptions.IgnoreCase);
+        private static readonly Regex StatementBlock = new Regex(@"^(\s*BEGIN[ \t]*\r?\n)[\s\S]*?(\r?\n\s*END\s*;?\s*)$", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL; a table-valued
-        /// function fnX(a, b), which MariaDB lacks, is read from the view fnX with its arguments in ARG1, ARG2.
+        /// function fnX(a, b), which MariaDB lacks, is read from the view fnX with its arguments in ARG1, ARG2; a local
+        /// temporary table #name is the session's temporary table `#name` (CREATE TABLE #name creates it TEMPORARY); a
+        /// command that is one BEGIN ... END statement block runs as the statements in it.
         /// </summary>
         public static string ForSqlServer(string sql)
         {
@@ -258,7 +263,7 @@ namespace ServiceStack.OrmLite
             {
                 var top = m.Groups[2];
                 edits.Add((top.Index, top.Length, ""));
-                edits.Add((ScopeEnd(masked, m.Index), 0, " LIMIT " + (m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value)));
+                edits.Add((ScopeEnd(masked, sql, m.Index), 0, " LIMIT " + (m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value)));
             }
             foreach (Match m in IsNull.Matches(masked))
                 edits.Add((m.Index, 6, "IFNULL"));
@@ -267,6 +272,16 @@ namespace ServiceStack.OrmLite
                 var args = sql.Substring(m.Groups[3].Index, m.Groups[3].Length).Split(',');
                 var where = string.Join(" AND ", args.Select((a, i) => $"ARG{i + 1} = {a.Trim()}"));
                 edits.Add((m.Index, m.Length, $"FROM (SELECT * FROM {m.Groups[1].Value} WHERE {where}) {m.Groups[2].Value}"));
+            }
+            foreach (Match m in TempTable.Matches(masked))
+                edits.Add((m.Index, m.Length, $"`{m.Value}`"));
+            foreach (Match m in CreateTempTable.Matches(masked))
+                edits.Add((m.Index + m.Length, 0, " TEMPORARY"));
+            var block = StatementBlock.Match(masked);
+            if (block.Success)
+            {
+                edits.Add((block.Groups[1].Index, block.Groups[1].Length, ""));
+                edits.Add((block.Groups[2].Index, block.Groups[2].Length, ""));
             }
             return Apply(sql, edits);
         }
@@ -296,7 +311,7 @@ namespace ServiceStack.OrmLite
         }
 
         /// <summary>Where the statement that starts at 'from' ends: its closing parenthesis, or the end (before a trailing ';').</summary>
-        private static int ScopeEnd(string masked, int from)
+        private static int ScopeEnd(string masked, string sql, int from)
         {
             var depth = 0;
             for (var i = from; i < masked.Length; i++)
@@ -305,7 +320,7 @@ namespace ServiceStack.OrmLite
                 else if (masked[i] == ')' && --depth < 0) return i;
             }
             var end = masked.Length;
-            while (end > from && (char.IsWhiteSpace(masked[end - 1]) || masked[end - 1] == ';')) end--;
+            while (end > from && (char.IsWhiteSpace(sql[end - 1]) || sql[end - 1] == ';')) end--;
             return end;
         }
 
