@@ -245,6 +245,8 @@ namespace ServiceStack.OrmLite
         private static readonly Regex ColonParam = new Regex(@"(?<![:\w]):(\w+)");
         private static readonly Regex TableFunction = new Regex(@"\bFROM\s+((?:dbo\.)?(fn\w+))\s*\(([^()]*)\)", RegexOptions.IgnoreCase);
         private static readonly Regex DbmsRandom = new Regex(@"\bdbms_random\.value\b", RegexOptions.IgnoreCase);
+        private static readonly Regex InsertAll = new Regex(@"\bINSERT\s+ALL\s+(INTO\b[\s\S]*?)(\bSELECT\b[^;]*?\bFROM\s+DUAL\b)", RegexOptions.IgnoreCase);
+        private static readonly Regex Into = new Regex(@"\bINTO\b", RegexOptions.IgnoreCase);
         private static readonly Regex TempTable = new Regex(@"(?<![\w@#$])#(\w+)");
         private static readonly Regex CreateTempTable = new Regex(@"\bCREATE(?=\s+TABLE\s+#)", RegexOptions.IgnoreCase);
         private static readonly Regex StatementBlock = new Regex(@"^(\s*BEGIN[ \t]*\r?\n)[\s\S]*?(\r?\n\s*END\s*;?\s*)$", RegexOptions.IgnoreCase);
@@ -286,11 +288,21 @@ namespace ServiceStack.OrmLite
             return Apply(sql, edits);
         }
 
-        /// <summary>Oracle: :name parameters become @name (MySqlConnector binds only @name); dbms_random.value becomes RAND().</summary>
+        /// <summary>
+        /// Oracle: :name parameters become @name (MySqlConnector binds only @name); dbms_random.value becomes RAND();
+        /// INSERT ALL INTO a ... INTO b ... SELECT ... FROM DUAL (one row) becomes INSERT INTO a ...; INSERT INTO b ...
+        /// </summary>
         public static string ForOracle(string sql)
         {
             var masked = Mask(sql, false);
             var edits = new List<(int At, int Remove, string Insert)>();
+            foreach (Match m in InsertAll.Matches(masked))
+            {
+                edits.Add((m.Index, m.Groups[1].Index - m.Index, ""));
+                foreach (Match into in Into.Matches(m.Groups[1].Value))
+                    edits.Add((m.Groups[1].Index + into.Index, 0, into.Index == 0 ? "INSERT " : ";INSERT "));
+                edits.Add((m.Groups[2].Index, m.Groups[2].Length, ""));
+            }
             foreach (Match m in ColonParam.Matches(masked))
                 edits.Add((m.Index, 1, "@"));
             foreach (Match m in DbmsRandom.Matches(masked))
