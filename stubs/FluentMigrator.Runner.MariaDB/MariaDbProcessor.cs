@@ -147,6 +147,41 @@ namespace FluentMigrator.Runner.Processors.MariaDB
             }
             base.Process(expression);
         }
+
+        /// <summary>
+        /// A sequence named after a table (&lt;table&gt;_ID_GEN or ITEM_&lt;table&gt;_ID_GEN) gives that table's key on insert,
+        /// as the Oracle database's insert triggers do: a key left NULL or 0 takes the next value, which CURRVAL then reads.
+        /// </summary>
+        public override void Process(CreateSequenceExpression expression)
+        {
+            base.Process(expression);
+            var name = expression.Sequence.Name;
+            if (!name.EndsWith("_ID_GEN", StringComparison.OrdinalIgnoreCase)) return;
+            var table = name.Substring(0, name.Length - "_ID_GEN".Length);
+            if (!TableExists(null, table) && table.StartsWith("ITEM_", StringComparison.OrdinalIgnoreCase)) table = table.Substring("ITEM_".Length);
+            if (TableExists(null, table)) KeyTrigger(table, name);
+        }
+
+        public override void Process(CreateTableExpression expression)
+        {
+            base.Process(expression);
+            foreach (var sequence in new[] { expression.TableName + "_ID_GEN", "ITEM_" + expression.TableName + "_ID_GEN" })
+                if (SequenceExists(null, sequence)) KeyTrigger(expression.TableName, sequence);
+        }
+
+        /// <summary>The table's insert trigger for its one-column primary key (a renamed table's earlier one is replaced).</summary>
+        private void KeyTrigger(string table, string sequence)
+        {
+            var keys = Read("select column_name from information_schema.key_column_usage where table_schema = DATABASE() and table_name = '{0}' and constraint_name = 'PRIMARY'",
+                FormatHelper.FormatSqlEscape(table)).Tables[0].Rows;
+            if (keys.Count != 1) return;
+            var key = (string)keys[0][0];
+            foreach (DataRow trigger in Read("select trigger_name from information_schema.triggers where trigger_schema = DATABASE() and event_object_table = '{0}' " +
+                "and action_timing = 'BEFORE' and event_manipulation = 'INSERT'", FormatHelper.FormatSqlEscape(table)).Tables[0].Rows)
+                Process($"DROP TRIGGER {trigger[0]}");
+            Process($"CREATE TRIGGER TR_{table}_ID BEFORE INSERT ON {table} FOR EACH ROW " +
+                $"SET NEW.{key} = CASE WHEN NEW.{key} IS NULL OR NEW.{key} = 0 THEN NEXT VALUE FOR {sequence} ELSE NEW.{key} END");
+        }
     }
 
     /// <summary>
