@@ -8,18 +8,18 @@ namespace Backend.Tests.Jobs
 {
     /// <summary>Privoria jobs on a running service that rest on the stand-in database's Oracle behaviour (keys, sequences).</summary>
     [Collection(ServiceHostTests.Collection)]
-    public class PrivoriaStandInTests : IClassFixture<PrivoriaStandInTests.NewsletterHost>
+    public class PrivoriaStandInTests : IClassFixture<PrivoriaStandInTests.StandInHost>
     {
-        private readonly NewsletterHost _host;
+        private readonly StandInHost _host;
 
-        public PrivoriaStandInTests(NewsletterHost host)
+        public PrivoriaStandInTests(StandInHost host)
         {
             _host = host;
         }
 
-        public sealed class NewsletterHost : BookingJobHost
+        public sealed class StandInHost : BookingJobHost
         {
-            public NewsletterHost() : base(TestDatabases.CreatePrivoria("jobs_standin"), configure: s =>
+            public StandInHost() : base(TestDatabases.CreatePrivoria("jobs_standin"), configure: s =>
             {
                 s.NotificationOptions.EnableNewsletterDOI = true;
                 s.ActionUrls = new ActionUrls { DoubleOptInUrl = "https://www.example.org/newsletter" };
@@ -45,6 +45,21 @@ namespace Backend.Tests.Jobs
                 Assert.Equal(1, db.Scalar<int>("select count(*) from ADR_PERS where Email = 'tom@example.org' and Newsl_Erlaubt = 'J'"));
                 Assert.Equal(0, db.Scalar<int>("select count(*) from ADR_PERS where Email = 'lena@example.org'"));
             }
+        }
+
+        /// <summary>Job 37: staff assign two lecturers to a course; each assignment takes its key from SEQ_GEN_DOZ_KURS.</summary>
+        [Fact]
+        public void Job37_StaffAssignLecturersToACourse()
+        {
+            using (var db = _host.Open())
+                db.ExecuteSql("insert into KURSE (NR, TITEL, TEIL_AKT) values ('K3701', 'Yoga am Morgen', 0); " +
+                              "insert into DOZENTEN (NR, NAME, VORNAME) values (3701, 'Lehrer', 'Lena'); insert into DOZENTEN (NR, NAME, VORNAME) values (3702, 'Kraus', 'Tom')");
+            var staff = BookingJobHost.Session(BookingJobHost.Person(1), UserAccountRole.Branch);
+            foreach (var lecturer in new[] { "3701", "3702", "3701" })
+                _host.Call(new AssignLecturerToCourse { Session = staff, CourseId = BookingJobHost.Course("K3701"), LecturerId = new GlobalId(BookingJobHost.Vendor, GlobalId.LecturerType, lecturer) });
+
+            using (var db = _host.Open())
+                Assert.Equal(new[] { "3701 1", "3702 2" }, db.SqlList<string>("select DOZENT || ' ' || LFDNR from DOZ_KURS where KURS = 'K3701' order by LFDNR"));
         }
     }
 }
