@@ -44,11 +44,11 @@ namespace cyvivan.Connect {
                 return false;
             }
 
-            var documentId = _pdf.LoadFromFile(path);
-            if (documentId == 0) {
+            if (_pdf.LoadFromFile(path) != 1) {
                 s_log.Warn("Could not load PDF to stamp: " + path);
                 return false;
             }
+            var documentId = _pdf.SelectedDocument();
             try {
                 _pdf.SelectPage(_pdf.PageCount());
                 _pdf.NormalizePage(0);
@@ -100,11 +100,11 @@ namespace cyvivan.Connect {
         /// </summary>
         public List<ImageDto> ConvertPdfPagesToImages(string path, bool onlyFirstPage = false) {
             var images = new List<ImageDto>();
-            var documentId = _pdf.LoadFromFile(path);
-            if (documentId == 0) {
+            if (_pdf.LoadFromFile(path) != 1) {
                 s_log.Warn("Could not load PDF to convert: " + path);
                 return images;
             }
+            var documentId = _pdf.SelectedDocument();
             try {
                 var pageCount = onlyFirstPage ? Math.Min(1, _pdf.PageCount()) : _pdf.PageCount();
                 // Several scans of the same name may be converted at once.

@@ -94,11 +94,13 @@ namespace DebenuPDFLibrary
             return LoadFromString(bytes, Password);
         }
 
-        /// <summary>The document is read into memory: its file can be overwritten while it is open.</summary>
+        /// <summary>The document is read into memory (its file can be overwritten while it is open) and selected.</summary>
         public int LoadFromString(byte[] Source, string Password = "")
         {
             var pdf = Open(Source, Password, PdfDocumentOpenMode.Modify);
-            return pdf == null ? 0 : AddDocument(pdf);
+            if (pdf == null) return 0;
+            AddDocument(pdf);
+            return 1;
         }
 
         public int SelectedDocument()

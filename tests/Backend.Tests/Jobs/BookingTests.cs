@@ -166,16 +166,31 @@ namespace Backend.Tests.Jobs
             Assert.Equal("MailSendWithoutSuccess", again.ResponseStatus.ErrorCode);
         }
 
+        /// <summary>A one-page PDF that shows the text (Helvetica), with its cross-reference table.</summary>
+        private static string TextPdf(string text)
+        {
+            var content = $"BT /F1 12 Tf 72 720 Td ({text}) Tj ET";
+            var objects = new[] { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
+                $"<< /Length {content.Length} >>\nstream\n{content}\nendstream", "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>" };
+            var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+            var offsets = objects.Select((o, i) => { var at = pdf.Length; pdf.Append($"{i + 1} 0 obj\n{o}\nendobj\n"); return at; }).ToList();
+            var xref = pdf.Length;
+            pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n").Append(string.Concat(offsets.Select(at => $"{at:D10} 00000 n \n")));
+            pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+            return Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(pdf.ToString()));
+        }
+
         [Fact]
-        public void Job27_UploadedAttachmentIsKeptUntilDeleted()
+        public void Job27_UploadedAttachmentIsReadAndKeptUntilDeleted()
         {
             var user = BookingJobHost.Person(2701);
-            var pdf = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n"));
 
-            var added = _host.Call(new AddAttachment { FileName = "Nachweis.pdf", PersonId = user, CourseId = BookingJobHost.Course("K2701"), Purpose = "Nachweis", Data64 = pdf });
+            var added = _host.Call(new AddAttachment { FileName = "Nachweis.pdf", PersonId = user, CourseId = BookingJobHost.Course("K2701"), Purpose = "Nachweis", Data64 = TextPdf("Teilnahmenachweis 2701"), Ocr = true });
             _host.Call(new DeleteAttachment { Id = added.Attachment.Id });
 
             Assert.Equal("Nachweis.pdf", added.Attachment.FileName);
+            Assert.Equal("Teilnahmenachweis 2701", added.Attachment.OcrText);
             Assert.False(System.IO.File.Exists(added.Attachment.FullPath));
         }
 
