@@ -155,6 +155,13 @@ CREATE TABLE ANMELDUNG2ABWGRUPPE (
     ABW_GRUPPE VARCHAR(100)
 );
 
+-- AUS2ANMELD: rows by lecturer assignment (DOZENT2KURS_ID) that the test data reset removes (TestingExtensions)
+CREATE TABLE AUS2ANMELD (
+    AUS2ANMELD_ID INT NOT NULL,
+    DOZENT2KURS_ID INT NOT NULL,
+    PRIMARY KEY (AUS2ANMELD_ID)
+);
+
 -- BANKKONTEN: bank accounts of addresses (AKTIV, HAUPT, GELOESCHT: J/N); missing class Bankkonten
 CREATE TABLE BANKKONTEN (
     BANKKONTEN_ID INT NOT NULL,
@@ -736,6 +743,18 @@ CREATE TABLE HISTORIE (
     TITEL VARCHAR(255),
     TEXT LONGTEXT,
     ART INT,
+    PRIMARY KEY (ID)
+);
+
+-- IMPORT_INTERNETANMELDUNG_item, IMPORT_INTERNETANMELDUNG_order: imported web orders and their items, emptied by the
+-- test data reset (TestingExtensions)
+CREATE TABLE IMPORT_INTERNETANMELDUNG_item (
+    ID INT NOT NULL,
+    PRIMARY KEY (ID)
+);
+
+CREATE TABLE IMPORT_INTERNETANMELDUNG_order (
+    ID INT NOT NULL,
     PRIMARY KEY (ID)
 );
 

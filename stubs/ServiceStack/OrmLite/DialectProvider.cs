@@ -250,12 +250,20 @@ namespace ServiceStack.OrmLite
         private static readonly Regex TempTable = new Regex(@"(?<![\w@#$])#(\w+)");
         private static readonly Regex CreateTempTable = new Regex(@"\bCREATE(?=\s+TABLE\s+#)", RegexOptions.IgnoreCase);
         private static readonly Regex StatementBlock = new Regex(@"^(\s*BEGIN[ \t]*\r?\n)[\s\S]*?(\r?\n\s*END\s*;?\s*)$", RegexOptions.IgnoreCase);
+        private static readonly Regex SelectInto = new Regex(@"\bSELECT\b(?:(?!\bSELECT\b|;)[\s\S])*?(?<into>\bINTO\s+(?<name>#\w+)\s+)(?=FROM\b)", RegexOptions.IgnoreCase);
+        private static readonly Regex LineStatement = new Regex(@"(?<=\n)[ \t]*(INSERT|UPDATE|DELETE|DROP|CREATE|TRUNCATE)\b", RegexOptions.IgnoreCase);
+        private static readonly Regex DeleteFromView = new Regex(
+            @"\bDELETE\s+FROM\s+(?<view>TEILNEHMER|DOZENTEN|FIRMA|INSTITUT)\s+WHERE\b(?<where>[\s\S]*?)(?=;|\n[ \t]*(INSERT|UPDATE|DELETE|DROP|CREATE|TRUNCATE)\b|$)", RegexOptions.IgnoreCase);
+        private static readonly Regex OpensStatement = new Regex(@"(^|[;,(]|\b(BEGIN|THEN|ELSE|AS))\s*$", RegexOptions.IgnoreCase | RegexOptions.RightToLeft);
 
         /// <summary>
         /// SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL; a table-valued
         /// function fnX(a, b), which MariaDB lacks, is read from the view fnX with its arguments in ARG1, ARG2; a local
-        /// temporary table #name is the session's temporary table `#name` (CREATE TABLE #name creates it TEMPORARY); a
-        /// command that is one BEGIN ... END statement block runs as the statements in it.
+        /// temporary table #name is the session's temporary table `#name` (CREATE TABLE #name and SELECT ... INTO #name create
+        /// it TEMPORARY); a command that is one BEGIN ... END statement block runs as the statements in it; in a batch whose
+        /// statements are not separated by ';', a line that starts a further INSERT, UPDATE, DELETE, DROP, CREATE or
+        /// TRUNCATE gets its ';'; a DELETE from one of the LISSY views over X_DATA and ADRESSEN (TEILNEHMER, DOZENTEN, FIRMA,
+        /// INSTITUT), a join view that MariaDB deletes nothing through, deletes the view's rows of X_DATA.
         /// </summary>
         public static string ForSqlServer(string sql)
         {
@@ -275,8 +283,26 @@ namespace ServiceStack.OrmLite
                 var where = string.Join(" AND ", args.Select((a, i) => $"ARG{i + 1} = {a.Trim()}"));
                 edits.Add((m.Index, m.Length, $"FROM (SELECT * FROM {m.Groups[1].Value} WHERE {where}) {m.Groups[2].Value}"));
             }
+            var selectedInto = new HashSet<int>();
+            foreach (Match m in SelectInto.Matches(masked))
+            {
+                edits.Add((m.Index, 0, $"CREATE TEMPORARY TABLE `{m.Groups["name"].Value}` AS "));
+                edits.Add((m.Groups["into"].Index, m.Groups["into"].Length, ""));
+                selectedInto.Add(m.Groups["name"].Index);
+            }
             foreach (Match m in TempTable.Matches(masked))
-                edits.Add((m.Index, m.Length, $"`{m.Value}`"));
+                if (!selectedInto.Contains(m.Index))
+                    edits.Add((m.Index, m.Length, $"`{m.Value}`"));
+            foreach (Match m in DeleteFromView.Matches(masked))
+            {
+                var view = m.Groups["view"];
+                edits.Add((view.Index + view.Length, 0, "_DATA"));
+                edits.Add((m.Groups["where"].Index, 0, $" ROWID IN (SELECT ROWID FROM {view.Value} WHERE"));
+                edits.Add((m.Groups["where"].Index + m.Groups["where"].Length, 0, ")"));
+            }
+            foreach (Match m in LineStatement.Matches(masked))
+                if (Depth(masked, m.Index) == 0 && !OpensStatement.IsMatch(masked.Substring(0, m.Index)))
+                    edits.Add((m.Index, 0, ";"));
             foreach (Match m in CreateTempTable.Matches(masked))
                 edits.Add((m.Index + m.Length, 0, " TEMPORARY"));
             var block = StatementBlock.Match(masked);
@@ -335,6 +361,9 @@ namespace ServiceStack.OrmLite
             while (end > from && (char.IsWhiteSpace(sql[end - 1]) || sql[end - 1] == ';')) end--;
             return end;
         }
+
+        /// <summary>The depth of parentheses at the position.</summary>
+        private static int Depth(string masked, int at) => masked.Take(at).Count(c => c == '(') - masked.Take(at).Count(c => c == ')');
 
         /// <summary>The SQL with literals, quoted names and comments blanked out (same length).</summary>
         private static string Mask(string sql, bool brackets)
