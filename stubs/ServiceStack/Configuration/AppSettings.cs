@@ -1,5 +1,6 @@
 // Stand-in for ServiceStack (ServiceStack.Configuration): the <appSettings> of the program's
-// config file; values that aren't strings are read as JSV (ServiceStack.Text).
+// config file; values are read as JSV (ServiceStack.Text), strings with or without the quotes
+// that the settings editor writes.
 using ServiceStack.Text;
 
 namespace ServiceStack.Configuration
@@ -11,7 +12,7 @@ namespace ServiceStack.Configuration
             var value = System.Configuration.ConfigurationManager.AppSettings[name];
             if (value == null)
                 return defaultValue;
-            return typeof(T) == typeof(string) ? (T)(object)value : TypeSerializer.DeserializeFromString<T>(value);
+            return TypeSerializer.DeserializeFromString<T>(value);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Backend.Tests.Jobs
     /// <summary>
     /// The administration jobs (jobs.md 6-14, 47-53) over HTTP against one running service on a Privoria database. The
     /// test's program folder is the service folder and the current directory, as for the service (the jobs read
-    /// cyvivan.Connect.exe.config, Logs\ and Updater\ from there): it gets the built updater in Updater\ and the
+    /// cyvivan.Connect.exe.config, Logs\ and Updater\ from there): it gets the service build's Updater\ and the
     /// settings of the test in cyvivan.Connect.exe.config (restored afterwards). The updater answers through the private
     /// broker of CYVIVAN_TEST_MQ.
     /// </summary>
@@ -50,7 +50,7 @@ namespace Backend.Tests.Jobs
 
             public AdminHost()
             {
-                var updater = Path.Combine(TestDatabases.RepositoryRoot(), "008_Updater", "bin", "Release");
+                var updater = Path.Combine(TestDatabases.RepositoryRoot(), "002_cyvivanConnect", "bin", "Release", "Updater");
                 foreach (var file in Directory.GetFiles(updater, "*", SearchOption.AllDirectories))
                 {
                     var target = Path.Combine(Dir, "Updater", file.Substring(updater.Length + 1));
