@@ -76,6 +76,16 @@ namespace cyvivan.Connect.ServiceInterface
 
         private void StartWatching()
         {
+            // The folder of the program folder, where the config services write edits, is watched from the start, also
+            // on a fresh install where the first edit would create it.
+            try
+            {
+                Directory.CreateDirectory(PathHelper.ConvertRelativeUriToAbsolutePath(TemplateDir));
+            }
+            catch (Exception ex)
+            {
+                s_log.Warn($"Could not create template folder '{TemplateDir}'.", ex);
+            }
             foreach (var dir in _pathProvider.GetDirectories(TemplateDir))
             {
                 var realPath = dir.RealPath;

@@ -68,6 +68,9 @@ namespace Backend.Tests.Jobs
                 };
                 new AppConfigSettingsRepository(ConfigPath).Save(settings);
 
+                // As on a fresh install: no mail templates in the program folder yet.
+                if (Directory.Exists(Path.Combine(Dir, "MailTemplates")))
+                    Directory.Delete(Path.Combine(Dir, "MailTemplates"), true);
                 // As in an installed service: the report folder exists when the service starts, so it is watched.
                 Directory.CreateDirectory(Path.Combine(Dir, "ReportTemplates", "de-DE", "Templates"));
                 Directory.CreateDirectory(Path.Combine(Dir, "ScriptTemplates"));
