@@ -9,7 +9,7 @@ namespace cyvivan.Connect.LISSY
     {
         /// <summary>
         /// Stores the attendance of each registration (SID) at the course date (TID) in
-        /// OBJ2TERMIN: ANW_STATUS "anwesend" or "abwesend", ANW_TEXT the reason.
+        /// OBJ2TERMIN: ANW_STATUS (one character) A present, E excused or U absent, ANW_TEXT (60) the reason.
         /// </summary>
         public override void SaveCourseAttendance(IOrmLiteDbContext DbContext, CourseDateAttendances attendance)
         {
@@ -20,8 +20,9 @@ namespace cyvivan.Connect.LISSY
             {
                 foreach (var entry in attendance.AttendanceDetails.Values)
                 {
-                    var status = entry.AttendanceType == AttendanceType.Present || (entry.AttendanceType == AttendanceType.Default && entry.Present) ? "anwesend" : "abwesend";
-                    var text = (entry.Reason?.Name ?? entry.Reason?.Code).Truncate(248);
+                    var status = entry.AttendanceType == AttendanceType.Present || (entry.AttendanceType == AttendanceType.Default && entry.Present) ? "A"
+                        : entry.AttendanceType == AttendanceType.AbsentExcused ? "E" : "U";
+                    var text = (entry.Reason?.Name ?? entry.Reason?.Code).Truncate(60);
                     var args = new { sid = entry.InternalRegistrationId, tid = attendance.CourseDateId, status, text };
                     if (DbContext.Connection.ExecuteNonQuery("update OBJ2TERMIN set ANW_STATUS = @status, ANW_TEXT = @text where SID = @sid and TID = @tid", args) == 0)
                     {
