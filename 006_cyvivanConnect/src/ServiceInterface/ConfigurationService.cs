@@ -317,9 +317,9 @@ namespace cyvivan.Connect.ServiceInterface
 
         public AllReportTemplatesResponse Any(AllReportTemplates request)
         {
-            // Reports are listed for UserAccountRole.AllInternal, so this list is not narrowed to
-            // the calling user's role.
-            var templates = ReportRepository.All(DbContext, UserAccountRole.All, request.Culture);
+            // Reports are listed for UserAccountRole.Admin, which the repository does not narrow to a
+            // role, so this list is not narrowed to the calling user's role.
+            var templates = ReportRepository.All(DbContext, UserAccountRole.Admin, request.Culture);
 
             return new AllReportTemplatesResponse
             {
@@ -334,7 +334,7 @@ namespace cyvivan.Connect.ServiceInterface
                 throw new ArgumentException("ReportId missing.");
             }
 
-            var template = ReportRepository.GetTemplateById(DbContext, UserAccountRole.All, request.ReportId);
+            var template = ReportRepository.GetTemplateById(DbContext, UserAccountRole.Admin, request.ReportId);
 
             return new GetReportTemplateResponse
             {
