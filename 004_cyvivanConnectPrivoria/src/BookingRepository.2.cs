@@ -42,7 +42,8 @@ namespace cyvivan.Connect.Privoria
         /// Books the order into Privoria. Per course one registration (BELEGUNG) for each attendee, the payer of a
         /// company or linked order included, with the debit entries of the fees it handles (ZAHLUNG, SOLL_IST "S");
         /// the registration ids go back to the attendees (InternalId). A cancellation cancels the attendees'
-        /// registrations (status "S", or "Z" when fees remain). A course that fails is marked Failed with a protocol
+        /// registrations (status "S", or "Z" when fees remain); a reservation confirmation sets the status of the
+        /// reserved registrations (the attendants' InternalId) to the attendants' level. A course that fails is marked Failed with a protocol
         /// entry and the others are still booked; publications on main modules are skipped.
         /// </summary>
         public void ProcessOrder(IOrmLiteDbContext dbContext, InternalOrder internalOrder)
@@ -58,6 +59,8 @@ namespace cyvivan.Connect.Privoria
                 {
                     if (od.IsRegistrationCancellation())
                         CancelRegistrations(dbContext, od);
+                    else if (od.IsReservationConfirmation())
+                        ConfirmReservations(dbContext, od);
                     else
                         BookRegistrations(dbContext, odInfo, isPrivoriaV5);
 
@@ -181,6 +184,22 @@ namespace cyvivan.Connect.Privoria
             }
         }
 
+        private void ConfirmReservations(IOrmLiteDbContext dbContext, InternalOrderDetail od)
+        {
+            foreach (var att in od.Attendants.Where(x => x.RegistrationLevel != RegistrationLevel.Skip))
+            {
+                var ids = att.InternalId.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.ToInt()).ToList();
+                foreach (var belegung in dbContext.Connection.Select<BELEGUNG>(b => ids.Contains(b.Id)))
+                {
+                    var hadSeat = belegung.STATUS_1.RequiresSeat();
+                    belegung.STATUS_1 = att.RegistrationLevel.ToStatus1();
+                    dbContext.Connection.Update(belegung);
+                    if (hadSeat != belegung.STATUS_1.RequiresSeat())
+                        changeAttendeeCount(dbContext, belegung.KNR, hadSeat ? -1 : 1);
+                }
+            }
+        }
+
         /// <summary>
         /// Keeps the course's attendee count (TEIL_AKT) in step, when the course keeps one.
         /// </summary>
@@ -200,7 +219,8 @@ namespace cyvivan.Connect.Privoria
 
         /// <summary>
         /// Puts the current state of the booked registrations (BELEGUNG) into the orders' attendants: registration
-        /// level and invoice number, and the fees as booked.
+        /// level and invoice number, and the fees as booked. A registration whose status tells no level (a reservation
+        /// is booked with an empty STATUS_1, ToStatus1 has no code for it) leaves the level the order saved.
         /// </summary>
         protected override void loadExistingRegistrationData(IOrmLiteDbContext dbContext, IEnumerable<InternalOrder> orders)
         {
@@ -220,7 +240,8 @@ namespace cyvivan.Connect.Privoria
                 if (own.Count == 0)
                     continue;
 
-                info.Attendant.RegistrationLevel = own.First().RegistrationLevel;
+                if (own.First().RegistrationLevel != RegistrationLevel.None)
+                    info.Attendant.RegistrationLevel = own.First().RegistrationLevel;
                 info.Attendant.InvoiceNumber = own.First().InvoiceNumber;
             }
 
