@@ -1039,6 +1039,61 @@ namespace cyvivan.Connect.ServiceInterface
 		}
 
 		/// <summary>
+		/// Verifies the mail of a login by means of the verification token sent at its registration.
+		/// </summary>
+		/// <param name="request">The service request data.</param>
+		/// <returns>The service response.</returns>
+		[RequireDbFilter]
+		public VerifyMailResponse Any(VerifyMail request)
+		{
+			// Input validation
+			request.ThrowIfNull();
+			if (String.IsNullOrEmpty(request.UserName))
+			{
+				throw new ArgumentException(UserAccount.UserNameMissing);
+			}
+			if (String.IsNullOrEmpty(request.VerificationKey))
+			{
+				throw new ArgumentException(UserAccount.VerificationTokenMissing);
+			}
+
+			var loginRepo = GetLoginRepo(request.Type);
+			var login = loginRepo.GetLoginByUserName(DbContext, request.UserName).AssertActive();
+			if (login == null || login.UserAccountId == null)
+			{
+				throw new UnauthorizedException(Booking.UserAccountNotFoundBody.Fmt(request.UserName)); // {UserName} does not exist
+			}
+
+			// Throw exception if not matching, expired or not existing
+			if (login.Secret.IsNullOrEmpty() || (login.SecretExpireDate != null && login.SecretExpireDate <= DateTime.Now))
+			{
+				throw new UnauthorizedException(UserAccount.VerificationTokenExpired);
+			}
+			if (request.VerificationKey != login.Secret)
+			{
+				throw new UnauthorizedException(UserAccount.InvalidVerificationToken);
+			}
+
+			login.Secret = null;
+			login.SecretExpireDate = null;
+			login.MailVerified = true;
+			loginRepo.UpdateLogin(DbContext, login);
+
+			if (ConfigurationManager.Settings.NotificationOptions.ShouldSendVerificationConfirmationMail)
+			{
+				AsyncEmailService.SendAsync(new SendEmail
+				{
+					Culture = request.Culture ?? ConfigurationManager.Settings.GlobalOptions.DefaultCulture,
+					TemplateName = MailTemplateNames.VerifyMailConfirmationTemplate,
+					DataContext = new ResetPasswordMailContext { MailTo = login.UserName },
+					DataContextType = typeof(ResetPasswordMailContext),
+					DataContextId = login.UserAccountId.LocalId.ToInt64()
+				});
+			}
+			return new VerifyMailResponse();
+		}
+
+		/// <summary>
 		/// The externally signed-in user becomes the session of the current request.
 		/// </summary>
 		private void createNewSessionFor(GlobalId userAccountId, List<UserAccountRole> roles, string sessionToken)

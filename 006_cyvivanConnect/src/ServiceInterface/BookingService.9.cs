@@ -316,6 +316,29 @@ namespace cyvivan.Connect.ServiceInterface
 
             return ReturnOrder(order);
         }
+
+        [RequireDbFilter]
+        [AuthenticateUserAccount]
+        public GetOrdersResponse Any(GetOrders request)
+        {
+            if (request == null)
+            {
+                throw new ArgumentException();
+            }
+
+            if (request.OrderIds.IsNullOrEmpty())
+            {
+                throw new ArgumentNullException(nameof(request.OrderIds));
+            }
+
+            var orderIds = request.OrderIds;
+            if (request.OrderSource == OrderSource.PortalOrders)
+            {
+                return new GetOrdersResponse { Orders = OrderRepository.GetPortalOrders(DbContext, x => orderIds.Contains(x.OrderId)) };
+            }
+
+            return ReturnOrders(OrderRepository.GetOrders(DbContext, x => orderIds.Contains(x.OrderId)));
+        }
         #endregion Order history
 
         #region OrderDetails history

@@ -258,6 +258,36 @@ namespace cyvivan.Connect.ServiceInterface
             return preview;
         }
 
+        /// <summary>
+        /// Renders the mail template with the data of a queued mail (MailId, or the last mail of the template), else
+        /// with the sample or order data of the report preview; sends it to MailTo when given.
+        /// </summary>
+        public string Any(GetMailPreview request)
+        {
+            if (string.IsNullOrEmpty(request.Name))
+            {
+                throw new ArgumentException("Name missing.");
+            }
+
+            var mail = request.MailId != null
+                ? DbContext.Connection.SingleById<SendEmail>(request.MailId) ?? throw new NotFoundException($"Mail {request.MailId} not found.")
+                : request.UseLastMailId
+                    ? DbContext.Connection.Select<SendEmail>(x => x.TemplateName == request.Name).OrderByDescending(x => x.Id).FirstOrDefault()
+                    : null;
+            var dataContext = mail != null
+                ? DataContextRepository.Get(DbContext, mail)
+                : request.CreateDummyMailContext(ConfigurationManager, base.State, loadMailContext);
+            var message = MailCreator.CreateEmailMessages(DbContext, request.Culture, request.Name, dataContext, !request.IncludeAttachments);
+
+            if (!string.IsNullOrEmpty(request.MailTo))
+            {
+                message.To = request.MailTo;
+                MailSender.Send(message, false);
+            }
+
+            return message.Body;
+        }
+
         public SetMailReportResponse Any(SetMailReport request)
         {
             request.Name.ThrowIfNullOrEmpty();
@@ -375,6 +405,17 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 FileName = Path.GetFileNameWithoutExtension(files[0]),
                 Content64 = Convert.ToBase64String(data),
+            };
+        }
+
+        public AllReportFilesResponse Any(AllReportFiles request)
+        {
+            // The layout files of the culture's report templates, by the name DeleteReportFile takes.
+            var templates = ReportRepository.All(DbContext, UserAccountRole.All, request.Culture);
+
+            return new AllReportFilesResponse
+            {
+                Files = templates.Select(x => Path.GetFileName(x.Path)).Distinct().ToList(),
             };
         }
 

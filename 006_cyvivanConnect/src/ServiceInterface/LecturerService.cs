@@ -716,6 +716,153 @@ namespace cyvivan.Connect.ServiceInterface
          return new SubmitBillingRequestResponse();
       }
 
+      [RequireDbFilter]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.Admin)]
+      public GetConfirmationResponse Any(GetConfirmation request)
+      {
+         request.ThrowIfNull(nameof(request));
+         request.Token.ThrowIfNullOrEmpty(nameof(request.Token));
+
+         var confirmation = this.ConfirmationRepository.GetConfirmationByToken(this.DbContext, request.Token);
+         if (confirmation == null || confirmation.DataContextType != request.DataContextType)
+            throw new NotFoundException($"Bestätigung '{request.Token}' nicht gefunden.");
+
+         if (confirmation.DataContextType == ConfirmationContextType.BillableCourse)
+            this.EnhanceDataBillableCourse(this.DbContext, confirmation);
+
+         return new GetConfirmationResponse
+         {
+            Confirmation = confirmation
+         };
+      }
+
+      [RequireDbFilter]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer, UserAccountRole.Admin)]
+      public GetConfirmationsResponse Any(GetConfirmationsRequest request)
+      {
+         request.ThrowIfNull(nameof(request));
+         request.Session.UserAccountId.LocalId.ThrowIfNull(nameof(request.Session.UserAccountId));
+
+         // Lecturers see their own confirmations; staff those of the courses, of their own courses or of the lecturer.
+         List<Confirmation> confirmations;
+         if (!request.HasRole(UserAccountRole.Branch) && !request.HasRole(UserAccountRole.Admin))
+            confirmations = this.ConfirmationRepository.GetBillingConfirmationsByLecturerId(this.DbContext, request.Session.UserAccountId, request.ConfirmationStates);
+         else if (!request.CourseIds.IsNullOrEmpty())
+            confirmations = this.ConfirmationRepository.GetBillingConfirmationsByCourseIds(this.DbContext, request.CourseIds, request.ConfirmationStates);
+         else if (request.HasRole(UserAccountRole.Branch) && !request.IgnoreStaffer)
+            confirmations = this.ConfirmationRepository.GetBillingConfirmationsByStaffer(this.DbContext, request.Session.UserAccountId, request.ConfirmationStates);
+         else
+            confirmations = this.ConfirmationRepository.GetBillingConfirmationsByLecturerId(this.DbContext, request.LecturerAccountId, request.ConfirmationStates);
+
+         var res = new GetConfirmationsResponse
+         {
+            TotalElements = confirmations.Count,
+            PageNumber = request.PageNumber.GetValueOrDefault(0),
+            PageSize = request.PageSize.GetValueOrDefault(20)
+         };
+         var skip = res.PageSize * res.PageNumber;
+         if (skip < res.TotalElements)
+         {
+            res.Content = confirmations.Skip(skip).Take(res.PageSize).ToList();
+            res.Elements = res.Content.Count;
+         }
+         return res;
+      }
+
+      [RequireDbFilter]
+      [AuthenticateUserAccount(false, UserAccountRole.Branch, UserAccountRole.Admin)]
+      public UpdateConfirmationStateResponse Any(UpdateConfirmationState request)
+      {
+         request.ThrowIfNull(nameof(request));
+         request.Token.ThrowIfNullOrEmpty(nameof(request.Token));
+
+         var confirmation = this.ConfirmationRepository.Confirm(this.DbContext, request.Token, request.ConfirmationState);
+         confirmation.Note = request.Note ?? confirmation.Note;
+         confirmation.ConfirmedBy = request.Session.UserName;
+         this.ConfirmationRepository.SaveConfirmation(this.DbContext, confirmation);
+
+         return new UpdateConfirmationStateResponse();
+      }
+
+      /// <summary>
+      /// Accepts the billing request of the token (the link of the billing request mail): bills the course where the
+      /// billing mode executes on confirmation and mails the response to the lecturer.
+      /// </summary>
+      [RequireDbFilter]
+      [LogRequest]
+      public ConfirmPartialBillingRequestResponse Any(ConfirmPartialBillingRequest request)
+      {
+         request.ThrowIfNull(nameof(request));
+         request.Token.ThrowIfNullOrEmpty(nameof(request.Token));
+
+         var confirmation = this.ConfirmationRepository.GetConfirmationByToken(this.DbContext, request.Token);
+         if (confirmation == null || confirmation.DataContextType != ConfirmationContextType.BillableCourse)
+            throw new NotFoundException($"Bestätigung '{request.Token}' nicht gefunden.");
+
+         confirmation = this.ConfirmationRepository.Confirm(this.DbContext, request.Token, ConfirmationState.Accepted);
+         var billedCourse = this.EnhanceDataBillableCourse(this.DbContext, confirmation);
+
+         var billingMode = this.ConfigurationManager.Settings.LecturerAccountOptions.BillingMode;
+         var executeBilling = billingMode == BillingMode.ConfirmAndExecute || billingMode == BillingMode.Both;
+         var billingResult = this.LecturerRepository.PerformBilling(this.DbContext, billedCourse, executeBilling);
+
+         var lecturer = this.LecturerRepository.GetLecturerAccountById(this.DbContext, billedCourse.LecturerId, null).GetUserAccountPerson();
+         var billingFrom = billedCourse.BillableDates.Select(d => d.StartDate).FirstOrDefault();
+         var billingTo = billedCourse.BillableDates.Select(d => d.StartDate).LastOrDefault();
+         var context = new BillingRequestMailContext
+         {
+            MailTo = lecturer.GetFirstEmail(),
+            CourseId = billedCourse.CourseId,
+            CourseNumber = billedCourse.Course?.CourseNumber,
+            BillableDates = billedCourse.BillableDates,
+            BillingFrom = billingFrom?.ToString("dd.MM.yy"),
+            BillingTo = billingTo.Equals(billingFrom) ? null : billingTo?.ToString("dd.MM.yy"),
+            Lecturer = lecturer,
+            SubmittedAt = confirmation.CreatedAt,
+            ConfirmationToken = confirmation.Token,
+            ConfirmationState = confirmation.State.ToString(),
+            ConfirmationNote = confirmation.Note,
+            LecturerAssignmentFees = billedCourse.LecturerAssignment?.Fees,
+            BillingResult = billingResult,
+            BillingExecuted = executeBilling,
+            BillableCourse = billedCourse
+         };
+
+         this.AsyncEmailService.SendAsync(new SendEmail
+         {
+            Culture = this.ConfigurationManager.Settings.GlobalOptions.DefaultCulture,
+            TemplateName = MailTemplateNames.LecturerBillingResponse,
+            DataContext = context,
+            DataContextType = typeof(BillingRequestMailContext),
+            DataContextId = billedCourse.LecturerAssignmentId,
+            DueDate = DateTime.Now
+         });
+
+         return new ConfirmPartialBillingRequestResponse();
+      }
+
+      /// <summary>
+      /// Saves an image of the lecturer's own account (legacy form of <see cref="SaveImage"/>).
+      /// </summary>
+      [RequireDbFilter]
+      [LogRequest]
+      [AuthenticateUserAccount(false, UserAccountRole.Lecturer)]
+      public SaveImageResponse Any(SaveLecturerImage request)
+      {
+         request.ThrowIfNull(nameof(request));
+         request.ImageContainer.ThrowIfNull(nameof(request.ImageContainer));
+         request.ImageContainer.OwnerType = OwnerType.Lecturer;
+
+         using (var imageService = this.TryResolve<ImageService>())
+         {
+            return imageService.Any(new SaveImage
+            {
+               OwnerId = request.Session.UserAccountId.AssertGlobalPersonId(State.VendorId),
+               ImageContainer = request.ImageContainer
+            });
+         }
+      }
+
       private BillableCourse EnhanceDataBillableCourse(IOrmLiteDbContext dbContext, Confirmation confirmation)
       {
          if (!string.IsNullOrEmpty(confirmation?.DataContext))
