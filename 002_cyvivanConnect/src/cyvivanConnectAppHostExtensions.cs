@@ -242,6 +242,7 @@ namespace cyvivan.Connect
             Add("DiffContactExport", export.EnableDiffContactExport, export.DiffContactExportSchedule, new DiffContactExport { ToMqServer = true });
             Add("ConfigExport", !export.DisableSharedConfigExport, export.SharedConfigExportSchedule, new ConfigExport());
             Add("ExportPortalRegistrations", export.EnablePortalRegistrationsExport, export.PortalRegistrationsExportSchedule, new ExportPortalRegistrations());
+            Add("WaitingListNotificationsDiff", settings.NotificationOptions.EnableWaitingListNotifications, settings.NotificationOptions.WaitingListNotificationSchedule, new WaitingListNotificationsDiff());
             foreach (var bulkMails in settings.NotificationOptions.BulkNotifications.Safe())
                 Add(bulkMails.Name, bulkMails.Enabled != false, bulkMails.CronExpression, bulkMails);
         }

@@ -1,0 +1,7 @@
+insert into ITEM_WEB_CHANGES (SID, TABLENAME, WEB_ACTION, DATUM, DELETED, EXPORTTARGET, HASHCODE)
+select ANMELDUNG.ANMELD_ID, 'WaitingListNotification', 0, getdate(), 0, @ExportTarget, 0
+from ANMELDUNG
+inner join ITEM_ATT2REG on ITEM_ATT2REG.InternalId = ANMELDUNG.ANMELD_ID
+inner join ITEM_ATTS on ITEM_ATTS.Id = ITEM_ATT2REG.AttendantId
+inner join ITEM_ORDERDETAILS on ITEM_ORDERDETAILS.Id = ITEM_ATTS.OrderDetailsId
+where ITEM_ORDERDETAILS.OrderId = @OrderId and ANMELDUNG.KURS_ID = @CourseId and ANMELDUNG.STATUS = 'Warteliste'
