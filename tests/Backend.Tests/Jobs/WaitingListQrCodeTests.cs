@@ -128,6 +128,10 @@ namespace Backend.Tests.Jobs
             var ole = Directory.CreateDirectory(Path.Combine(root, "OLE")).FullName;
             var contracts = Directory.CreateDirectory(Path.Combine(ole, "Vertraege")).FullName;
             var database = TestDatabases.CreateLissy();
+            // Scanned before the start: the watcher queues the files it finds at its start, as it does those it sees come in.
+            WriteScan(Path.Combine(scans, "vertrag.pdf"), "5701-2-Vertrag");
+            WriteScan(Path.Combine(scans, "brief.pdf"), "5702");
+            WriteScan(Path.Combine(scans, "leer.pdf"), null);
             try
             {
                 using (var host = new BookingJobHost(database, configure: settings =>
@@ -143,10 +147,6 @@ namespace Backend.Tests.Jobs
                 }))
                 using (var db = host.Open())
                 {
-                    WriteScan(Path.Combine(scans, "vertrag.pdf"), "5701-2-Vertrag");
-                    WriteScan(Path.Combine(scans, "brief.pdf"), "5702");
-                    WriteScan(Path.Combine(scans, "leer.pdf"), null);
-
                     // The watcher queues each file; the queue worker polls every 30 s.
                     for (var i = 0; i < 600 && db.Count<ProcessQrCode>(x => x.ProcessedAt != null) < 3; i++)
                         Thread.Sleep(100);
