@@ -1,0 +1,6 @@
+-- The exported pictures as the recorded export (ITEM_WEB_CHANGES) of the target
+BEGIN
+DELETE FROM ITEM_WEB_CHANGES WHERE TABLENAME = '@TableName' AND EXPORTTARGET = @ExportTarget;
+INSERT INTO ITEM_WEB_CHANGES (SID, TABLENAME, WEB_ACTION, DATUM, DELETED, EXPORTTARGET, HASHCODE)
+SELECT CONCAT(CONCAT(i.ID, '|'), i.n), '@TableName', 0, SYSDATE, 0, @ExportTarget, 0 FROM (@GetImages) i WHERE i.TYP IN ('D', 'K');
+END;

@@ -1,0 +1,1 @@
+(w.SID IS NULL OR i.ModifiedAt > w.DATUM)
