@@ -1,0 +1,6 @@
+-- The full export's courses as the recorded export (ITEM_WEB_CHANGES) of the target
+BEGIN
+DELETE FROM ITEM_WEB_CHANGES WHERE TABLENAME = 'CourseDetails' AND EXPORTTARGET = @ExportTarget;
+INSERT INTO ITEM_WEB_CHANGES (SID, TABLENAME, WEB_ACTION, DATUM, DELETED, EXPORTTARGET, HASHCODE)
+SELECT CourseId, 'CourseDetails', 0, SYSDATE, 0, @ExportTarget, 0 FROM ITEM_TEMP_EXPORT;
+END;
