@@ -78,7 +78,7 @@ namespace Backend.Tests.Jobs
         /// The web platform's side of an export: the export's summary from its queue, the packages from the data queue
         /// it names, and the import answer on its communication queue.
         /// </summary>
-        private sealed class Platform : IDisposable
+        internal sealed class Platform : IDisposable
         {
             private readonly IConnection _connection;
             private readonly IModel _channel;

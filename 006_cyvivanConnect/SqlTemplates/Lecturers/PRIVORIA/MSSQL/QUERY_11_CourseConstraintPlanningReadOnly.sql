@@ -1,0 +1,3 @@
+KURSE.NR IN (SELECT kp.Knr FROM KURS_PLANUNG kp JOIN HLKURS_PLANUNG h ON h.Id = kp.Hlid
+             WHERE h.Typ = 'K' AND h.Kuerzel IN ('@PlanningRequestStateCode', '@PlanningCompletedStateCode')
+               AND kp.Eintragam > DATE '1900-01-01')
