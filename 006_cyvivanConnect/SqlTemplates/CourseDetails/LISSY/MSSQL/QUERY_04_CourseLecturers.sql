@@ -1,4 +1,4 @@
-select concat('', DOZENTEN.DOZENT_ID) as Id, DOZENT2KURS.KURS_ID as CourseId, DOZENTEN.VORNAME as FirstName, DOZENTEN.NAME as LastName,
+select concat('', DOZENTEN.ADR_ADRESSEN_ID) as Id, DOZENT2KURS.KURS_ID as CourseId, DOZENTEN.VORNAME as FirstName, DOZENTEN.NAME as LastName,
     case when DOZENT2KURS.HAUPT = 'J' then 1 else 0 end as Main
 from DOZENT2KURS
 inner join DOZENTEN on DOZENTEN.DOZENT_ID = DOZENT2KURS.DOZENT_ID

@@ -1,0 +1,1 @@
+update TERMINE set INFO = @note where ID = @date_id

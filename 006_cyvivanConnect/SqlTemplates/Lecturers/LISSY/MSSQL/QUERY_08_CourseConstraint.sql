@@ -1,0 +1,1 @@
+KURS.STATUS = '@PlanningConfirmationCourseStatus'
