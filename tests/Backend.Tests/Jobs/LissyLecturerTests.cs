@@ -85,7 +85,7 @@ namespace Backend.Tests.Jobs
                 CourseDateAttendances = new CourseDateAttendances
                 {
                     CourseId = course, CourseDateId = 3400,
-                    AttendanceDetails = new Dictionary<int, Attendance> { [3400] = new Attendance { AttendanceType = AttendanceType.Present } }
+                    AttendanceDetails = new Dictionary<int, Attendance> { [3400] = new Attendance { InternalRegistrationId = 3400, AttendanceType = AttendanceType.Present } }
                 }
             });
             _host.Call(new SaveCourseDateData { Session = session, CourseId = course, DateId = 3401, DateData = new Dictionary<string, object> { ["note"] = "Schürze mitbringen" } });
