@@ -2,7 +2,9 @@
 // engine object with the members ListLabelReportingPdfCreator calls. It does not read the layout of
 // the project file (.lst/.crd/.lbl); it writes the export file from the data and variables it is
 // given: PDF (PDFsharp) listing the variables and the data rows, a one-sheet XLSX for Excel
-// targets, plain RTF.
+// targets, plain RTF. The designer (a Windows program) is not rebuilt: Design writes the project
+// type, the variables and the data (fields and rows) it is given to the project file, so the
+// layout file exists afterwards and the caller goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -139,9 +141,21 @@ namespace combit.ListLabel25
             ReportWriter.WritePdf(path, System.IO.Path.GetFileNameWithoutExtension(projectFile), null, Variables, ReportTable.From(DataSource));
         }
 
+        /// <summary>No designer here: the project file is written with what a layout could use (variables, data fields, rows).</summary>
         public void Design(LlProject project, Stream projectFile, Stream printerSettings)
         {
-            throw new NotSupportedException("The List & Label designer is a Windows program; it is not part of this stand-in.");
+            var text = new StringBuilder($"[PROJECT]\r\nProject={project}\r\n[VARIABLES]\r\n");
+            foreach (var variable in Variables)
+                text.Append($"{variable.Key}={ReportWriter.Format(variable.Value)}\r\n");
+            foreach (var table in ReportTable.From(DataSource))
+            {
+                text.Append($"[TABLE {table.Name}]\r\nFields={string.Join(";", table.Columns)}\r\n");
+                foreach (var row in table.Rows)
+                    text.Append($"Row={string.Join(";", row.Select(ReportWriter.Format))}\r\n");
+            }
+            var bytes = Encoding.UTF8.GetBytes(text.ToString());
+            projectFile.SetLength(0);
+            projectFile.Write(bytes, 0, bytes.Length);
         }
 
         public void Dispose()
