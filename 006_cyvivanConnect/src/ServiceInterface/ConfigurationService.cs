@@ -411,7 +411,7 @@ namespace cyvivan.Connect.ServiceInterface
         public AllReportFilesResponse Any(AllReportFiles request)
         {
             // The layout files of the culture's report templates, by the name DeleteReportFile takes.
-            var templates = ReportRepository.All(DbContext, UserAccountRole.All, request.Culture);
+            var templates = ReportRepository.All(DbContext, UserAccountRole.Admin, request.Culture);
 
             return new AllReportFilesResponse
             {

@@ -110,12 +110,12 @@ namespace Funq
             return instance;
         }
 
-        /// <summary>Sets every public settable property whose type is registered.</summary>
+        /// <summary>Sets every public property whose type is registered and that has a setter, private ones too.</summary>
         public void AutoWire(object instance)
         {
             foreach (var prop in instance.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (prop.GetIndexParameters().Length > 0 || prop.GetSetMethod() == null || !Exists(prop.PropertyType))
+                if (prop.GetIndexParameters().Length > 0 || prop.GetSetMethod(true) == null || !Exists(prop.PropertyType))
                     continue;
                 prop.SetValue(instance, TryResolve(prop.PropertyType));
             }

@@ -53,8 +53,8 @@ namespace Backend.Tests.Jobs
         }
 
         /// <summary>
-        /// The billing request as SubmitBillingRequest saves it (LISSY ships no Lecturers/BillableDates template yet, so
-        /// the test writes it), with the date whose end the lecturer corrected: billing writes the correction to the course.
+        /// The billing request as SubmitBillingRequest saves it, written by the test with the date whose end the lecturer
+        /// corrected: billing writes the correction to the course.
         /// </summary>
         [Fact]
         public void ConfirmPartialBillingRequest_BillsTheCourseDateAndAnswersTheLecturer()

@@ -83,12 +83,7 @@ namespace Backend.Tests.Jobs
             var billable = Assert.Single(_host.Call(new GetBillableCourses { Session = session, CourseId = course }).BillableCourses);
             _host.Call(new SubmitBillingRequest { Session = session, CourseId = course, BilledCourseDates = billable.BillableDates, InternalNote = "Alles gut" });
             using (var db = _host.Open())
-            {
-                // The stand-in database gives ITEM_CONFIRMATIONS rows of the Oracle path no id of their own yet (all 0,
-                // issue 14); the test gives the row one, as an Oracle insert trigger would.
-                db.ExecuteSql("update ITEM_CONFIRMATIONS set ID = @id where ID = 0", new { id });
                 return (session, course, db.Scalar<string>("select TOKEN from ITEM_CONFIRMATIONS where DATA_CONTEXT_ID = @id", new { id = id.ToString() }));
-            }
         }
 
         [Fact]
