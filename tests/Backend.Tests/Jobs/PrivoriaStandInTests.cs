@@ -59,7 +59,15 @@ namespace Backend.Tests.Jobs
                 _host.Call(new AssignLecturerToCourse { Session = staff, CourseId = BookingJobHost.Course("K3701"), LecturerId = new GlobalId(BookingJobHost.Vendor, GlobalId.LecturerType, lecturer) });
 
             using (var db = _host.Open())
+            {
                 Assert.Equal(new[] { "3701 1", "3702 2" }, db.SqlList<string>("select DOZENT || ' ' || LFDNR from DOZ_KURS where KURS = 'K3701' order by LFDNR"));
+                db.ExecuteSql("update DOZ_KURS set DRUCKDAT = CURRENT_DATE where KURS = 'K3701' and DOZENT = 3702");
+            }
+
+            // The printed contract is listed with its lecturer (the service's lecturer repository, wired into a private setter).
+            var contracts = _host.Call(new GetCourseLecturerContracts { Session = staff });
+            Assert.Equal("3702", Assert.Single(contracts.Contracts).LecturerId.LocalId);
+            Assert.Equal("3702", Assert.Single(contracts.LecturerData).Id.LocalId);
         }
     }
 }
