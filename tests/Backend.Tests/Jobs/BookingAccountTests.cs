@@ -31,17 +31,25 @@ namespace Backend.Tests.Jobs
             return BookingJobHost.Person(id);
         }
 
-        [Fact]
-        public void Job29_RegisteredUserLogsInWithItsPasswordOnly()
-        {
-            var registered = _host.Call(new RegisterUserAccount { Email = "berta@example.org", Password = "Sommer2030", FirstName = "Berta", LastName = "Beispiel" });
+        /// <summary>The key of the link in the mail to the user.</summary>
+        private string Token(string subject) =>
+            Uri.UnescapeDataString(System.Text.RegularExpressions.Regex.Match(_host.Smtp.Mail("berta@example.org", subject).TextBody, @"https://web\.example/\S*[?&]token=([^&\s]+)").Groups[1].Value);
 
-            var login = _host.Call(new Login { UserName = "berta@example.org", Password = "Sommer2030" });
-            var (_, wrong) = _host.Send(new Login { UserName = "berta@example.org", Password = "Winter2030" });
+        [Fact]
+        public void Job29_RegisteredUserVerifiesItsMailSetsItsPasswordByMailAndLogsInWithItOnly()
+        {
+            var registered = _host.Call(new RegisterUserAccount { Email = "berta@example.org", Password = "Sommer2030", FirstName = "Berta", LastName = "Beispiel", BaseLink = "https://web.example/verify" });
+            var verifyKey = Token("E-Mail-Adresse");
+
+            _host.Call(new ResetPassword { UserName = "berta@example.org", BaseLink = "https://web.example/reset" });
+            _host.Call(new ChangePassword { UserName = "berta@example.org", Password = "Winter2030", ResetKey = Token("Neues Passwort") });
+            var login = _host.Call(new Login { UserName = "berta@example.org", Password = "Winter2030" });
+            var (_, old) = _host.Send(new Login { UserName = "berta@example.org", Password = "Sommer2030" });
 
             Assert.Equal("berta@example.org", registered.UserName);
+            Assert.False(string.IsNullOrEmpty(verifyKey));
             Assert.Equal(registered.UserAccountId, login.UserAccountId);
-            Assert.Equal("Unauthorized", wrong.ResponseStatus.ErrorCode);
+            Assert.Equal("Unauthorized", old.ResponseStatus.ErrorCode);
         }
 
         [Fact]

@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using MimeKit;
 using cyvivan.Connect.MQ;
 using RabbitMQ.Client;
 using Backend.Tests.Service;
@@ -23,6 +28,8 @@ namespace Backend.Tests.Jobs
     public class BookingJobHost : IDisposable
     {
         public const string Vendor = "7";
+        /// <summary>The address the log mails of every notification go to.</summary>
+        public const string LogRecipient = "log@musterfirma.example";
         private readonly string _configPath;
         private readonly ServiceHostTests.TestServiceHost _host;
         private readonly Uri _broker;
@@ -30,8 +37,14 @@ namespace Backend.Tests.Jobs
         public BookingJobHost(TargetSystemConfig database, bool enableMq = false, Action<Settings> configure = null)
         {
             JwtHelper.Secret = "booking-jobs";
-            var settings = ServiceHostTests.CreateSettings(database);
+            // The sender is the institution's address, which the plug-in loads at the start.
+            using (var db = TestDatabases.Open(database))
+                db.ExecuteSql(database.TargetType == TargetSystemEnum.LISSY
+                    ? "insert into INSTITUT_DATA (INST_ID, INST_STD, INST_EMAIL) select 1, 'J', 'info@musterfirma.example' from dual where not exists (select 1 from INSTITUT_DATA)"
+                    : "update GRUNDSYS set VHSINET = 'info@musterfirma.example'");
+            var settings = ServiceHostTests.CreateSettings(database, Smtp.Port);
             settings.NotificationOptions.ShouldSendConfirmationMail = true;
+            settings.NotificationOptions.MailNotificationRecipients = new List<MailNotificationRecipient> { new MailNotificationRecipient { Email = LogRecipient, MatchPattern = "." } };
             // Uploaded documents go to a folder of their own.
             settings.LecturerAccountOptions = new LecturerAccountOptions { DocumentsBasePath = DocumentsDir };
             if (enableMq)
@@ -50,6 +63,9 @@ namespace Backend.Tests.Jobs
             Url = $"http://127.0.0.1:{ServiceHostTests.FreePort()}/";
             _host.Start(Url);
         }
+
+        /// <summary>The mails the service sent.</summary>
+        public SmtpSink Smtp { get; } = new SmtpSink();
 
         public string DocumentsDir { get; } = Path.Combine(Path.GetTempPath(), "cyvivan-documents-" + Guid.NewGuid().ToString("N"));
         public string Url { get; }
@@ -151,10 +167,90 @@ namespace Backend.Tests.Jobs
         {
             _host.Stop();
             _host.Dispose();
+            Smtp.Dispose();
             File.Delete(_configPath);
             if (Directory.Exists(DocumentsDir))
                 Directory.Delete(DocumentsDir, true);
         }
+    }
+
+    /// <summary>An SMTP server on 127.0.0.1 that keeps every mail it receives.</summary>
+    public sealed class SmtpSink : IDisposable
+    {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<MimeMessage> _mails = new List<MimeMessage>();
+
+        public SmtpSink()
+        {
+            _listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = await _listener.AcceptTcpClientAsync(); }
+                    catch (Exception) { return; }
+                    _ = Task.Run(() => Receive(client));
+                }
+            });
+        }
+
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        private void Receive(TcpClient client)
+        {
+            using (client)
+            using (var stream = client.GetStream())
+            using (var reader = new StreamReader(stream, Encoding.ASCII))
+            using (var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
+            {
+                writer.WriteLine("220 sink ready");
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    var command = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line;
+                    if (command == "QUIT")
+                    {
+                        writer.WriteLine("221 bye");
+                        return;
+                    }
+                    if (command != "DATA")
+                    {
+                        writer.WriteLine("250 ok");
+                        continue;
+                    }
+                    writer.WriteLine("354 go ahead");
+                    var data = new StringBuilder();
+                    while ((line = reader.ReadLine()) != null && line != ".")
+                        data.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
+                    var mail = MimeMessage.Load(new MemoryStream(Encoding.ASCII.GetBytes(data.ToString())));
+                    lock (_mails)
+                        _mails.Add(mail);
+                    writer.WriteLine("250 queued");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Waits for the mail to the recipient whose subject (and body) hold the texts; the SQL job worker sends queued
+        /// mails every 30 s.
+        /// </summary>
+        public MimeMessage Mail(string recipient, string subject, string body = "")
+        {
+            for (var i = 0; i < 450; i++, Thread.Sleep(100))
+            {
+                lock (_mails)
+                {
+                    var mail = _mails.FirstOrDefault(m => m.To.Mailboxes.Any(x => x.Address == recipient) && m.Subject.Contains(subject) && m.TextBody.Contains(body));
+                    if (mail != null)
+                        return mail;
+                }
+            }
+            lock (_mails)
+                throw new Xunit.Sdk.XunitException($"No mail '{subject}' to {recipient}; received: " + string.Join("; ", _mails.Select(m => $"{m.To} {m.Subject}")));
+        }
+
+        public void Dispose() => _listener.Stop();
     }
 
     public sealed class PrivoriaJobHost : BookingJobHost

@@ -85,6 +85,7 @@ namespace Backend.Tests.Jobs
             Assert.Equal(120, billable.BillableDates[0].LessonTime);
             using (var db = _host.Open())
                 Assert.Equal(1, db.Scalar<int>("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'lecturer_billing_request.tmpl' and DataContextId = 3501"));
+            Assert.Contains("Alles gut", _host.Smtp.Mail("doz3501@example.org", "Ihre Abrechnung zu Kurs K3501").TextBody);
         }
     }
 }

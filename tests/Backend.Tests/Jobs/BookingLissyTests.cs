@@ -50,6 +50,7 @@ namespace Backend.Tests.Jobs
             Assert.False(string.IsNullOrEmpty(response.RequestId));
             Assert.Equal(1, Scalar("select count(*) from KURS where KURS_ID = @id and TITEL1 = 'Excel für Fortgeschrittene'", new { id = response.Course.CourseId }));
             Assert.Equal(1, Scalar("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'course_request_confirmation.tmpl'"));
+            Assert.Contains("https://web.example/anfrage/" + response.RequestId, _host.Smtp.Mail("carla@muster.example", "Ihre Kursanfrage: Excel für Fortgeschrittene").TextBody);
         }
 
         [Fact]

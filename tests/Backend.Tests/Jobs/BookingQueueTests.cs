@@ -10,7 +10,7 @@ namespace Backend.Tests.Jobs
 {
     /// <summary>
     /// Job 23: a reservation request queues its automatic confirmation in the SQL job queue (ITEM_JOBS); once due, the
-    /// queue worker of the running service confirms it. The worker polls at its start, then every 30 s, so the test
+    /// queue worker of the running service confirms it. The participant gets the reservation and its confirmation by mail. The worker polls at its start, then every 30 s, so the test
     /// lets the due date pass and starts the service again.
     /// </summary>
     [Collection(ServiceHostTests.Collection)]
@@ -28,7 +28,7 @@ namespace Backend.Tests.Jobs
             {
                 using (var db = host.Open())
                 {
-                    db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, VORNAME, NAME) values (2301, 'Anna', 'Muster')");
+                    db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, VORNAME, NAME, EMAIL) values (2301, 'Anna', 'Muster', 'anna2301@example.org')");
                     db.ExecuteSql("insert into KURS (KURS_ID, KNR, TITEL1, STATUS, TN_MAX, TN_IST, TN_WL, BEGINN_D) values (2301, '231-1', 'Aquarellmalen', 'geplant', 10, 0, 0, @start)", new { start = DateTime.Today.AddMonths(2) });
                     db.ExecuteSql("insert into WEB (web_id, sid, freigabe, anmeldung, titel) values (2301, 2301, 'J', 'J', 'Aquarellmalen')");
                 }
@@ -44,6 +44,7 @@ namespace Backend.Tests.Jobs
                 var placed = host.Call(new PlaceOrder { Session = BookingJobHost.Session(user), Order = order });
                 Assert.Null(placed.ResponseStatus);
                 orderId = placed.Order.OrderId;
+                Assert.Contains("Aquarellmalen", host.Smtp.Mail("anna2301@example.org", "Ihre Reservierung").TextBody);
                 using (var db = host.Open())
                 {
                     var job = db.Single<SqlMessageQueueItem>(x => x.ContentType == typeof(AutoConfirmReservation));
@@ -61,6 +62,7 @@ namespace Backend.Tests.Jobs
                 // The order is saved again as confirmed; the seat stays the one registration.
                 Assert.Equal("Confirmation", db.Scalar<string>("select d.ReservationMode from ITEM_ORDERDETAILS d join ITEM_ORDERS o on o.Id = d.OrderId where o.OrderId = @orderId order by d.Id desc", new { orderId }));
                 Assert.Equal("Angemeldet", db.Scalar<string>("select a.STATUS from ANMELDUNG a join ADRESSEN d on d.TEILN_ID = a.TEILN_ID where a.KURS_ID = 2301 and d.ADRESSEN_ID = 2301"));
+                Assert.Contains("231-1 Aquarellmalen", host.Smtp.Mail("anna2301@example.org", "Bestätigung Ihrer Reservierung").TextBody);
             }
         }
     }

@@ -56,12 +56,13 @@ namespace Backend.Tests.Jobs
             var staff = BookingJobHost.Session(BookingJobHost.Person(1), UserAccountRole.Admin);
             var data = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("%PDF-1.4\n%%EOF\n"));
 
-            var uploaded = _host.Call(new UploadDocument { Session = staff, Filename = "Vertrag 2030.pdf", Filedata = data, OwnerType = OwnerType.Lecturer, OwnerId = lecturer, Group = "Verträge" }).Document;
+            var uploaded = _host.Call(new UploadDocument { Session = staff, Filename = "Vertrag 2030.pdf", Filedata = data, OwnerType = OwnerType.Lecturer, OwnerId = lecturer, Group = "Verträge", NotifyByMail = true }).Document;
             var listed = _host.Call(new ListDocuments { Session = staff, OwnerType = OwnerType.Lecturer, OwnerId = lecturer });
             var read = _host.Call(new GetDocuments { Session = staff, DocumentIds = new List<GlobalId> { uploaded.Id } }).Document;
 
             Assert.Equal(uploaded.Id, Assert.Single(listed.Documents).Id);
             Assert.Equal(data, read.Data);
+            Assert.Contains("Vertrag 2030.pdf", _host.Smtp.Mail(BookingJobHost.LogRecipient, "Kursleitung hat Dokument hochgeladen").TextBody);
         }
     }
 }

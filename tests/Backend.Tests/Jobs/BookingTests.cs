@@ -89,6 +89,12 @@ namespace Backend.Tests.Jobs
                 Assert.Equal(1, db.Scalar<int>("select count(*) from ITEM_ORDERS where OrderId = @id", new { id = placed.Order.OrderId }));
                 Assert.Equal(1, db.Scalar<int>("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'booking_confirmation.tmpl'"));
             }
+            // The confirmation to the participant and the booking log to the notification recipient.
+            var confirmation = _host.Smtp.Mail("anna2101@example.org", "Buchungsbestätigung");
+            Assert.Contains("Guten Tag Anna Muster", confirmation.TextBody);
+            Assert.Contains("K2101 Aquarellmalen", confirmation.TextBody);
+            Assert.Contains("Gesamtbetrag: 80,00 EUR", confirmation.TextBody);
+            _host.Smtp.Mail(BookingJobHost.LogRecipient, "Buchung: Anna Muster", placed.Order.OrderId);
         }
     
         [Fact]
@@ -116,6 +122,7 @@ namespace Backend.Tests.Jobs
 
             Assert.Equal(user, saved.UserAccountId);
             Assert.Equal(1, Scalar("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'booking_confirmation_portal_overview.tmpl'"));
+            Assert.Contains("Yoga online", _host.Smtp.Mail("anna2201@example.org", "Buchungsbestätigung").TextBody);
             Assert.Equal(1, Scalar("select count(*) from ITEM_PORTAL_ORDERS where OrderId = @id", new { id = order.OrderId }));
             Assert.Equal("2031Q2", Scalar<string>("select BillingKey from ITEM_PORTAL_REGS where OrderId = @id", new { id = order.OrderId }));
         }
@@ -162,6 +169,8 @@ namespace Backend.Tests.Jobs
             var (status, again) = _host.Send(request);
 
             Assert.Equal(1, Scalar("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'registration_cancellation_user.tmpl' and DataContextId = @registration", new { registration }));
+            Assert.Contains("Aquarellmalen", _host.Smtp.Mail("anna2601@example.org", "Ihre Abmeldung").TextBody);
+            _host.Smtp.Mail(BookingJobHost.LogRecipient, "Abmeldung: Anna Muster", $"(Anmeldung {registration})");
             Assert.Equal(500, status);
             Assert.Equal("MailSendWithoutSuccess", again.ResponseStatus.ErrorCode);
         }
