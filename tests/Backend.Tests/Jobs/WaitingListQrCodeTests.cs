@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using Backend.Tests.Service;
-using Backend.Tests.Templates;
 using cyvivan.Connect.LISSY;
 using cyvivan.Connect.ServiceModel;
 using PdfSharp.Drawing;
@@ -27,74 +23,45 @@ namespace Backend.Tests.Jobs
     {
         private static void Lissy(Settings settings) => settings.UserAccountOptions = new UserAccountOptions { PromotionalUseStrategy = PromotionalUseStrategy.None };
 
-        /// <summary>The mail of the next SMTP session of the sink, or the test fails after 20 s.</summary>
-        private static async Task<string> Receive(TcpListener smtp)
-        {
-            var session = SmtpMailSenderTests.RunSmtpSink(smtp);
-            Assert.Same(session, await Task.WhenAny(session, Task.Delay(20000)));
-            return await session;
-        }
-
         [Fact]
-        public async Task Job53_WaitingListCandidatesOfACourseWithAFreePlaceGetOneMail()
+        public void Job53_WaitingListCandidatesOfACourseWithAFreePlaceGetOneMail()
         {
-            var database = TestDatabases.CreateLissy();
-            // The sender is the institution's address, which the plug-in loads at the start.
-            using (var db = TestDatabases.Open(database))
-                db.ExecuteSql("insert into INSTITUT_DATA (INST_ID, INST_STD, INST_EMAIL) values (1, 'J', 'info@musterfirma.example')");
-            var smtp = new TcpListener(IPAddress.Loopback, 0);
-            smtp.Start();
             void Configure(Settings settings)
             {
                 Lissy(settings);
-                settings.SmtpConfig.Port = ((IPEndPoint)smtp.LocalEndpoint).Port;
                 settings.NotificationOptions.ShouldSendConfirmationMail = false;
                 settings.NotificationOptions.WaitingListNotificationUrl = "https://web.example/warteliste";
             }
-            try
+            using (var host = new BookingJobHost(TestDatabases.CreateLissy(), configure: Configure))
             {
-                using (var host = new BookingJobHost(database, configure: Configure))
+                using (var db = host.Open())
                 {
-                    using (var db = host.Open())
-                    {
-                        db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, VORNAME, NAME, EMAIL) values (5301, 'Anna', 'Muster', 'anna@example.org'), (5302, 'Ben', 'Beispiel', 'ben@example.org')");
-                        db.ExecuteSql("insert into KURS (KURS_ID, KNR, TITEL1, STATUS, TN_MAX, TN_IST, TN_WL, BEGINN_D) values (5301, '531-1', 'Aquarellmalen', 'geplant', 1, 1, 0, @start)", new { start = DateTime.Today.AddMonths(2) });
-                        db.ExecuteSql("insert into WEB (web_id, sid, freigabe, anmeldung, titel) values (5301, 5301, 'J', 'J', 'Aquarellmalen')");
-                    }
-                    foreach (var user in new[] { BookingJobHost.Person(5301), BookingJobHost.Person(5302) })
-                    {
-                        // As the web platform sends them: one-way, so the full course takes them on its waiting list.
-                        var order = new Order
-                        {
-                            UserAccountId = user,
-                            BillToAddressId = user,
-                            OrderDetails = new List<OrderDetail> { new OrderDetail { CourseId = BookingJobHost.Course(5301), Attendants = new List<Attendant> { new Attendant(user, RegistrationLevel.WaitingList) } } },
-                        };
-                        Assert.Null(host.Call(new PlaceOrder { OneWay = true, Session = BookingJobHost.Session(user), Order = order }).ResponseStatus);
-                    }
-                    // A place of the full course is free again.
-                    using (var db = host.Open())
-                        db.ExecuteSql("update KURS set TN_IST = 0 where KURS_ID = 5301");
-
-                    var first = host.Call(new WaitingListNotificationsDiff());
-                    var second = host.Call(new WaitingListNotificationsDiff());
-
-                    Assert.Equal(2, first.MailCount);
-                    Assert.Equal(0, second.MailCount);
+                    db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, VORNAME, NAME, EMAIL) values (5301, 'Anna', 'Muster', 'anna@example.org'), (5302, 'Ben', 'Beispiel', 'ben@example.org')");
+                    db.ExecuteSql("insert into KURS (KURS_ID, KNR, TITEL1, STATUS, TN_MAX, TN_IST, TN_WL, BEGINN_D) values (5301, '531-1', 'Aquarellmalen', 'geplant', 1, 1, 0, @start)", new { start = DateTime.Today.AddMonths(2) });
+                    db.ExecuteSql("insert into WEB (web_id, sid, freigabe, anmeldung, titel) values (5301, 5301, 'J', 'J', 'Aquarellmalen')");
                 }
-
-                // The queue worker of the next start sends the queued mails at its first poll.
-                using (new BookingJobHost(database, configure: Configure))
+                foreach (var user in new[] { BookingJobHost.Person(5301), BookingJobHost.Person(5302) })
                 {
-                    var mails = new[] { await Receive(smtp), await Receive(smtp) };
-                    Assert.Single(mails, m => m.Contains("RCPT TO:<anna@example.org>"));
-                    Assert.Single(mails, m => m.Contains("RCPT TO:<ben@example.org>"));
-                    Assert.All(mails, m => Assert.Contains("Subject: Freier Platz im Kurs Aquarellmalen", m));
+                    // As the web platform sends them: one-way, so the full course takes them on its waiting list.
+                    var order = new Order
+                    {
+                        UserAccountId = user,
+                        BillToAddressId = user,
+                        OrderDetails = new List<OrderDetail> { new OrderDetail { CourseId = BookingJobHost.Course(5301), Attendants = new List<Attendant> { new Attendant(user, RegistrationLevel.WaitingList) } } },
+                    };
+                    Assert.Null(host.Call(new PlaceOrder { OneWay = true, Session = BookingJobHost.Session(user), Order = order }).ResponseStatus);
                 }
-            }
-            finally
-            {
-                smtp.Stop();
+                // A place of the full course is free again.
+                using (var db = host.Open())
+                    db.ExecuteSql("update KURS set TN_IST = 0 where KURS_ID = 5301");
+
+                var first = host.Call(new WaitingListNotificationsDiff());
+                var second = host.Call(new WaitingListNotificationsDiff());
+
+                Assert.Equal(2, first.MailCount);
+                Assert.Equal(0, second.MailCount);
+                Assert.Contains("https://web.example/warteliste", host.Smtp.Mail("anna@example.org", "Freier Platz im Kurs Aquarellmalen").TextBody);
+                host.Smtp.Mail("ben@example.org", "Freier Platz im Kurs Aquarellmalen");
             }
         }
 
