@@ -247,9 +247,10 @@ namespace Backend.Tests.Jobs
                 CourseTests.InsertCourse(lissy);
                 InsertCourse(lissy, 600);
                 lissy.Exec("update WEB set freigabe = 'N' where sid = 600");
-                // 600 follows 500, where person 42 is registered.
+                // 600 follows 500, where person 42 (address id; participant 420) is registered.
                 lissy.Exec("update KURS set FOLGE_ID = 600 where KURS_ID = 500");
-                lissy.Exec("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, STATUS) values (1, 500, 42, 'Angemeldet')");
+                lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, TEILN_ID, VORNAME, NAME) values (42, 420, 'Lena', 'Berger')");
+                lissy.Exec("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, STATUS) values (1, 500, 420, 'Angemeldet')");
                 WithService(lissy.Config, url =>
                 {
                     var byId = Post<GetCourseDetailsResponse>(url, new GetCourseDetails { CourseId = new GlobalId("7", GlobalId.CourseType, "500") });
@@ -496,16 +497,20 @@ namespace Backend.Tests.Jobs
             using (var lissy = new LissyDatabase())
             {
                 CourseTests.InsertCourse(lissy);
-                lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, TEILN_ID, VORNAME, NAME) values (42, 42, 'Lena', 'Berger')");
-                lissy.Exec("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, STATUS) values (1, 500, 42, 'Angemeldet')");
+                // Sessions carry the address id (ADRESSEN_ID), which differs from the participant's and the lecturer's id.
+                lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, TEILN_ID, VORNAME, NAME) values (42, 420, 'Lena', 'Berger')");
+                lissy.Exec("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, STATUS) values (1, 500, 420, 'Angemeldet')");
+                lissy.Exec("insert into DOZENTEN_DATA (DOZENT_ID) values (61)");
+                lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, DOZENT_ID, VORNAME, NAME) values (610, 61, 'Maria', 'Ruiz')");
+                lissy.Exec("insert into DOZENT2KURS (DOZENT2KURS_ID, KURS_ID, DOZENT_ID, STATUS, HAUPT) values (61, 500, 61, 'Zugeordnet', 'N')");
                 // The vendor id the platform gave the service (ConfigExport), as the state keeps it.
                 lissy.Exec("insert into ITEM_STATES (export_target, [key], [value], last_modified_at) values (0, 'VendorId', '7', getdate())");
                 WithService(lissy.Config, url =>
                 {
                     JwtHelper.Secret = "courses-secret";
-                    var lecturer = new GlobalId("7", GlobalId.LecturerType, "500");
+                    var lecturer = new GlobalId("7", GlobalId.LecturerType, "610");
                     var attendee = new GlobalId("7", GlobalId.PersonType, "42");
-                    var lecturerToken = JwtHelper.CreateLecturerSession(lecturer, "7", DateTime.Now.AddHours(1), "lopez", "web");
+                    var lecturerToken = JwtHelper.CreateLecturerSession(lecturer, "7", DateTime.Now.AddHours(1), "ruiz", "web");
                     var attendeeToken = JwtHelper.CreateUserSession(attendee, "7", DateTime.Now.AddHours(1), new SessionData { UserName = "lena" }, UserAccountRole.User);
 
                     var channel = Post<JoinChannelResponse>(url, new JoinChannel { UserId = lecturer, Topic = "Course", TopicId = new GlobalId("7", GlobalId.CourseType, "500") }, lecturerToken).Channel;
@@ -515,7 +520,7 @@ namespace Backend.Tests.Jobs
                     Assert.Equal(1, Post<GetChannelsResponse>(url, new GetChannels { UserId = attendee }, attendeeToken).TotalUnreadPosts);
                     var view = Post<ViewChannelResponse>(url, new ViewChannel { UserId = attendee, ChannelId = channel.Id }, attendeeToken);
                     Assert.Equal("Bitte ein Wörterbuch mitbringen.", Assert.Single(view.Content).Message);
-                    Assert.Equal("Jorge López", Assert.Single(view.ChannelMembers).Alias);
+                    Assert.Equal("Maria Ruiz", Assert.Single(view.ChannelMembers).Alias);
                     Assert.Equal(0, Post<GetChannelsResponse>(url, new GetChannels { UserId = attendee }, attendeeToken).TotalUnreadPosts);
                 });
             }

@@ -1,4 +1,5 @@
 select concat('', KURS.KURS_ID) from KURS
 inner join KURS VORGAENGER on VORGAENGER.FOLGE_ID = KURS.KURS_ID
 inner join ANMELDUNG on ANMELDUNG.KURS_ID = VORGAENGER.KURS_ID and ANMELDUNG.STATUS = 'Angemeldet'
-where KURS.KURS_ID = @courseId and ANMELDUNG.TEILN_ID = @personId
+inner join ADRESSEN on ADRESSEN.TEILN_ID = ANMELDUNG.TEILN_ID
+where KURS.KURS_ID = @courseId and ADRESSEN.ADRESSEN_ID = @personId

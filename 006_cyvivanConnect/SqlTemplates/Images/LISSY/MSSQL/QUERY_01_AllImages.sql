@@ -1,8 +1,9 @@
-select concat('', OBJECT.ID) as ImageId, concat('', OBJECT.SID) as SID,
-    case when DOZENTEN_DATA.DOZENT_ID is null then 'Organization' else 'Lecturer' end as OwnerType,
+select concat('', OBJECT.ID) as ImageId, concat('', isnull(DOZENTEN.ADR_ADRESSEN_ID, FIRMA.ADR_ADRESSEN_ID)) as SID,
+    case when DOZENTEN.DOZENT_ID is null then 'Organization' else 'Lecturer' end as OwnerType,
     OBJECT.[VALUE] as ImageData64, case when ITEM_WEB_CHANGES.ID is null then 2 else 4 end as DbChangeAction
 from OBJECT
-left outer join DOZENTEN_DATA on DOZENTEN_DATA.DOZENT_ID = OBJECT.SID
+left outer join DOZENTEN on DOZENTEN.DOZENT_ID = OBJECT.SID
+left outer join FIRMA on DOZENTEN.DOZENT_ID is null and FIRMA.FIRMA_ID = OBJECT.SID
 left outer join ITEM_WEB_CHANGES on ITEM_WEB_CHANGES.SID = OBJECT.ID and ITEM_WEB_CHANGES.TABLENAME = '@TableName' and ITEM_WEB_CHANGES.EXPORTTARGET = @ExportTarget
 where OBJECT.[TYPE] = 'PIC' and @ImageExportFilter
 union all
