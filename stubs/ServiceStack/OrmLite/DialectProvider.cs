@@ -242,6 +242,7 @@ namespace ServiceStack.OrmLite
     {
         private static readonly Regex Top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+(TOP\s*(\(\s*(\d+)\s*\)|(\d+)))", RegexOptions.IgnoreCase);
         private static readonly Regex IsNull = new Regex(@"\bISNULL(\s*\()", RegexOptions.IgnoreCase);
+        private static readonly Regex DateAdd = new Regex(@"\bDATEADD(\s*\(\s*)(day|dd|d)\s*,", RegexOptions.IgnoreCase);
         private static readonly Regex ColonParam = new Regex(@"(?<![:\w]):(\w+)");
         private static readonly Regex TableFunction = new Regex(@"\bFROM\s+((?:dbo\.)?(fn\w+))\s*\(([^()]*)\)", RegexOptions.IgnoreCase);
         private static readonly Regex DbmsRandom = new Regex(@"\bdbms_random\.value\b", RegexOptions.IgnoreCase);
@@ -257,7 +258,8 @@ namespace ServiceStack.OrmLite
         private static readonly Regex OpensStatement = new Regex(@"(^|[;,(]|\b(BEGIN|THEN|ELSE|AS))\s*$", RegexOptions.IgnoreCase | RegexOptions.RightToLeft);
 
         /// <summary>
-        /// SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL; a table-valued
+        /// SQL Server: SELECT TOP n ... becomes SELECT ... LIMIT n; two-argument ISNULL becomes IFNULL; DATEADD(day, n, d)
+        /// becomes TIMESTAMPADD(DAY, n, d) (same argument order); a table-valued
         /// function fnX(a, b), which MariaDB lacks, is read from the view fnX with its arguments in ARG1, ARG2; a local
         /// temporary table #name is the session's temporary table `#name` (CREATE TABLE #name and SELECT ... INTO #name create
         /// it TEMPORARY); a command that is one BEGIN ... END statement block runs as the statements in it; in a batch whose
@@ -277,6 +279,8 @@ namespace ServiceStack.OrmLite
             }
             foreach (Match m in IsNull.Matches(masked))
                 edits.Add((m.Index, 6, "IFNULL"));
+            foreach (Match m in DateAdd.Matches(masked))
+                edits.Add((m.Index, m.Length, "TIMESTAMPADD" + m.Groups[1].Value + "DAY,"));
             foreach (Match m in TableFunction.Matches(masked))
             {
                 var args = sql.Substring(m.Groups[3].Index, m.Groups[3].Length).Split(',');

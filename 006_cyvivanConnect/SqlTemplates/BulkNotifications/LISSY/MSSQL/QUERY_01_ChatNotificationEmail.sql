@@ -1,0 +1,11 @@
+-- The members of the channel of the post but its author, with their e-mail: persons and lecturers by their address, staff by their login (LOG)
+select ITEM_CHAT_CHANNEL_MEMBERS.USER_ID as DataContextId, isnull(ADRESSEN.EMAIL, LOG.Mail) as MailTo,
+    case when ITEM_CHAT_CHANNELS.TOPIC_TYPE = 'C' then ITEM_CHAT_CHANNELS.TOPIC_ID end as CourseId,
+    ITEM_CHAT_CHANNELS.NAME as ChannelName, ITEM_CHAT_POSTS.MESSAGE as Message
+from ITEM_CHAT_POSTS
+inner join ITEM_CHAT_CHANNELS on ITEM_CHAT_CHANNELS.ID = ITEM_CHAT_POSTS.CHANNEL_ID
+inner join ITEM_CHAT_CHANNEL_MEMBERS on ITEM_CHAT_CHANNEL_MEMBERS.CHANNEL_ID = ITEM_CHAT_POSTS.CHANNEL_ID
+    and not (ITEM_CHAT_CHANNEL_MEMBERS.USER_TYPE = ITEM_CHAT_POSTS.USER_TYPE and ITEM_CHAT_CHANNEL_MEMBERS.USER_ID = ITEM_CHAT_POSTS.USER_ID)
+left outer join ADRESSEN on ITEM_CHAT_CHANNEL_MEMBERS.USER_TYPE in ('P', 'L') and concat('', ADRESSEN.ADRESSEN_ID) = ITEM_CHAT_CHANNEL_MEMBERS.USER_ID
+left outer join LOG on ITEM_CHAT_CHANNEL_MEMBERS.USER_TYPE = 'S' and concat('', LOG.LOG_ID) = ITEM_CHAT_CHANNEL_MEMBERS.USER_ID
+where ITEM_CHAT_POSTS.ID = @PostId and isnull(ADRESSEN.EMAIL, LOG.Mail) is not null
