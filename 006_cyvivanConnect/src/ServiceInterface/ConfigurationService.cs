@@ -272,7 +272,7 @@ namespace cyvivan.Connect.ServiceInterface
             var mail = request.MailId != null
                 ? DbContext.Connection.SingleById<SendEmail>(request.MailId) ?? throw new NotFoundException($"Mail {request.MailId} not found.")
                 : request.UseLastMailId
-                    ? DbContext.Connection.Select<SendEmail>(x => x.TemplateName == request.Name).OrderByDescending(x => x.Id).FirstOrDefault()
+                    ? DbContext.Connection.Select(DbContext.Connection.From<SendEmail>().Where(x => x.TemplateName == request.Name).OrderByDescending(x => x.Id).Limit(1)).FirstOrDefault()
                     : null;
             var dataContext = mail != null
                 ? DataContextRepository.Get(DbContext, mail)

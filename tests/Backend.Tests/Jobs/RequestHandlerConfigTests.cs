@@ -39,6 +39,7 @@ namespace Backend.Tests.Jobs
 
             Assert.StartsWith("Dies ist eine Testnachricht.", sample.Body);
             Assert.StartsWith("Ihr Kurs beginnt morgen.", queued.Body);
+            Assert.StartsWith("Ihr Kurs beginnt morgen.", _host.Send(new GetMailPreview { Name = "general.tmpl", Culture = "de-DE", UseLastMailId = true }).Body);
             Assert.Equal("NotFoundException", _host.Fail(new GetMailPreview { Name = "general.tmpl", Culture = "de-DE", MailId = mail.Id + 1000 }).Error.ErrorCode);
         }
 
