@@ -337,7 +337,10 @@ namespace cyvivan.Connect.ServiceInterface
                 return new GetOrdersResponse { Orders = OrderRepository.GetPortalOrders(DbContext, x => orderIds.Contains(x.OrderId)) };
             }
 
-            return ReturnOrders(OrderRepository.GetOrders(DbContext, x => orderIds.Contains(x.OrderId)));
+            // Every save of an order is a row of its own; as in the order history, only the newest (GetOrders lists by Id
+            // descending) is kept per OrderId.
+            return ReturnOrders(OrderRepository.GetOrders(DbContext, x => orderIds.Contains(x.OrderId))
+                .GroupBy(x => x.OrderId).Select(x => x.First()).ToList());
         }
         #endregion Order history
 
