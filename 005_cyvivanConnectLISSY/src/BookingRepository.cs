@@ -80,7 +80,9 @@ namespace cyvivan.Connect.LISSY
                     };
 
                     var registrations = dbContext.Anmelden(par);
-                    att.InternalRegistrations = registrations.Select(x => new InternalRegistration { AttendantId = att.Id, InternalId = x.Id }).ToList();
+                    // A confirmed reservation keeps the links (ITEM_ATT2REG) it was saved with; a new one would be saved beside them.
+                    att.InternalRegistrations = registrations.Select(x => att.InternalRegistrations?.FirstOrDefault(r => r.InternalId == x.Id)
+                        ?? new InternalRegistration { AttendantId = att.Id, InternalId = x.Id }).ToList();
                     att.RegistrationLevel = registrations.First().STATUS.ToRegistrationLevel(od, false);
                 }
                 od.BookingStatus = BookingStatus.Completed;

@@ -31,6 +31,8 @@ namespace Backend.Tests.Jobs
                     db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, VORNAME, NAME, EMAIL) values (2301, 'Anna', 'Muster', 'anna2301@example.org')");
                     db.ExecuteSql("insert into KURS (KURS_ID, KNR, TITEL1, STATUS, TN_MAX, TN_IST, TN_WL, BEGINN_D) values (2301, '231-1', 'Aquarellmalen', 'geplant', 10, 0, 0, @start)", new { start = DateTime.Today.AddMonths(2) });
                     db.ExecuteSql("insert into WEB (web_id, sid, freigabe, anmeldung, titel) values (2301, 2301, 'J', 'J', 'Aquarellmalen')");
+                    db.ExecuteSql("insert into ERTRAG (ERTRAG_ID, ERTRAG_BEZ, ERTRAG_TYP, ertrag_neutral, ERTRAG_AKTIV) values (10, 'Kursgebühr', 'G', 'N', 'J')");
+                    db.ExecuteSql("insert into ERTRAG2KURS (ERTRAG2KURS_ID, KURS_ID, ERTRAG_ID, PREIS, EBAS, STATUS, LFD) values (23011, 2301, 10, 60, 1, 'Zugeordnet', 1)");
                 }
                 var order = new Order
                 {
@@ -63,6 +65,11 @@ namespace Backend.Tests.Jobs
                 Assert.Equal("Confirmation", db.Scalar<string>("select d.ReservationMode from ITEM_ORDERDETAILS d join ITEM_ORDERS o on o.Id = d.OrderId where o.OrderId = @orderId order by d.Id desc", new { orderId }));
                 Assert.Equal("Angemeldet", db.Scalar<string>("select a.STATUS from ANMELDUNG a join ADRESSEN d on d.TEILN_ID = a.TEILN_ID where a.KURS_ID = 2301 and d.ADRESSEN_ID = 2301"));
                 Assert.Contains("231-1 Aquarellmalen", host.Smtp.Mail("anna2301@example.org", "Bestätigung Ihrer Reservierung").TextBody);
+                // The request and the confirmation are saved under the order's id: GetOrders answers the confirmation,
+                // with the course's fee once.
+                var confirmed = Assert.Single(host.Call(new GetOrders { Session = BookingJobHost.Session(user), OrderIds = new List<string> { orderId } }).Orders);
+                Assert.Equal(ReservationMode.Confirmation, confirmed.OrderDetails[0].ReservationMode);
+                Assert.Equal(60m, confirmed.TotalFees.TotalFee);
             }
         }
     }
