@@ -43,7 +43,8 @@ namespace cyvivan.Connect.Privoria
         /// company or linked order included, with the debit entries of the fees it handles (ZAHLUNG, SOLL_IST "S");
         /// the registration ids go back to the attendees (InternalId). A cancellation cancels the attendees'
         /// registrations (status "S", or "Z" when fees remain); a reservation confirmation sets the status of the
-        /// reserved registrations (the attendants' InternalId) to the attendants' level. A course that fails is marked Failed with a protocol
+        /// reserved registrations (the attendants' InternalId) to the attendants' level and books the fees of those
+        /// booked now. A course that fails is marked Failed with a protocol
         /// entry and the others are still booked; publications on main modules are skipped.
         /// </summary>
         public void ProcessOrder(IOrmLiteDbContext dbContext, InternalOrder internalOrder)
@@ -60,7 +61,7 @@ namespace cyvivan.Connect.Privoria
                     if (od.IsRegistrationCancellation())
                         CancelRegistrations(dbContext, od);
                     else if (od.IsReservationConfirmation())
-                        ConfirmReservations(dbContext, od);
+                        ConfirmReservations(dbContext, odInfo, isPrivoriaV5);
                     else
                         BookRegistrations(dbContext, odInfo, isPrivoriaV5);
 
@@ -83,7 +84,6 @@ namespace cyvivan.Connect.Privoria
             var odCtx = CreateOrderDetailsHelperContext(ConfigurationManager, odInfo, isPrivoriaV5);
             var bookingOptions = ConfigurationManager.Settings.BookingOptions;
             var zahlart = this.GetZahlart(order);
-            var kursGebs = dbContext.Connection.Select<KURS_GEB>(x => x.KNR == od.CourseId.LocalId);
 
             var attendees = odCtx.VirtualAttendees.Concat(od.Attendants).ToList();
             var payerBelegId = 0;
@@ -121,38 +121,7 @@ namespace cyvivan.Connect.Privoria
                     belegung.FIRMABELEGID = payerBelegId;
                 PopulatePaymentMethod(belegung, odCtx, attCtx, i == 0);
                 dbContext.Connection.Insert(belegung);
-
-                foreach (var fee in fees)
-                {
-                    var kursGeb = kursGebs.FirstOrDefault(k => k.ID.ToString() == fee.Id) ?? kursGebs.FirstOrDefault();
-                    var zahlung = new ZAHLUNG(true)
-                    {
-                        KNR = belegung.KNR,
-                        TNR = belegung.TNR,
-                        TYP = "T",
-                        BELEGID = belegung.Id,
-                        BELEG = belegung.BELEGNR,
-                        zpf = isPrivoriaV5 ? (order.BillToAddressId.IsEmpty() ? belegung.TNR : order.BillToAddressId.ToInt()) : 0,
-                        SOLL_IST = "S",
-                        ART = "1",
-                        GEB_ART = kursGeb?.GEBART ?? (int)PaymentOption.Regular,
-                        TEXT = fee.Description.Truncate(60),
-                        FAELLIGKEIT = fee.Maturity ?? kursGeb?.FAELLIGKEIT ?? Constants.MINDATE,
-                        MWST = kursGeb?.MWST,
-                        DP = "F",
-                        KONTO = fee.CostAccount ?? kursGeb?.KONTO,
-                        KOSTENST = fee.CostCenter,
-                    };
-                    if (isPrivoriaV5 && kursGeb?.ID > 0)
-                        zahlung.kursgeb_id = kursGeb.ID;
-
-                    // EvalDiscounts yields the same entry again with other amounts, so each one is stored at once.
-                    foreach (var entry in EvalDiscounts(zahlung, attendee, fee))
-                    {
-                        entry.ID = dbContext.GetNextId<ZAHLUNG>();
-                        dbContext.Connection.Insert(entry);
-                    }
-                }
+                BookFees(dbContext, order, belegung, attendee, fees, isPrivoriaV5);
 
                 if (attendee == odCtx.VirtualPayerAttendee)
                     payerBelegId = belegung.Id;
@@ -161,6 +130,46 @@ namespace cyvivan.Connect.Privoria
 
                 if (belegung.STATUS_1.RequiresSeat())
                     changeAttendeeCount(dbContext, belegung.KNR, 1);
+            }
+        }
+
+        /// <summary>
+        /// The debit entries (ZAHLUNG, SOLL_IST "S") of the attendee's fees on its registration, after the course's fee
+        /// lines (KURS_GEB).
+        /// </summary>
+        private void BookFees(IOrmLiteDbContext dbContext, InternalOrder order, BELEGUNG belegung, InternalAttendant attendee, List<CourseFee> fees, bool isPrivoriaV5)
+        {
+            var kursGebs = dbContext.Connection.Select<KURS_GEB>(x => x.KNR == belegung.KNR);
+            foreach (var fee in fees)
+            {
+                var kursGeb = kursGebs.FirstOrDefault(k => k.ID.ToString() == fee.Id) ?? kursGebs.FirstOrDefault();
+                var zahlung = new ZAHLUNG(true)
+                {
+                    KNR = belegung.KNR,
+                    TNR = belegung.TNR,
+                    TYP = "T",
+                    BELEGID = belegung.Id,
+                    BELEG = belegung.BELEGNR,
+                    zpf = isPrivoriaV5 ? (order.BillToAddressId.IsEmpty() ? belegung.TNR : order.BillToAddressId.ToInt()) : 0,
+                    SOLL_IST = "S",
+                    ART = "1",
+                    GEB_ART = kursGeb?.GEBART ?? (int)PaymentOption.Regular,
+                    TEXT = fee.Description.Truncate(60),
+                    FAELLIGKEIT = fee.Maturity ?? kursGeb?.FAELLIGKEIT ?? Constants.MINDATE,
+                    MWST = kursGeb?.MWST,
+                    DP = "F",
+                    KONTO = fee.CostAccount ?? kursGeb?.KONTO,
+                    KOSTENST = fee.CostCenter,
+                };
+                if (isPrivoriaV5 && kursGeb?.ID > 0)
+                    zahlung.kursgeb_id = kursGeb.ID;
+
+                // EvalDiscounts yields the same entry again with other amounts, so each one is stored at once.
+                foreach (var entry in EvalDiscounts(zahlung, attendee, fee))
+                {
+                    entry.ID = dbContext.GetNextId<ZAHLUNG>();
+                    dbContext.Connection.Insert(entry);
+                }
             }
         }
 
@@ -184,16 +193,25 @@ namespace cyvivan.Connect.Privoria
             }
         }
 
-        private void ConfirmReservations(IOrmLiteDbContext dbContext, InternalOrderDetail od)
+        /// <summary>
+        /// The reservation was booked without fees (only a Normal level handles its fees); the registration that turns
+        /// into a booking gets the attendee's fees as BookRegistrations books them.
+        /// </summary>
+        private void ConfirmReservations(IOrmLiteDbContext dbContext, InternalOrderDetailInfo odInfo, bool isPrivoriaV5)
         {
-            foreach (var att in od.Attendants.Where(x => x.RegistrationLevel != RegistrationLevel.Skip))
+            foreach (var att in odInfo.OrderDetail.Attendants.Where(x => x.RegistrationLevel != RegistrationLevel.Skip))
             {
                 var ids = att.InternalId.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.ToInt()).ToList();
                 foreach (var belegung in dbContext.Connection.Select<BELEGUNG>(b => ids.Contains(b.Id)))
                 {
                     var hadSeat = belegung.STATUS_1.RequiresSeat();
+                    var fees = att.RegistrationLevel == RegistrationLevel.Normal && belegung.STATUS_1 != att.RegistrationLevel.ToStatus1()
+                        ? (att.Fees?.Details).Safe().ToList() : new List<CourseFee>();
                     belegung.STATUS_1 = att.RegistrationLevel.ToStatus1();
+                    if (fees.Count > 0)
+                        belegung.BET_OFFEN = belegung.ENTGELT = fees.Sum(f => f.TotalFee ?? 0m);
                     dbContext.Connection.Update(belegung);
+                    BookFees(dbContext, odInfo.Order, belegung, att, fees, isPrivoriaV5);
                     if (hadSeat != belegung.STATUS_1.RequiresSeat())
                         changeAttendeeCount(dbContext, belegung.KNR, hadSeat ? -1 : 1);
                 }

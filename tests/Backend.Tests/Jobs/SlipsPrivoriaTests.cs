@@ -84,8 +84,11 @@ namespace Backend.Tests.Jobs
                 for (var i = 0; i < 100 && !db.Single<SqlMessageQueueItem>(x => x.ContentType == typeof(AutoConfirmReservation)).Acked; i++)
                     Thread.Sleep(100);
                 Assert.True(db.Single<SqlMessageQueueItem>(x => x.ContentType == typeof(AutoConfirmReservation)).Acked);
-                // The reserved registration is the one confirmed; the course keeps one seat taken.
+                // The reserved registration is the one confirmed, and charged as a booking; the course keeps one seat taken.
                 Assert.Equal("A", db.Scalar<string>("select STATUS_1 from BELEGUNG where KNR = 'K2311' and TNR = 2311"));
+                Assert.Equal(80m, db.Scalar<decimal>("select ENTGELT from BELEGUNG where KNR = 'K2311' and TNR = 2311"));
+                Assert.Equal(80m, db.Scalar<decimal>("select BET_OFFEN from BELEGUNG where KNR = 'K2311' and TNR = 2311"));
+                Assert.Equal(80m, db.Scalar<decimal>("select sum(BETRAG) from ZAHLUNG where KNR = 'K2311' and TNR = 2311 and SOLL_IST = 'S'"));
                 Assert.Equal(1, db.Scalar<int>("select TEIL_AKT from KURSE where NR = 'K2311'"));
             }
         }
