@@ -310,7 +310,10 @@ namespace cyvivan.Connect.LISSY
                 throw new Exception("Es ist kein Guthaben zur Umwandlung vorhanden.");
         }
 
-        /// <summary>Registers the person for the voucher course with the balance as its fee ("Ausgestellt") and returns the registration id.</summary>
+        /// <summary>
+        /// Registers the person for the voucher course with the balance as its fee ("Ausgestellt"), of the fee type
+        /// (ERTRAG) of the course's fee line, and returns the registration id.
+        /// </summary>
         public int SignupVariableCouponCourse(IOrmLiteDbContext dbContext, string balanceConversionCouponCourseId, decimal balance, GlobalId userAccountId)
         {
             var kurs = dbContext.Connection.SingleById<KURS>(balanceConversionCouponCourseId.ToInt())
@@ -320,7 +323,8 @@ namespace cyvivan.Connect.LISSY
             {
                 Kurs = kurs,
                 Anmeldungen = new List<ANMELDUNG>(),
-                ExtraFees = new List<CourseFee> { new CourseFee { Description = "Gutschein", RegularFee = balance, Quantity = 1 } },
+                ExtraFees = new List<CourseFee> { new CourseFee { Description = "Gutschein", RegularFee = balance, Quantity = 1,
+                    FeeTemplateId = dbContext.Connection.Select<ERTRAG2KURS>(e2k => e2k.KURS_ID == kurs.Id).FirstOrDefault()?.ERTRAG_ID.ToString() } },
                 TranslateSql = SqlTranslator != null ? SqlTranslator.Translate : (Func<string, string>)null,
             });
             return registrations.First().Id;
@@ -338,6 +342,9 @@ namespace cyvivan.Connect.LISSY
                 throw new Exception("Das Guthaben reicht zur Bezahlung der Anmeldung nicht aus.");
             var kurs = dbContext.Connection.SingleById<KURS>(anm.KURS_ID);
             dbContext.PayWithCredits(anm, $"{kurs?.KNR} {kurs?.TITEL1}".Trim(), dbContext.GetErtrag2AnmeldDetails(internalRegId, false).ToArray());
+            // PayWithCredits books without saving the totals; the credit is read from the credits account's REST.
+            dbContext.ComputeTotals(anm.Id, true);
+            dbContext.ComputeTotals(dbContext.GetCreditsAccount(anm).Id, true);
         }
 
         private static int GetTeilnId(IOrmLiteDbContext dbContext, GlobalId personId)

@@ -662,7 +662,14 @@ namespace cyvivan.Connect.LISSY
         /// <inheritdoc/>
         public UserAccount GetUserAccountById(IOrmLiteDbContext dbContext, GlobalId userAccountId, string requiredLogin = null)
         {
-            return GetAccountById(dbContext, userAccountId, requiredLogin);
+            UserAccount userAccount = GetAccountById(dbContext, userAccountId, requiredLogin);
+            // The balance is the participant's credit on the credits account (GUTHABEN_TN), as Privoria reads TEILNEHM.GUTHABEN.
+            int teilnId = dbContext.Connection.SingleById<ADRESSEN>(userAccount.Id.LocalId).TEILN_ID.GetValueOrDefault();
+            if (teilnId > 0)
+            {
+                userAccount.AvailableBalance = (double)dbContext.GetCreditsTotal(teilnId);
+            }
+            return userAccount;
         }
 
         /// <inheritdoc/>

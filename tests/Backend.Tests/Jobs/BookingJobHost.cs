@@ -260,7 +260,7 @@ namespace Backend.Tests.Jobs
 
     public sealed class LissyJobHost : BookingJobHost
     {
-        // LISSY's person mapping takes no PromotionalUseStrategy.Ignore (the settings' default).
-        public LissyJobHost() : base(TestDatabases.CreateLissy(), configure: s => s.UserAccountOptions = new UserAccountOptions { PromotionalUseStrategy = PromotionalUseStrategy.None }) { }
+        // LISSY's person mapping takes no PromotionalUseStrategy.Ignore (the settings' default); job 24 converts credit with the voucher course 2490.
+        public LissyJobHost() : base(TestDatabases.CreateLissy(), configure: s => s.UserAccountOptions = new UserAccountOptions { PromotionalUseStrategy = PromotionalUseStrategy.None, BalanceConversionCouponCourseId = "2490" }) { }
     }
 }

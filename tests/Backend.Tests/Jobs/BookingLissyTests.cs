@@ -83,5 +83,32 @@ namespace Backend.Tests.Jobs
             Assert.Equal("Kulturverein", account.GetUserAccountPerson().LastName);
             Assert.Equal("Lesung im Park", Assert.Single(courses).Title);
         }
+
+        /// <summary>Job 24: 25 EUR on the credits account (GUTHABEN_TN) become a voucher of the conversion course 2490; a person without credit gets none.</summary>
+        [Fact]
+        public void Job24_ConvertBalanceToCouponPaysTheVoucherWithTheCredit()
+        {
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into TEILNEHMER_DATA (TEILN_ID) values (2401), (2402)");
+                db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, TEILN_ID, VORNAME, NAME, EMAIL) values (2401, 2401, 'Anna', 'Guthaben', 'anna@example.org'), (2402, 2402, 'Bernd', 'Ohne', 'bernd@example.org')");
+                db.ExecuteSql("insert into KURS (KURS_ID, KNR, PERIODE, TITEL1) values (2480, 'GUTHABEN_TN', '#intern', 'Guthaben TN')");
+                db.ExecuteSql("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, FIRMA_ID, KONTO_ID, RECHNUNG_ID, STATUS, DEBITOR, IST, REST) values (2481, 2480, 2401, 0, 0, 0, 'Angemeldet', 'Teilnehmer', 25, -25)");
+                db.ExecuteSql("insert into BUCH2ANMELD (BUCH2ANMELD_ID, ANMELD_ID, BETRAG) values (2482, 2481, 25)");
+                db.ExecuteSql("insert into KURS (KURS_ID, KNR, TITEL1, KURSTYP, TN_MAX, TN_IST) values (2490, 'GS-1', 'Gutschein aus Guthaben', 'Gutschein', 999, 0)");
+                db.ExecuteSql("insert into ERTRAG (ERTRAG_ID, ERTRAG_BEZ, ertrag_neutral) values (2491, 'Gutschein', 'N')");
+                db.ExecuteSql("insert into ERTRAG2KURS (ERTRAG2KURS_ID, KURS_ID, ERTRAG_ID, PREIS, EBAS, STATUS) values (2492, 2490, 2491, 0, 1, 'Zugeordnet')");
+                db.ExecuteSql("insert into NR (NR_ID, NR_NAME, NR_SEQ) values (2493, 'Gutscheinnummer', 100)");
+            }
+            ConvertBalanceToCoupon Convert(int person) => new ConvertBalanceToCoupon { Session = BookingJobHost.Session(BookingJobHost.Person(person), UserAccountRole.PortalUser), UserAccountId = BookingJobHost.Person(person) };
+
+            var coupon = _host.Call(Convert(2401)).Coupon;
+            _host.Send(Convert(2402));
+
+            Assert.Equal(("101", 25m), (coupon.Number, coupon.TotalCredit));
+            Assert.Contains("Es gibt kein Guthaben zur Umwandlung.", _host.LastBody);
+            Assert.Equal(0, Scalar("select REST from ANMELDUNG where ANMELD_ID = 2481"));
+            Assert.Equal(0, Scalar("select REST from ANMELDUNG where KURS_ID = 2490 and TEILN_ID = 2401 and STATUS = 'Ausgestellt'"));
+        }
     }
 }
