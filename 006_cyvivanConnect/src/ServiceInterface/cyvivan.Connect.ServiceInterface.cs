@@ -623,7 +623,7 @@ namespace cyvivan.Connect.ServiceInterface {
                     try {
                         // An optional SQL hook from the templates receives the order Id as @Id.
                         // Hook errors are logged and never affect the booking.
-                        SqlCommand hook = ConfigurationManager.SqlTemplates.GetQuery("Hooks", "OnPlaceOrder", SqlCommandType.NonQuery);
+                        SqlCommand hook = ConfigurationManager.SqlTemplates.GetQuery("Hooks", "OnPlaceOrder", SqlCommandType.Query);
                         if (!StringHelper.IsNullOrEmptyAfterTrim(hook.Statement)) {
                             int affectedRecords = DbContext.Connection.ExecuteNonQuery(hook.Statement, new { incomingOrder.Id });
                             log.DebugFormat("Hook OnPlaceOrder executed. Affected records: {0}", affectedRecords);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Backend.Tests.Service;
 using cyvivan.Connect.ServiceModel;
@@ -109,6 +110,42 @@ namespace Backend.Tests.Jobs
             Assert.Contains("Es gibt kein Guthaben zur Umwandlung.", _host.LastBody);
             Assert.Equal(0, Scalar("select REST from ANMELDUNG where ANMELD_ID = 2481"));
             Assert.Equal(0, Scalar("select REST from ANMELDUNG where KURS_ID = 2490 and TEILN_ID = 2401 and STATUS = 'Ausgestellt'"));
+        }
+
+        /// <summary>An administrator's hook file SqlTemplates/Hooks/LISSY/MSSQL/QUERY_01_OnPlaceOrder.sql runs after each order with its id (@Id).</summary>
+        [Fact]
+        public void PlaceOrderRunsTheOnPlaceOrderHookFile()
+        {
+            var hook = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlTemplates", "Hooks", "LISSY", "MSSQL", "QUERY_01_OnPlaceOrder.sql");
+            var user = BookingJobHost.Person(2501);
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, VORNAME, NAME) values (2501, 'Anna', 'Muster')");
+                db.ExecuteSql("insert into KURS (KURS_ID, KNR, TITEL1, STATUS, TN_MAX, TN_IST, TN_WL, BEGINN_D) values (2501, '251-1', 'Spanisch A1', 'geplant', 10, 0, 0, @start)", new { start = DateTime.Today.AddMonths(2) });
+                db.ExecuteSql("insert into WEB (web_id, sid, freigabe, anmeldung, titel) values (2501, 2501, 'J', 'J', 'Spanisch für Anfänger')");
+            }
+            try
+            {
+                File.WriteAllText(hook, "update ITEM_ORDERS set InternalNote = 'Hook OnPlaceOrder' where Id = @Id");
+                _host.Call(new ResetSqlTemplatesCache());
+                var placed = _host.Call(new PlaceOrder
+                {
+                    Session = BookingJobHost.Session(user),
+                    Order = new Order
+                    {
+                        UserAccountId = user, BillToAddressId = user,
+                        OrderDetails = new List<OrderDetail> { new OrderDetail { CourseId = BookingJobHost.Course(2501), RegistrationMode = RegistrationMode.Online, Attendants = new List<Attendant> { new Attendant(user) } } },
+                    },
+                }).Order;
+
+                using (var db = _host.Open())
+                    Assert.Equal("Hook OnPlaceOrder", db.Scalar<string>("select InternalNote from ITEM_ORDERS where OrderId = @id", new { id = placed.OrderId }));
+            }
+            finally
+            {
+                File.Delete(hook);
+                _host.Call(new ResetSqlTemplatesCache());
+            }
         }
     }
 }
