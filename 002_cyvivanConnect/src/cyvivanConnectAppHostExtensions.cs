@@ -11,6 +11,7 @@ using ServiceStack.IO;
 using ServiceStack.Logging;
 using ServiceStack.Messaging;
 using ServiceStack.OrmLite;
+using ServiceStack.Text;
 using ServiceStack.Validation;
 using ServiceStack.VirtualPath;
 using cyvivan.Connect.LISSY;
@@ -56,6 +57,9 @@ namespace cyvivan.Connect
             var target = settings.TargetSystemOptions;
             container.Register<ISettingsRepository>(settingsRepository);
             container.Register<IConfigurationManager>(configManager);
+
+            // Requests (HTTP, broker, job queue) read a GlobalId through its static Parse, the nullable form as that parse.
+            JsConfig<GlobalId?>.DeSerializeFn = s => s?.ParseGlobalId();
 
             var jwtSecret = new AppSettings().Get<string>("JwtSecret", null);
             if (jwtSecret != null)

@@ -87,5 +87,15 @@ namespace Backend.Tests.Jobs
                 Assert.Equal(1, db.Scalar<int>("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'lecturer_billing_request.tmpl' and DataContextId = 3501"));
             Assert.Contains("Alles gut", _host.Smtp.Mail("doz3501@example.org", "Ihre Abrechnung zu Kurs K3501").TextBody);
         }
+
+        /// <summary>An admin names the lecturer (LecturerAccountId, a GlobalId? in the request).</summary>
+        [Fact]
+        public void Job35_AdminListsALecturersBillableCourses()
+        {
+            var (lecturer, course, _) = Seed(3502);
+            var admin = BookingJobHost.Session(BookingJobHost.Person(1), UserAccountRole.Admin);
+
+            Assert.Equal(course, Assert.Single(_host.Call(new GetBillableCourses { Session = admin, LecturerAccountId = lecturer }).BillableCourses).CourseId);
+        }
     }
 }

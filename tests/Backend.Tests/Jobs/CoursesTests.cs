@@ -574,8 +574,9 @@ namespace Backend.Tests.Jobs
                             },
                         },
                     });
-                    Assert.Equal(new[] { read.Questions[0].Id.LocalId + ":1", read.Questions[1].Id.LocalId + ":Sehr anschaulich." },
-                        lissy.Db.Connection.Column<string>("select concat(QUESTION_ID, ':', VALUE) from ITEM_FEEDBACK_RESP_VALUES order by QUESTION_ID"));
+                    // The chosen option (a GlobalId? in the request) is kept.
+                    Assert.Equal(new[] { read.Questions[0].Id.LocalId + ":" + read.Questions[0].Options[0].Id.LocalId + ":1", read.Questions[1].Id.LocalId + "::Sehr anschaulich." },
+                        lissy.Db.Connection.Column<string>("select concat(QUESTION_ID, ':', coalesce(OPTION_ID, ''), ':', VALUE) from ITEM_FEEDBACK_RESP_VALUES order by QUESTION_ID"));
                 });
             }
         }
