@@ -382,6 +382,9 @@ namespace cyvivan.Connect.Configuration
                 configuration.NotificationOptions.MailNotificationRecipients = new List<MailNotificationRecipient>();
             }
 
+            // The built-in bulk-mail jobs, disabled, for the administrator to enable; Speichern writes them for the service.
+            configuration.NotificationOptions.AddDefaultBulkMailJobs();
+
             s_log.Debug("Loading config file complete.");
             return configuration;
         }

@@ -112,6 +112,25 @@ namespace Backend.Tests.Configuration
         }
 
         [Fact]
+        public void OffersTheDefaultBulkMailJobsDisabledAndSavesThem()
+        {
+            using (var form = new Main())
+            {
+                form.Show();
+                Application.DoEvents();
+                var shown = (List<SendBulkMails>)Item(Grid(form), "NotificationOptions", "BulkNotifications").Value;
+                Assert.Equal(8, shown.Count);
+                Assert.All(shown, x => Assert.Equal(false, x.Enabled));
+                Save(form);
+            }
+
+            var saved = new AppConfigSettingsRepository(ConfigPath).Load().NotificationOptions.BulkNotifications;
+            Assert.Equal(new[] { "Feedback", "FeedbackAnalysis001", "Reminder", "RegisterToSubsequentCourseV2", "ReminderOnline", "LecturerContractReleased", "PushByCourseLecturer", "PushByCourseDate" },
+                saved.Select(x => x.SqlTemplate));
+            Assert.All(saved, x => Assert.Equal(false, x.Enabled));
+        }
+
+        [Fact]
         public void ShowsPasswordsHiddenAndSavesTheirRealValuesEncrypted()
         {
             using (var form = new Main())
