@@ -126,10 +126,14 @@ namespace Backend.Tests.Jobs
         public void Job15_CourseExportCarriesTheOrganizers()
         {
             Seed(1500);
+            using (var db = _host.Open())
+                db.ExecuteSql("insert into WEB (web_id, sid, freigabe) values (1500, 1500, 'J'), (1510, 1510, 'J')");
 
             var export = _host.Call(new FullExport { ExportCourses = true, ExportOrganizations = true });
 
-            Assert.Contains(export.Organizations, o => o.Id.LocalId == "1502" && o.LastName == "Kulturverein");
+            var organizer = Assert.Single(export.Organizations, o => o.Id.LocalId == "1502" && o.LastName == "Kulturverein").Id;
+            Assert.Equal(organizer.ToString(), export.CourseDetails.Single(c => c.CourseId == "1500").OrganizerId.ToString());
+            Assert.True(export.CourseDetails.Single(c => c.CourseId == "1510").OrganizerId.IsEmpty());
         }
     }
 }

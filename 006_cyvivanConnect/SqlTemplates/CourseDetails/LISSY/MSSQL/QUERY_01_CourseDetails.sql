@@ -8,7 +8,9 @@ select KURS.KURS_ID as CourseId, KURS.KNR as CourseNumber, KURS.KNR as CourseNum
     case when WEB.anmeldung = 'J' then 2 else 1 end as Bookable,
     WEB.anmeldung_ab as BookableFrom, isnull(WEB.anmeldung_bis, KURS.ANMELDESCHLUSS) as BookableTo,
     WEB.termintext as CustomDatesText, WEB.hinweis as BookingNote, WEB.gebuehrtext as SupplementaryFeeText,
-    WEB.beschreibung as ExtraNote, KURS.ALTER_VON as MinAge, KURS.ALTER_BIS as MaxAge
+    WEB.beschreibung as ExtraNote, KURS.ALTER_VON as MinAge, KURS.ALTER_BIS as MaxAge,
+    case when KURS.ORGANISATOR_ADRESSEN_ID > 0 then concat('', KURS.ORGANISATOR_ADRESSEN_ID) end as OrganizerId,
+    case when KURS.ORGANISATOR_ADRESSEN_ID > 0 then 'ORG' end as OrganizerTypeCode
 from KURS
 left outer join WEB on WEB.sid = KURS.KURS_ID
 where KURS.KURS_ID in (@CourseId)
