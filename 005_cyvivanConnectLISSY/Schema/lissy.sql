@@ -17,8 +17,9 @@
 CREATE SEQUENCE sq_NextId START WITH 1 INCREMENT BY 1;
 
 -- GETDATE(), NEWID(): the T-SQL built-ins that given SQL calls and MariaDB lacks (found in the session's database dbo)
+-- NEWID() is random as SQL Server's (ORDER BY NEWID()): UUID() rises in call order, so its first 8 digits are random
 CREATE FUNCTION GETDATE() RETURNS DATETIME RETURN NOW();
-CREATE FUNCTION NEWID() RETURNS CHAR(36) RETURN UUID();
+CREATE FUNCTION NEWID() RETURNS CHAR(36) RETURN CONCAT(LEFT(MD5(RAND()), 8), SUBSTRING(UUID(), 9));
 
 -- ---- Tables ----
 

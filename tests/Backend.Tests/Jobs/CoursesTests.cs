@@ -238,7 +238,7 @@ namespace Backend.Tests.Jobs
         private const string RedPng = "iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGM4IScHRAwQCgAfJgQRoo8irwAAAABJRU5ErkJggg==";
         private const string BluePng = "iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGOQkzsBRAwQCgAZ1gQRShBSHAAAAABJRU5ErkJggg==";
 
-        /// <summary>Job 17: course details by id and by number, a random visible course, and the conditional lookup of a successor course.</summary>
+        /// <summary>Job 17: course details by id and by number, a random visible course (over 20 calls each visible one), and the conditional lookup of a successor course.</summary>
         [Fact]
         public void LooksUpCourses()
         {
@@ -246,6 +246,7 @@ namespace Backend.Tests.Jobs
             {
                 CourseTests.InsertCourse(lissy);
                 InsertCourse(lissy, 600);
+                InsertCourse(lissy, 700);
                 lissy.Exec("update WEB set freigabe = 'N' where sid = 600");
                 // 600 follows 500, where person 42 (address id; participant 420) is registered.
                 lissy.Exec("update KURS set FOLGE_ID = 600 where KURS_ID = 500");
@@ -257,7 +258,8 @@ namespace Backend.Tests.Jobs
                     Assert.Equal("Spanisch für Anfänger", Assert.Single(byId.CourseList).Title);
                     var byNumber = Post<GetCourseDetailsResponse>(url, new GetCourseDetails { Semester = "2030H", CourseNumber = "241-100" });
                     Assert.Equal("500", Assert.Single(byNumber.CourseList).CourseId);
-                    Assert.Equal("500", Post<GetRandomCourseDetailsResponse>(url, new GetRandomCourseDetails()).CourseDetails.CourseId);
+                    var random = Enumerable.Range(0, 20).Select(_ => Post<GetRandomCourseDetailsResponse>(url, new GetRandomCourseDetails()).CourseDetails.CourseId);
+                    Assert.Equal(new[] { "500", "700" }, random.Distinct().OrderBy(x => x));
 
                     ConditionalCourseLookup Successor(int personId) => new ConditionalCourseLookup
                     {
