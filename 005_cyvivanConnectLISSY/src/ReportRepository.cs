@@ -207,6 +207,7 @@ namespace cyvivan.Connect.LISSY
                 byte[] buffer = System.Convert.FromBase64String(base64Content);
                 File.WriteAllBytes(path, buffer);
             }
+            TemplateCache.Clear();
         }
 
         public override void DeleteReportFile(IOrmLiteDbContext dbContext, string fileName)

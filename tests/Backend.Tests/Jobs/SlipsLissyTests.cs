@@ -56,12 +56,15 @@ namespace Backend.Tests.Jobs
             return new GlobalId(BookingJobHost.Vendor, GlobalId.LecturerType, id.ToString());
         }
 
+        /// <summary>Job 13: the admin lists and reads the reports; one imported with PostReportFile is found right away.</summary>
         [Fact]
         public void Job13_AdminListsAndReadsReportsReleasedToLecturersOnly()
         {
             File.WriteAllText(Path.Combine(LissySlipsHost.Dir, "kursblatt.lst"), "Kursblatt");
+            File.WriteAllText(Path.Combine(LissySlipsHost.Dir, "aushang.lst"), "Aushang");
             using (var db = _host.Open())
             {
+                db.ExecuteSql("insert into NEXTREPID (ID) values (1400)");
                 db.ExecuteSql("insert into REP (REP_ID, REP_FLABEL, REP_DATEI, REP_FORTYP, REP_SELECT, REP_SELVAR, REP_WEBFREIGABE, REP_AKTIV, REP_NOTRANSLATOR) values (1301, 'Kursblatt', 'kursblatt', 'lst', 'select KURS.KNR from KURS @WHERE', @filter, 'J', 'J', 'J')",
                     new { filter = "KURS_ID\r\nKURS.KURS_ID\r\nN" });
                 db.ExecuteSql("insert into BGRP (BGRP_ID, BGRP_BEZ) values (1301, 'dozenten')");
@@ -73,6 +76,10 @@ namespace Backend.Tests.Jobs
 
             Assert.Equal(UserAccountRole.Lecturer, Assert.Single(Assert.Single(listed).Roles));
             Assert.Equal("Kursblatt", read.Name);
+
+            var xml = "<Listen><Liste><REP_FLABEL>Aushang</REP_FLABEL><REP_DATEI>aushang</REP_DATEI><REP_FORTYP>lst</REP_FORTYP><REP_SELECT>select KURS.KNR from KURS</REP_SELECT><REP_WEBFREIGABE>J</REP_WEBFREIGABE><REP_AKTIV>J</REP_AKTIV><REP_NOTRANSLATOR>J</REP_NOTRANSLATOR></Liste></Listen>";
+            _host.Call<PostReportFileResponse>(new PostReportFile { ReportId = "0", FileName = "Aushang.xml", Content64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(xml)) });
+            Assert.Equal("select KURS.KNR from KURS", _host.Call(new GetReportTemplate { ReportId = "1401" }).Template.SqlMain);
         }
 
         [Fact]
