@@ -136,8 +136,8 @@ namespace ServiceStack.OrmLite
         public void Dispose() => _cmd.Dispose();
 
         public int ExecuteNonQuery() { Bind(); return _cmd.ExecuteNonQuery(); }
-        public IDataReader ExecuteReader() { Bind(); return _cmd.ExecuteReader(); }
-        public IDataReader ExecuteReader(CommandBehavior behavior) { Bind(); return _cmd.ExecuteReader(behavior); }
+        public IDataReader ExecuteReader() => ExecuteReader(CommandBehavior.Default);
+        public IDataReader ExecuteReader(CommandBehavior behavior) { Bind(); return new Reader(_cmd.ExecuteReader(behavior), behavior.HasFlag(CommandBehavior.KeyInfo)); }
         public object ExecuteScalar() { Bind(); return _conn.DialectProvider.CheckScalarResult(CommandText, _cmd.ExecuteScalar()); }
 
         private void Bind()
@@ -163,6 +163,60 @@ namespace ServiceStack.OrmLite
             public bool Contains(string parameterName) => IndexOf(parameterName) >= 0;
             public int IndexOf(string parameterName) => this.Cast<IDataParameter>().ToList().FindIndex(p => p.ParameterName == parameterName);
             public void RemoveAt(string parameterName) { var i = IndexOf(parameterName); if (i >= 0) RemoveAt(i); }
+        }
+
+        /// <summary>
+        /// The reader of a command. Its schema table marks key and unique columns only when they were asked for with
+        /// CommandBehavior.KeyInfo, as the SQL Server and Oracle readers do (MySqlConnector marks them always, and
+        /// DataTable.Load would then merge the rows that share a key).
+        /// </summary>
+        private sealed class Reader : IDataReader
+        {
+            private readonly IDataReader _reader;
+            private readonly bool _keyInfo;
+
+            public Reader(IDataReader reader, bool keyInfo) { _reader = reader; _keyInfo = keyInfo; }
+
+            public DataTable GetSchemaTable()
+            {
+                var schema = _reader.GetSchemaTable();
+                if (schema != null && !_keyInfo)
+                    foreach (DataRow row in schema.Rows) row["IsKey"] = row["IsUnique"] = false;
+                return schema;
+            }
+
+            public object this[int i] => _reader[i];
+            public object this[string name] => _reader[name];
+            public int Depth => _reader.Depth;
+            public bool IsClosed => _reader.IsClosed;
+            public int RecordsAffected => _reader.RecordsAffected;
+            public int FieldCount => _reader.FieldCount;
+            public void Close() => _reader.Close();
+            public void Dispose() => _reader.Dispose();
+            public bool NextResult() => _reader.NextResult();
+            public bool Read() => _reader.Read();
+            public bool GetBoolean(int i) => _reader.GetBoolean(i);
+            public byte GetByte(int i) => _reader.GetByte(i);
+            public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferoffset, int length) => _reader.GetBytes(i, fieldOffset, buffer, bufferoffset, length);
+            public char GetChar(int i) => _reader.GetChar(i);
+            public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length) => _reader.GetChars(i, fieldoffset, buffer, bufferoffset, length);
+            public IDataReader GetData(int i) => _reader.GetData(i);
+            public string GetDataTypeName(int i) => _reader.GetDataTypeName(i);
+            public DateTime GetDateTime(int i) => _reader.GetDateTime(i);
+            public decimal GetDecimal(int i) => _reader.GetDecimal(i);
+            public double GetDouble(int i) => _reader.GetDouble(i);
+            public Type GetFieldType(int i) => _reader.GetFieldType(i);
+            public float GetFloat(int i) => _reader.GetFloat(i);
+            public Guid GetGuid(int i) => _reader.GetGuid(i);
+            public short GetInt16(int i) => _reader.GetInt16(i);
+            public int GetInt32(int i) => _reader.GetInt32(i);
+            public long GetInt64(int i) => _reader.GetInt64(i);
+            public string GetName(int i) => _reader.GetName(i);
+            public int GetOrdinal(string name) => _reader.GetOrdinal(name);
+            public string GetString(int i) => _reader.GetString(i);
+            public object GetValue(int i) => _reader.GetValue(i);
+            public int GetValues(object[] values) => _reader.GetValues(values);
+            public bool IsDBNull(int i) => _reader.IsDBNull(i);
         }
     }
 

@@ -410,7 +410,7 @@ namespace Backend.Tests.Jobs
             }
         }
 
-        private static string PdfText(string base64)
+        internal static string PdfText(string base64)
         {
             var file = Path.GetTempFileName();
             try

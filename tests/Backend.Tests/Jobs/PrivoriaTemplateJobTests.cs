@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -247,6 +248,45 @@ namespace Backend.Tests.Jobs
             Assert.Equal("Bitte Schürzen mitbringen.", Assert.Single(view.Content).Message);
             Assert.Equal("Lena Lehrer", Assert.Single(view.ChannelMembers).Alias);
             Assert.Equal(0, _host.Call(new GetChannels { Session = attendee, UserId = participant }).TotalUnreadPosts);
+        }
+
+        /// <summary>
+        /// Job 41: a report over the course's key column and its bookings prints every booking, not one row per course (the
+        /// report layout beside its template in the program folder; printed through the private CUPS server, CUPS_SERVER).
+        /// </summary>
+        [Fact]
+        public void PrintsEveryRowOfAReportOverAKeyColumn()
+        {
+            var course = Courses(41)[1];
+            using (var db = _host.Open())
+                db.ExecuteSql("insert into BELEGUNG (ID, KNR, TNR) values (4101, @course, 4101), (4102, @course, 4102), (4103, @course, 4103)", new { course });
+            var template = Path.Combine("ReportTemplates", "de-DE", "Belegung.rtmpl");
+            var layout = Path.Combine("ReportTemplates", "de-DE", "Templates", "Belegung.lst");
+            var filter = new InternalReportFilter { Id = "nr", Name = "Kurs-Nr.", FieldName = "KURSE.NR", DataType = ReportFilterDataType.varchar };
+            var report = new InternalReport
+            {
+                Name = "Belegung", Path = "ReportTemplates/de-DE/Templates/Belegung.lst", Roles = new List<UserAccountRole> { UserAccountRole.All },
+                SqlMain = "select KURSE.NR, BELEGUNG.TNR from KURSE inner join BELEGUNG on BELEGUNG.KNR = KURSE.NR @WHERE", Filters = new List<InternalReportFilter> { filter },
+            };
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(layout));
+                File.WriteAllText(layout, "Belegung");
+                File.WriteAllText(template, report.SerializeToCdataXml());
+                var print = new PrintReport { Session = Staff(UserAccountRole.Admin), Report = new Report { Id = "de-DE--Belegung", Filters = new List<ReportFilter> { new ReportFilter { Id = "nr", Value = course } } } };
+                // The service's folder watcher sees the new template within 10 s.
+                var printed = _host.Send(print);
+                for (var i = 0; i < 100 && printed.Status != 200; i++, Thread.Sleep(100))
+                    printed = _host.Send(print);
+
+                var text = CoursesTests.PdfText(printed.Response.Data);
+                Assert.All(new[] { "4101", "4102", "4103" }, tnr => Assert.Contains(tnr, text));
+            }
+            finally
+            {
+                File.Delete(template);
+                File.Delete(layout);
+            }
         }
     }
 }
