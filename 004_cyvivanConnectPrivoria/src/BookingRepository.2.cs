@@ -84,6 +84,7 @@ namespace cyvivan.Connect.Privoria
             var odCtx = CreateOrderDetailsHelperContext(ConfigurationManager, odInfo, isPrivoriaV5);
             var bookingOptions = ConfigurationManager.Settings.BookingOptions;
             var zahlart = this.GetZahlart(order);
+            var kursGebs = dbContext.Connection.Select<KURS_GEB>(x => x.KNR == od.CourseId.LocalId);
 
             var attendees = odCtx.VirtualAttendees.Concat(od.Attendants).ToList();
             var payerBelegId = 0;
@@ -121,7 +122,7 @@ namespace cyvivan.Connect.Privoria
                     belegung.FIRMABELEGID = payerBelegId;
                 PopulatePaymentMethod(belegung, odCtx, attCtx, i == 0);
                 dbContext.Connection.Insert(belegung);
-                BookFees(dbContext, order, belegung, attendee, fees, isPrivoriaV5);
+                BookFees(dbContext, order, belegung, attendee, fees, kursGebs, isPrivoriaV5);
 
                 if (attendee == odCtx.VirtualPayerAttendee)
                     payerBelegId = belegung.Id;
@@ -137,9 +138,8 @@ namespace cyvivan.Connect.Privoria
         /// The debit entries (ZAHLUNG, SOLL_IST "S") of the attendee's fees on its registration, after the course's fee
         /// lines (KURS_GEB).
         /// </summary>
-        private void BookFees(IOrmLiteDbContext dbContext, InternalOrder order, BELEGUNG belegung, InternalAttendant attendee, List<CourseFee> fees, bool isPrivoriaV5)
+        private void BookFees(IOrmLiteDbContext dbContext, InternalOrder order, BELEGUNG belegung, InternalAttendant attendee, List<CourseFee> fees, List<KURS_GEB> kursGebs, bool isPrivoriaV5)
         {
-            var kursGebs = dbContext.Connection.Select<KURS_GEB>(x => x.KNR == belegung.KNR);
             foreach (var fee in fees)
             {
                 var kursGeb = kursGebs.FirstOrDefault(k => k.ID.ToString() == fee.Id) ?? kursGebs.FirstOrDefault();
@@ -199,6 +199,7 @@ namespace cyvivan.Connect.Privoria
         /// </summary>
         private void ConfirmReservations(IOrmLiteDbContext dbContext, InternalOrderDetailInfo odInfo, bool isPrivoriaV5)
         {
+            var kursGebs = dbContext.Connection.Select<KURS_GEB>(x => x.KNR == odInfo.OrderDetail.CourseId.LocalId);
             foreach (var att in odInfo.OrderDetail.Attendants.Where(x => x.RegistrationLevel != RegistrationLevel.Skip))
             {
                 var ids = att.InternalId.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.ToInt()).ToList();
@@ -211,7 +212,7 @@ namespace cyvivan.Connect.Privoria
                     if (fees.Count > 0)
                         belegung.BET_OFFEN = belegung.ENTGELT = fees.Sum(f => f.TotalFee ?? 0m);
                     dbContext.Connection.Update(belegung);
-                    BookFees(dbContext, odInfo.Order, belegung, att, fees, isPrivoriaV5);
+                    BookFees(dbContext, odInfo.Order, belegung, att, fees, kursGebs, isPrivoriaV5);
                     if (hadSeat != belegung.STATUS_1.RequiresSeat())
                         changeAttendeeCount(dbContext, belegung.KNR, hadSeat ? -1 : 1);
                 }
