@@ -416,14 +416,15 @@ namespace cyvivan.Connect.Privoria
 
         /// <summary>
         /// Brings the named registrations that partners report for the master course (one registration per partner
-        /// registration, FIRMABELEGID) in line: new ones are signed up, changed levels are written, and registrations
-        /// a partner no longer reports are cancelled.
+        /// registration, FIRMABELEGID) in line: new ones are signed up under a person created from the registration's
+        /// data, changed levels are written, and registrations a partner no longer reports or reports cancelled are
+        /// cancelled.
         /// </summary>
         private void ProcessMasterCooperationRegistrations(IOrmLiteDbContext dbContext, string courseId, List<CooperationParticipant> cooperationParticipants, List<BELEGUNG> existingBelegs)
         {
             foreach (var participant in cooperationParticipants.Where(cp => cp.VendorId.ToString() != State.VendorId))
             {
-                var registrations = participant.Registrations.Safe().ToList();
+                var registrations = participant.Registrations.Safe().Where(r => r.RegistrationLevel != RegistrationLevel.Cancelled).ToList();
                 var vendor = GetCooperationVendor(dbContext, participant.VendorId, participant.VendorName, registrations.Count > 0, registrations.Count > 0);
                 if (vendor?.PersonId == null)
                     continue;
@@ -435,8 +436,11 @@ namespace cyvivan.Connect.Privoria
                     var existing = vendorBelegs.FirstOrDefault(b => b.FIRMABELEGID == vendorRegistrationId);
                     if (existing == null)
                     {
-                        var personId = registration.PersonId.ToInt() > 0 ? registration.PersonId.ToInt() : vendor.PersonId.Value;
-                        SignupMasterCooperationRegistration(dbContext, courseId, vendor, personId, vendorRegistrationId, registration.OnlineSeat, registration.RegistrationLevel);
+                        var person = new Person { FirstName = registration.FirstName, LastName = registration.LastName.WithDefault(vendor.VendorName), Gender = registration.Gender, ContactInformation = new List<ContactEntry>() };
+                        if (!string.IsNullOrWhiteSpace(registration.Email)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.email, Value = registration.Email, SortIndex = 1 });
+                        if (!string.IsNullOrWhiteSpace(registration.Phone)) person.ContactInformation.Add(new ContactEntry { Type = ContactEntryType.phone, Value = registration.Phone, SortIndex = 2 });
+                        UserAccountRepository.CreatePerson(dbContext, person, null);
+                        SignupMasterCooperationRegistration(dbContext, courseId, vendor, person.Id.ToInt(), vendorRegistrationId, registration.OnlineSeat, registration.RegistrationLevel);
                         if (registration.RegistrationLevel.ToStatus1().RequiresSeat())
                             changeAttendeeCount(dbContext, courseId, 1);
                     }

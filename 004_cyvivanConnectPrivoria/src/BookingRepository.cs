@@ -24,6 +24,7 @@ namespace cyvivan.Connect.Privoria
         public IDiscountDetailsRepository DiscountsDetailsRepository { get; set; }
         public ITaxRateRepository TaxRateRepository { get; set; }
         public ICouponRepository CouponRepository { get; set; }
+        public IUserAccountRepository UserAccountRepository { get; set; }
 
         #region Private / Protected
 
