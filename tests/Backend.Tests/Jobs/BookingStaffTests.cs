@@ -48,6 +48,32 @@ namespace Backend.Tests.Jobs
         }
 
         [Fact]
+        public void Job38_PartnerParticipantsOfOurMasterCourseAreRegisteredAsLocalPersonsAndCancelled()
+        {
+            using (var db = _host.Open())
+                db.ExecuteSql("insert into KURSE (NR, TITEL, TEIL_MAX, TEIL_AKT) values ('K3802', 'Töpfern', 12, 0)");
+            var course = BookingJobHost.Course("K3802");
+            _host.Call(new PublishCooperationCourse { Session = BookingJobHost.Session(BookingJobHost.Person(1), UserAccountRole.Branch), CourseId = course });
+            CooperationRegistration Reg(int nr, string name, RegistrationLevel level) => new CooperationRegistration
+            {
+                PersonId = new GlobalId("8", GlobalId.PersonType, (900 + nr).ToString()), RegistrationId = new GlobalId("8", GlobalId.InternalRegistrationsType, (5000 + nr).ToString()),
+                RegistrationLevel = level, FirstName = "Anna", LastName = name, Email = name + "@sued.example",
+            };
+            ProcessMasterCourseRegistrations Report(params CooperationRegistration[] registrations) => new ProcessMasterCourseRegistrations
+            {
+                CooperationParticipants = new List<CooperationParticipant> { new CooperationParticipant { VendorId = 8, VendorName = "VHS Süd", MasterVendorId = 7, MasterCourseId = course, Registrations = registrations.ToList() } },
+            };
+
+            _host.Call(Report(Reg(1, "Albers", RegistrationLevel.Normal), Reg(2, "Brandt", RegistrationLevel.Normal)));
+            _host.Call(Report(Reg(1, "Albers", RegistrationLevel.Normal), Reg(2, "Brandt", RegistrationLevel.Cancelled)));
+
+            const string registered = "select count(*) from BELEGUNG b join TEILNEHM t on t.NR = b.TNR where b.KNR = 'K3802' and t.EMAIL_ANZEIGE = @mail and b.STATUS_1 = @status";
+            Assert.Equal(1, Scalar(registered, new { mail = "Albers@sued.example", status = "A" }));
+            Assert.Equal(1, Scalar(registered, new { mail = "Brandt@sued.example", status = "S" }));
+            Assert.Equal(1, Scalar("select TEIL_AKT from KURSE where NR = 'K3802'"));
+        }
+
+        [Fact]
         public void Job40_DocumentUploadedForALecturerIsListedAndReadBack()
         {
             using (var db = _host.Open())
