@@ -146,6 +146,7 @@ namespace cyvivan.Connect.ServiceInterface
                     // Booking was already placed at payment only without reservation (in shopping cart)
                     var sendBookingConfirmationAtEpayment = ConfigurationManager.Settings.NotificationOptions.SendBookingConfirmationAtPayment;
                     AcceptEpayment(order, request.Epayment, validateEpayment: true, order.Id, sendBookingConfirmationAtEpayment);
+                    OrderRepository.SaveOrder(DbContext, order);
                     return new AcceptPaymentResponse
                     {
                         Order = order.ToOrder(),

@@ -141,6 +141,9 @@ namespace Backend.Tests.Jobs
             Assert.Null(accepted.ResponseStatus);
             Assert.Equal(80m, Scalar<decimal>("select sum(z.BETRAG) from ZAHLUNG z join BELEGUNG b on b.ID = z.BELEGID where b.TNR = 2401 and z.SOLL_IST = 'I'"));
             Assert.Equal(0m, Scalar<decimal>("select BET_OFFEN from BELEGUNG where TNR = 2401"));
+            // The stored order keeps the payment.
+            Assert.Equal("T2401", _host.Call(new GetOrder { Session = BookingJobHost.Session(user), OrderId = order.OrderId }).Order.PaymentDetails.EpaymentTransaction?.TransactionId);
+            Assert.Equal("Completed", Scalar<string>("select PaymentStatus from ITEM_ORDERS where OrderId = @id", new { id = order.OrderId }));
         }
 
         [Fact]
