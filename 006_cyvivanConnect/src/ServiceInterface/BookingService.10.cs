@@ -336,6 +336,7 @@ namespace cyvivan.Connect.ServiceInterface
 					{
 						try
 						{
+							DbContext.Connection.LoadReferences(order);
 							var userAccount = UserAccountRepository.GetUserAccountById(DbContext, order.UserAccountId);
 							var existingBankAccount = userAccount.BankAccounts.IsNullOrEmpty() ? null : userAccount.BankAccounts.FirstOrDefault(x => x.IsSame(datacontext.Order.BankAccount));
 

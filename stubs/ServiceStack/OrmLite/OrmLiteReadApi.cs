@@ -105,6 +105,9 @@ namespace ServiceStack.OrmLite
 
         private static readonly MethodInfo ExecListMethod = typeof(OrmLiteReadApi).GetMethod(nameof(ExecList), BindingFlags.Static | BindingFlags.NonPublic);
 
+        /// <summary>Fills the [Reference] child lists of one row read without them.</summary>
+        public static void LoadReferences<T>(this IDbConnection dbConn, T instance) => dbConn.LoadReferences(new List<T> { instance });
+
         /// <summary>Fills each [Reference] List&lt;Child&gt; of the parents with the children whose key points at them.</summary>
         internal static void LoadReferences<T>(this IDbConnection db, List<T> parents)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using cyvivan.Connect.ServiceModel;
+using ServiceStack;
 using ServiceStack.OrmLite;
 using Backend.Tests.Service;
 using Xunit;
@@ -217,6 +218,27 @@ namespace Backend.Tests.Jobs
 
             Assert.Contains(stats, x => x.BookingStatus == BookingStatus.Completed && !x.Guest && x.Count > 0);
             Assert.DoesNotContain(errors ?? new List<ExtendedOrder>(), x => x.OrderId == order.OrderId);
+        }
+
+        [Fact]
+        public void Job28_DebitOrderWithoutBankAccountIdIsRepairedFromItsMail()
+        {
+            var (user, course) = Seed(2802);
+            using (var db = _host.Open())
+                db.ExecuteSql("insert into STAMMBV (id, typ, nr, iban, lfd) values (2802, 'T', 2802, 'DE89370400440532013000', 1)");
+            var order = OrderOf(user, course);
+            order.PaymentDetails = new PaymentDetails { PaymentMethod = PaymentMethod.debit, BankAccountId = "2802" };
+            _host.Call(new PlaceOrder { Session = BookingJobHost.Session(user), Order = order });
+            // The stored order lost its account id; its confirmation mail still holds the account.
+            using (var db = _host.Open())
+                db.ExecuteSql("update ITEM_ORDERS set PaymentDetails = '{PaymentMethod:debit,BankAccountId:0}' where OrderId = @id", new { id = order.OrderId });
+
+            _host.Call(new FixCorruptBankData());
+            var fixedData = _host.LastBody.FromJson<FixCorruptBankDataResponse>();
+
+            Assert.Equal((1, 0), (fixedData.ExistingBankAccountsCount, fixedData.Errors));
+            Assert.Equal("{PaymentMethod:debit,BankAccountId:2802}", Scalar<string>("select PaymentDetails from ITEM_ORDERS where OrderId = @id", new { id = order.OrderId }));
+            Assert.Equal(1, Scalar("select count(*) from ITEM_ATTS a join ITEM_ORDERDETAILS d on d.Id = a.OrderDetailsId join ITEM_ORDERS o on o.Id = d.OrderId where o.OrderId = @id", new { id = order.OrderId }));
         }
     }
 }
