@@ -120,12 +120,18 @@ namespace cyvivan.Connect.LISSY
             }
         }
 
-        /// <summary>Inserts new dates (id 0), updates the others of the course and sets the course's begin and end.</summary>
+        /// <summary>Deletes the dates marked delete, inserts new dates (id 0), updates the others of the course and sets the course's begin, end and TAGE from the dates that stay.</summary>
         private static void SaveCourseDates(IOrmLiteDbContext dbContext, KURS kurs, List<CourseDate> dates)
         {
             var termine = new List<TERMINE>();
             foreach (var date in dates)
             {
+                if (date.DbChangeAction == DbChangeAction.delete)
+                {
+                    dbContext.Connection.Delete<OBJ2TERMIN>(x => x.SID == kurs.Id && x.TID == date.Id);
+                    dbContext.Connection.Delete<TERMINE>(x => x.Id == date.Id && x.SID == kurs.Id);
+                    continue;
+                }
                 var termin = date.Id > 0 ? dbContext.Connection.Single<TERMINE>(x => x.Id == date.Id && x.SID == kurs.Id) : null;
                 var isNew = termin == null;
                 termin = termin ?? new TERMINE { Id = dbContext.GetNextId(2), SID = kurs.Id, DBK = 1, INTERNAL = 0, INFO = $"{kurs.KNR}, {kurs.TITEL1}".Truncate(248), ROWID = Guid.NewGuid() };

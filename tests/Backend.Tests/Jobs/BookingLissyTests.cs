@@ -66,6 +66,35 @@ namespace Backend.Tests.Jobs
         }
 
         [Fact]
+        public void Job37_StaffDeletesADateAndAddsAnotherAndTheCourseBeginsWithTheNewOne()
+        {
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into KURS (KURS_ID, KNR, TITEL1, STATUS, TN_MAX, TN_IST, TN_WL, BEGINN_D) values (5103, '5103-1', 'Weihnachtsbacken', 'geplant', 10, 0, 0, '2030-12-24')");
+                db.ExecuteSql("insert into TERMINE (ID, SID, DBK, START, END, INTERNAL) values (5114, 5103, 1, '2030-12-24 10:00', '2030-12-24 12:00', 0)");
+                db.ExecuteSql("insert into OBJ2TERMIN (SID, TID, INTERNAL) values (5103, 5114, 0)");
+            }
+            var staff = BookingJobHost.Session(new GlobalId(BookingJobHost.Vendor, GlobalId.StafferType, "1"), UserAccountRole.Branch);
+
+            var course = _host.Call(new UpdateCourseDetails
+            {
+                Session = staff,
+                Course = new CourseDetails
+                {
+                    CourseId = "5103", GlobalId = BookingJobHost.Course(5103), Title = "Silvesterbacken", MaxAttend = 10, Dates = new List<CourseDate>
+                    {
+                        new CourseDate { Id = 5114, DbChangeAction = DbChangeAction.delete },
+                        new CourseDate { StartDate = new DateTime(2030, 12, 31, 10, 0, 0), EndDate = new DateTime(2030, 12, 31, 13, 0, 0), DbChangeAction = DbChangeAction.insert },
+                    },
+                },
+            }).Course;
+
+            Assert.Equal(new DateTime(2030, 12, 31), Assert.Single(course.Dates).StartDate?.ToLocalTime().Date);
+            Assert.Equal(0, Scalar("select count(*) from TERMINE where ID = 5114") + Scalar("select count(*) from OBJ2TERMIN where TID = 5114"));
+            Assert.Equal(1, Scalar("select count(*) from KURS where KURS_ID = 5103 and TAGE = 1 and BEGINN_D = '2030-12-31'"));
+        }
+
+        [Fact]
         public void Job39_OrganizerCreatesACourseAndListsItsCourses()
         {
             using (var db = _host.Open())
