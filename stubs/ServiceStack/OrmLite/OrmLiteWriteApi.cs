@@ -92,14 +92,15 @@ namespace ServiceStack.OrmLite
         /// <summary>Saves each object; returns how many were inserted.</summary>
         public static int SaveAll<T>(this IDbConnection dbConn, IEnumerable<T> objs) => objs.Count(o => dbConn.Save(o));
 
-        /// <summary>Deletes the rows whose every column equals the object's value.</summary>
+        /// <summary>Deletes the rows whose every column equals the object's value (IS NULL where the value is null).</summary>
         public static int Delete<T>(this IDbConnection dbConn, T allFieldsFilter)
         {
             var dialect = dbConn.GetDialectProvider();
             var modelDef = ModelDefinition<T>.Definition;
             using (var cmd = dbConn.CreateCommand())
             {
-                var where = AddFieldParams(cmd, dialect, modelDef.FieldDefinitions);
+                var isNull = modelDef.FieldDefinitions.ToLookup(f => f.GetValue(allFieldsFilter) == null);
+                var where = AddFieldParams(cmd, dialect, isNull[false]).Concat(isNull[true].Select(f => $"{dialect.GetQuotedColumnName(f.FieldName)} IS NULL"));
                 cmd.CommandText = $"DELETE FROM {dialect.GetQuotedTableName(modelDef)} WHERE {string.Join(" AND ", where)}";
                 dialect.SetParameterValues<T>(cmd, allFieldsFilter);
                 return cmd.ExecuteNonQuery();

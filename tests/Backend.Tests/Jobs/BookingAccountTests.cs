@@ -68,6 +68,18 @@ namespace Backend.Tests.Jobs
         }
 
         [Fact]
+        public void Job30_DeletedAccountCanNoLongerLogIn()
+        {
+            var user = Seed(3002);
+            _host.Call(new Login { UserName = "anna3002@example.org", Password = "geheim" });
+
+            _host.Call(new DeleteUserAccount { Session = BookingJobHost.Session(user), UserAccountId = user });
+            var (_, login) = _host.Send(new Login { UserName = "anna3002@example.org", Password = "geheim" });
+
+            Assert.Equal("Unauthorized", login.ResponseStatus?.ErrorCode);
+        }
+
+        [Fact]
         public void Job31_SettingsOfAGroupAreStoredReadAndDeleted()
         {
             var user = Seed(3101);
