@@ -2621,3 +2621,6 @@ WHERE (c.LOGID IS NULL OR c.LOGID <= 0)
 
 -- VERSION: the LISSY version this schema stands for (GetLissyDbVersion, IsLissyNetV20*; course variations need 20.4.1)
 INSERT INTO VERSION (VERSION_ID, VERSION_BEZ) VALUES (1, '20.4.1');
+
+-- ERTRAG: the counter-booking fee type of a voucher purchase, found by its fixed ROWID (Constants.Ertrag.GegenbuchungRowId)
+INSERT INTO ERTRAG (ERTRAG_ID, ERTRAG_BEZ, ROWID) VALUES (1, 'Gegenbuchung', '44EB0C26-38F9-4416-9896-3E990C1D2102');
