@@ -344,9 +344,6 @@ namespace cyvivan.Connect.LISSY
                 throw new Exception("Das Guthaben reicht zur Bezahlung der Anmeldung nicht aus.");
             var kurs = dbContext.Connection.SingleById<KURS>(anm.KURS_ID);
             dbContext.PayWithCredits(anm, $"{kurs?.KNR} {kurs?.TITEL1}".Trim(), dbContext.GetErtrag2AnmeldDetails(internalRegId, false).ToArray());
-            // PayWithCredits books without saving the totals; the credit is read from the credits account's REST.
-            dbContext.ComputeTotals(anm.Id, true);
-            dbContext.ComputeTotals(dbContext.GetCreditsAccount(anm).Id, true);
         }
 
         private static int GetTeilnId(IOrmLiteDbContext dbContext, GlobalId personId)

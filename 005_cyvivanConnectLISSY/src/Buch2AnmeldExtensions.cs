@@ -243,7 +243,7 @@ namespace cyvivan.Connect.LISSY
                 // The account is charged with mirrored bookings before totals are recomputed, all
                 // inside one transaction.
                 db.ChargeCreditsAccount(creditAnm, courseDescription, transferB2as);
-                db.ComputeTotals(anm.Id);
+                db.ComputeTotals(anm.Id, true);
                 ts.Commit();
             }
         }
@@ -280,7 +280,7 @@ namespace cyvivan.Connect.LISSY
                 }
                 ts.Commit();
             }
-            dbContext.ComputeTotals(creditAnm.Id);
+            dbContext.ComputeTotals(creditAnm.Id, true);
         }
 
         /// <summary>

@@ -112,6 +112,45 @@ namespace Backend.Tests.Jobs
             Assert.Equal(0, Scalar("select REST from ANMELDUNG where KURS_ID = 2490 and TEILN_ID = 2401 and STATUS = 'Ausgestellt'"));
         }
 
+        /// <summary>Job 21: a voucher of 100 EUR, bought with an order, pays an 80 EUR course and 20 EUR of a 120 EUR one; then it has no credit left.</summary>
+        [Fact]
+        public void Job21_AVoucherPaysNoMoreThanItsCredit()
+        {
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into TEILNEHMER_DATA (TEILN_ID) values (2101)");
+                db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, TEILN_ID, VORNAME, NAME, EMAIL) values (2101, 2101, 'Anna', 'Gutschein', 'anna2101@example.org')");
+                db.ExecuteSql("insert into KURS (KURS_ID, KNR, TITEL1, KURSTYP, STATUS, TN_MAX, TN_IST, TN_WL, BEGINN_D) values (2110, 'GS-100', 'Gutschein', 'Gutschein', 'geplant', 99, 0, 0, @start), (2180, '21-80', 'Töpfern', null, 'geplant', 9, 0, 0, @start), (2120, '21-120', 'Yoga', null, 'geplant', 9, 0, 0, @start)", new { start = DateTime.Today.AddMonths(2) });
+                db.ExecuteSql("insert into WEB (web_id, sid, freigabe, anmeldung) values (2110, 2110, 'J', 'J'), (2180, 2180, 'J', 'J'), (2120, 2120, 'J', 'J')");
+                db.ExecuteSql("insert into ERTRAG (ERTRAG_ID, ERTRAG_BEZ, ertrag_neutral) values (2111, 'Kursgebühr', 'N')");
+                db.ExecuteSql("insert into ERTRAG2KURS (ERTRAG2KURS_ID, KURS_ID, ERTRAG_ID, PREIS, EBAS, STATUS) values (2112, 2110, 2111, 100, 1, 'Zugeordnet'), (2182, 2180, 2111, 80, 1, 'Zugeordnet'), (2122, 2120, 2111, 120, 1, 'Zugeordnet')");
+                // Above job 24's range (2493): of two ranges of one name the lower id is read.
+                db.ExecuteSql("insert into NR (NR_ID, NR_NAME, NR_SEQ) values (2599, 'Gutscheinnummer', 100)");
+            }
+            var user = BookingJobHost.Person(2101);
+            PlaceOrder Order(int course, List<Coupon> coupons, decimal? value = null) => new PlaceOrder { Session = BookingJobHost.Session(user), Order = new Order
+            {
+                UserAccountId = user, BillToAddressId = user, PaymentDetails = new PaymentDetails { PaymentMethod = PaymentMethod.banktransfer }, RedeemedCoupons = coupons,
+                OrderDetails = new List<OrderDetail> { new OrderDetail { CourseId = BookingJobHost.Course(course), Type = value == null ? OrderDetailType.Course : OrderDetailType.Coupon, CouponValue = value, Attendants = new List<Attendant> { new Attendant(user) } } },
+            } };
+
+            _host.Call(Order(2110, null, 100));
+            cyvivan.Connect.LISSY.Entities.GUTSCHEIN bought;
+            using (var db = _host.Open())
+                bought = db.Single<cyvivan.Connect.LISSY.Entities.GUTSCHEIN>("select g.* from GUTSCHEIN g join ANMELDUNG a on a.ANMELD_ID = g.KAUF_ANMELD_ID where a.KURS_ID = 2110");
+            var voucher = new ValidateCoupon { CouponNumber = bought.NR, CouponCode = bought.CODE };
+            var coupons = new List<Coupon> { new Coupon { Number = bought.NR, VerificationCode = bought.CODE } };
+            _host.Call(Order(2180, coupons));
+            var left = _host.Call(voucher).Coupon.RemainingCredit;
+            var second = _host.Call(Order(2120, coupons)).Order.TotalFees;
+            _host.Send(voucher);
+
+            Assert.Equal(20m, left);
+            Assert.Equal(0, Scalar("select REST from ANMELDUNG where KURS_ID = 2180"));
+            Assert.Equal(new decimal?[] { 20m, 100m }, new[] { second.AmountPaid, second.TotalFee });
+            Assert.Contains("CouponNoFundsLeft", _host.LastBody);
+        }
+
         /// <summary>An administrator's hook file SqlTemplates/Hooks/LISSY/MSSQL/QUERY_01_OnPlaceOrder.sql runs after each order with its id (@Id).</summary>
         [Fact]
         public void PlaceOrderRunsTheOnPlaceOrderHookFile()
