@@ -9,12 +9,15 @@ namespace cyvivan.Connect.LISSY
     {
         /// <summary>
         /// A voucher of a fixed amount, bought by the registration belegId: its credit is held on a
-        /// registration of the person in the voucher course; the note names the recipient.
+        /// registration of the person in the voucher course, booked there as a purchase books it
+        /// (its first booking is the issued amount); the note names the recipient.
         /// </summary>
         public Coupon CreateCoupon(IOrmLiteDbContext dbContext, decimal amount, string recipient, string note, int belegId, GlobalId personId)
         {
             var couponCourse = dbContext.GetOrCreateCouponCourse();
             var guthaben = CreateCouponRegistration(dbContext, couponCourse, amount, new InternalAttendant { PersonId = personId });
+            dbContext.Connection.Save(new BUCH2ANMELD { Id = dbContext.GetNextId(1), ANMELD_ID = guthaben.Id, TEIL_ID = guthaben.TEILN_ID, KONTO_ID = 0, ROWID = Guid.NewGuid(),
+                DATUM = DateTime.Today, ZAHLFORM = "Gutschein", INFO = note, BETRAG = amount, BPERSON = "WS" });
             var couponEntity = new Entities.GUTSCHEIN
             {
                 ID = dbContext.GetNextId(1),

@@ -114,7 +114,7 @@ namespace Backend.Tests.Jobs
             Assert.Equal("Lesung im Park", Assert.Single(courses).Title);
         }
 
-        /// <summary>Job 24: 25 EUR on the credits account (GUTHABEN_TN) become a voucher of the conversion course 2490; a person without credit gets none.</summary>
+        /// <summary>Job 24: 25 EUR on the credits account (GUTHABEN_TN) become a voucher of the conversion course 2490 that validates with its credit; a person without credit gets none.</summary>
         [Fact]
         public void Job24_ConvertBalanceToCouponPaysTheVoucherWithTheCredit()
         {
@@ -133,9 +133,11 @@ namespace Backend.Tests.Jobs
             ConvertBalanceToCoupon Convert(int person) => new ConvertBalanceToCoupon { Session = BookingJobHost.Session(BookingJobHost.Person(person), UserAccountRole.PortalUser), UserAccountId = BookingJobHost.Person(person) };
 
             var coupon = _host.Call(Convert(2401)).Coupon;
+            var validated = _host.Call(new ValidateCoupon { CouponNumber = coupon.Number, CouponCode = coupon.VerificationCode }).Coupon;
             _host.Send(Convert(2402));
 
             Assert.Equal(("101", 25m), (coupon.Number, coupon.TotalCredit));
+            Assert.Equal((25m, 25m), (validated.TotalCredit, validated.RemainingCredit));
             Assert.Contains("Es gibt kein Guthaben zur Umwandlung.", _host.LastBody);
             Assert.Equal(0, Scalar("select REST from ANMELDUNG where ANMELD_ID = 2481"));
             Assert.Equal(0, Scalar("select REST from ANMELDUNG where KURS_ID = 2490 and TEILN_ID = 2401 and STATUS = 'Ausgestellt'"));
@@ -153,8 +155,8 @@ namespace Backend.Tests.Jobs
                 db.ExecuteSql("insert into WEB (web_id, sid, freigabe, anmeldung) values (2110, 2110, 'J', 'J'), (2180, 2180, 'J', 'J'), (2120, 2120, 'J', 'J')");
                 db.ExecuteSql("insert into ERTRAG (ERTRAG_ID, ERTRAG_BEZ, ertrag_neutral) values (2111, 'Kursgebühr', 'N')");
                 db.ExecuteSql("insert into ERTRAG2KURS (ERTRAG2KURS_ID, KURS_ID, ERTRAG_ID, PREIS, EBAS, STATUS) values (2112, 2110, 2111, 100, 1, 'Zugeordnet'), (2182, 2180, 2111, 80, 1, 'Zugeordnet'), (2122, 2120, 2111, 120, 1, 'Zugeordnet')");
-                // Above job 24's range (2493): of two ranges of one name the lower id is read.
-                db.ExecuteSql("insert into NR (NR_ID, NR_NAME, NR_SEQ) values (2599, 'Gutscheinnummer', 100)");
+                // Above job 24's range (2493), as of two ranges of one name the lower id is read; other numbers than job 24's voucher.
+                db.ExecuteSql("insert into NR (NR_ID, NR_NAME, NR_SEQ) values (2599, 'Gutscheinnummer', 200)");
             }
             var user = BookingJobHost.Person(2101);
             PlaceOrder Order(int course, List<Coupon> coupons, decimal? value = null) => new PlaceOrder { Session = BookingJobHost.Session(user), Order = new Order
