@@ -190,8 +190,8 @@ namespace cyvivan.Connect.MessageService
 											{
 												p.Request
 											}, p => p.Id == envelope.Id);
-											encr.Decrypt();
 										}
+										encr.Decrypt();
 									}
 
 									messages.Add(new SqlRequestMessage
