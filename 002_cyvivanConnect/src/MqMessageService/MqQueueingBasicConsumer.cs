@@ -71,7 +71,7 @@ namespace cyvivan.Connect.MqMessageService
                         {
                             s_log.Error("Could not send response to mq server!", ex);
                             Model.BasicAck(request.DeliveryTag, false);
-                            throw;
+                            return;
                         }
                     }
                 }
