@@ -8,9 +8,9 @@ namespace cyvivan.Connect.ServiceModel
         public static TResponse GetResponse<TRequest, TResponse>(this IMessageQueueClient mqClient, TRequest request)
             where TRequest : IReturn<TResponse>
         {
-            // The reply queue is the response type's in-queue, so the reply is read from that
-            // shared queue rather than matched to this request.
-            var replyTo = QueueNames<TResponse>.In;
+            // The reply queue is a temporary queue for this call, so only this request's reply
+            // is read from it.
+            var replyTo = mqClient.GetTempQueueName();
             var reqMsg = new Message<TRequest>(request) {ReplyTo = replyTo};
             mqClient.Publish(reqMsg);
             // Blocks until a message arrives on the reply queue; it is acknowledged before its

@@ -66,6 +66,8 @@ namespace ServiceStack.Messaging
         /// <summary>Waits for the next message of the queue; null when timeOut passes first.</summary>
         IMessage<T> Get<T>(string queueName, TimeSpan? timeOut = null);
         void Ack(IMessage message);
+        /// <summary>A new queue name of the client's own, for one call's reply.</summary>
+        string GetTempQueueName();
     }
 
     /// <summary>The queue names of a message type: mq:{TypeName}.inq.</summary>
