@@ -214,6 +214,9 @@ namespace cyvivan.Connect {
         /// </summary>
         public override string GetQuotedValue(object value, Type fieldType) {
             if (fieldType == typeof(GlobalId)) {
+                if (value == null) {
+                    return "NULL";
+                }
                 var gbId = (GlobalId)value;
                 if (string.IsNullOrEmpty(gbId.LocalId)) {
                     return "NULL";
@@ -235,12 +238,7 @@ namespace cyvivan.Connect {
                 } else if (fieldType == typeof(float?) || fieldType == typeof(float)) {
                     newValue = ((float)value).ToString(CultureInfo.InvariantCulture);
                 }
-                // Values longer than 20 characters are cut, e.g. a 25-character double string
-                // keeps only its first 20 characters.
-                if (newValue.Length > 20)
-                    return newValue.Substring(0, 20);
-                else
-                    return newValue;
+                return newValue;
             } else
                 return base.GetQuotedValue(value, fieldType);
         }
