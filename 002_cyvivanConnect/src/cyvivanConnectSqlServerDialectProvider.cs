@@ -22,6 +22,9 @@ namespace cyvivan.Connect {
             // Empty LocalId writes SQL NULL; otherwise the LocalId is quoted in place of the
             // GlobalId.
             if (fieldType == typeof(GlobalId)) {
+                if (value == null) {
+                    return "NULL";
+                }
                 var gbId = (GlobalId)value;
                 if (string.IsNullOrEmpty(gbId.LocalId)) {
                     return "NULL";
