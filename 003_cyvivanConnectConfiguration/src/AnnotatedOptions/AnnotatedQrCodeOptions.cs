@@ -80,7 +80,7 @@ namespace cyvivan.Connect.Configuration.AnnotatedOptions
         /// compile-time reference to the type the strings name.
         /// </summary>
         [Description("Liste der Felder in QR-Code in korrekter Reihenfolge")]
-        [Editor("System.Windows.Forms.Design.StringCollectionEditor, System.Design", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+        [Editor("System.ComponentModel.Design.CollectionEditor, System.Design", "System.Drawing.Design.UITypeEditor, System.Drawing")]
         public override List<SepaMandateFieldMapping> SepaMandateFields { get; set; } = new List<SepaMandateFieldMapping>();
 
         /// <summary>
