@@ -123,8 +123,9 @@ namespace cyvivan.Connect
 
         public static Task ExecuteAsyncWitchCancellation(Action<CancellationToken> work, Action<Task> completedUIWork)
         {
-            // The token is fetched when the task body starts, not when the task is created.
-            Task task = new Task(() => work(CancellationToken));
+            // The token is fetched when the task is created, before the task body starts.
+            CancellationToken token = CancellationToken;
+            Task task = new Task(() => work(token));
             if (completedUIWork != null)
             {
                 // If the constructing thread has a SynchronizationContext, 
@@ -139,7 +140,8 @@ namespace cyvivan.Connect
         public static Task<T> ExecuteAsyncWitchCancellation<T>(
             Func<CancellationToken, T> work, Action<Task<T>> completedUIWork)
         {
-            Task<T> task = new Task<T>(() => work(CancellationToken));
+            CancellationToken token = CancellationToken;
+            Task<T> task = new Task<T>(() => work(token));
             if (completedUIWork != null)
             {
                 // If the constructing thread has a SynchronizationContext, 
