@@ -119,8 +119,8 @@ namespace cyvivan.Connect.Privoria
                             }
                     }
 
-                    // Starts at 0 and stays 0 when no reason row matches newStatus.
-                    int? att_nstage = 0;
+                    // Starts at null and stays null when no reason row matches newStatus.
+                    int? att_nstage = null;
                     AttendanceReason att_reasons = null;
                     if (reasons.Length > 0)
                         att_reasons = (from rea in reasons where rea.Code == newStatus select rea).FirstOrDefault();
@@ -172,8 +172,7 @@ namespace cyvivan.Connect.Privoria
                     }
                     else
                     {
-                        // Because att_nstage starts at 0 and is never set to null, this branch
-                        // always runs and writes stage 0 when no reason matched.
+                        // This branch runs only when a reason row matched and supplied a stage.
                         if (att_nstage != null)           // verbleibstatus teilgenommen persoon wurde ins Archiv verschoben;
                         {
                             a.ANW.NSTUFE = att_nstage;       // Teilnahmestatus = Person ist angemeldet, verschoben ins Archiv nicht teilgenommen
@@ -204,8 +203,8 @@ namespace cyvivan.Connect.Privoria
             // level.
             var db = (PrivoriaDbContext)dbContext;
 
-            // SingleOrDefault returns null when the course has no qualifying rows, and the code
-            // after this query then fails on CourseDates.
+            // SingleOrDefault returns null when the course has no qualifying rows; an empty
+            // result is returned then.
             var dbCourseDateAttendances = (from c in db.Kurse
                                            where c.ID == courseId
                                            join kt in db.KursTermin on c.ID equals kt.KID
@@ -270,6 +269,13 @@ namespace cyvivan.Connect.Privoria
                                                                                 }
                                                               })
                                            }).SingleOrDefault();
+
+            if (dbCourseDateAttendances == null)
+                return new CourseAttendances()
+                {
+                    CourseDates = new cyvivan.Connect.ServiceModel.CourseDate[0],
+                    Attendances = new CourseAttendee[0]
+                };
 
             // Loads all participants, then keeps the first record per PNR.
             var lstWitness = dbContext.Connection.Select<Participant>().ToList();
