@@ -694,6 +694,10 @@ namespace cyvivan.Connect.Privoria
                                 {
                                     regularInvoice.BETRAG += discountedFee.BETRAG;
                                     belegung.Zahlungen.Remove(discountedFee);
+                                    if (createInvoice)
+                                    {
+                                        dbContext.Connection.DeleteById<ZAHLUNG>(discountedFee.ID);
+                                    }
                                 }
                             }
 
@@ -1506,9 +1510,9 @@ namespace cyvivan.Connect.Privoria
             decimal totalBelegungKursKostenBetragGut = 0.0m;
             foreach (var sollZahlung in zahlungen.Where(z => z.SOLL_IST == "S" && OffenerSollBetrag(z, zahlungen) > 0))
             {
-                // The cap is the full debit amount, not the amount still open on it. Earlier
-                // partial payments on the same entry are not subtracted here.
-                decimal amountGut = Math.Min(sollZahlung.BETRAG.Value, balance);
+                // The cap is the amount still open on the debit entry, so earlier partial
+                // payments on the same entry are subtracted here.
+                decimal amountGut = Math.Min(OffenerSollBetrag(sollZahlung, zahlungen), balance);
                 if (amountGut > 0.001m)
                 {
                     var sollZahlungAmtGut = sollZahlung.Clone();
@@ -1531,12 +1535,13 @@ namespace cyvivan.Connect.Privoria
 
                     totalBelegungKursKostenBetragGut += amountGut;
                     balance -= amountGut;
-                    // The changed BET_OFFEN of the registration is never saved in this method.
+                    // The changed BET_OFFEN of the registration is saved after the loop.
                     registration.BET_OFFEN -= amountGut;
                     registration.BET_OFFEN = Math.Round(registration.BET_OFFEN.Value, 2);
                 }
             }
 
+            dbContext.Connection.Update(registration);
             CreateGuthabenEntry(dbContext, userAccountId, registration.KNR, totalBelegungKursKostenBetragGut);
             UpdateUserBalance(dbContext, userAccountId);
         }

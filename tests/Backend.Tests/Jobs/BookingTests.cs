@@ -241,4 +241,42 @@ namespace Backend.Tests.Jobs
             Assert.Equal(1, Scalar("select count(*) from ITEM_ATTS a join ITEM_ORDERDETAILS d on d.Id = a.OrderDetailsId join ITEM_ORDERS o on o.Id = d.OrderId where o.OrderId = @id", new { id = order.OrderId }));
         }
     }
+
+    /// <summary>Job 24 on a running Privoria service whose credit converts to vouchers of the course K2490.</summary>
+    [Collection(ServiceHostTests.Collection)]
+    public class BookingCouponTests : IClassFixture<BookingCouponTests.Host>
+    {
+        public sealed class Host : BookingJobHost
+        {
+            public Host() : base(TestDatabases.CreatePrivoria("jobs_booking_coupon"), configure: s => s.UserAccountOptions = new UserAccountOptions { OrderRetentionYears = 2, BalanceConversionCouponCourseId = "K2490" }) { }
+        }
+
+        private readonly Host _host;
+
+        public BookingCouponTests(Host host)
+        {
+            _host = host;
+        }
+
+        /// <summary>Job 24: 25 EUR of credit (TEILNEHM.GUTHABEN and its entry on the credit account) become a voucher whose registration the credit pays in full.</summary>
+        [Fact]
+        public void Job24_ConvertBalanceToCouponPaysTheVoucherWithTheCredit()
+        {
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into TEILNEHM (NR, NAME, VORNAME, GUTHABEN) values (2402, 'Guthaben', 'Anna', 25)");
+                db.ExecuteSql("insert into KOMMUNIKATION (ID, NR, Typ, Art, Wert) values (2402, 2402, 'T', 'E', 'anna2402@example.org')");
+                db.ExecuteSql("insert into ZAHLUNG (ID, TNR, TYP, ART, SOLL_IST, BELEGID, TEXT, BETRAG, DP) values (SEQ_GEN_ZAHLUNG.nextval, 2402, 'T', 'G', '', 0, 'Guthaben aus Abmeldung', 25, 'F')");
+                db.ExecuteSql("insert into KURSE (NR, TITEL, TEIL_MAX, TEIL_AKT) values ('K2490', 'Gutschein aus Guthaben', 999, 0)");
+                db.ExecuteSql("insert into KURS_GEB (KNR, BEZEICHNUNG, GEBUEHR, SCHLUESSEL) values ('K2490', 'Gutschein', 0, 1)");
+            }
+            var user = BookingJobHost.Person(2402);
+
+            var coupon = _host.Call(new ConvertBalanceToCoupon { Session = BookingJobHost.Session(user, UserAccountRole.PortalUser), UserAccountId = user }).Coupon;
+
+            Assert.Equal(25m, coupon.TotalCredit);
+            using (var db = _host.Open())
+                Assert.Equal(0m, db.Scalar<decimal>("select BET_OFFEN from BELEGUNG where KNR = 'K2490' and TNR = 2402"));
+        }
+    }
 }
