@@ -199,13 +199,13 @@ namespace cyvivan.Connect.Privoria
                 {
                     record = dbContext.Connection.Single<DAT_DOC>(
                         d => d.Typ == "D_K" && d.Knr == request.OwnerId.LocalId && d.DatNamDok == request.Filename &&
-                             d.PfadDok == destDirPath);
+                             (d.PfadDok == file.DirectoryName || d.PfadDok == destDirPath));
                 }
                 else
                 {
                     record = dbContext.Connection.Single<DAT_DOC>(
                         d => d.Typ == MappingHelpers.ToDatDocType(request.OwnerType) && d.Nr == request.OwnerId.LocalId &&
-                             d.DatNamDok == request.Filename && d.PfadDok == destDirPath);
+                             d.DatNamDok == request.Filename && (d.PfadDok == file.DirectoryName || d.PfadDok == destDirPath));
                 }
             }
 
