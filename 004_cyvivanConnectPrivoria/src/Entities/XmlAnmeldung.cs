@@ -230,7 +230,7 @@ namespace cyvivan.Connect.Privoria.Entities
 
                 // Only with this payment method is the paying account holder written as a
                 // differing payer on the course.
-                if (paymentMethod == PaymentMethod.Accountant)
+                if (paymentMethod == PaymentMethod.Accountant && kursAnm != null && mainPersonBank != null && receiverBank != null)
                 {//Abweichender Zahler
                     FillAbwBankInformation(kursAnm, mainPersonBank, receiverBank);
                 }
@@ -253,7 +253,7 @@ namespace cyvivan.Connect.Privoria.Entities
                     var orderDetail = singleOrderDetailInfo.OrderDetail;
 
                     var odMainPersonId = orderDetail.Attendants
-                        .FirstOrDefault(a => a.PersonId == mainPerson.PersonId);
+                        ?.FirstOrDefault(a => a.PersonId == mainPerson.PersonId);
 
                     XmlAnmeldung.Kurs kursAnm = CreateCourseAndAttendants(order, orderDetail, mainPerson.PersonId);
 
