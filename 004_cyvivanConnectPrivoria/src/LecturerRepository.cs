@@ -511,12 +511,13 @@ namespace cyvivan.Connect.Privoria
                                 // subtracted, and a null EndDate makes the whole expression null.
                                 // Example: 09:00 to 12:00 with a 30-minute break gives 180 - 30 =
                                 // 150.
-                                bd.LessonTime = (short) bd.EndDate?.Subtract(bd.StartDate.Value).TotalMinutes -
+                                bd.LessonTime = (short?) bd.EndDate?.Subtract(bd.StartDate.Value).TotalMinutes -
                                                 bd.BreakTime;
 
-                                // Units are left as they are when there is no assignment or it has
-                                // no positive minutes per unit. Example: 150 / 45 = 3.33333.
-                                if(billableCourse.LecturerAssignment?.MinutesPerUnitCount > 0)
+                                // Units are left as they are when there is no lesson time, no
+                                // assignment or it has no positive minutes per unit. Example:
+                                // 150 / 45 = 3.33333.
+                                if(bd.LessonTime != null && billableCourse.LecturerAssignment?.MinutesPerUnitCount > 0)
                                 {
                                     bd.LessonUnits = Math.Round(
                                         (double)bd.LessonTime / billableCourse.LecturerAssignment.MinutesPerUnitCount,
