@@ -146,7 +146,7 @@ namespace cyvivan.Connect.Privoria
                 result.KindShort = sys.VHSKURZ;
                 result.Kind = sys.VHSLANG;
                 // ReSharper disable once PossibleNullReferenceException
-                if (sys.VHSLANG?.Contains(sys.VHSBEZ) ?? false)
+                if (sys.VHSLANG?.Contains(sys.VHSBEZ ?? string.Empty) ?? false)
                 {
                     result.Name = sys.VHSLANG;
                 }
