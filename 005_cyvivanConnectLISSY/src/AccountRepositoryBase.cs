@@ -758,7 +758,7 @@ namespace cyvivan.Connect.LISSY
 
                     if (setNewsletter != null && !StringHelper.IsNullOrEmptyAfterTrim(setNewsletter.Statement))
                     {
-                        dbContext.Connection.ExecuteNonQuery(setNewsletter.Statement, new { AdrId = user.Id.ToInt(), Wert = "J" });
+                        dbContext.Connection.ExecuteNonQuery(setNewsletter.Statement, new { AdrId = user.Id.ToInt(), Wert = user.Agreements.Newsletter.Value ? "J" : "N" });
                     }
                     else
                     {
