@@ -40,7 +40,7 @@ namespace cyvivan.Connect.LISSY
         public static int ZaehleAnmeldungen(this IOrmLiteDbContext db, int kursId)
         {
             var query = db.Connection.From<ANMELDUNG>().Where(a => a.KURS_ID == kursId && a.STATUS == "Angemeldet");
-            var result = db.Connection.Scalar<int>(query);
+            var result = (int)db.Connection.Count(query);
             return result;
         }
 
@@ -638,10 +638,6 @@ namespace cyvivan.Connect.LISSY
                     anm.SOLL = anm.SOLL.GetValueOrDefault() + (discountTarget.PREIS * discountTarget.EBAS);
                     anm.REST = anm.SOLL - anm.IST;
                 }
-
-                // update quota soll/rest
-                anm.SOLL = anm.SOLL.GetValueOrDefault() + (result.PREIS * result.EBAS);
-                anm.REST = anm.SOLL - anm.IST;
 
                 db.Connection.Update(anm);
             }

@@ -156,6 +156,7 @@ namespace ServiceStack.OrmLite
 
         public static long Count<T>(this IDbConnection dbConn) => dbConn.ExecScalar<long>(dbConn.From<T>().ToCountStatement());
         public static long Count<T>(this IDbConnection dbConn, Expression<Func<T, bool>> expression) => dbConn.ExecScalar<long>(dbConn.From<T>().Where(expression).ToCountStatement());
+        public static long Count<T>(this IDbConnection dbConn, SqlExpression<T> expression) => dbConn.ExecScalar<long>(expression.ToCountStatement());
 
         /// <summary>Select, then fill the [Reference] child lists.</summary>
         public static List<T> LoadSelect<T>(this IDbConnection dbConn, Expression<Func<T, bool>> predicate) => dbConn.LoadSelect(dbConn.From<T>().Where(predicate));
