@@ -26,7 +26,7 @@ namespace cyvivan.Connect.LISSY
 and 
 ((bankkonten.kontonummer=@ktonr and bankkonten.blz=@blz) or (bankkonten.bic=@bic and bankkonten.iban=@iban)) 
 and bankkonten.aktiv='J' and bankkonten.geloescht='N'",
-    new { ktoinName, ktoinVorname, ktonr, blz, bic, iban });
+    new { ktoinName, ktoinVorname, ktonr = ktonr?.TidyUpBankdata(), blz = blz?.TidyUpBankdata(), bic = bic?.TidyUpBankdata(), iban = iban?.TidyUpBankdata() });
 
             var d = new BankkontenInfo();
 
