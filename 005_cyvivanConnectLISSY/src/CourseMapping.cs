@@ -156,7 +156,7 @@ namespace cyvivan.Connect.LISSY
 			return new CourseStatus
 			{
 				CourseId = kurs.Id.ToString(),
-				Cancelled = kurs.STATUS.ToLower().StartsWith("a"),
+				Cancelled = kurs.STATUS?.ToLower().StartsWith("a") == true,
 				CurAttend = (int) (kurs.TN_IST ?? 0),
 				WaitingList = (int) (kurs.TN_WL ?? 0),
 				MinAttend = (int) (kurs.TN_MIN ?? 0),
