@@ -35,7 +35,7 @@ namespace cyvivan.Connect.LISSY
             doz.ThrowIfNull();
 
             // Prüfe, ob bereits vorhanden
-            var count = db.Connection.Count<DOZENT2KURS>(x => x.KURS_ID == kursId && x.DOZENT_ID == doz.Id);
+            var count = db.Connection.Count<DOZENT2KURS>(x => x.KURS_ID == kursId && x.DOZENT_ID == doz.Id && x.STATUS == "Zugeordnet");
             if (count > 0)
                 throw new InvalidOperationException("Lecturer already assigned to course!");
 
