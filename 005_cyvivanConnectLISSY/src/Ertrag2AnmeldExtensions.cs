@@ -123,11 +123,13 @@ namespace cyvivan.Connect.LISSY
 
         public static Ertrag2AnmeldDetails GetErtrag2AnmeldDetails(this IOrmLiteDbContext db, int e2aId)
         {
-            var details = db.Connection.Select<Ertrag2AnmeldDetails>(db.Connection.From<ERTRAG2ANMELD>()
+            var e2aSqlExp = db.Connection.From<ERTRAG2ANMELD>()
                 .Join<ERTRAG>((e2a, e) => e2a.ERTRAG_ID == e.Id)
-                .Where(e2a => e2a.Id == e2aId));
+                .Where(e2a => e2a.Id == e2aId);
+            var cols = db.Connection.Select<ERTRAG2ANMELD>(e2aSqlExp);
+            var ertraege = db.Connection.Select<ERTRAG>(e2aSqlExp);
 
-            return details.FirstOrDefault();
+            return cols.Count > 0 && ertraege.Count > 0 ? new Ertrag2AnmeldDetails(cols[0], ertraege[0]) : null;
         }
 
         public static FibuInfos GetFibuInfos(this IOrmLiteDbContext db, int kursId, string debitor, int teilnOrDozentId,
@@ -251,7 +253,7 @@ namespace cyvivan.Connect.LISSY
             const int ebas = 1;
             var e2aQuery = db.Connection.From<ERTRAG2ANMELD>()
                 .Where(e2a => e2a.ANMELD_ID == anmeldId)
-                .OrderBy("order by datum, ertrag2anmeld_id");
+                .OrderBy("datum, ertrag2anmeld_id");
 
             var cols = db.Connection.Select<ERTRAG2ANMELD>(e2aQuery);
             // The database ordering by date and id is the default. A custom key re-sorts in memory
@@ -486,7 +488,7 @@ namespace cyvivan.Connect.LISSY
                 fibuInfos = db.Connection.Single<FibuInfos>(
                     "SELECT KST,KT FROM teilnehmer_data WHERE teiln_id = @tid", new {tid = teilnId});
             }
-            else if (debitor == "Teilnehmer" && firmaId > 0)
+            else if ((debitor == "Firma" || debitor == "Teilnehmer") && firmaId > 0)
             {
                 fibuInfos = db.Connection.Single<FibuInfos>("SELECT KST,KT FROM firma WHERE firma_id = @fid",
                     new {fid = firmaId});
