@@ -54,9 +54,9 @@ namespace cyvivan.Connect.LISSY
                     }
                     else
                     {
-                        // Without the pivot no long-text join is added, so any ZUSATZ_TEXT column
-                        // that reads through a zt alias relies on SqlSelect providing it.
-                        sql = string.Format(metadata.SqlSelect, lstColumns, string.Empty);
+                        // Without the pivot only the long-text joins are added, so the zt aliases
+                        // used by static columns exist.
+                        sql = string.Format(metadata.SqlSelect, lstColumns, GenerateSqlLongStaticJoinExpr(metadata, columns));
                     }
                     return true;
                 }
@@ -252,7 +252,7 @@ namespace cyvivan.Connect.LISSY
             {
                 string strVal = value?.ToString() ?? "";
                 if (DateTime.TryParse(strVal, out var dtVal))
-                    return dtVal.ToLocalTime();
+                    return dtVal.Kind == DateTimeKind.Unspecified ? dtVal : dtVal.ToLocalTime();
                 return null;
             }
             else
