@@ -249,27 +249,26 @@ namespace cyvivan.Connect.LISSY {
                         });
                     e2kList.AddRange(defaultes);
                 }
-                // Only the deletions are inside the transaction; the inserts below run after the
-                // commit.
-                tx.Commit();
-            }
+                // The deletions and the inserts below run inside the same transaction.
 
-            // Zahlungsplan evaluieren
-            foreach (var e2k in e2kList.Where(x => x.Id == 0)) {
-                foreach (var scheduledE2k in this.EvalPaymentSchedule(db, kursId, e2k, options)) {
-                    // The existence check keeps fees from being inserted twice; instalments are
-                    // compared by LFD as well, so each instalment of a fee is a separate row.
-                    var existsScheduledE2k = db.Connection.From<ERTRAG2KURS>().Where(x => x.KURS_ID == kursId && x.ERTRAG_ID == scheduledE2k.ERTRAG_ID);
-                    if (scheduledE2k.IsRate()) {
-                        existsScheduledE2k.And(x => x.LFD == scheduledE2k.LFD);
-                    }
-                    if (db.Connection.Scalar<int>(existsScheduledE2k) == 0) {
-                        var newE2k = scheduledE2k.ToErtrag2Kurs();
-                        newE2k.Id = NummernExtensions.GetNextId(db, 1);
-                        newE2k.ROWID = Guid.NewGuid();
-                        db.Connection.Insert(newE2k);
+                // Zahlungsplan evaluieren
+                foreach (var e2k in e2kList.Where(x => x.Id == 0)) {
+                    foreach (var scheduledE2k in this.EvalPaymentSchedule(db, kursId, e2k, options)) {
+                        // The existence check keeps fees from being inserted twice; instalments are
+                        // compared by LFD as well, so each instalment of a fee is a separate row.
+                        var existsScheduledE2k = db.Connection.From<ERTRAG2KURS>().Where(x => x.KURS_ID == kursId && x.ERTRAG_ID == scheduledE2k.ERTRAG_ID);
+                        if (scheduledE2k.IsRate()) {
+                            existsScheduledE2k.And(x => x.LFD == scheduledE2k.LFD);
+                        }
+                        if (db.Connection.Scalar<int>(existsScheduledE2k) == 0) {
+                            var newE2k = scheduledE2k.ToErtrag2Kurs();
+                            newE2k.Id = NummernExtensions.GetNextId(db, 1);
+                            newE2k.ROWID = Guid.NewGuid();
+                            db.Connection.Insert(newE2k);
+                        }
                     }
                 }
+                tx.Commit();
             }
 
             // EBAS-Berechnung muss Füllen der GEP-Gebühren nachfolgen
@@ -283,10 +282,11 @@ namespace cyvivan.Connect.LISSY {
                 var registrations = AnmeldungExtensions.LadeAnmeldungen(db, kursId, false);
                 foreach (var reg in registrations) {
                     // Only attendee fees without an invoice, export or reminder date are removed,
-                    // so invoiced or exported positions survive and are not duplicated by
-                    // CreateAttendeeFees only if their ERTRAG rows differ.
+                    // so invoiced or exported positions survive; CreateAttendeeFees skips fees
+                    // whose ERTRAG already has a kept position.
                     db.Connection.ExecuteNonQuery("delete from [ERTRAG2ANMELD] where [ANMELD_ID] = @anmeldId and [ADATUM] is null and [EXPORT_DATUM] is null and [RDATUM] is null", new { anmeldId = reg.Id });
-                    CreateAttendeeFees(db, reg, options, e2kList);
+                    var keptErtragIds = db.Connection.Column<int?>("select [ERTRAG_ID] from [ERTRAG2ANMELD] where [ANMELD_ID] = @anmeldId", new { anmeldId = reg.Id });
+                    CreateAttendeeFees(db, reg, options, e2kList.Where(x => !keptErtragIds.Contains(x.ERTRAG_ID)).ToList());
                 }
             }
 
@@ -303,8 +303,8 @@ namespace cyvivan.Connect.LISSY {
             }
 
             var paymentSchedule = dbContext.Connection.Single<RPLAN>(rp => rp.RPLAN_BEZ == options.ZahlplanNeu);
-            // A schedule that is not found or has a single instalment yields nothing, so callers
-            // that insert the yielded records insert no record for that fee.
+            // A schedule that is not found or has a single instalment yields the fee unsplit,
+            // only moved onto a weekday.
             if (paymentSchedule != null && paymentSchedule.RPLAN_ANZAHL > 1) {
                 var rates = this.ComputeScheduledRates(paymentSchedule, e2k.PREIS);
                 var dueDate = this.ComputeDueDate(paymentSchedule, options.KursBeginn, options.KursEnde, options.FaelligkeitAbsolut, options.AnmeldeDatum);
@@ -344,12 +344,12 @@ namespace cyvivan.Connect.LISSY {
                         }
                     }
                     // Only later instalments are moved to the fixed day of month; the first keeps
-                    // the computed due date. A RPLAN_NORM_ZUM beyond the month's length makes the
-                    // DateTime constructor throw.
+                    // the computed due date. A RPLAN_NORM_ZUM beyond the month's length is capped
+                    // at the month's last day.
                     if (i > 0) {
                         if (paymentSchedule.RPLAN_NORM_ZUM != null) {
                             if (e2k.DATUM.HasValue) {
-                                e2k.DATUM = new DateTime(e2k.DATUM.Value.Year, e2k.DATUM.Value.Month, paymentSchedule.RPLAN_NORM_ZUM.Value);
+                                e2k.DATUM = new DateTime(e2k.DATUM.Value.Year, e2k.DATUM.Value.Month, Math.Min(paymentSchedule.RPLAN_NORM_ZUM.Value, DateTime.DaysInMonth(e2k.DATUM.Value.Year, e2k.DATUM.Value.Month)));
                             }
                         }
                     }
@@ -365,6 +365,10 @@ namespace cyvivan.Connect.LISSY {
                 e2k.LFD = null;
                 e2k.TYP = null;
                 e2k.ZAHLUNGSPLAN = null;
+            }
+            else {
+                e2k.DATUM = e2k.DATUM.MoveToWeekday();
+                yield return e2k;
             }
         }
 
@@ -428,9 +432,9 @@ namespace cyvivan.Connect.LISSY {
             if (rplan.RPLAN_BETRAG_START != null && rplan.RPLAN_BETRAG_START > 0) {
                 result.FirstRate = result.Total * rplan.RPLAN_BETRAG_START / 100m;
                 var restPayments = result.Total - result.FirstRate;
-                decimal? payments = rplan.RPLAN_ANZAHL;
-                // The remainder is divided by the full RPLAN_ANZAHL, not by RPLAN_ANZAHL - 1, so
-                // regular rates are smaller and the difference lands in LastRate.
+                decimal? payments = rplan.RPLAN_ANZAHL - 1;
+                // The remainder is divided by RPLAN_ANZAHL - 1, the instalments after the first;
+                // any rounding difference lands in LastRate.
                 result.RegularRate = restPayments / payments;
                 var lastPayments = result.Total - result.FirstRate;
                 // For a plan with two instalments this is 0, so LastRate is the whole remainder
@@ -464,7 +468,7 @@ namespace cyvivan.Connect.LISSY {
             var ebasResult = ComputeCalculationBase(dbContext, kursId);
             foreach (var fee in courseFees) {
                 // A fee without EBAS_ID gets factor 1 from TryGetValue.
-                if (ebasResult.TryGetValue(fee.EBAS_ID ?? 0, fee.Id, out var ebas)) {
+                if (ebasResult.TryGetValue(fee.EBAS_ID ?? 0, fee.ERTRAG_ID, out var ebas)) {
                     var e2k = fee.ToErtrag2Kurs();
                     e2k.EBAS = ebas;
                     dbContext.Connection.Update(e2k);
@@ -625,7 +629,7 @@ namespace cyvivan.Connect.LISSY {
                     decimal? ermSatz = null;
                     // Fees flagged ERTRAG_IMMER are never discounted.
                     if (!anm.ERMGRUPPE.IsNullOrEmpty() && !kurs2ErtragInfo.ERTRAG_IMMER.ToBoolean()) {
-                        ermSatz = GetDiscountInfo(db, dueDateInfos.ErmTyp, anm.ERMGRUPPE, anm.FIRMA_ID > 0, kurs2ErtragInfo.Id);
+                        ermSatz = GetDiscountInfo(db, dueDateInfos.ErmTyp, anm.ERMGRUPPE, anm.FIRMA_ID > 0, kurs2ErtragInfo.ERTRAG_ID);
                     }
                     EvalDiscount(newE2a, anm.ERMGRUPPE, ermSatz, dueDateInfos.ErmTyp);
                     foreach (var scheduled in EvalPaymentSchedule(db, anm.KURS_ID, newE2a, dueDateInfos)) {
