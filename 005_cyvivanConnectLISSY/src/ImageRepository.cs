@@ -176,14 +176,16 @@ namespace cyvivan.Connect.LISSY {
 
             switch (data.DbChangeAction) {
                 case DbChangeAction.insert: {
+                    var newId = dbContext.GetNextId(1);
                     var dir = Path.Combine("WEB", data.OwnerType.ToString().ToUpper());
-                    var f = PathHelper.ClearFileName(data.Title, "") + data.FileExtension.WithDefault(".jpg");
+                    var f = PathHelper.ClearFileName(data.Title, "") + "_" + newId + data.FileExtension.WithDefault(".jpg");
                     var fn = Path.Combine(dir, f);
                     Directory.CreateDirectory(Path.Combine(oleDir, dir));
-                    File.WriteAllBytes(Path.Combine(oleDir, fn), data.ImageData);
+                    var imageData = string.IsNullOrEmpty(data.ImageData64) ? data.ImageData : Convert.FromBase64String(data.ImageData64);
+                    File.WriteAllBytes(Path.Combine(oleDir, fn), imageData);
 
                     var newObject = new OLELOG() {
-                        Id = dbContext.GetNextId(1),
+                        Id = newId,
                         SID = data.SID.LocalId.ToInt(),
                         DATUM = DateTime.Now,
                         NAME = fn,
