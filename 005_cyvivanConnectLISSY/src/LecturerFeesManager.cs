@@ -67,7 +67,7 @@ namespace cyvivan.Connect.LISSY
                 db.Connection.Insert(k2a);
                 // SOLL grows by this fee's total and REST is recomputed from it, so d2k must be
                 // the current row or earlier totals are lost.
-                d2k.SOLL = d2k.SOLL.GetValueOrDefault() + k2a.PREIS * k2a.KBAS;
+                d2k.SOLL = d2k.SOLL.GetValueOrDefault() + (k2a.PREIS * k2a.KBAS).GetValueOrDefault();
                 d2k.REST = d2k.SOLL - d2k.IST;
                 db.Connection.Update(d2k);
             }
