@@ -67,7 +67,7 @@ namespace cyvivan.Connect.LISSY
             switch (level)
             {
                 case RegistrationLevel.Normal:
-                    return orderDetailType.HasFlag(OrderDetailType.Invoice | OrderDetailType.CreditNote) ? "Ausgestellt" : "Angemeldet";
+                    return orderDetailType.HasFlag(OrderDetailType.Invoice) || orderDetailType.HasFlag(OrderDetailType.CreditNote) ? "Ausgestellt" : "Angemeldet";
                 case RegistrationLevel.WaitingList:
                     return "Warteliste";
                 case RegistrationLevel.ProspectiveBuyer:
@@ -75,7 +75,7 @@ namespace cyvivan.Connect.LISSY
                 case RegistrationLevel.Reservation:
                     return "Angemeldet";
                 case RegistrationLevel.Cancelled:
-                    return orderDetailType.HasFlag(OrderDetailType.Invoice | OrderDetailType.CreditNote) ? "Storniert" : "Abgemeldet";
+                    return orderDetailType.HasFlag(OrderDetailType.Invoice) || orderDetailType.HasFlag(OrderDetailType.CreditNote) ? "Storniert" : "Abgemeldet";
                 default:
                     throw new NotSupportedException($"RegistrationLevel {level} currently not supported!");
             }
@@ -131,7 +131,7 @@ namespace cyvivan.Connect.LISSY
             if (status == null)
                 return false;
 
-            if (status.ToRegistrationLevel() == desired.RegistrationLevel)
+            if (status.ToRegistrationLevel(od) == desired.RegistrationLevel)
                 return false;
 
 
