@@ -19,12 +19,13 @@ namespace cyvivan.Connect.LISSY
             // The sid must name an existing LOG row. This method enables web access on that row
             // and creates no new row.
             var login = createWebLogin(DbContext, username, sid.ToInt());
+            var person = DbContext.Connection.Single<ADRESSEN>("select top 1 * from [ADRESSEN] where [DOZENT_ID]=@id", new { id = login.MIT_ID });
             var result = new WebLogin
             {
                 Id = login.Id,
                 UserName = login.LOG_NAME,
                 Email = login.Mail,
-                UserAccountId = State.GlobalizePersonId(login.Id),
+                UserAccountId = person != null ? State.GlobalizePersonId(person.Id) : default(GlobalId),
                 MailVerified = login.WEB_VERIFIED
             };
             return result;
@@ -62,10 +63,9 @@ namespace cyvivan.Connect.LISSY
             var log = getInternalLogin(dbContext, userName);
             if (log != null)
             {
-                // A missing ADRESSEN row yields null, and ToWebLogin would then fail on
-                // adresse.EMAIL.
+                // A missing ADRESSEN row yields null, and then no login is returned.
                 var person = dbContext.Connection.Single<ADRESSEN>("select top 1 * from [ADRESSEN] where [DOZENT_ID]=@id", new { id = log.MIT_ID });
-                return ToWebLogin(person, log);
+                return person != null ? ToWebLogin(person, log) : null;
             }
             return null;
         }
