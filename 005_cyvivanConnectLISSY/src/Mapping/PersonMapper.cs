@@ -290,7 +290,7 @@ namespace cyvivan.Connect.LISSY.Mapping
 
       if (p.Salutation.EndsWith(p.Title + " " + p.FirstName + " " + p.LastName))
       {
-        prefix = StringHelper.Truncate(p.Salutation.Substring(0, p.Salutation.Length - (p.Title + p.FirstName + " " + p.LastName).Length).Trim(), 50);
+        prefix = StringHelper.Truncate(p.Salutation.Substring(0, p.Salutation.Length - (p.Title + " " + p.FirstName + " " + p.LastName).Length).Trim(), 50);
         return true;
       }
 
