@@ -328,7 +328,7 @@ namespace cyvivan.Connect.LISSY
                 GlobalId oldPersonId = person.Id;
 
                 ADRESSEN adr = dbContext.Connection.FindSimilarAdress(
-                    person.FirstName, person.LastName, person.Street ?? $" {person.StreetNumber}", person.PostalCode, person.City);
+                    person.FirstName, person.LastName, $"{person.Street} {person.StreetNumber}", person.PostalCode, person.City);
 
                 if (adr == null)
                 {
