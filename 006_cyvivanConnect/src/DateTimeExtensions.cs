@@ -326,6 +326,7 @@ namespace cyvivan.Connect
         private static string GetMovFeierTag(this DateTime myDatum, bool bSepa)
         {
             DateTime dtOstersonntag = GetOstersonntag(myDatum.Year);
+            myDatum = myDatum.Date;
             //Prüfen der Beweglichen Feiertage
             if (myDatum == dtOstersonntag.AddDays(0) && !bSepa) return ("OsterSonntag");
             // Good Friday and Easter Monday count in both modes; the other movable days only when
