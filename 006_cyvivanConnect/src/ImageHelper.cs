@@ -33,7 +33,7 @@ namespace cyvivan.Connect {
                     using (var helper = new PdfHelper()) {
                         // Only the first page is converted. If no page comes back, ImagePath is
                         // null and decoding is skipped below.
-                        img.ImagePath = helper.ConvertPdfPagesToImages(img.ImagePath, onlyFirstPage: true).FirstOrDefault()?.ImagePath;
+                        img.ImagePath = helper.ConvertPdfPagesToImages(img.ImagePath.WithDefault(img.SourcePath), onlyFirstPage: true).FirstOrDefault()?.ImagePath;
                         qrResult.ActionLog.Add("Converted PDF to IMG");
                     }
                     goto case ".bmp";
@@ -324,6 +324,7 @@ namespace cyvivan.Connect {
                 // PNG keeps its format. Every other supported format, TIFF and BMP included, is
                 // re-encoded as JPEG.
                 var imageFormat = isPng ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg;
+                SetContentType(imageData, imageFormat);
 
                 if (imageData.Copyright.IsNullOrEmpty()) {
                     imageData.Copyright = image.getCopyright();
@@ -362,13 +363,13 @@ namespace cyvivan.Connect {
                         // Example: 3000x2000 into 500x500 gives factor 0.25 and 750x500. cropX is
                         // 125 scaled pixels, which is 500 source pixels, so the source 500..2500
                         // maps onto 500x500.
-                        cropY = (scaledHeight - maxPixelHeight) / 2;
+                        cropY = (scaledHeight - scaledWidth) / 2;
                         if (scaleFactor > 0 && scaleFactor < 1) {
                             cropY = (int)(cropY / scaleFactor);
                         }
                         scaledHeight = scaledWidth;
                     } else if (scaledWidth > scaledHeight) {
-                        cropX = (scaledWidth - maxPixelWidth) / 2;
+                        cropX = (scaledWidth - scaledHeight) / 2;
                         if (scaleFactor > 0 && scaleFactor < 1) {
                             cropX = (int)(cropX / scaleFactor);
                         }
