@@ -51,7 +51,7 @@ namespace cyvivan.Connect.LISSY.Migrations
         public override void Down()
         {
             // ITEM_ATT2REG is removed first because its foreign key points at ITEM_ATTS. The
-            // column rename is not reverted.
+            // column rename is reverted after the tables are removed.
             if (Schema.Table("ITEM_ATT2REG").Exists()) {
                 Delete.Table("ITEM_ATT2REG");
             }
@@ -60,6 +60,8 @@ namespace cyvivan.Connect.LISSY.Migrations
             {
                 Delete.Table("ITEM_ATTS");
             }
+
+            Rename.Column("OrderId").OnTable("ITEM_ORDERDETAILS").To("InternalOrderId");
 
 
         }
