@@ -20,7 +20,7 @@ namespace cyvivan.Connect.LISSY.Migrations {
             // The existence check lets Up run against a database that already has this index
             // without failing.
             if (!Schema.Table("ITEM_WEB_CHANGES_SUB").Index("ITEM_WEB_CHANGES_SUB_MID").Exists())
-                Create.Index("ITEM_WEB_CHANGES_SUB_MID").OnTable("ITEM_WEB_CHANGES_SUB")
+                IfDatabase("sqlserver").Create.Index("ITEM_WEB_CHANGES_SUB_MID").OnTable("ITEM_WEB_CHANGES_SUB")
                     .OnColumn("EXPORTTARGET").Ascending()
                     .OnColumn("TABLENAME").Ascending()
                     .OnColumn("MAINMODULE_ID").Ascending();
