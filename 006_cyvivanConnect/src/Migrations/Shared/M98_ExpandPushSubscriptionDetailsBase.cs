@@ -45,6 +45,9 @@ namespace cyvivan.Connect.Migrations.Shared
         /// </summary>
         public override void Down()
         {
+            // As in Up, all rows are deleted first so the NOT NULL column below can be added.
+            Delete.FromTable("ITEM_PUSH_SUBSCRIPTIONS").AllRows();
+
             if (!Schema.Table("ITEM_PUSH_SUBSCRIPTIONS").Column("SUBSCRIPTION").Exists())
             {
                 // Added as NOT NULL with no default, so this needs the table to be empty.
