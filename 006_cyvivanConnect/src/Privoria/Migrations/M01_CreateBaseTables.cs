@@ -227,18 +227,30 @@ namespace cyvivan.Connect.Privoria.Migrations
         public override void Down()
         {
             if (Schema.Table("ITEM_JOBS").Exists())
+            {
                 Delete.Table("ITEM_JOBS");
+                IfDatabase("oracle").Delete.Sequence("ITEM_JOBS_ID_GEN");
+            }
 
             if (Schema.Table("ITEM_JOBS_MAIL").Exists())
+            {
                 Delete.Table("ITEM_JOBS_MAIL");
+                IfDatabase("oracle").Delete.Sequence("ITEM_JOBS_MAIL_ID_GEN");
+            }
 
             // Dropping this table also removes the foreign key that stops ITEM_ORDERS from being
             // deleted.
             if (Schema.Table("ITEM_ORDERDETAILS").Exists())
+            {
                 Delete.Table("ITEM_ORDERDETAILS");
+                IfDatabase("oracle").Delete.Sequence("ITEM_ORDERDETAILS_ID_GEN");
+            }
 
             if (Schema.Table("ITEM_ORDERS").Exists())
+            {
                 Delete.Table("ITEM_ORDERS");
+                IfDatabase("oracle").Delete.Sequence("ITEM_ORDERS_ID_GEN");
+            }
 
             if (Schema.Table("ITEM_WEB_CHANGES").Exists())
                 Delete.Table("ITEM_WEB_CHANGES");
