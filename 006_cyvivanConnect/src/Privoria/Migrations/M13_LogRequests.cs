@@ -39,6 +39,7 @@ namespace cyvivan.Connect.Privoria.Migrations
 			{
 				Delete.Table("ITEM_REQUESTLOGS");
 			}
+			IfDatabase("oracle").Delete.Sequence("ITEM_REQUESTLOGS_ID_GEN");
 		}
 	}
 }
