@@ -37,14 +37,14 @@ LOGINS.TNR,
 'Web-Login',
 LOGINS.LOGIN,
 'E',
-c+1,
+isnull(c,0)+1,
 '',
 '',
 ''
 from
 #t1 
 inner join WEB_WBLOGINS LOGINS on #t1.LOGIN_ID=LOGINS.id
-inner join (select NR, count(*) as c  from  KOMMUNIKATION where typ='T' group by NR) k on k.NR=logins.tnr
+left join (select NR, count(*) as c  from  KOMMUNIKATION where typ='T' group by NR) k on k.NR=logins.tnr
 
 update web_wblogins set item_komm_id=komm_id
 from #t1
@@ -75,13 +75,13 @@ w.TNR,
 'Web-Login',
 w.LOGIN,
 'E',
-c+1,
+nvl(c,0)+1,
 '',
 '',
 ''
 from
 WEB_WBLOGINS w 
-inner join (select NR, count(*) as c  from  KOMMUNIKATION where typ='T' group by NR) k on k.NR=w.tnr
+left join (select NR, count(*) as c  from  KOMMUNIKATION where typ='T' group by NR) k on k.NR=w.tnr
 where length(w.login)>0 and w.tnr>0;
 
 MERGE INTO WEB_WBLOGINS w
