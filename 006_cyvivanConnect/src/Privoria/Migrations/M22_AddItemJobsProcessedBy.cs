@@ -20,16 +20,17 @@ namespace cyvivan.Connect.Privoria.Migrations
                 .Nullable();
 
             // The index is created on both databases after the column exists; Down drops the
-            // column first, which on SQL Server fails while the index still depends on it.
+            // index before the column, since SQL Server cannot drop a column an index depends on.
             Execute.Sql(@"CREATE INDEX IX_ITEMJOBS_ProcessedBy ON ITEM_JOBS ( ProcessedBy ASC)");
         }
 
         public override void Down()
         {
+            this.IfDatabase("sqlserver").Execute.Sql(@"DROP INDEX IX_ITEMJOBS_ProcessedBy ON ITEM_JOBS");
+            this.IfDatabase("oracle").Execute.Sql(@"DROP INDEX IX_ITEMJOBS_ProcessedBy");
+
             Delete.Column("ProcessedBy")
                 .FromTable("ITEM_JOBS");
-
-            Execute.Sql(@"DROP INDEX IX_ITEMJOBS_ProcessedBy");
         }
     }
 }
