@@ -21,9 +21,9 @@ namespace cyvivan.Connect.Privoria.Migrations
             // uppercased; filled values are kept.
             this.IfDatabase("sqlserver").Execute.Sql("UPDATE teilnehm SET suchbegriff=UPPER(SUBSTRING(name,1,16)) WHERE ISNULL(suchbegriff,' ')=' '");
 
-            this.IfDatabase("oracle").Execute.Sql("UPDATE teilnehm SET Name_Vorname=SUBSTRING(UPPER(TRIM(name))||'  '||UPPER(NVL(TRIM(vorname),' '))||'_'||to_char(nr),1,80) where info_intern like '%cyvivan.Connect%'");
+            this.IfDatabase("oracle").Execute.Sql("UPDATE teilnehm SET Name_Vorname=SUBSTR(UPPER(TRIM(name))||'  '||UPPER(NVL(TRIM(vorname),' '))||'_'||to_char(nr),1,80) where info_intern like '%cyvivan.Connect%'");
 
-            this.IfDatabase("oracle").Execute.Sql("UPDATE teilnehm SET suchbegriff=UPPER(SUBSTRING(name,1,16)) WHERE NVL(suchbegriff,' ')=' '");
+            this.IfDatabase("oracle").Execute.Sql("UPDATE teilnehm SET suchbegriff=UPPER(SUBSTR(name,1,16)) WHERE NVL(suchbegriff,' ')=' '");
         }
  
         /// <inheritdoc />
