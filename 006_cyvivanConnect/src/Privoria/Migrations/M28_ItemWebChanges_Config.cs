@@ -32,8 +32,15 @@ namespace cyvivan.Connect.Privoria.Migrations
 
         public override void Down()
         {
+            Delete.Index("IX_IWC_SID_TABLENAME").OnTable("ITEM_WEB_CHANGES");
+
             Delete.Column("EXPORTTARGET")
                 .FromTable("ITEM_WEB_CHANGES");
+
+            Create.Index("IX_IWC_SID_TABLENAME")
+                .OnTable("ITEM_WEB_CHANGES")
+                .OnColumn("SID").Ascending()
+                .OnColumn("TABLENAME").Ascending();
         }
      }
 }
