@@ -69,11 +69,12 @@ namespace cyvivan.Connect.Privoria.Migrations
         /// </remarks>
         public override void Down()
         {
-            // Down drops only the table; the Oracle sequence remains.
+            // Down drops the table and, on Oracle, its sequence.
             if (Schema.Table("ITEM_COMPUTED_MODULES").Exists())
             {
                 Delete.Table("ITEM_COMPUTED_MODULES");
             }
+            IfDatabase("oracle").Delete.Sequence("ITEM_COMPUTED_MODULES_ID_GEN");
         }
     }
 }
