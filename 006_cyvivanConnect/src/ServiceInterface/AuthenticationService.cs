@@ -879,9 +879,9 @@ namespace cyvivan.Connect.ServiceInterface
 					loginRepo.UpdateLogin(DbContext, login);
 				}
 
-				var mailTo = login.UserName;
+				var mailTo = login.Email.WithDefault(login.UserName);
 				var link = StringHelper.AddQueryParam2(
-					StringHelper.AddQueryParam2(request.BaseLink, "username", mailTo), "token", login.Secret);
+					StringHelper.AddQueryParam2(request.BaseLink, "username", login.UserName), "token", login.Secret);
 
 				ResetBranchPasswordMailContext context = new ResetBranchPasswordMailContext
 				{

@@ -114,6 +114,25 @@ namespace Backend.Tests.Jobs
             Assert.Equal("Lesung im Park", Assert.Single(courses).Title);
         }
 
+        /// <summary>Job 29: an organization login whose user name is no e-mail address gets its reset mail at the organization's e-mail; the link sets the password.</summary>
+        [Fact]
+        public void Job29_ResetMailOfAnOrganizationLoginGoesToItsStoredMail()
+        {
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, FIRMA_ID, FIRMA1, NAME, EMAIL) values (2901, 2901, 'Kulturverein', 'Kulturverein', 'verein@example.org')");
+                db.ExecuteSql("insert into WEB_LOGINS (ID, SID, USERNAME) values (2901, 2901, 'kulturverein')");
+            }
+
+            _host.Call(new ResetPassword { UserName = "kulturverein", Role = UserAccountRole.Organization, BaseLink = "https://web.example/reset" });
+            var link = _host.Smtp.Mail("verein@example.org", "Neues Passwort für das Veranstalterportal").TextBody;
+            string Param(string name) => Uri.UnescapeDataString(System.Text.RegularExpressions.Regex.Match(link, @"https://web\.example/\S*[?&]" + name + @"=([^&\s]+)").Groups[1].Value);
+            _host.Call(new ChangePassword { UserName = Param("username"), Role = UserAccountRole.Organization, Password = "Winter2030", ResetKey = Param("token") });
+
+            Assert.Equal("kulturverein", Param("username"));
+            Assert.Equal(1, Scalar("select count(*) from WEB_LOGINS where ID = 2901 and PASSWORD is not null and secret is null"));
+        }
+
         /// <summary>Job 24: 25 EUR on the credits account (GUTHABEN_TN) become a voucher of the conversion course 2490 that validates with its credit; a person without credit gets none.</summary>
         [Fact]
         public void Job24_ConvertBalanceToCouponPaysTheVoucherWithTheCredit()
