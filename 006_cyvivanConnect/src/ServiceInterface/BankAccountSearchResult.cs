@@ -40,7 +40,7 @@ namespace cyvivan.Connect.ServiceInterface
                 else if (this.AccountHolder.FirstName.RobustEquals(otherAccountHolder.LastName))
                     personSimilarity += 0.30;
                 else
-                    personSimilarity -= 10;
+                    personSimilarity -= 0.10;
 
                 // ensure max 1
                 personSimilarity = Math.Min(1.0, personSimilarity);
