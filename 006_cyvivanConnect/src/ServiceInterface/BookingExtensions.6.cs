@@ -56,7 +56,8 @@ public static partial class BookingExtensions
         }
 
         // In all other cases, reset the TotalFees
-        order.TotalFees = new BasicFee();
+        if (order != null)
+            order.TotalFees = new BasicFee();
     }
 
     public static List<IncludedTaxesInfo> SumUpTaxes(this IEnumerable<IncludedTaxesInfo> taxes, bool round)
@@ -154,7 +155,8 @@ public static partial class BookingExtensions
         else
         {
             //reset in case it should have anything
-            orderDetail.Fees = new BasicFee();
+            if (orderDetail != null)
+                orderDetail.Fees = new BasicFee();
         }
     }
 
@@ -178,7 +180,7 @@ public static partial class BookingExtensions
         {
             var total = new TFee
             {
-                RegularFeeTotal = fees.Where(x => x.RegularFee != null).Sum(x => x.RegularFeeTotal),
+                RegularFeeTotal = fees.Where(x => x.RegularFeeTotal != null).Sum(x => x.RegularFeeTotal),
                 RegularFee = fees.Where(x => x.RegularFee != null).Sum(x => x.RegularFee),
                 AmountPaid = fees.Where(x => x.AmountPaid != null).Sum(x => x.AmountPaid),
                 PaymentFee = fees.Where(x => x.PaymentFee != null).Sum(x => x.PaymentFee),
