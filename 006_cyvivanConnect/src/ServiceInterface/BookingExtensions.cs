@@ -257,9 +257,9 @@ namespace cyvivan.Connect.ServiceInterface
             if (!fields.Contains("dynamicdata"))
             {
                 mergeInfo.FieldName = "DynamicData";
-                // The merged dictionary is written back to the online record, not to the stored
-                // one. Entries are still added to the stored dictionary in place while merging.
-                recordFromWeb.DynamicData = status.MergeDynamicData(
+                // The merged dictionary is written back to both the stored and the online record.
+                // Entries are still added to the stored dictionary in place while merging.
+                recordInDb.DynamicData = recordFromWeb.DynamicData = status.MergeDynamicData(
                     recordInDb.DynamicData,
                     recordFromWeb.DynamicData, mergeInfo);
             }
