@@ -217,7 +217,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 			// TOTALS
 
-			incomingOrder.TotalFees = incomingOrder.OrderDetails
+			incomingOrder.TotalFees = (incomingOrder.OrderDetails ?? Enumerable.Empty<InternalOrderDetail>())
 					.Where(x => x.Fees != null)
 					.Select(x => x.Fees)
 					.ComputeTotal(true);
