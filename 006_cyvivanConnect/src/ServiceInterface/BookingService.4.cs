@@ -364,7 +364,9 @@ namespace cyvivan.Connect.ServiceInterface {
                   }
 
                   // if it's not parent-child then each attendant has to match the restriction
-                  if (od.RegistrationMode != RegistrationMode.ParentChild && od.Course.HasAgeRestriction)
+                  if (od.RegistrationMode != RegistrationMode.ParentChild
+                      && od.RegistrationMode != RegistrationMode.MultiParentChild
+                      && od.Course.HasAgeRestriction)
                      ValidateAge(od, od.Attendants.Safe());
 
                   // Attendants reserving with an access code must all be on the waiting list.
