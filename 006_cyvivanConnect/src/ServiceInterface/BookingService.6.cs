@@ -89,16 +89,25 @@ namespace cyvivan.Connect.ServiceInterface
             }
             else
             {
-                if (s_pendingOrders.TryGetValue(order.OrderId, out _))
+                if (add ? !s_pendingOrders.TryAdd(order.OrderId, 1) : s_pendingOrders.ContainsKey(order.OrderId))
                     throw new cyvivanConnectException("DuplicateOrder", "Order is already being processed.");
             }
 
-            var previousOrder =
-                this.OrderRepository.GetOrder(this.DbContext, o => o.OrderId == order.OrderId);
+            try
+            {
+                var previousOrder =
+                    this.OrderRepository.GetOrder(this.DbContext, o => o.OrderId == order.OrderId);
 
-            if (previousOrder != null)
-                throw new cyvivanConnectException("PreviouslyProcessed",
-                    Localization.Booking.OrderAlreadyProcessed.Fmt(order.Tan, order.OrderId));
+                if (previousOrder != null)
+                    throw new cyvivanConnectException("PreviouslyProcessed",
+                        Localization.Booking.OrderAlreadyProcessed.Fmt(order.Tan, order.OrderId));
+            }
+            catch
+            {
+                if (add)
+                    s_pendingOrders.TryRemove(order.OrderId, out _);
+                throw;
+            }
 
             if (add)
                 s_pendingOrders.TryAdd(order.OrderId, 1);
