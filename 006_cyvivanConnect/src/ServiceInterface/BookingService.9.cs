@@ -31,15 +31,17 @@ namespace cyvivan.Connect.ServiceInterface
                 throw new ArgumentException(Booking.EpaymentTransactionMissing);
             }
 
+            var added = false;
+
             try
             {           
-                if (s_pendingPayments.TryGetValue(request.OrderId, out _))
+                if (!s_pendingPayments.TryAdd(request.OrderId, 1))
                 {
                     throw new cyvivanConnectException(nameof(ErrorId.DuplicatePayment),
                         $"Payment for order {request.OrderId} is already being processed.");
                 }
 
-                s_pendingPayments.TryAdd(request.OrderId, 1);
+                added = true;
 
                 if (!TryWaitForOrder(request))
                 {
@@ -164,7 +166,10 @@ namespace cyvivan.Connect.ServiceInterface
             }
             finally
             {
-                s_pendingPayments.TryRemove2(request.OrderId, out _, 5);
+                if (added)
+                {
+                    s_pendingPayments.TryRemove2(request.OrderId, out _, 5);
+                }
             }
         }
 
