@@ -130,7 +130,8 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 if (request.ChannelMemberId.Value > 0)
                 {
-                    dbContext.Connection.DeleteById<ITEM_CHAT_CHANNEL_MEMBERS>(request.ChannelMemberId.Value);
+                    var memberId = request.ChannelMemberId.Value;
+                    dbContext.Connection.Delete<ITEM_CHAT_CHANNEL_MEMBERS>(cm => cm.Id == memberId && cm.USER_ID == request.UserId.LocalId && cm.USER_TYPE == request.UserId.TypeCode);
                     return;
                 }
             }
@@ -307,6 +308,10 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 throw new AccessDeniedException("Channel does not exist or insufficient rights to edit post");
             }
+            if (!channel.Roles.Contains("moderator") && (post.USER_ID != userId.LocalId || post.USER_TYPE != userId.TypeCode))
+            {
+                throw new AccessDeniedException("Channel does not exist or insufficient rights to edit post");
+            }
 
             post.MESSAGE = message;
             post.UPDATE_AT = DateTime.Now;
@@ -324,6 +329,10 @@ namespace cyvivan.Connect.ServiceInterface
             }
             var channel = GetChannelById(dbContext, userId, post.CHANNEL_ID);
             if (channel == null || channel.Roles == null || (!channel.Roles.Contains("user") && !channel.Roles.Contains("moderator")))
+            {
+                throw new AccessDeniedException("Channel does not exist or insufficient rights to delete post");
+            }
+            if (!channel.Roles.Contains("moderator") && (post.USER_ID != userId.LocalId || post.USER_TYPE != userId.TypeCode))
             {
                 throw new AccessDeniedException("Channel does not exist or insufficient rights to delete post");
             }

@@ -502,6 +502,8 @@ namespace Backend.Tests.Jobs
                 // Sessions carry the address id (ADRESSEN_ID), which differs from the participant's and the lecturer's id.
                 lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, TEILN_ID, VORNAME, NAME) values (42, 420, 'Lena', 'Berger')");
                 lissy.Exec("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, STATUS) values (1, 500, 420, 'Angemeldet')");
+                lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, TEILN_ID, VORNAME, NAME) values (43, 430, 'Jonas', 'Keller')");
+                lissy.Exec("insert into ANMELDUNG (ANMELD_ID, KURS_ID, TEILN_ID, STATUS) values (2, 500, 430, 'Angemeldet')");
                 lissy.Exec("insert into DOZENTEN_DATA (DOZENT_ID) values (61)");
                 lissy.Exec("insert into ADRESSEN (ADRESSEN_ID, DOZENT_ID, VORNAME, NAME) values (610, 61, 'Maria', 'Ruiz')");
                 lissy.Exec("insert into DOZENT2KURS (DOZENT2KURS_ID, KURS_ID, DOZENT_ID, STATUS, HAUPT) values (61, 500, 61, 'Zugeordnet', 'N')");
@@ -524,6 +526,16 @@ namespace Backend.Tests.Jobs
                     Assert.Equal("Bitte ein Wörterbuch mitbringen.", Assert.Single(view.Content).Message);
                     Assert.Equal("Maria Ruiz", Assert.Single(view.ChannelMembers).Alias);
                     Assert.Equal(0, Post<GetChannelsResponse>(url, new GetChannels { UserId = attendee }, attendeeToken).TotalUnreadPosts);
+
+                    // Another attendee of the course may neither edit nor delete her post.
+                    var other = new GlobalId("7", GlobalId.PersonType, "43");
+                    var otherToken = JwtHelper.CreateUserSession(other, "7", DateTime.Now.AddHours(1), new SessionData { UserName = "jonas" }, UserAccountRole.User);
+                    var own = Post<CreatePostResponse>(url, new CreatePost { UserId = attendee, ChannelId = channel.Id, Message = "Ich bringe meins mit." }, attendeeToken).Post;
+                    Assert.Contains("insufficient rights", Assert.Throws<InvalidOperationException>(() => Post<UpdatePostResponse>(url, new UpdatePost { UserId = other, PostId = own.Id, Message = "Ich nicht." }, otherToken)).Message);
+                    Assert.Contains("insufficient rights", Assert.Throws<InvalidOperationException>(() => Post<DeletePostResponse>(url, new DeletePost { UserId = other, PostId = own.Id }, otherToken)).Message);
+                    var kept = Post<ViewChannelResponse>(url, new ViewChannel { UserId = attendee, ChannelId = channel.Id }, attendeeToken).Content.Single(p => p.Id == own.Id);
+                    Assert.Equal("Ich bringe meins mit.", kept.Message);
+                    Assert.Null(kept.DeleteAt);
                 });
             }
         }
