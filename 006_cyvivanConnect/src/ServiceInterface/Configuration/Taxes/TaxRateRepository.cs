@@ -14,7 +14,7 @@ public class TaxRateRepository : ITaxRateRepository
 	private static readonly ILog s_log = LogManager.GetLogger(typeof(TaxRateRepository));
 
 	private readonly cyvivanConnectState _state;
-	private readonly List<TaxRate> _items = new();
+	private volatile List<TaxRate> _items = new();
 	private readonly object _syncLock = new();
 	private DateTime _lastLoaded = DateTime.MinValue;
 
@@ -53,7 +53,7 @@ public class TaxRateRepository : ITaxRateRepository
 	{
 		lock (_syncLock)
 		{
-			_items.Clear();
+			_items = new List<TaxRate>();
 			_lastLoaded = DateTime.MinValue;
 		}
 	}
@@ -121,8 +121,7 @@ public class TaxRateRepository : ITaxRateRepository
 		{
 			lock (_syncLock)
 			{
-				_items.Clear();
-				_items.AddRange(LoadItems(dbContext));
+				_items = new List<TaxRate>(LoadItems(dbContext));
 				_lastLoaded = DateTime.Now;
 			}
 		}
