@@ -26,9 +26,11 @@ public class TenantMappingRepository : ITenantMappingRepository
 	{
 		EnsureItemsLoaded(dbContext);
 
-		// Returns the live cached list, so a reload while the caller is still enumerating can
-		// change it underneath.
-		return _items;
+		// Returns a snapshot of the cached list, so a reload does not affect the caller's enumeration.
+		lock (_syncLock)
+		{
+			return _items.ToList();
+		}
 	}
 
 	public bool TryGetById(IOrmLiteDbContext dbContext, string clientId, out TenantMapping result)
@@ -42,7 +44,13 @@ public class TenantMappingRepository : ITenantMappingRepository
 		EnsureItemsLoaded(dbContext);
 		// ClientId is matched case-insensitively and the first match wins if duplicates exist; the
 		// clone keeps callers from changing the cached item.
-		if (_items.TryGetFirstOrDefault(x => clientId.Equals(x.ClientId, StringComparison.OrdinalIgnoreCase), out result))
+		bool found;
+		lock (_syncLock)
+		{
+			found = _items.TryGetFirstOrDefault(x => clientId.Equals(x.ClientId, StringComparison.OrdinalIgnoreCase), out result);
+		}
+
+		if (found)
 		{
 			result = result.Clone();
 			return true;
@@ -61,7 +69,13 @@ public class TenantMappingRepository : ITenantMappingRepository
 
 		EnsureItemsLoaded(dbContext);
 
-		if (_items.TryGetFirstOrDefault(x => tenantKey.Equals(x.TenantKey, StringComparison.OrdinalIgnoreCase), out tenantMapping))
+		bool found;
+		lock (_syncLock)
+		{
+			found = _items.TryGetFirstOrDefault(x => tenantKey.Equals(x.TenantKey, StringComparison.OrdinalIgnoreCase), out tenantMapping);
+		}
+
+		if (found)
 		{
 			tenantMapping = tenantMapping.Clone();
 			return true;
