@@ -167,8 +167,6 @@ public class PermissionsHelper
 		// value.
 		var permissions = (ServiceAccessRights)res;
 
-		Marshal.Release(trustee.ptstrName);
-
 		return permissions;
 	}
 }
