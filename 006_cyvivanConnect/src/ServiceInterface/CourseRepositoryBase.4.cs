@@ -36,7 +36,7 @@ namespace cyvivan.Connect.ServiceInterface
             {
                 // Groups with PickMin 0 or null are optional and add no seat limits. Groups with
                 // fewer details than PickMin are left unchanged.
-                foreach (var vg in course.Variations.Where(vg => vg.PickMin > 0))
+                foreach (var vg in course.Variations.Where(vg => vg.PickMin > 0 && vg.Details != null))
                 {
                     if (vg.Details.Count >= vg.PickMin)
                     {
@@ -314,7 +314,7 @@ namespace cyvivan.Connect.ServiceInterface
                     // This applies when some module has fewer online-bookable courses than it
                     // requires to be picked.
                     if (course.SubModules.Any(module =>
-                    module.Courses.Count(c => c.IsBookableOnline()) < module.SubModulePickMin))
+                    module.Courses.Safe().Count(c => c.IsBookableOnline()) < module.SubModulePickMin))
                     {
                         int? errorCode = ConfigurationManager.Settings.BookingOptions.ErrorPrioritySubmodulesNotAvailable;
                         course.BookableExplanations.AddError("SubmodulesNotAvailable", Localization.CourseNotBookableReasons.SubmodulesNotAvailable, errorCode.GetValueOrDefault(99));
@@ -326,14 +326,14 @@ namespace cyvivan.Connect.ServiceInterface
                         else
                             course.Bookable = BookableEnum.NotBookable;
                     }
-                    else if (course.SubModules.Any(module => module.Courses.Where(c => c.IsBookableOnline()).All(c => c.Bookable == BookableEnum.WaitingList)))
+                    else if (course.SubModules.Any(module => module.Courses.Safe().Where(c => c.IsBookableOnline()).All(c => c.Bookable == BookableEnum.WaitingList)))
                     {
                         course.Bookable = BookableEnum.WaitingList;
                         course.BookingAvailability = AvailabilityEnum.SoldOut;
                     }
                     else if (course.BookingAvailability == AvailabilityEnum.EnoughSeatsAvailable)
                     {
-                        if (course.SubModules.Any(x => x.Courses.Where(c => c.IsBookableOnline()).All(c => c.BookingAvailability == AvailabilityEnum.FewSeatsLeft)))
+                        if (course.SubModules.Any(x => x.Courses.Safe().Where(c => c.IsBookableOnline()).All(c => c.BookingAvailability == AvailabilityEnum.FewSeatsLeft)))
                         {
                             course.BookingAvailability = AvailabilityEnum.FewSeatsLeft;
                         }
@@ -342,7 +342,7 @@ namespace cyvivan.Connect.ServiceInterface
                 else if (course.ArticleType == OrderDetailType.CombinedOrder && !course.Bookable.IsBookableOnline())
                 {
                     course.SubModules
-                        .Where(m => m.Courses.NotNullOrEmpty() && course.Bookable.IsBookableOnline())
+                        .Where(m => m.Courses.NotNullOrEmpty() && !course.Bookable.IsBookableOnline())
                         .ExecAll(mod => mod.Courses.ExecAll(c => c.Bookable = course.Bookable));
                 }
             }
