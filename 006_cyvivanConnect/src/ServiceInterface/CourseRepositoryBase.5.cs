@@ -45,7 +45,7 @@ namespace cyvivan.Connect.ServiceInterface
 					queryContext.Courses[x.CourseId] = x;
 					if (!x.SubModules.IsNullOrEmpty())
 					{
-						foreach (var sub in x.SubModules.SelectMany(sub => sub.Courses))
+						foreach (var sub in x.SubModules.Where(sub => sub.Courses != null).SelectMany(sub => sub.Courses))
 						{
 							queryContext.Courses[sub.CourseId] = sub;
 						}
