@@ -100,16 +100,17 @@ namespace cyvivan.Connect.ServiceInterface
             }
             var account = new ServiceModel.UserAccount
             {
-                Id = request.ContactPerson.PersonId,
+                Id = (request.ContactPerson ?? request.Company).PersonId,
                 PersonList = new List<Person>{
                     request.Company,
                     request.ContactPerson
-                }
+                }.Where(x => x != null).ToList()
             };
 
             var status = new StatusContainer();
             request.Company = SearchHelper.SearchOrCreatePerson(DbContext, account, status, request.Company);
-            request.ContactPerson = SearchHelper.SearchOrCreatePerson(DbContext, account, status, request.ContactPerson);
+            if (request.ContactPerson != null)
+                request.ContactPerson = SearchHelper.SearchOrCreatePerson(DbContext, account, status, request.ContactPerson);
 
             if (!request.Attendees.IsNullOrEmpty())
             {
@@ -258,6 +259,11 @@ namespace cyvivan.Connect.ServiceInterface
             if (requestLog == null)
                 throw new NotFoundException("RequestNotFound", "Course request cannot be found for course request {0}".Fmt(request.CourseId.LocalId ?? request.RequestId));
             var courseId = requestLog.CourseId.ParseGlobalId().LocalId;
+            if (courseId != request.CourseId.LocalId)
+            {
+                log.Error("Token does not match the requested course.");
+                throw new UnauthorizedException("Invalid token.");
+            }
             var course = CourseRepository.GetCourseDetails(DbContext, courseId);
             if (!course.Lecturers.IsNullOrEmpty())
                 throw new cyvivanConnectException("PositionFilled", CourseRequests.PositionFilled.Fmt(course));

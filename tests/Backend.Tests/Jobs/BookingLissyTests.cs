@@ -52,6 +52,31 @@ namespace Backend.Tests.Jobs
             Assert.Equal(1, Scalar("select count(*) from KURS where KURS_ID = @id and TITEL1 = 'Excel für Fortgeschrittene'", new { id = response.Course.CourseId }));
             Assert.Equal(1, Scalar("select count(*) from ITEM_JOBS_MAIL where TemplateName = 'course_request_confirmation.tmpl'"));
             Assert.Contains("https://web.example/anfrage/" + response.RequestId, _host.Smtp.Mail("carla@muster.example", "Ihre Kursanfrage: Excel für Fortgeschrittene").TextBody);
+
+            // A lecturer's token for request A does not assign the lecturer to request B.
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into DOZENTEN_DATA (DOZENT_ID) values (3602)");
+                db.ExecuteSql("insert into ADRESSEN (ADRESSEN_ID, DOZENT_ID, VORNAME, NAME, EMAIL) values (3601, 3602, 'Lena', 'Lehrer', 'lena3601@example.org')");
+                db.ExecuteSql("insert into KAT2OBJ (ID, KAT_ID, SID) values (3603, 3604, 3602)");
+            }
+            CourseRequestResponse Request(string title) => _host.Call(new CourseRequest
+            {
+                RequestedCourse = new RequestedCourse { Title = title, Summary = "Grundlagen", LecturerQualificationIds = new List<GlobalId> { new GlobalId(BookingJobHost.Vendor, "Q", "3604") } },
+                Company = new Person { LastName = "Muster GmbH", PostalCode = "12345", City = "Musterstadt", DbChangeAction = DbChangeAction.insert },
+                ContactPerson = Contact("Carla", "Chef", "carla@muster.example"),
+                UrlTemplatePublic = "https://web.example/anfrage/{requestId}",
+                UrlTemplatePrivate = "https://web.example/anfrage/{requestId}?dozent={lecturerId}&token={token}",
+            });
+            var a = Request("Word für Einsteiger");
+            var b = Request("PowerPoint für Einsteiger");
+            var tokenA = System.Text.RegularExpressions.Regex.Match(_host.Smtp.Mail("lena3601@example.org", "Kursanfrage: Word für Einsteiger").TextBody, @"&token=(\S+)").Groups[1].Value;
+
+            var (status, _) = _host.Send(new AssignLecturer { CourseId = a.Course.GlobalId, RequestId = b.RequestId, LecturerId = new GlobalId(BookingJobHost.Vendor, GlobalId.LecturerType, "3601"), Token = tokenA });
+
+            Assert.Equal(500, status);
+            Assert.Contains("Invalid token.", _host.LastBody);
+            Assert.Equal(0, Scalar("select count(*) from DOZENT2KURS where KURS_ID = @id", new { id = b.Course.CourseId }));
         }
 
         [Fact]
