@@ -50,10 +50,11 @@ namespace cyvivan.Connect.ServiceInterface
         public static void ExecuteScript(this IDbConnection db, string script)
         {
             // Splits on GO as a standalone word; the lookarounds keep a bracketed [GO] identifier
-            // intact. Each piece runs as its own statement, so a script that ends with GO also
-            // runs a trailing empty or whitespace piece.
+            // intact. Each piece runs as its own statement; empty or whitespace pieces, such as
+            // the one after a trailing GO, are skipped.
             foreach (var sql in Regex.Split(script, @"\b(?<!\[)GO(?!\])\b", RegexOptions.IgnoreCase))
             {
+                if (string.IsNullOrWhiteSpace(sql)) continue;
                 db.ExecuteSql(sql);
             }
         }
