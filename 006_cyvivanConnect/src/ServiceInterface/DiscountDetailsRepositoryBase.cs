@@ -32,8 +32,11 @@ namespace cyvivan.Connect.ServiceInterface
         public IEnumerable<DiscountDetails> GetAllDiscounts(IOrmLiteDbContext dbContext)
         {
             EnsureDiscountsLoaded(dbContext);
-            // Returns the live cached list, not a copy.
-            return _discounts;
+            // Returns a copy, so a reload cannot change the list while the caller reads it.
+            lock (_syncLock)
+            {
+                return new List<DiscountDetails>(_discounts);
+            }
         }
 
         public bool TryGetDiscountByNameOrId(IOrmLiteDbContext dbContext, string nameOrId, out DiscountDetails discountDetails)
@@ -47,11 +50,14 @@ namespace cyvivan.Connect.ServiceInterface
 
             EnsureDiscountsLoaded(dbContext);
             // Matches either the id or the justification text; the first match wins.
-            if (_discounts.TryGetFirstOrDefault(x => x.Id == nameOrId || x.Justification == nameOrId, out discountDetails))
+            lock (_syncLock)
             {
-                // A clone is returned so callers cannot change the cached entry.
-                discountDetails = discountDetails.Clone();
-                return true;
+                if (_discounts.TryGetFirstOrDefault(x => x.Id == nameOrId || x.Justification == nameOrId, out discountDetails))
+                {
+                    // A clone is returned so callers cannot change the cached entry.
+                    discountDetails = discountDetails.Clone();
+                    return true;
+                }
             }
             return false;
         }
