@@ -127,10 +127,10 @@ namespace cyvivan.Connect.ServiceInterface
                 CouponDynamicData = orderDetail.CouponDynamicData,
             };
             
-            // A sub-module only takes the main-module branch when the main module has attendants;
-            // otherwise it falls through to the else branch and keeps its own attendants and
-            // nested sub-modules.
-            if (mainModule != null && mainModule.Attendants.NotNullOrEmpty())
+            // A sub-module always takes the main-module branch; only a detail without a main
+            // module falls through to the else branch and keeps its own attendants and nested
+            // sub-modules.
+            if (mainModule != null)
             {
                 result.MainModule = mainModule;
                 // Attendants given on the sub-module win; only when it has none are the main
@@ -162,7 +162,7 @@ namespace cyvivan.Connect.ServiceInterface
                 }
 
                 // Nested sub-modules are only built for a detail that is not itself placed under a
-                // main module with attendants, so in practice the tree stays two levels deep.
+                // main module, so the tree stays two levels deep.
                 if (!orderDetail.SubModules2.IsNullOrEmpty())
                 {
                     // Each child is created with result as its main module, which is why result
