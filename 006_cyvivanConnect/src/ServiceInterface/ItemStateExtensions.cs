@@ -122,18 +122,18 @@ namespace cyvivan.Connect.ServiceInterface
                     state.LastDiffImageExportStatus = itemState.Value.FromJson<ImageStats>();
                     break;
 
-                // Dates are read with ToDateTime rather than FromJson, so the text stored for
-                // these keys must be in a form ToDateTime accepts.
+                // Dates are read with FromJson, matching the JSON text GetItemState writes for
+                // these keys.
                 case "LastMailCheck":
-                    state.LastMailCheck = itemState.Value.ToDateTime();
+                    state.LastMailCheck = itemState.Value.FromJson<DateTime>();
                     break;
 
                 case "LastMailSent":
-                    state.LastMailSent = itemState.Value.ToDateTime();
+                    state.LastMailSent = itemState.Value.FromJson<DateTime>();
                     break;
 
                 case "LastOrder":
-                    state.LastOrder = itemState.Value.ToDateTime();
+                    state.LastOrder = itemState.Value.FromJson<DateTime>();
                     break;
 
                 // Kept as raw text, matching GetItemState, which does not JSON-encode it.
