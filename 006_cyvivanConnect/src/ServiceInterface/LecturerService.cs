@@ -241,6 +241,10 @@ namespace cyvivan.Connect.ServiceInterface
       {
          request.ThrowIfNull(nameof(request));
          request.CourseId.ThrowIfNull(nameof(request.CourseId));
+         if (!request.HasRole(UserAccountRole.Admin))
+         {
+            ValidateCourseAccess(DbContext, request.CourseId, request.Session.UserAccountId);
+         }
 
          return AttendanceRepository.GetCourseAttendances(DbContext, request.CourseId);
       }
@@ -253,6 +257,10 @@ namespace cyvivan.Connect.ServiceInterface
          request.CourseDateAttendances.ThrowIfNull(nameof(request.CourseDateAttendances));
          request.CourseDateAttendances.CourseId.ThrowIfNull(nameof(request.CourseDateAttendances.CourseId));
          request.CourseDateAttendances.CourseDateId.ThrowIfNull(nameof(request.CourseDateAttendances.CourseDateId));
+         if (!request.HasRole(UserAccountRole.Admin))
+         {
+            ValidateCourseAccess(DbContext, request.CourseDateAttendances.CourseId, request.Session.UserAccountId);
+         }
 
          if (request.CourseDateAttendances.AttendanceDetails.IsNullOrEmpty())
          {

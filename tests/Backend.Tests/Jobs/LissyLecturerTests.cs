@@ -96,6 +96,7 @@ namespace Backend.Tests.Jobs
             Assert.Equal("Anna", Assert.Single(sheet.Attendees).FirstName);
             Assert.Equal(AttendanceType.Present, sheet.Attendances[3400].AttendanceDetails[3400].AttendanceType);
             Assert.Equal("Schürze mitbringen", dates[3401]["note"]);
+            Assert.Equal(500, _host.Send(new GetCourseAttendances { Session = session, CourseId = BookingJobHost.Course(3410) }).Status);
         }
 
         [Fact]
