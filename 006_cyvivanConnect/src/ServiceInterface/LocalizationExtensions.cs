@@ -18,8 +18,9 @@ namespace cyvivan.Connect.ServiceInterface
         {
             CultureInfo cultureInfo = null;
 
-            // The cache is read outside the lock, so a lookup can run while another thread is
-            // writing to the dictionary.
+            // The cache is read and written under the same lock.
+            lock (cultureLock)
+            {
             if (cultureDic.ContainsKey(cultureName))
             {
                 cultureInfo = cultureDic[cultureName];
@@ -42,6 +43,7 @@ namespace cyvivan.Connect.ServiceInterface
                     }
                     cultureDic[cultureName] = cultureInfo;
                 }
+            }
             }
 
             return cultureInfo;
