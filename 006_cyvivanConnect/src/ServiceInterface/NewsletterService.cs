@@ -647,8 +647,13 @@ namespace cyvivan.Connect.ServiceInterface
                         
                         AssertExtensions.ThrowIfNull(this.ExportMessageFactory, "MQ-Server not configured for export.");
 
+                        var exportContacts = result.Contacts;
+                        var exportUnsubContacts = result.UnsubContacts;
+
                         FuncHelper.TryAndCatchWhile(() =>
                         {
+                            result.Contacts = exportContacts;
+                            result.UnsubContacts = exportUnsubContacts;
                             using (var mqClient = this.ExportMessageFactory.CreateProducer())
                             {
                                 // create temp queues for data and communication
