@@ -43,8 +43,8 @@ namespace cyvivan.Connect.ServiceInterface
                     if (parentPid > 0)
                     {
                         log.DebugFormat("Parent process: {0} (1)", parentPid);
-                        // If the parent has already exited, GetProcessById throws, and that
-                        // exception is not caught here.
+                        // If the parent has already exited, GetProcessById throws, and the
+                        // check then falls back to false.
                         var parentProcess = Process.GetProcessById(parentPid);
                         if (parentProcess != null && parentProcess.ProcessName == "services")
                         {
@@ -55,6 +55,9 @@ namespace cyvivan.Connect.ServiceInterface
                 }
             }
             catch (InvalidOperationException)
+            {
+            }
+            catch (ArgumentException)
             {
             }
 
@@ -247,10 +250,10 @@ namespace cyvivan.Connect.ServiceInterface
                 using (var stream = process.StandardInput)
                 {
                     JsonSerializer.SerializeToWriter(input, stream);
-                    stream.Write(input);
                 }
-                // Standard error is read to the end before standard output is read. Any text on
-                // standard error becomes an exception.
+                // Standard output is read in the background while standard error is read to the
+                // end. Any text on standard error becomes an exception.
+                var output = process.StandardOutput.ReadToEndAsync();
                 using (var error = process.StandardError)
                 {
                     var strError = error.ReadToEnd();
@@ -262,7 +265,7 @@ namespace cyvivan.Connect.ServiceInterface
                 // read and convert the response of the console app
                 using (var stream = process.StandardOutput)
                 {
-                    return JsonSerializer.DeserializeFromReader<TResponse>(stream);
+                    return JsonSerializer.DeserializeFromString<TResponse>(output.Result);
                 }
             }
         }
@@ -286,7 +289,6 @@ namespace cyvivan.Connect.ServiceInterface
                 using (var stream = process.StandardInput)
                 {
                     JsonSerializer.SerializeToWriter(input, stream);
-                    stream.Write(input);
                 }
             }
         }
