@@ -127,23 +127,30 @@ namespace cyvivan.Connect.ServiceInterface
                 {
                     // parameter names must have an postfix to longer parameter names win over shorter parameter names
                     // without postfix @param1 would replace also @param10 with @param10 => @param01 => Parameter name not found!
-                    var colParam = $"{paramPrefix}{row.Key}{i}";
+                    var colParam = $"{paramPrefix}{row.Key}_{i}";
+                    // Placeholders carry a temporary marker instead of the prefix until all keys are replaced.
+                    var colToken = $"\u0001{row.Key}_{i}";
 
                     sqlParams[colParam] = row.Value;
 
-                    if (s_regexCache.TryGetValue(row.Key, out Regex regex))
+                    lock (s_regexCache)
                     {
-                        sqlRepeatFragmentTmp = regex.Replace(sqlRepeatFragmentTmp, colParam);
-                    }
-                    else
-                    {
-                        // The word boundary stops "@id" from also matching "@idx"; a ":" reference
-                        // is rewritten to the provider prefix as well.
-                        var regex2 = new Regex($@"(@|:){row.Key}\b", RegexOptions.IgnoreCase);
-                        s_regexCache[row.Key] = regex2;
-                        sqlRepeatFragmentTmp = regex2.Replace(sqlRepeatFragmentTmp, colParam);
+                        if (s_regexCache.TryGetValue(row.Key, out Regex regex))
+                        {
+                            sqlRepeatFragmentTmp = regex.Replace(sqlRepeatFragmentTmp, colToken);
+                        }
+                        else
+                        {
+                            // The word boundary stops "@id" from also matching "@idx"; a ":" reference
+                            // is rewritten to the provider prefix as well.
+                            var regex2 = new Regex($@"(@|:){row.Key}\b", RegexOptions.IgnoreCase);
+                            s_regexCache[row.Key] = regex2;
+                            sqlRepeatFragmentTmp = regex2.Replace(sqlRepeatFragmentTmp, colToken);
+                        }
                     }
                 }
+
+                sqlRepeatFragmentTmp = sqlRepeatFragmentTmp.Replace("\u0001", paramPrefix);
                 
                 stmtBuilder.Append(sqlRepeatFragmentTmp);
 
