@@ -114,9 +114,9 @@ namespace cyvivan.Connect.ServiceInterface
                 case ReportFilterOperator.doesNotStartWith:
                     return $" NOT LIKE {ParamPrefix}0 {StringConcatOp} '%' ";
                 case ReportFilterOperator.endsWith:
-                    return $" LIKE '%' {StringConcatOp} {ParamPrefix}0 +'%' ";
+                    return $" LIKE '%' {StringConcatOp} {ParamPrefix}0 ";
                 case ReportFilterOperator.doesNotEndWith:
-                    return $" NOT LIKE '%' {StringConcatOp} {ParamPrefix}0 +'%' ";
+                    return $" NOT LIKE '%' {StringConcatOp} {ParamPrefix}0 ";
                 case ReportFilterOperator.contains:
                     return $" LIKE '%' {StringConcatOp} {ParamPrefix}0 ";
                 case ReportFilterOperator.doesNotCotain:
