@@ -38,11 +38,11 @@ namespace cyvivan.Connect.ServiceInterface
 
                         if (variables.ContainsKey(varName))
                         {
-                            var varValue = variables[varName].ToString() ?? "";
+                            var varValue = variables[varName]?.ToString() ?? "";
                             // A value that itself contains @names is expanded recursively, so
                             // chained templates resolve fully.
                             if (regex.IsMatch(varValue)) return Eval(variables, varValue, regex, errorOnMissing, recursionDepth + 1);
-                            return variables[varName].ToString() ?? "";
+                            return varValue;
                         }
 
                         // A name that the script declares as a local SQL variable is left as it
@@ -72,8 +72,8 @@ namespace cyvivan.Connect.ServiceInterface
             if (command == null || string.IsNullOrEmpty(command.Statement))
                 throw new ArgumentException("sql command must not be empty.");
 
-            // This replaces every @name in the statement with the value, not only variableName.
-            return VARIABLE_REGEX.Replace(command.Statement, variableValue);
+            // Only occurrences of @variableName are replaced with the value; other @names stay.
+            return VARIABLE_REGEX.Replace(command.Statement, match => match.Groups[1].Value == variableName ? variableValue : match.Value);
         }
 
         public static bool NotEmpty(this SqlCommand command)
