@@ -125,11 +125,10 @@ namespace cyvivan.Connect.ServiceInterface
 
 		private TResult executeRobustly<TResult>(Func<IExportMessageProducer, TResult> func)
 		{
-			// The bound is re-read on every pass and _errorCount is never reset, so the error
-			// budget is shared by all calls over this publisher's lifetime. With _maxErrors 5 and
-			// no earlier errors, the bound drops 5, 4, 3, 2 and three straight failures end the
-			// loop. Once _errorCount reaches _maxErrors, later calls throw at once without trying.
-			for (var i = 0; i < _maxErrors - _errorCount; i++)
+			// _errorCount is reset at the start of every call, so each call gets up to _maxErrors
+			// passes regardless of errors seen by earlier calls.
+			_errorCount = 0;
+			for (var i = 0; i < _maxErrors; i++)
 			{
 				try
 				{
