@@ -268,10 +268,10 @@ namespace cyvivan.Connect.ServiceInterface
         #region static helpers ...
         protected static Dictionary<string, string> CreateEmptyVariableDic()
         {
-            // Variable names ignore case. TEMP gives a randomly numbered global temp-table name
+            // Variable names ignore case. TEMP gives a uniquely named global temp-table name
             // per builder, and TOP defaults to empty.
             return new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase) {
-                ["TEMP"] = "##TEMP_WS_" + new Random().Next(100000, 1000000),
+                ["TEMP"] = "##TEMP_WS_" + Guid.NewGuid().ToString("N"),
                 ["TOP"] = string.Empty
             };
         }
