@@ -609,7 +609,7 @@ namespace cyvivan.Connect
             string r = Regex.Replace(input, "<style.*?</style>", string.Empty, RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
             // replace tiny little bit of html and replace it with text to keep links - the complete treatment in two steps
-            r = Regex.Replace(r, "<a\\s+href=\"([^\"]+)\"[^>]*>(.{1,400})</a>", m => m.Groups.Count > 2 && m.Groups[1].Value != m.Groups[2].Value ? m.Groups[2].Value + "(" + m.Groups[1].Value + ")" : string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            r = Regex.Replace(r, "<a\\s+href=\"([^\"]+)\"[^>]*>(.{1,400})</a>", m => m.Groups.Count > 2 && m.Groups[1].Value != m.Groups[2].Value ? m.Groups[2].Value + "(" + m.Groups[1].Value + ")" : m.Groups[2].Value, RegexOptions.IgnoreCase | RegexOptions.Singleline);
             r = Regex.Replace(r, "<.*?>", string.Empty, RegexOptions.Singleline);
 
             return NormalizeLineBreaks(Regex.Replace(HttpUtility.HtmlDecode(r).Replace("\t", string.Empty).Trim(), @"^\s+", "\r\n", RegexOptions.IgnoreCase | RegexOptions.Multiline), "\r\n");
