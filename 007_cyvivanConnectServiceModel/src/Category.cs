@@ -132,11 +132,6 @@ namespace cyvivan.Connect.ServiceModel
 					{
 						yield return child;
 					}
-
-					// Each node's Children is cleared after its subtree is enumerated, so
-					// flattening consumes the tree and a second pass returns only the roots; this
-					// takes effect only when enumeration runs to the end.
-					root.Children = null;
 				}
 			}
 		}
