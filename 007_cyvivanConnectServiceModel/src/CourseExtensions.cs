@@ -218,10 +218,13 @@ namespace cyvivan.Connect.ServiceModel
 
             var copy = course.Clone();
             // The setter cache is filled lazily the first time a copy is pruned. Calls running
-            // concurrently on an empty cache may fill it at the same time.
-            if (s_settersCache.Count == 0)
-                foreach (PropertyInfo pi in typeof(CourseDetails).GetProperties().Where(x => s_pruneFields.Contains(x.Name)))
-                    s_settersCache[pi.Name] = ReflectionHelper.MakeSetterDelegate<CourseDetails>(pi);
+            // concurrently on an empty cache wait until one of them has filled it.
+            lock (s_settersCache)
+            {
+                if (s_settersCache.Count == 0)
+                    foreach (PropertyInfo pi in typeof(CourseDetails).GetProperties().Where(x => s_pruneFields.Contains(x.Name)))
+                        s_settersCache[pi.Name] = ReflectionHelper.MakeSetterDelegate<CourseDetails>(pi);
+            }
 
             // Pruned fields are set to null on the clone only, so the source course is left
             // unchanged. Unknown names in keepFields are ignored.
