@@ -62,9 +62,9 @@ namespace cyvivan.Connect.ServiceModel
 		{
 			public Location(string city, string postalCode, string street, string country = "DE")
 			{
-				var p = postalCode.Trim().IsNullOrEmpty() ? "" : postalCode.Trim();
-				var s = street.Trim().IsNullOrEmpty() ? "" : ", " + street.Trim();
-				var c = city.Trim().IsNullOrEmpty() ? "" : city.Trim();
+				var p = string.IsNullOrWhiteSpace(postalCode) ? "" : postalCode.Trim();
+				var s = string.IsNullOrWhiteSpace(street) ? "" : ", " + street.Trim();
+				var c = string.IsNullOrWhiteSpace(city) ? "" : city.Trim();
 
 				Street = p + (c.IsNullOrEmpty() && p.IsNullOrEmpty() ? "" : " ") + c + s;
 
