@@ -25,6 +25,7 @@ namespace cyvivan.Connect.ServiceModel
         /// <summary>
         /// To.
         /// </summary>
+        [DataMember]
         [ApiMember(Name = "To", IsRequired = false, Description = "To. Defaults to DateTime.Now()", DataType = "DateTime")]
         public DateTime? To { get; set; }
 
