@@ -9,7 +9,7 @@ namespace cyvivan.Connect.ServiceModel
     /// </summary>
     [DataContract]
     [Route("/booking/order")]
-    [Route("/booking/order/{OrderId}")]
+    [Route("/booking/order/{OrderIds}")]
     [MqRequest(ChannelNames.Order, oneWay: false)]
     [Api(Description = "Return orders object. Authenticated via session or one-time-token.")]
     public class GetOrders : AuthenticatedRequest<GetOrdersResponse>
