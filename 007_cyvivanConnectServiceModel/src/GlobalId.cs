@@ -11,7 +11,7 @@ namespace cyvivan.Connect.ServiceModel
         private string _vendorId;
         private string _typeCode;
         private string _localId;
-        readonly Boolean _isVirtualId;
+        private Boolean _isVirtualId;
         const string VIRTUAL_ID_PREFIX = "$$VIRT";
         const string PLACEHOLDER_SPACE = "$$S";
 
@@ -194,6 +194,7 @@ namespace cyvivan.Connect.ServiceModel
                 _vendorId = innerValue.VendorId;
                 _typeCode = innerValue.TypeCode;
                 _localId = innerValue.LocalId;
+                _isVirtualId = innerValue._isVirtualId;
                 reader.ReadEndElement();
             }
         }
