@@ -285,10 +285,10 @@ namespace cyvivan.Connect.ServiceModel
 			// false with internalId 0.
 			if(id.IsComplete() && id.TypeCode == GlobalId.CartOfflineType)
 			{
-                // Splits at the first dash only: "OFFLINE-100123123123" gives "100123123123"; a
-                // local id without a dash is parsed whole.
-                string[] list = id.LocalId.Split(new[] { '-' }, 2);
-                return long.TryParse(list.Length == 2 ? list[1] : list[0], out internalId);
+                // Takes the part after the last dash: "offline-OFFLINE-100123123123" gives
+                // "100123123123"; a local id without a dash is parsed whole.
+                string[] list = id.LocalId.Split('-');
+                return long.TryParse(list[list.Length - 1], out internalId);
 			}
 			else
 			{
