@@ -120,14 +120,13 @@ namespace cyvivan.Connect.ServiceModel
             };
         }
         /// <summary>
-        /// Copies every member listed here; Variable is not among them and keeps its default false
-        /// in the copy.
+        /// Copies every member listed here, Variable included.
         /// </summary>
         public InternalReportFilter Clone()
         {
             return new InternalReportFilter
             {
-                Id = this.Id, Name = this.Name, FieldName = this.FieldName, DataType = this.DataType,
+                Id = this.Id, Name = this.Name, FieldName = this.FieldName, DataType = this.DataType, Variable = this.Variable,
                 DefaultOperator = this.DefaultOperator, DefaultValue = this.DefaultValue, Operator = this.Operator,
                 Show = this.Show, Value = this.Value
             };
