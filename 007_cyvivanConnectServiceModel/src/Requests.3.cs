@@ -68,13 +68,12 @@ namespace cyvivan.Connect.ServiceModel
 
 
     /// <summary>
-    /// The routes bind Name from the path, but the only member is ReportId, so the path Name does
-    /// not fill it.
+    /// The routes bind ReportId from the path.
     /// </summary>
     [DataContract]
     [Api("Delete specific report template")]
     [Route("/config/template/report/delete")]
-    [Route("/config/template/report/delete/{Culture}/{Name}")]
+    [Route("/config/template/report/delete/{Culture}/{ReportId}")]
     [MqRequest("maintenance", false, 15000, 5)]
     public class DeleteReportTemplate : RequestBase<DeleteReportTemplateResponse>
     {
@@ -93,13 +92,12 @@ namespace cyvivan.Connect.ServiceModel
     [DataContract]
     [Api("Return specific report template")]
     [Route("/config/template/report/files")]    
-    [Route("/config/template/report/files/{Culture}/{Name}")]
+    [Route("/config/template/report/files/{Culture}/{ReportId}")]
     [MqRequest("maintenance", false, 15000, 5)]
     public class GetReportFiles : RequestBase<GetReportFilesResponse>
     {
         /// <summary>
-        /// The id is the only member sent; the routes' Culture and Name segments bind to no member
-        /// of this class.
+        /// The id is the only member sent; the routes bind it from the path.
         /// </summary>
         [DataMember]
         public string ReportId { get; set; }
@@ -124,12 +122,12 @@ namespace cyvivan.Connect.ServiceModel
     [DataContract]
     [Api("Return specific report template")]
     [Route("/config/template/report")]    
-    [Route("/config/template/report/{Culture}/{Name}")]
+    [Route("/config/template/report/{Culture}/{ReportId}")]
     [MqRequest("maintenance", false, 15000, 5)]
     public class GetReportTemplate : RequestBase<GetReportTemplateResponse>
     {
         /// <summary>
-        /// As with GetReportFiles, the route segments have no matching member.
+        /// As with GetReportFiles, the routes bind the id from the path.
         /// </summary>
         [DataMember]
         public string ReportId { get; set; }
