@@ -34,7 +34,7 @@ namespace cyvivan.Connect.ServiceModel
             }
             var protocol = "Geänderte Daten:";
             Protocols.ForEach(p => { protocol += Environment.NewLine + p.Description;  });
-            return null;
+            return protocol;
         }
         /// <summary>
         /// Returns the ValidationErrors list itself, so this is null whenever ValidationErrors was
