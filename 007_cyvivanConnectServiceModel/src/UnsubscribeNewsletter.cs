@@ -19,6 +19,7 @@ namespace cyvivan.Connect.ServiceModel
         /// <summary>
         /// Set by the caller to mark the request as one-way; the flag is part of the message.
         /// </summary>
+        [DataMember]
         public bool OneWay { get; set; }
     }
 
