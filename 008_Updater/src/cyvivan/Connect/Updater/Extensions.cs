@@ -156,7 +156,7 @@ namespace cyvivan.Connect.Updater
             Uri pathUri = new Uri(sourceDir + @"\");
             Uri folderUri = new Uri(Path.GetDirectoryName(fullRoot) + @"\");
 
-            return Path.Combine(pathUri.MakeRelativeUri(folderUri).ToString().Replace("/", @"\").ToString(), Path.GetFileName(fullRoot));
+            return Path.Combine(Uri.UnescapeDataString(pathUri.MakeRelativeUri(folderUri).ToString()).Replace("/", @"\").ToString(), Path.GetFileName(fullRoot));
         }
 
         public static string GetSHA256Checksum(string file)
