@@ -756,6 +756,7 @@ namespace cyvivan.Connect.Updater
                                 // Last effort to leave the service running after a failed
                                 // rollback. An exception here escapes to the outer catch.
                                 helper.StartService();
+                                throw;
                             }
                         }
                     }
