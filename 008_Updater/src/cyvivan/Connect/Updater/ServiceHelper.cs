@@ -137,7 +137,7 @@ namespace cyvivan.Connect.Updater
                     // killed. The updater is assumed to run in a subfolder, so its parent folder
                     // is compared with the tool's folder.
                     if (string.IsNullOrWhiteSpace(procPath) ||
-                        Path.GetDirectoryName(procPath) == Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).FullName)
+                        Path.GetDirectoryName(procPath) == Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)).FullName)
                     {
                         s_log.DebugFormat("Config tool open. Trying to kill process {0}-{1}".Fmt(configProcess.Id, configProcess.ProcessName));
                         configProcess.Kill();
