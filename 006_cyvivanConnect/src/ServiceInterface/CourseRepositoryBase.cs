@@ -447,7 +447,7 @@ namespace cyvivan.Connect.ServiceInterface
                         {
                             // A sub-module course is first looked up inside the parent course's
                             // own sub-modules, so it carries the parent's context.
-                            var subCourse = orderDetail.Course.SubModules.SelectMany(x => x.Courses).FirstOrDefault(x => x.CourseId == subCourseId);
+                            var subCourse = orderDetail.Course.SubModules.SelectMany(x => x.Courses.Safe()).FirstOrDefault(x => x.CourseId == subCourseId);
                             if (subCourse != null)
                             {
                                 subOderDetail.Course = subCourse;
