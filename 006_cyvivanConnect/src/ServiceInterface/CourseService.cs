@@ -423,10 +423,23 @@ namespace cyvivan.Connect.ServiceInterface
 					throw new Exception("MQ-Server not configured. Could not export data.");
 				}
 
+				// Kept for a retry, as each attempt removes them from the result below.
+				var categories = result.Categories;
+				var courseDetails = result.CourseDetails;
+				var courseStatuses = result.CourseStatuses;
+				var lecturers = result.Lecturers;
+				var venues = result.Venues;
+
 				// Create a function that can be tested multiple times
 				// when a communication error occurs.
 				bool fOperation()
 				{
+					result.Categories = categories;
+					result.CourseDetails = courseDetails;
+					result.CourseStatuses = courseStatuses;
+					result.Lecturers = lecturers;
+					result.Venues = venues;
+
 					// Create a new producer for each attempt to connect to the
 					// configured MQ-Server.
 					using var producer = ExportMessageFactory.CreateProducer();
