@@ -1307,7 +1307,7 @@ namespace cyvivan.Connect
                         var matchKey = match.Groups[1].Value;
                         if (variables.TryGetValue(matchKey, out var insertVal))
                         {
-                            if (variablesRegex.IsMatch(insertVal))
+                            if (insertVal != null && variablesRegex.IsMatch(insertVal))
                             {
                                 // we found a variable AND it contained a variable. Do recursion.
                                 return InternalEval(variables, insertVal, variablesRegex, errorOnMissing,
