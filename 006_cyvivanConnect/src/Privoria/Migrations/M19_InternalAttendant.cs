@@ -94,6 +94,8 @@ namespace cyvivan.Connect.Privoria.Migrations
                 Delete.Table("ITEM_ATTS");
             }
 
+            Rename.Column("OrderId").OnTable("ITEM_ORDERDETAILS").To("InternalOrderId");
+
             // The sequences are dropped without an existence check, so a rollback on Oracle fails
             // if they are missing.
             IfDatabase("oracle").Execute.Sql("DROP SEQUENCE ITEM_ATT2REG_ID_GEN");
