@@ -9,6 +9,7 @@ namespace cyvivan.Connect.LISSY.Migrations
 
 		public override void Down()
 		{
+			Delete.Index( "IX_IWC_SID_TABLENAME" ).OnTable( "ITEM_WEB_CHANGES" );
 			Delete.Column( "EXPORTTARGET" ).FromTable( "ITEM_WEB_CHANGES" );
 		}
 
