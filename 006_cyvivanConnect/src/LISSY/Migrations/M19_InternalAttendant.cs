@@ -15,8 +15,7 @@ namespace cyvivan.Connect.LISSY.Migrations
             // exactly.
             Rename.Column("InternalOrderId ").OnTable("ITEM_ORDERDETAILS").To("OrderId");
 
-            // Both tables are created only on SQL Server, but the foreign keys below are added on
-            // every provider.
+            // Both tables and their foreign keys are created only on SQL Server.
             IfDatabase("sqlserver").Create.Table("ITEM_ATTS")
                 .WithColumn("Id").AsInt64().PrimaryKey().Identity()
                 .WithColumn("OrderDetailsId").AsInt64().Nullable()
@@ -43,8 +42,8 @@ namespace cyvivan.Connect.LISSY.Migrations
 
             // Both referenced tables must exist before these keys are created, so this follows the
             // table creation.
-            Create.ForeignKey("FK_ITEM_ATT_ORDERDETAILSID").FromTable("ITEM_ATTS").ForeignColumn("OrderDetailsId").ToTable("ITEM_ORDERDETAILS").PrimaryColumn("Id");
-            Create.ForeignKey("FK_ITEM_ATT2REG_ATTENDANTID").FromTable("ITEM_ATT2REG").ForeignColumn("AttendantId").ToTable("ITEM_ATTS").PrimaryColumn("Id");
+            IfDatabase("sqlserver").Create.ForeignKey("FK_ITEM_ATT_ORDERDETAILSID").FromTable("ITEM_ATTS").ForeignColumn("OrderDetailsId").ToTable("ITEM_ORDERDETAILS").PrimaryColumn("Id");
+            IfDatabase("sqlserver").Create.ForeignKey("FK_ITEM_ATT2REG_ATTENDANTID").FromTable("ITEM_ATT2REG").ForeignColumn("AttendantId").ToTable("ITEM_ATTS").PrimaryColumn("Id");
 
         }
 
