@@ -26,6 +26,7 @@ namespace cyvivan.Connect.Privoria.Migrations
 			{
 				Delete.Table("ITEM_RESERVATIONS");
 			}
+			IfDatabase("oracle").Delete.Sequence("ITEM_RESERVATIONS_ID_GEN");
 		}
 	}
 }

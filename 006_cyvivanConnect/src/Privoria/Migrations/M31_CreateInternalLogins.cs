@@ -33,14 +33,13 @@ namespace cyvivan.Connect.Privoria.Migrations
                 .WithColumn("token").AsString(50).Nullable()
                 .WithColumn("password").AsString(500).Nullable()
                 .WithColumn("salt").AsString(50).Nullable();
-            // This sequence is not dropped in Down, so running Up again on Oracle needs it removed
-            // first.
             IfDatabase("oracle").Create.Sequence("ITEM_LOGINS_INTERNAL_ID_GEN");
         }
 
         public override void Down()
         {
             Delete.Table("ITEM_LOGINS_INTERNAL");
+            IfDatabase("oracle").Delete.Sequence("ITEM_LOGINS_INTERNAL_ID_GEN");
         }
     }
 }

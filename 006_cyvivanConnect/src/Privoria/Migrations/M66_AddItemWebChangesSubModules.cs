@@ -75,12 +75,15 @@ namespace cyvivan.Connect.Privoria.Migrations
         /// </remarks>
         public override void Down()
         {
-            // Down removes only the main table; the Oracle sequence and the two temporary tables
-            // stay in place.
+            // Down removes the main table and, on Oracle, its sequence and the two temporary
+            // tables.
             if (Schema.Table("ITEM_WEB_CHANGES_SUB").Exists())
             {
                 Delete.Table("ITEM_WEB_CHANGES_SUB");
             }
+            IfDatabase("oracle").Delete.Sequence("ITEM_WEB_CHANGES_SUB_ID_GEN");
+            IfDatabase("oracle").Execute.Sql("DROP TABLE ITEM_TEMP_EXPORT_FULL");
+            IfDatabase("oracle").Execute.Sql("DROP TABLE ITEM_TEMP_EXPORT_SUBDATA");
         }
     }
 }

@@ -44,6 +44,7 @@ namespace cyvivan.Connect.Privoria.Migrations
             {
                 Delete.Table("ITEM_DOI");
             }
+            IfDatabase("oracle").Delete.Sequence("ITEM_DOI_ID_GEN");
         }
     }
 }
