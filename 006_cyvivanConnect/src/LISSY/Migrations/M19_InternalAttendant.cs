@@ -15,8 +15,7 @@ namespace cyvivan.Connect.LISSY.Migrations
             // exactly.
             Rename.Column("InternalOrderId ").OnTable("ITEM_ORDERDETAILS").To("OrderId");
 
-            // Both tables are created only on SQL Server, but the foreign keys below are added on
-            // every provider.
+            // Both tables and their foreign keys are created only on SQL Server.
             IfDatabase("sqlserver").Create.Table("ITEM_ATTS")
                 .WithColumn("Id").AsInt64().PrimaryKey().Identity()
                 .WithColumn("OrderDetailsId").AsInt64().Nullable()
@@ -43,15 +42,15 @@ namespace cyvivan.Connect.LISSY.Migrations
 
             // Both referenced tables must exist before these keys are created, so this follows the
             // table creation.
-            Create.ForeignKey("FK_ITEM_ATT_ORDERDETAILSID").FromTable("ITEM_ATTS").ForeignColumn("OrderDetailsId").ToTable("ITEM_ORDERDETAILS").PrimaryColumn("Id");
-            Create.ForeignKey("FK_ITEM_ATT2REG_ATTENDANTID").FromTable("ITEM_ATT2REG").ForeignColumn("AttendantId").ToTable("ITEM_ATTS").PrimaryColumn("Id");
+            IfDatabase("sqlserver").Create.ForeignKey("FK_ITEM_ATT_ORDERDETAILSID").FromTable("ITEM_ATTS").ForeignColumn("OrderDetailsId").ToTable("ITEM_ORDERDETAILS").PrimaryColumn("Id");
+            IfDatabase("sqlserver").Create.ForeignKey("FK_ITEM_ATT2REG_ATTENDANTID").FromTable("ITEM_ATT2REG").ForeignColumn("AttendantId").ToTable("ITEM_ATTS").PrimaryColumn("Id");
 
         }
 
         public override void Down()
         {
             // ITEM_ATT2REG is removed first because its foreign key points at ITEM_ATTS. The
-            // column rename is not reverted.
+            // column rename is reverted after the tables are removed.
             if (Schema.Table("ITEM_ATT2REG").Exists()) {
                 Delete.Table("ITEM_ATT2REG");
             }
@@ -60,6 +59,8 @@ namespace cyvivan.Connect.LISSY.Migrations
             {
                 Delete.Table("ITEM_ATTS");
             }
+
+            Rename.Column("OrderId").OnTable("ITEM_ORDERDETAILS").To("InternalOrderId");
 
 
         }
