@@ -1,102 +1,114 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ServiceStack;
+using ServiceStack.Model;
 
-namespace cyvivan.Connect.ServiceModel {
-    [Api("Save changed UserAccount data. Default Billing Recipient can be changed here as well. Warning: Linked persons have to be managed with LinkedUserAccountX-interface.")]
-    [Route("/useraccounts/set")]
-    [DataContract]
-    [MqRequest("lecturer")]
-    public class SetLecturerAccount : AuthenticatedEncryptedRequest<SetLecturerAccountResponse>, IHasContextId {
-        [ApiMember(Name = "LecturerAccount", DataType = "LecturerAccount", Description = "Data of LecturerAccount", IsRequired = true)]
-        [DataMember]
-        public LecturerAccount LecturerAccount { get; set; }
-
-        #region IHasContextId
-
-        /// <summary>
-        /// Derived from the account id and excluded from serialization, so it is never sent over
-        /// the wire.
-        /// </summary>
-        [IgnoreDataMember]
-        public string Sid
-        {
-            get
-            {
-                // Null when no LecturerAccount is set, so a request without a payload has no
-                // context id.
-                return this.LecturerAccount?.Id.ToString();
-            }
-        }
-
-        #endregion
-
-        /// <summary>
-        /// Only PasswordContainer.NewValue is encrypted. Null or empty values are left as they are,
-        /// so an unchanged password passes through untouched.
-        /// </summary>
-        protected override void encryptContent()
-        {
-            if (LecturerAccount?.PasswordContainer != null && !LecturerAccount.PasswordContainer.NewValue.IsNullOrEmpty())
-            {
-                LecturerAccount.PasswordContainer.NewValue = EncryptionHelper.EncryptString(LecturerAccount.PasswordContainer.NewValue);
-            }
-        }
+namespace cyvivan.Connect.ServiceModel
+{
+	/// <summary>
+	/// Container für Daten der Lehrkräfte
+	/// </summary>
+	[DataContract]
+	public class LecturerAccount : IHasId<GlobalId>, IAccount<Lecturer>
+	{
+		/// <summary>
+		/// User account id
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "Id", DataType = "string", Description = "UserAccount id", IsRequired = true)]
+		public GlobalId Id { get; set; }
 
 
-        /// <summary>
-        /// Mirrors encryptContent on the same single field. Running decrypt twice, or on a value
-        /// that was never encrypted, would feed plain text to DecryptString.
-        /// </summary>
-        protected override void decryptContent()
-        {
-            if (LecturerAccount?.PasswordContainer != null && !LecturerAccount.PasswordContainer.NewValue.IsNullOrEmpty())
-            {
-                LecturerAccount.PasswordContainer.NewValue = EncryptionHelper.DecryptString(LecturerAccount.PasswordContainer.NewValue);
-            }
-        }
-    }
+		/// <summary>
+		/// Username
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "UserName", DataType = "string", Description = "Username", IsRequired = true)]
+		public string UserName { get; set; }
+		
+		/// <summary>
+		/// Entry "Lehrkraft"
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "Roles", DataType = "List of UserAccountRole", Description = "List of additional roles, e.g. lecturer. (All login can register to courses).", IsRequired = true)]
+		public UserAccountRole Type { get; set; }
 
-    /// <summary>
-    /// The response repeats the request's encryption rules so a new password sent back is never
-    /// left as plain text.
-    /// </summary>
-    [DataContract]
-    public class SetLecturerAccountResponse : EncryptedReponseBase, IHasContextId
-    {
-        [ApiMember(Name = "LecturerAccount", DataType = "UserAccount", Description = "Data of UserAccount", IsRequired = true)]
-        [DataMember]
-        public LecturerAccount LecturerAccount { get; set; }
+		/// <summary>
+		/// Container to change Username
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "ChangeUserNameContainer", DataType = "ChangeUserNameContainer", Description = "Container to change username", IsRequired = true)]
+		public ChangeUserNameContainer ChangeUserNameContainer { get; set; }
 
-        #region IHasContextId
+		/// <summary>
+		/// Container to change Password
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "PasswordContainer", DataType = "PasswordContainer", Description = "Container to change password", IsRequired = true)]
+		public PasswordContainer PasswordContainer { get; set; }
 
-        [IgnoreDataMember]
-        public string Sid
-        {
-            get
-            {
-                // Same id-based context as the request, so a request and its response share one
-                // Sid.
-                return this.LecturerAccount?.Id.ToString();
-            }
-        }
+		/// <summary>
+		/// List of person records. Must contains all person that are referenced in UserAccount record
+		/// </summary>
+		/// <remarks>
+		/// Ids of new entries must beginn with "NEW", eg.NEW1, NEW2,...
+		/// </remarks>
+		[DataMember]
+		[ApiMember(Name = "PersonList", DataType = "List of Persons", Description = "List of person records. Must contains all person that are referenced in UserAccount record. Ids of new entries must beginn with NEW, eg. NEW1, NEW2", IsRequired = true)]
+		public List<Lecturer> PersonList { get; set; }
 
-        #endregion
+		/// <summary>
+		/// List of BankAccount IDs
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "BankAccounts", DataType = "List of BankAccount", Description = "List of BankAccount", IsRequired = true)]
+		public List<BankAccount> BankAccounts { get; set; }
 
-        protected override void encryptContent()
-        {
-            if (LecturerAccount?.PasswordContainer != null && !LecturerAccount.PasswordContainer.NewValue.IsNullOrEmpty())
-            {
-                LecturerAccount.PasswordContainer.NewValue = EncryptionHelper.EncryptString(LecturerAccount.PasswordContainer.NewValue);
-            }
-        }
+		/// <summary>
+		/// List of billing recipient ids
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "BillingRecipients", DataType = "List of BillingRecipient", Description = "List of billing recipient ids", IsRequired = true)]
+		public List<BillingRecipient> BillingRecipients { get; set; }
 
+		/// <summary>
+		/// List of linked person ids, eg. Email, Fax
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "LinkedPersonIds", DataType = "List of LinkedPerson", Description = "List of linked person ids", IsRequired = true)]
+		public List<LinkedPerson> LinkedPersons { get; set; }
 
-        protected override void decryptContent()
-        {
-            if (LecturerAccount?.PasswordContainer != null && !LecturerAccount.PasswordContainer.NewValue.IsNullOrEmpty())
-            {
-                LecturerAccount.PasswordContainer.NewValue = EncryptionHelper.DecryptString(LecturerAccount.PasswordContainer.NewValue);
-            }
-        }
-    }
+		/// <summary>
+		/// Baselink for the email validation
+		/// </summary>
+		/// <example>
+		/// baselink/qr
+		/// baselink/pb
+		/// baselink/[...]
+		/// </example>
+		[DataMember]
+		[ApiMember(Name = "BaseLink", DataType = "string", Description = "Baselink for the email validation", IsRequired = true)]
+		public string BaseLink { get; set; }
+
+		/// <summary>
+		/// Agreements given by Lecturer
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "Agreements", DataType = "PolicyContainer", Description = "Container for policies", IsRequired = true)]
+		public AgreementsContainer Agreements { get; set; }
+
+		/// <summary>
+		/// Changes to "Person" must be approved by a tenant admin before being applied.
+		/// </summary>
+		[DataMember]
+		[ApiMember(Name = "HasPendingProfileChanges", DataType = "bool", Description = "HasPendingProfileChanges", IsRequired = true)]
+		public bool HasPendingProfileChanges { get; set; }
+
+		/// <summary>
+		/// When Id is empty, GetUserAccountPerson is not called and the string ends with a dash.
+		/// This avoids looking up a person for an account that has no id.
+		/// </summary>
+		public override string ToString()
+			=> $"{Id}-{UserName}-{(Id.IsEmpty() ? null : this.GetUserAccountPerson())}";
+	}
 }
