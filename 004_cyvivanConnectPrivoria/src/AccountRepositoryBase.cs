@@ -1225,11 +1225,11 @@ namespace cyvivan.Connect.Privoria
             // A signature date or a mandate id marks the account as having a mandate. The expiry
             // is either looked up from the database or computed from the signature date, depending
             // on configuration.
-            if (src.mandatam.HasValue2() || !src.mandatid.IsNullOrEmpty())
+            if (src.mandatam.HasRealValue() || !src.mandatid.IsNullOrEmpty())
             {
                 target.MandateType = MandateType.DD2;
                 target.MandateId = src.mandatid;
-                target.MandateDtOfSgntr = src.mandatam.HasValue2() ? src.mandatam : null;
+                target.MandateDtOfSgntr = src.mandatam.HasRealValue() ? src.mandatam : null;
                 if (!ConfigurationManager.Settings.MandateOptions.DoNotDeriveExpiryDateFromLastUsage)
                 {
                     target.MandateExpirationAt = dbContext.GetMandateExpiry(src.nr.GetValueOrDefault(-99), src.iban, target.MandateDtOfSgntr);

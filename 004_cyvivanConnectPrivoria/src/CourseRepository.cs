@@ -180,7 +180,7 @@ namespace cyvivan.Connect.Privoria
                 ContractInfo = dozKurs.VERTRAG,
                 ContractPrintDate = dozKurs.DRUCKDAT,
                 ContractRejectionDate = dozKurs.Reklamation_Dat,
-                ContractSignatureDate = dozKurs.ZURUECK.HasValue2() == false ? (DateTime?)null : dozKurs.ZURUECK,
+                ContractSignatureDate = dozKurs.ZURUECK.HasRealValue() == false ? (DateTime?)null : dozKurs.ZURUECK,
                 ContractSendAtDate = dozKurs.vertrversand,
                 Fees = new LecturerAssignmentFees()
                 {
@@ -316,19 +316,19 @@ namespace cyvivan.Connect.Privoria
         public override CoursePlanningState GetCoursePlanningState(IOrmLiteDbContext dbContext, GlobalId courseId)
         {
             var step = GetCoursePlanningStep(dbContext, courseId, ConfigurationManager.Settings.CourseRequestOptions.PlanningCompletedStateCode.WithDefault("PlanungOK"));
-            if (step != null && step.Eintragam.HasValue2())
+            if (step != null && step.Eintragam.HasRealValue())
             {
                 return CoursePlanningState.Finished;
             }
             
             step = GetCoursePlanningStep(dbContext, courseId, ConfigurationManager.Settings.CourseRequestOptions.PlanningRequestStateCode.WithDefault("vonDoz"));
-            if (step != null && step.Eintragam.HasValue2())
+            if (step != null && step.Eintragam.HasRealValue())
             {
                 return CoursePlanningState.ResponseRecieved;
             }
 
             step = GetCoursePlanningStep(dbContext, courseId, ConfigurationManager.Settings.CourseRequestOptions.PlanningEnabledStateCode.WithDefault("anDoz"));
-            if (step != null && step.Eintragam.HasValue2())
+            if (step != null && step.Eintragam.HasRealValue())
             {
                 return CoursePlanningState.Enabled;
             }

@@ -462,13 +462,13 @@ namespace cyvivan.Connect.Privoria
             // The note is always overwritten, even when the confirmation state does not change.
             planung.Bemerkung = note;
             // Confirming an already confirmed step keeps its original date. Resetting stores
-            // MINDATE rather than null, so HasValue2 must treat MINDATE as empty.
-            if (confirm && !planung.Eintragam.HasValue2())
+            // MINDATE rather than null, so HasRealValue must treat MINDATE as empty.
+            if (confirm && !planung.Eintragam.HasRealValue())
             {
                 planung.Eintragam = DateTime.Now;
                 planung.Eintragvon = "";
             }
-            else if (!confirm && planung.Eintragam.HasValue2())
+            else if (!confirm && planung.Eintragam.HasRealValue())
             {
                 planung.Eintragam = Constants.MINDATE;
                 planung.Eintragvon = null;

@@ -25,7 +25,7 @@ namespace cyvivan.Connect.Privoria
         public bool HasValidMandate(IOrmLiteDbContext dbContext, BankAccount bankAccount)
         {
             var bank = FindBank(dbContext, bankAccount);
-            if (bank == null || bank.mandatid.IsNullOrEmpty() || !bank.mandatam.HasValue2() || !bank.NotExpired())
+            if (bank == null || bank.mandatid.IsNullOrEmpty() || !bank.mandatam.HasRealValue() || !bank.NotExpired())
                 return false;
 
             var expiry = ConfigurationManager.Settings.MandateOptions.DoNotDeriveExpiryDateFromLastUsage
@@ -114,9 +114,9 @@ namespace cyvivan.Connect.Privoria
                 return;
 
             account.MandateId = bank.mandatid;
-            account.MandateDtOfSgntr = bank.mandatam.HasValue2() ? bank.mandatam : null;
+            account.MandateDtOfSgntr = bank.mandatam.HasRealValue() ? bank.mandatam : null;
             account.MandateType = account.MandateDtOfSgntr.HasValue ? MandateType.DD2 : account.MandateType;
-            account.MandateExpirationAt = bank.ls_bis.HasValue2() ? bank.ls_bis : account.MandateDtOfSgntr?.ComputeSepaMandateExpiry();
+            account.MandateExpirationAt = bank.ls_bis.HasRealValue() ? bank.ls_bis : account.MandateDtOfSgntr?.ComputeSepaMandateExpiry();
         }
 
         private static STAMMBV FindBank(IOrmLiteDbContext dbContext, BankAccount account)

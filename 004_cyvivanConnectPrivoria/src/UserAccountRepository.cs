@@ -1024,7 +1024,7 @@ namespace cyvivan.Connect.Privoria
                 if (!ConfigurationManager.Settings.UserAccountOptions.SaveOnlyYear)
                 {
                     //Ein vorhandenes Datum desselben Jahres bleibt erhalten
-                    if (!DateTimeExtensions.HasValue2(teiln.GEBDAT) || !DateTimeExtensions.ContainsOnlySameYear(teiln.GEBDAT.Value, dateOfBirth.Value))
+                    if (!DateTimeExtensions.HasRealValue(teiln.GEBDAT) || !DateTimeExtensions.ContainsOnlySameYear(teiln.GEBDAT.Value, dateOfBirth.Value))
                         teiln.GEBDAT = localDate;
                 }
                 var age = UserAccountMapping.GetAge(localDate.Value);
@@ -1036,7 +1036,7 @@ namespace cyvivan.Connect.Privoria
             // If no usable birth date was supplied, an existing date is cleared only when the
             // caller allows deletion. An entity that had no date gets the MINDATE placeholder and
             // empty age fields either way.
-            if (!DateTimeExtensions.HasValue2(teiln.GEBDAT) || canDelete.GetValueOrDefault())
+            if (!DateTimeExtensions.HasRealValue(teiln.GEBDAT) || canDelete.GetValueOrDefault())
             {
                 teiln.GEBDAT = Constants.MINDATE;
                 teiln.ALTERSKL = string.Empty;

@@ -65,9 +65,9 @@ namespace cyvivan.Connect.LISSY
 
         public static bool SetBirthday(this ADRESSEN ad, DateTime? newValue, bool? canDelete = null)
         {
-            if (newValue.HasValue2())
+            if (newValue.HasRealValue())
             {
-                if (!(ad.GEBDAT.HasValue2() && ad.GEBDAT.Value.ContainsOnlySameYear(newValue.Value)))
+                if (!(ad.GEBDAT.HasRealValue() && ad.GEBDAT.Value.ContainsOnlySameYear(newValue.Value)))
                 {
                     ad.GEBDAT = newValue.RoundToLocalDate();
                     return true;

@@ -65,7 +65,7 @@ namespace cyvivan.Connect.LISSY
 		{
 			t.PAUSE = date.BreakTime;
 
-			if (date.StartDate.HasValue2())
+			if (date.StartDate.HasRealValue())
 			{
 				t.START = date.StartDate?.ToLocalTime();
 
@@ -77,7 +77,7 @@ namespace cyvivan.Connect.LISSY
 				}
 			}
 
-			if (date.EndDate.HasValue2())
+			if (date.EndDate.HasRealValue())
 			{
 				t.END = date.EndDate?.ToLocalTime();
 

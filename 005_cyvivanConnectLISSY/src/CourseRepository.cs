@@ -215,7 +215,7 @@ namespace cyvivan.Connect.LISSY
                         ROWID = Guid.NewGuid()
                     };
 
-                    if (date.StartDate.HasValue2())
+                    if (date.StartDate.HasRealValue())
                     {
                         // The incoming value is turned into local time before being stored.
                         termin.START = date.StartDate.Value.ToLocalTime();
@@ -227,7 +227,7 @@ namespace cyvivan.Connect.LISSY
                         }
                     }
 
-                    if (date.EndDate.HasValue2())
+                    if (date.EndDate.HasRealValue())
                     {
                         termin.END = date.EndDate.Value.ToLocalTime();
                         if (date.EndTime != null && termin.END.Value.Hour == 0 && termin.END.Value.Minute == 0)

@@ -22,7 +22,7 @@ namespace cyvivan.Connect.LISSY {
       }
       var notify = new WV {
         Id = id,
-        WV_DATUM = dueDate.HasValue2() ? dueDate.Value : DateTime.Now,
+        WV_DATUM = dueDate.HasRealValue() ? dueDate.Value : DateTime.Now,
         WV_BETREFF = subject.Truncate(200),
         WV_TEXT = message, WV_BEN_VON = user.Id,
         WV_BEN_AN = 0, // send to group
@@ -50,7 +50,7 @@ namespace cyvivan.Connect.LISSY {
       if (person == null) throw new ArgumentNullException($"recipientPerson not found. ({logNameRecipient})");
       var notify = new WV {
         Id = id,
-        WV_DATUM = dueDate.HasValue2() ? dueDate.Value : DateTime.Now,
+        WV_DATUM = dueDate.HasRealValue() ? dueDate.Value : DateTime.Now,
         WV_BETREFF = subject.Truncate(200),
         WV_TEXT = message,
         WV_BEN_VON = sender.Id,

@@ -19,12 +19,12 @@ namespace cyvivan.Connect
         }
 
         /// <summary>
-        /// An "at" in or before 1900 counts as missing and falls back to today, because HasValue2
+        /// An "at" in or before 1900 counts as missing and falls back to today, because HasRealValue
         /// treats such years as unset.
         /// </summary>
         public static int GetAge(this DateTime birthday, DateTime? at = null, UnitOfAge? unit = null)
         {
-            DateTime thedate = at.HasValue2() ? at.Value : DateTime.Today;
+            DateTime thedate = at.HasRealValue() ? at.Value : DateTime.Today;
             if (unit.GetValueOrDefault() == UnitOfAge.Months)
             {
                 return thedate.MonthDifference(birthday);
@@ -558,7 +558,7 @@ namespace cyvivan.Connect
             return new DateTime(dt.Year, 12, 31, 23, 59, 59, DateTimeKind.Local);
         }
 
-        public static bool HasValue2(this DateTime? date)
+        public static bool HasRealValue(this DateTime? date)
         {
             if (date.HasValue)
                 return date.Value.Year > 1900;
@@ -606,7 +606,7 @@ namespace cyvivan.Connect
             limitFutureDays = limitFutureDays < 0 ? limitFutureDays * -1 : limitFutureDays; //make it positiv
 
             // Null or a year up to 1900 yields today, or tomorrow when IncludeDayWhenNull is set.
-            if (!date.HasValue2())
+            if (!date.HasRealValue())
             {
                 return IncludeDayWhenNull ? DateTime.Today.AddDays(1) : DateTime.Today;
             }

@@ -472,7 +472,7 @@ namespace cyvivan.Connect.MessageService
 
 				// The due date comes from the options first, then from an IHasDueDate body, and
 				// otherwise is now, which makes the job claimable at the next poll.
-				if (options != null && options.DueDate.HasValue2())
+				if (options != null && options.DueDate.HasRealValue())
 				{
 					job.DueDate = options.DueDate;
 				}

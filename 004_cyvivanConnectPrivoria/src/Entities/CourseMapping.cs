@@ -81,7 +81,7 @@ namespace cyvivan.Connect.Privoria.Entities
             t.PAUSE = (short)date.BreakTime;
 
             // The german way.
-            if (date.StartDate.HasValue2())
+            if (date.StartDate.HasRealValue())
             {
                 // Strips hour, minute and second so DATUM holds only the day; milliseconds are
                 // kept, and the time is stored separately in ZEIT_BEG.
@@ -107,7 +107,7 @@ namespace cyvivan.Connect.Privoria.Entities
                 }
             }
 
-            if (date.EndDate.HasValue2())
+            if (date.EndDate.HasRealValue())
             {
                 // End time uses the same 1899-12-30 base date and local-time conversion as
                 // ZEIT_BEG.

@@ -104,14 +104,14 @@ namespace cyvivan.Connect.ServiceInterface
 
                 // Promotions are checked against the current local clock, not against the options'
                 // evaluation date used for discounts.
-                if (promotion.ValidFrom.HasValue2() && DateTime.Now < promotion.ValidFrom)
+                if (promotion.ValidFrom.HasRealValue() && DateTime.Now < promotion.ValidFrom)
                 {
                     OrderStatusExtensions.AddProtocol(od, Localization.Promotions.PromotionNotStartedYetHeader, Localization.Promotions.PromotionNotStartedYetBody.Fmt(att.DiscountName, promotion.ValidFrom), "info.booking.promotion.ignored");
 
                     return null;
                 }
 
-                if (promotion.ValidTo.HasValue2() && DateTime.Now > promotion.ValidTo)
+                if (promotion.ValidTo.HasRealValue() && DateTime.Now > promotion.ValidTo)
                 {
                     OrderStatusExtensions.AddProtocol(od, Localization.Promotions.PromotionExpiredHeader, Localization.Promotions.PromotionExpiredBody.Fmt(att.DiscountName, promotion.ValidTo), "info.booking.promotion.ignored");
 
@@ -223,12 +223,12 @@ namespace cyvivan.Connect.ServiceInterface
 
                 if (courseDiscount.AdjustValidity)
                 {
-                    if (courseDiscount.ValidFrom.HasValue2())
+                    if (courseDiscount.ValidFrom.HasRealValue())
                     {
                         discountDetails.ValidFrom = courseDiscount.ValidFrom;
                     }
 
-                    if (courseDiscount.ValidTo.HasValue2())
+                    if (courseDiscount.ValidTo.HasRealValue())
                     {
                         discountDetails.ExpiresAt = courseDiscount.ValidTo;
                     }
@@ -394,12 +394,12 @@ namespace cyvivan.Connect.ServiceInterface
         public static bool IsDiscountExpired(this DiscountDetails discount, DateTime? discountEvaluationDate)
         {
             // With no evaluation date, every discount counts as valid.
-            if (!discountEvaluationDate.HasValue2())
+            if (!discountEvaluationDate.HasRealValue())
             {
                 return false;
             }
 
-            if (discount.ExpiresAt.HasValue2())
+            if (discount.ExpiresAt.HasRealValue())
             {
                 // Only calendar dates are compared, so a discount is still valid all day on its
                 // expiry date and on its start date.
@@ -409,7 +409,7 @@ namespace cyvivan.Connect.ServiceInterface
                 }
             }
 
-            if (discount.ValidFrom.HasValue2())
+            if (discount.ValidFrom.HasRealValue())
             {
                 if (discountEvaluationDate.Value.Date < discount.ValidFrom.Value.Date)
                 {

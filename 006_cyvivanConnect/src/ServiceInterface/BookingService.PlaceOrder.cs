@@ -28,7 +28,7 @@ namespace cyvivan.Connect.ServiceInterface
       }
       foreach (var att in atts)
       {
-        if (!att.Person.DateOfBirth.HasValue2())
+        if (!att.Person.DateOfBirth.HasRealValue())
         {
           internalOrderDetail.AddValidationError(ValidationErrorCode.AgeRequired,
             internalOrderDetail.CourseId, att.PersonId, "dateOfBirth",

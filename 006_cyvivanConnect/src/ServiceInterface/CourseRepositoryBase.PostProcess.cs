@@ -169,7 +169,7 @@ namespace cyvivan.Connect.ServiceInterface
                     (course.LockStartedCourses ?? ConfigurationManager.Settings.BookingOptions.LockStartedCourses)
                     && course.HasStarted()
                     && !course.HasFinished()
-                    && (!course.BookableTo.HasValue2() || course.IgnoreRegistrationDeadline.Value)
+                    && (!course.BookableTo.HasRealValue() || course.IgnoreRegistrationDeadline.Value)
                 )
                 {
                     int? errorCode = ConfigurationManager.Settings.BookingOptions.ErrorPriorityDisabledAfter1stDate;
@@ -382,7 +382,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             // A single date is synthesised from the start and end dates and tagged, so the export
             // can tell it apart from real dates.
-            if (!ConfigurationManager.Settings.ExportOptions.SuppressFillInCourseDate && course.Dates.IsNullOrEmpty() && course.StartDate.HasValue2() && course.EndDate.HasValue2())
+            if (!ConfigurationManager.Settings.ExportOptions.SuppressFillInCourseDate && course.Dates.IsNullOrEmpty() && course.StartDate.HasRealValue() && course.EndDate.HasRealValue())
             {
                 course.Dates = new List<CourseDate> { new CourseDate { StartDate = course.StartDate, EndDate = course.EndDate } };
                 if (course.DateCount <= 0)

@@ -83,7 +83,7 @@ namespace cyvivan.Connect.ServiceInterface
 
             foreach (var date in request.RequestedCourse.Dates.Safe())
             {
-                if (!date.StartDate.HasValue2() || !date.EndDate.HasValue2())
+                if (!date.StartDate.HasRealValue() || !date.EndDate.HasRealValue())
                     throw new ArgumentException("Dates must provide start and end date.");
             }
 

@@ -866,7 +866,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 			// The range rule applies only when both dates are present. A span over 32 days, such
 			// as 32.5, is rejected; a missing date is caught below.
-			if ((request.From.HasValue2()) && (request.To.HasValue2()))
+			if ((request.From.HasRealValue()) && (request.To.HasRealValue()))
 			{
 				if ((request.To.Value - request.From.Value).TotalDays > 32)
 				{
@@ -874,7 +874,7 @@ namespace cyvivan.Connect.ServiceInterface
 				}
 			}
 
-			if ((!request.From.HasValue2()) || (!request.To.HasValue2()))
+			if ((!request.From.HasRealValue()) || (!request.To.HasRealValue()))
 			{
 				throw new cyvivanConnectArgumentMissingException("From/To", "Start und/oder Ende Datum fehlt.");
 			}
@@ -907,7 +907,7 @@ namespace cyvivan.Connect.ServiceInterface
 				request.Tags = new List<string> { "-1" };
 			}
 
-			if ((request.From.HasValue2()) && (request.To.HasValue2()))
+			if ((request.From.HasRealValue()) && (request.To.HasRealValue()))
 			{
 				if ((request.To.Value - request.From.Value).TotalDays > 32)
 				{
@@ -915,7 +915,7 @@ namespace cyvivan.Connect.ServiceInterface
 				}
 			}
 
-			if ((!request.From.HasValue2()) || (!request.To.HasValue2()))
+			if ((!request.From.HasRealValue()) || (!request.To.HasRealValue()))
 			{
 				throw new cyvivanConnectArgumentMissingException("From/To", "Start und/oder Ende Datum fehlt.");
 			}

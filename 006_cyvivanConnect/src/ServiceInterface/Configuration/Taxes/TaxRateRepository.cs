@@ -100,12 +100,12 @@ public class TaxRateRepository : ITaxRateRepository
 			return false;
 		}
 
-		if (def.ValidFrom.HasValue2() && def.ValidFrom > evalAt)
+		if (def.ValidFrom.HasRealValue() && def.ValidFrom > evalAt)
 		{
 			return true;
 		}
 
-		if (def.ValidTo.HasValue2() && def.ValidTo < evalAt)
+		if (def.ValidTo.HasRealValue() && def.ValidTo < evalAt)
 		{
 			return true;
 		}
