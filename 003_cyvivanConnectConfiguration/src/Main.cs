@@ -22,7 +22,7 @@ namespace cyvivan.Connect.Configuration
         /// <summary>
         /// Real password of the connection string while the grid shows "[hidden]" (PasswordConverter).
         /// </summary>
-        public static string tmpPassword;
+        public static string HiddenPassword;
 
         private readonly ConfigAppHost appHost = new ConfigAppHost();
         private readonly AnnotatedSettings settings;

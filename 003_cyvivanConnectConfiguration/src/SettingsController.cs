@@ -133,7 +133,7 @@ namespace cyvivan.Connect.Configuration
 
     /// <summary>
     /// Shows connection strings with the password value replaced by "[hidden]" and restores it when
-    /// the edited text comes back. The real password is kept in the shared Main.tmpPassword, so
+    /// the edited text comes back. The real password is kept in the shared Main.HiddenPassword, so
     /// only one masked value can be kept at a time.
     /// </summary>
     class PasswordConverter : TypeConverter
@@ -163,11 +163,11 @@ namespace cyvivan.Connect.Configuration
                 // display.
                 if (val.Contains("[hidden]"))
                 {
-                    val = val.Replace("[hidden]", Main.tmpPassword);
+                    val = val.Replace("[hidden]", Main.HiddenPassword);
                 }
                 else
                 {
-                    Main.tmpPassword = val.Substring(pwPosOld + 9, pwPosOldEnd - (pwPosOld + 9));
+                    Main.HiddenPassword = val.Substring(pwPosOld + 9, pwPosOldEnd - (pwPosOld + 9));
                 }
 
 
@@ -192,7 +192,7 @@ namespace cyvivan.Connect.Configuration
 
                     // Remembering the password here is what lets ConvertFrom swap "[hidden]" back
                     // later. Displaying another masked string first would replace it.
-                    Main.tmpPassword = val.Substring(pwPosOld + 9, pwPosOldEnd - (pwPosOld + 9));
+                    Main.HiddenPassword = val.Substring(pwPosOld + 9, pwPosOldEnd - (pwPosOld + 9));
                     return val.Substring(0, pwPosOld + 9) + "[hidden]" + val.Substring(pwPosOldEnd);
                 }
                 catch
