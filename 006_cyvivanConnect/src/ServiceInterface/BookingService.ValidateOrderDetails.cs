@@ -23,7 +23,7 @@ namespace cyvivan.Connect.ServiceInterface {
 
          // Exclusive upper bound for a coupon value; with 1000, values from 1 to 999 pass and 0 or
          // 1000 are rejected.
-         var min_coupon_value = 1000;
+         var maxCouponValue = 1000;
 
          AssertExtensions.ThrowIfNull(odInfo, nameof(odInfo));
 
@@ -42,7 +42,7 @@ namespace cyvivan.Connect.ServiceInterface {
             throw new NotSupportedException($"Invalid OrderDetailType: {od.Type}");
 
          if (od.Type.HasFlag(OrderDetailType.Coupon)
-             && (od.CouponValue <= 0 || od.CouponValue >= min_coupon_value))
+             && (od.CouponValue <= 0 || od.CouponValue >= maxCouponValue))
             od.AddValidationError(ValidationErrorCode.InvalidCouponValue, odInfo.OrderDetail.CourseId, nameof(od.CouponValue),
                                   nameof(Coupon.InvalidCouponValue).Localize().Fmt(od.CouponValue));
 
