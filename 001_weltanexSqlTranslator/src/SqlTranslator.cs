@@ -1375,19 +1375,18 @@ namespace weltanex.SqlTranslator
                             case "CREATE VIEW":
                                 TreeNodeCollection tntntnViews = new TreeNodeCollection();
                                 targetTree.FindAll(root, Tokens.select, ref tntntnViews);
-                                // Despite its name, hasMultiple ends up true only when every
-                                // select in the view reads a single table. Only those views get a
-                                // ROWID column.
-                                bool hasMultiple = true;
+                                // True only when every select in the view reads a single table.
+                                // Only those views get a ROWID column.
+                                bool allSelectsSingleTable = true;
                                 foreach (TreeNode tn in tntntnViews)
                                 {
                                     if (targetTree.FindAll(tn, Tokens.tableref) > 1)
                                     {
-                                        hasMultiple = false;
+                                        allSelectsSingleTable = false;
                                         break;
                                     }
                                 }
-                                if (!hasMultiple)
+                                if (!allSelectsSingleTable)
                                     break;
 
                                 // add a ROWID column to the view
