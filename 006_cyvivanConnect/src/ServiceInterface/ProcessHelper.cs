@@ -175,9 +175,9 @@ namespace cyvivan.Connect.ServiceInterface
         }
 
         [Conditional("TEST")]
-        static void CheckTest(ref bool debugging)
+        static void CheckTest(ref bool testing)
         {
-            debugging = true;
+            testing = true;
         }
 
         public static void RestartAssemblyWithElevatedPriviliges(string assemblyPath, 

@@ -55,10 +55,10 @@ namespace cyvivan.Connect.Updater
 
             // Discovery happens once here, while the service is still running; after a restart
             // StartService looks the id up again.
-            this.DicoverProcessId();
+            this.DiscoverProcessId();
         }
 
-        private void DicoverProcessId()
+        private void DiscoverProcessId()
         {
             try
             {
@@ -223,7 +223,7 @@ namespace cyvivan.Connect.Updater
                 this._serviceController.WaitForStatus(ServiceControllerStatus.Running, s_timeOut);
                 s_log.InfoFormat("Service '{0}' has been started.", this.ServiceName);
                 // The restarted service runs in a new process, so its id has to be found again.
-                this.DicoverProcessId();
+                this.DiscoverProcessId();
             }
             catch (System.ServiceProcess.TimeoutException)
             {
