@@ -209,8 +209,7 @@ namespace cyvivan.Connect {
 
         /// <summary>
         /// <see cref="GlobalId"/>s and 
-        /// Decimal - Values are wrongly mapped, this is a fix for: https://sourceforge.net/p/servicestack/bugs/259/
-        /// they hacked this in: https://github.com/ServiceStack/ServiceStack.OrmLite/blob/master/src/ServiceStack.OrmLite/OrmLiteDialectProvider.cs#L920-L930
+        /// Decimal - Values are wrongly mapped otherwise.
         /// </summary>
         public override string GetQuotedValue(object value, Type fieldType) {
             if (fieldType == typeof(GlobalId)) {
