@@ -188,7 +188,7 @@ namespace cyvivan.Connect.LISSY
         {
             // Setting 100394 defaults to "True" when missing; only the exact string "True" enables
             // the account-holder check.
-            var altCreditsBehaviour = (db.Connection.Select<CONF2LOG>(c2l => c2l.CONFID == 100394).FirstOrDefault()?.VALUE ?? "True") == "True";
+            var altCreditsBehaviour = (db.Connection.Select<CONF2LOG>(c2l => c2l.CONFID == Constants.Config.Finanzen.GuthabenAbwKToInh).FirstOrDefault()?.VALUE ?? "True") == "True";
 
             // Company debtors are always refused, whatever the setting.
             if (anm.DEBITOR == "Firma")
@@ -223,7 +223,7 @@ namespace cyvivan.Connect.LISSY
             var contextId = Guid.NewGuid(); // same value for all e2a linking to the same boook	
             // Setting 100186 defaults to "True"; it decides whether the revenue name goes to
             // HHSTELLE or into INFO.
-            var useHHStelle = (db.Connection.Select<CONF2LOG>(c2l => c2l.CONFID == 100186).FirstOrDefault()?.VALUE ?? "True") == "True";
+            var useHHStelle = (db.Connection.Select<CONF2LOG>(c2l => c2l.CONFID == Constants.Config.Finanzen.DTAusHHStelle).FirstOrDefault()?.VALUE ?? "True") == "True";
 
             using (var ts = db.BeginTransaction(DbTransactionScope.Write))
             {

@@ -103,10 +103,10 @@ namespace cyvivan.Connect.LISSY
                 GetIdValue = c => c.CourseId.ToInt(),
                 Tables = new List<DynamicDataTableMetaData<CourseDetails>>
                 {
-                    new DynamicDataTableMetaData<CourseDetails> { TableName = "KURS", MskId = 7, SqlUpdateWhere = "[KURS_ID] = @id", GetIdValue = c => c.CourseId.ToInt() },
-                    new DynamicDataTableMetaData<CourseDetails> { TableName = "WEB", MskId = 7, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() },
-                    new DynamicDataTableMetaData<CourseDetails> { TableName = "ZUSATZFELD_VALUES", MskId = 7, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() },
-                    new DynamicDataTableMetaData<CourseDetails> { TableName = "ZUSATZ_TEXT", MskId = 7, SqlJoinColumnLongStaticFields = "KURS.KURS_ID", SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() }
+                    new DynamicDataTableMetaData<CourseDetails> { TableName = "KURS", MskId = Constants.Mask.KURS, SqlUpdateWhere = "[KURS_ID] = @id", GetIdValue = c => c.CourseId.ToInt() },
+                    new DynamicDataTableMetaData<CourseDetails> { TableName = "WEB", MskId = Constants.Mask.KURS, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() },
+                    new DynamicDataTableMetaData<CourseDetails> { TableName = "ZUSATZFELD_VALUES", MskId = Constants.Mask.KURS, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() },
+                    new DynamicDataTableMetaData<CourseDetails> { TableName = "ZUSATZ_TEXT", MskId = Constants.Mask.KURS, SqlJoinColumnLongStaticFields = "KURS.KURS_ID", SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() }
                 }
             };
         }
@@ -127,9 +127,9 @@ namespace cyvivan.Connect.LISSY
                 GetIdValue = c => c.CourseId.ToInt(),
                 Tables = new List<DynamicDataTableMetaData<CourseDetails>>
                 {
-                    new DynamicDataTableMetaData<CourseDetails> { TableName = "INHALT", MskId = 7, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() },
-                    new DynamicDataTableMetaData<CourseDetails> { TableName = "NOTIZ", MskId = 7, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() },
-                    new DynamicDataTableMetaData<CourseDetails> { TableName = "WEB", MskId = 7, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() }
+                    new DynamicDataTableMetaData<CourseDetails> { TableName = "INHALT", MskId = Constants.Mask.KURS, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() },
+                    new DynamicDataTableMetaData<CourseDetails> { TableName = "NOTIZ", MskId = Constants.Mask.KURS, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() },
+                    new DynamicDataTableMetaData<CourseDetails> { TableName = "WEB", MskId = Constants.Mask.KURS, SqlUpdateWhere = "[SID] = @id", GetIdValue = c => c.CourseId.ToInt() }
                 }
             };
         }
@@ -421,7 +421,7 @@ namespace cyvivan.Connect.LISSY
                     Message = message,
                     RecipientName = stafferId,
                     SenderName = "cyvivan.Portal-Kursleitung",
-                    MskId = 9,
+                    MskId = Constants.Mask.DOZENT2KURS,
                     TopicId = new GlobalId(State.VendorId, GlobalId.LecturerAssignmentType, assignment.Id)
                 });
 
@@ -445,7 +445,7 @@ namespace cyvivan.Connect.LISSY
                     Message = message,
                     RecipientName = stafferId,
                     SenderName = "cyvivan.Portal-Kursleitung",
-                    MskId = 9,
+                    MskId = Constants.Mask.DOZENT2KURS,
                     TopicId = new GlobalId(State.VendorId, GlobalId.LecturerAssignmentType, assignment.Id)
                 });
 
@@ -465,7 +465,7 @@ namespace cyvivan.Connect.LISSY
                     Message = message,
                     RecipientName = stafferId,
                     SenderName = "cyvivan.Portal-Kursleitung",
-                    MskId = 9,
+                    MskId = Constants.Mask.DOZENT2KURS,
                     TopicId = new GlobalId(State.VendorId, GlobalId.LecturerAssignmentType, assignment.Id)
                 });
 
@@ -692,7 +692,7 @@ namespace cyvivan.Connect.LISSY
                         ROWID = Guid.NewGuid()
                     };
                     dbContext.Connection.Insert(masterKat, selectIdentity: true);
-                    dbContext.Connection.Insert(new KAT2MSK { KAT_ID = masterKat.Id, MSK_ID = 7 });
+                    dbContext.Connection.Insert(new KAT2MSK { KAT_ID = masterKat.Id, MSK_ID = Constants.Mask.KURS });
                 }
                 
                 // Assign course to virtual master kategory 

@@ -161,14 +161,14 @@ namespace cyvivan.Connect.LISSY
                 new DynamicDataTableMetaData<int>
                 {
                     TableName = "ANMELDUNG",
-                    MskId = 8,
+                    MskId = Constants.Mask.ANMELDUNG,
                     SqlUpdateWhere = "[ANMELD_ID] = @id",
                     GetIdValue = id => id
                 },
                 new DynamicDataTableMetaData<int>
                 {
                     TableName = "ZUSATZ_TEXT",
-                    MskId = 8,
+                    MskId = Constants.Mask.ANMELDUNG,
                     SqlJoinColumnLongStaticFields = "[ANMELDUNG].[ANMELD_ID]",
                     SqlUpdateWhere = "[SID] = @id",
                     GetIdValue = id => id

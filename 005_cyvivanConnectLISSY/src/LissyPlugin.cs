@@ -206,7 +206,7 @@ namespace cyvivan.Connect.LISSY
 
             // Config entry 100704 on the cyvivan.Connect login turns on multi-tenancy. A missing entry
             // or value counts as false, and the setting is never switched off here.
-            var c2LEnableMultiTenancy = db.GetConf2Log(100704, log.Id);
+            var c2LEnableMultiTenancy = db.GetConf2Log(Constants.Config.Mandanten, log.Id);
             s_log.Debug($"Multi tenancy conf2log: {c2LEnableMultiTenancy?.CONFID}");
             if ((c2LEnableMultiTenancy?.VALUE).ToBoolean())
             {

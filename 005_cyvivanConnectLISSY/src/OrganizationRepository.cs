@@ -176,7 +176,7 @@ namespace cyvivan.Connect.LISSY
                 Area = DynamicDataArea.Organization,
                 Columns = ConfigurationManager.Shared
                                 .GetDynamicDataMeta(DynamicDataArea.UserAccount)
-                                .Where(x => x.MskId.IsIn(43, 3))
+                                .Where(x => x.MskId.IsIn(Constants.Mask.ADRESSEN, Constants.Mask.FIRMA))
                                 .ToArray(),
                 SqlSelect =
                     "select {0} from [ADRESSEN] " +
@@ -189,14 +189,14 @@ namespace cyvivan.Connect.LISSY
                     new DynamicDataTableMetaData<ADRESSEN>
                     {
                         TableName = "ADRESSEN",
-                        MskId = 43,
+                        MskId = Constants.Mask.ADRESSEN,
                         SqlUpdateWhere = "[ADRESSEN_ID] = @id",
                         GetIdValue = adr => adr.Id,
                     },
                     new DynamicDataTableMetaData<ADRESSEN>
                     {
                         TableName = "ZUSATZ_TEXT",
-                        MskId = 43,
+                        MskId = Constants.Mask.ADRESSEN,
                         SqlJoinColumnLongStaticFields = "ADRESSEN.ADRESSEN_ID",
                         SqlUpdateWhere = "[SID] = @id",
                         GetIdValue = adr => adr.Id,
@@ -204,14 +204,14 @@ namespace cyvivan.Connect.LISSY
                     new DynamicDataTableMetaData<ADRESSEN>
                     {
                         TableName = "FIRMA",
-                        MskId = 3,
+                        MskId = Constants.Mask.FIRMA,
                         SqlUpdateWhere = "[FIRMA_ID] = @id",
                         GetIdValue = adr => adr.FIRMA_ID.GetValueOrDefault(0),
                     },
                     new DynamicDataTableMetaData<ADRESSEN>
                     {
                         TableName = "ZUSATZ_TEXT",
-                        MskId = 3,
+                        MskId = Constants.Mask.FIRMA,
                         SqlJoinColumnLongStaticFields = "ADRESSEN.FIRMA_ID",
                         SqlUpdateWhere = "[SID] = @id",
                         GetIdValue = adr => adr.FIRMA_ID.GetValueOrDefault(0),

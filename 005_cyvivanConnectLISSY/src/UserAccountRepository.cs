@@ -1038,7 +1038,7 @@ namespace cyvivan.Connect.LISSY
             return new DynamicDataMetaData<Ids>
             {
                 Area = DynamicDataArea.UserAccount,
-                Columns = ConfigurationManager.Shared.GetDynamicDataMeta(DynamicDataArea.UserAccount).Where(x => x.MskId.IsIn(43, 1)).ToArray(),
+                Columns = ConfigurationManager.Shared.GetDynamicDataMeta(DynamicDataArea.UserAccount).Where(x => x.MskId.IsIn(Constants.Mask.ADRESSEN, Constants.Mask.TEILNEHMER_P)).ToArray(),
                 SqlSelect = "select {0} from [ADRESSEN] left outer join [TEILNEHMER] on [ADRESSEN].[TEILN_ID] = [TEILNEHMER].[TEILN_ID] {1} where [ADRESSEN].[ADRESSEN_ID] = @id",
                 SqlDynamicFieldsJoinColumn = $"[ADRESSEN].[ADRESSEN_ID]",
                 GetIdValue = ids => ids.AdressenId,
@@ -1048,14 +1048,14 @@ namespace cyvivan.Connect.LISSY
                     new DynamicDataTableMetaData<Ids>
                     {
                         TableName = "ADRESSEN",
-                        MskId = 43,
+                        MskId = Constants.Mask.ADRESSEN,
                         SqlUpdateWhere = $"[ADRESSEN_ID] = @id",
                         GetIdValue = ids => ids.AdressenId
                     },
                     new DynamicDataTableMetaData<Ids>
                     {
                         TableName = "ZUSATZ_TEXT",
-                        MskId = 43,
+                        MskId = Constants.Mask.ADRESSEN,
                         SqlJoinColumnLongStaticFields = $"[ADRESSEN].[ADRESSEN_ID]",
                         SqlUpdateWhere = $"[SID] = @id",
                         GetIdValue = ids => ids.AdressenId
@@ -1063,14 +1063,14 @@ namespace cyvivan.Connect.LISSY
                     new DynamicDataTableMetaData<Ids>
                     {
                         TableName = "TEILNEHMER",
-                        MskId = 1,
+                        MskId = Constants.Mask.TEILNEHMER_P,
                         SqlUpdateWhere = $"[TEILN_ID] = @id",
                         GetIdValue = ids => ids.TeilnId
                     },
                     new DynamicDataTableMetaData<Ids>
                     {
                         TableName = "ZUSATZ_TEXT",
-                        MskId = 1,
+                        MskId = Constants.Mask.TEILNEHMER_P,
                         SqlJoinColumnLongStaticFields = $"[ADRESSEN].[TEILN_ID]",
                         SqlUpdateWhere = $"[SID] = @id",
                         GetIdValue = ids => ids.TeilnId

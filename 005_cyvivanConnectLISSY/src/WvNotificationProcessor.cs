@@ -44,7 +44,7 @@ namespace cyvivan.Connect.LISSY
 								RecipientName = "Systeminfo",
 								SenderName = "cyvivan.Connect",
 								SenderId = State.GlobalizeId(GlobalId.StafferType, ConfigurationManager.Settings.TargetSystemOptions.UserId),
-								MskId = 9,
+								MskId = Constants.Mask.DOZENT2KURS,
 								TopicId = new GlobalId(State.VendorId,
 									GlobalId.InternalRegistrationsType,
 									StringHelper
@@ -66,7 +66,7 @@ namespace cyvivan.Connect.LISSY
 							RecipientName = "Systeminfo",
 							SenderName = "cyvivan.Connect",
 							SenderId = State.GlobalizeId(GlobalId.StafferType, ConfigurationManager.Settings.TargetSystemOptions.UserId),
-							MskId = 7,
+							MskId = Constants.Mask.KURS,
 							TopicId = new GlobalId(State.VendorId, GlobalId.CourseType, courseReferenceAccesser.CourseId),
 							DueDate = message.MailGenerationContext.DueDate
 
