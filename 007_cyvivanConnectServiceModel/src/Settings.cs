@@ -449,7 +449,7 @@ namespace cyvivan.Connect.ServiceModel
             get { return _databaseConnected == TRUE; }
             set {
                 //exacly once we switch from false to true while the synchronized field is false we will then trigger the event 
-                if (Interlocked.Exchange(ref _databaseConnected, value ? TRUE : FALSE) == 0 && _databaseConnected == TRUE
+                if (Interlocked.Exchange(ref _databaseConnected, value ? TRUE : FALSE) == FALSE && _databaseConnected == TRUE
                     && MqServerConnected && Interlocked.CompareExchange(ref _lockConnected, TRUE, FALSE) == FALSE)
                 {
                     Connected?.Invoke(this, new EventArgs());

@@ -249,7 +249,7 @@ namespace cyvivan.Connect.MessageService
 
         public SqlMessagingWorker(ILocalMessageClient messageClient,
                                   IMessageHandler<IMessage> handler,
-                                  int? pollingIntervallMs = null) : base(messageClient, handler, pollingIntervallMs ?? 30000)
+                                  int? pollingIntervallMs = null) : base(messageClient, handler, pollingIntervallMs ?? SqlMessageClient.POLLING_INTERVAL)
         {
         }
     }
