@@ -273,7 +273,7 @@ namespace cyvivan.Connect {
             if (!isInsert) {
                 // Outside an insert the current key value is reused; a value that does not parse
                 // as long becomes 0, and a null value throws.
-                return long.TryParse(value.ToString(), out var id) ? id : (long)0;
+                return long.TryParse(value.ToString(), out var id) ? id : 0;
             } else {
                 using (var cmd = connection.CreateCommand()) {
                     // The sequence is read inside the caller's transaction on the same connection.

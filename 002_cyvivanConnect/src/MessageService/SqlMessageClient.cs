@@ -199,7 +199,7 @@ namespace cyvivan.Connect.MessageService
 										Body = requestBody,
 										Id = jobItem.MessageId,
 										Options = jobItem.Id,
-										RetryAttempts = (int)jobItem.Attempts.GetValueOrDefault(0) - 1,
+										RetryAttempts = jobItem.Attempts.GetValueOrDefault(0) - 1,
 										CreatedDate = envelope.CreatedAt,
 										RecordId = envelope.Id,
 										AllowRetrials = envelope.AllowRetrials
@@ -224,7 +224,7 @@ namespace cyvivan.Connect.MessageService
 										Body = requestBody,
 										Id = jobItem.MessageId,
 										Options = jobItem.Id,
-										RetryAttempts = (int)jobItem.Attempts.GetValueOrDefault(0) - 1
+										RetryAttempts = jobItem.Attempts.GetValueOrDefault(0) - 1
 									};
 									if (jobItem.DueDate.HasValue)
 									{
@@ -419,8 +419,7 @@ namespace cyvivan.Connect.MessageService
 			{
 				var db = storage.Connection;
 
-				var messages = db.Select<SendEmail>(x => x.DataContextId == dataContextId );
-				return messages;
+				return db.Select<SendEmail>(x => x.DataContextId == dataContextId );
 			}
 		}
 
@@ -499,7 +498,7 @@ namespace cyvivan.Connect.MessageService
 				// When a body gives no priority, it gets 1.
 				if (!job.Priority.HasValue)
 				{
-					job.Priority = (byte)1;
+					job.Priority = 1;
 				}
 
 				db.Insert(job);
