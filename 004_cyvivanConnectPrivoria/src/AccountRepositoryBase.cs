@@ -124,8 +124,7 @@ namespace cyvivan.Connect.Privoria
 
             if (bank != null)
             {
-                var account = ToBankAccount(db, bank);
-                return account;
+                return ToBankAccount(db, bank);
             }
 
             return null;

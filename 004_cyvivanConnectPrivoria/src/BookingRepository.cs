@@ -782,7 +782,7 @@ namespace cyvivan.Connect.Privoria
                                         dbContext.Connection.Insert(zahlung_ext);
                                     }
                                     //Decrease offene Beträge
-                                    belegung.BET_OFFEN -= (decimal)betrag;
+                                    belegung.BET_OFFEN -= betrag;
                                     belegung.BET_OFFEN = Math.Round(belegung.BET_OFFEN.Value, 2);
                                     remainingAmount -= betrag;
 
@@ -1706,7 +1706,7 @@ namespace cyvivan.Connect.Privoria
             // A null STATUS_1 means waiting. Virtual summaries always get level Virtual.
             var registrationLevel = !isVirtual ? b.STATUS_1 != null ? CourseMapping.ToRegistrationLevel(b.STATUS_1) : RegistrationLevel.WaitingList : RegistrationLevel.Virtual;
             
-            var att = new AttendeeSummary
+            return new AttendeeSummary
             {
                 CourseId = b.KNR,
                 InternalId = b.Id,
@@ -1720,7 +1720,6 @@ namespace cyvivan.Connect.Privoria
                 BankAccountId = bankAccountId,
                 BillingRecipientId = StringHelper.WithDefault(billingRecipient, b.TNR?.ToString()),
             };
-            return att;
         }
 
         /// <summary>

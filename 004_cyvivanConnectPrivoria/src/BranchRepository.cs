@@ -197,7 +197,7 @@ namespace cyvivan.Connect.Privoria
             var lecturers = dbContext.Connection.Select(sql);
             if (lecturers != null && lecturers.Count > 0)
             {
-                var al = lecturers.Select(d =>
+                return lecturers.Select(d =>
                     new Lecturer
                     {
                         FirstName = d.VORNAME,
@@ -205,7 +205,6 @@ namespace cyvivan.Connect.Privoria
                         Id = State.GlobalizeLecturerId(d.NR),
                     }
                 ).ToList();
-                return al;
             }
             return new List<Lecturer>();
 

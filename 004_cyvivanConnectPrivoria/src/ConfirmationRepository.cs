@@ -50,9 +50,7 @@ namespace cyvivan.Connect.Privoria
             var userById = courseUsers.ToDictionary(x => x.PersonId.LocalId, x => x);
 
             // Materializes the dates and builds one confirmation per course (KID).
-            var confirmations = relevantCourseDatesQry.ToList().GroupBy(x => x.KT.KID).Select(dates => GenerateCourseConfirmation(exportCtx, relevantAnwQry, userById, dates, dbContext)).ToList();
-
-            return confirmations;
+            return relevantCourseDatesQry.ToList().GroupBy(x => x.KT.KID).Select(dates => GenerateCourseConfirmation(exportCtx, relevantAnwQry, userById, dates, dbContext)).ToList();
         }
     }
 }

@@ -643,7 +643,7 @@ namespace cyvivan.Connect.Privoria
             {
                 l = new DOZENTEN()
                 {
-                    NR = (int) dbContext.GetNextId<DOZENTEN>(),
+                    NR = dbContext.GetNextId<DOZENTEN>(),
                     ANSPRACHE = $"Guten Tag {masterVendorName}",
                     ZUSATZ = "cyvivanKOOP Kooperations Dozent. NICHT LÖSCHEN",
                     NAME = masterVendorName,

@@ -142,7 +142,7 @@ namespace cyvivan.Connect.Privoria
             var id = GenerateId(fileName, culture);
             var rawContent = file.ReadAllText();
             
-            var container = new ReportTemplateContainer
+            return new ReportTemplateContainer
             {
                 Id = id,
                 Key = id,
@@ -152,7 +152,6 @@ namespace cyvivan.Connect.Privoria
                 RawContent = rawContent,
                 RawTemplate = ParseReportTemplate(id, fileName, culture, rawContent)
             };
-            return container;
         }
 
         private static InternalReport ParseReportTemplate(string id, string templateName, string culture, string content)

@@ -477,8 +477,7 @@ namespace cyvivan.Connect.Privoria
             var userId = mainUserAccountId.LocalId.ToInt();
             var q = dbContext.Connection.From<KURSTAGE>().Join<KURSTAGE, BELEGUNG>((t, b) => t.KNR == b.KNR && b.TNR == userId);
 
-            var dates = dbContext.Connection.Select(q).Select((KURSTAGE x, int i) => CourseMapping.ToCourseDate(x, i, State.VendorId)).ToList();
-            return dates;
+            return dbContext.Connection.Select(q).Select((KURSTAGE x, int i) => CourseMapping.ToCourseDate(x, i, State.VendorId)).ToList();
         }
 
         public List<BankAccountSearchResult> GetBankAccountCandidates(IOrmLiteDbContext dbContext, UserAccount user, BankAccount account, Person accountHolder)
