@@ -40,8 +40,7 @@ namespace cyvivan.Connect.LISSY
         public static int ZaehleAnmeldungen(this IOrmLiteDbContext db, int kursId)
         {
             var query = db.Connection.From<ANMELDUNG>().Where(a => a.KURS_ID == kursId && a.STATUS == "Angemeldet");
-            var result = (int)db.Connection.Count(query);
-            return result;
+            return (int)db.Connection.Count(query);
         }
 
         /// <summary>
@@ -55,8 +54,7 @@ namespace cyvivan.Connect.LISSY
             {
                 query.And(anm => anm.STATUS == "Angemeldet");
             }
-            var result = db.Connection.Select(query);
-            return result;
+            return db.Connection.Select(query);
         }
 
         public static List<AnmeldungPlusAdressenIdReadonly> LoadExistingRegistrations(this IOrmLiteDbContext db, int kursId, Action<SqlExpression<ANMELDUNG>> configureSql = null)
@@ -66,8 +64,7 @@ namespace cyvivan.Connect.LISSY
             // query further before it runs.
             var query = db.Connection.From<ANMELDUNG>().Join<ADRESSEN>((anm, ad) => anm.TEILN_ID == ad.TEILN_ID && anm.KURS_ID == kursId);
             configureSql?.Invoke(query);
-            var rv = db.Connection.Select<AnmeldungPlusAdressenIdReadonly>(query);
-            return rv;
+            return db.Connection.Select<AnmeldungPlusAdressenIdReadonly>(query);
         }
 
         /// <summary>

@@ -236,8 +236,7 @@ namespace cyvivan.Connect.LISSY
                     .Select(e2aInfo =>
                     {
                         var info = src.GetInfo(e2aInfo.Ertrag2Anmeld);
-                        var b2alines = db.PayLineItem(anm, e2aInfo, contextId, src.Zahlform, info, useHHStelle);
-                        return b2alines;
+                        return db.PayLineItem(anm, e2aInfo, contextId, src.Zahlform, info, useHHStelle);
                     }).ToArray();
 
                 // The account is charged with mirrored bookings before totals are recomputed, all

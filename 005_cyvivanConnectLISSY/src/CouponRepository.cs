@@ -262,12 +262,11 @@ namespace cyvivan.Connect.LISSY
 
         private PickCouponType CreatePickCouponType(IOrmLiteDbContext dbContext, KURS course)
         {
-            var pickCouponType = new PickCouponType
+            return new PickCouponType
             {
                 Course = course,
                 E2K = dbContext.Connection.Select<ERTRAG2KURS>(e2a => e2a.KURS_ID == course.Id).SingleOrDefault(),
             };
-            return pickCouponType;
         }
 
         private PickCouponType CreatePickCouponType(IOrmLiteDbContext dbContext, int courseId)

@@ -56,8 +56,7 @@ namespace cyvivan.Connect.LISSY
                     return dbVersion;
 
 
-            var version = LISSY.GeneralDbExtensions.GetLissyDbVersion(dbContext);
-            return version;
+            return LISSY.GeneralDbExtensions.GetLissyDbVersion(dbContext);
         }
 
 

@@ -36,8 +36,7 @@ namespace cyvivan.Connect.LISSY {
             if (!additionalWhereContraints.IsNullOrEmptyAfterTrim()) {
                 q.UnsafeAnd(additionalWhereContraints, whereParams);
             }
-            var items = db.Connection.Select<Ertrag2KursDetails>(q);
-            return items;
+            return db.Connection.Select<Ertrag2KursDetails>(q);
         }
 
         public class GeneriereKursErtragParamsBase : ComputeDueDateOptions, IPaymentScheduleOptions {
@@ -232,7 +231,7 @@ namespace cyvivan.Connect.LISSY {
                             if (!string.IsNullOrWhiteSpace(e.MWST_CODE)) {
                                 // The tax rate is looked up for the course start date, or today
                                 // when the course has no start date.
-                                if (TaxRateRepository.TryGetById(db, e.MWST_CODE, (DateTime)(kurs.BEGINN_D ?? DateTime.Today), out var rate)) {
+                                if (TaxRateRepository.TryGetById(db, e.MWST_CODE, kurs.BEGINN_D ?? DateTime.Today, out var rate)) {
                                     e.MWST_CODE = rate.TaxRateId;
                                     e.MWST_SATZ = rate.Percentage / 100;
                                 }

@@ -106,7 +106,7 @@ namespace cyvivan.Connect.LISSY
 
         protected override InternalOrder CreateVirtualOrder(InternalOrderDetail od, AttendeeSummary att)
         {
-            var order = new InternalOrder
+            return new InternalOrder
             {
                 UserAccountId = State.GlobalizePersonId(att.PersonId),
                 OrderId = att.OrderId ?? new GlobalId(State.VendorId, GlobalId.CartOfflineType, $"{att.PersonId}-{att.InternalId}").ToString(),
@@ -121,12 +121,11 @@ namespace cyvivan.Connect.LISSY
                     BankAccountId = att.BankAccountId
                 }
             };
-            return order;
         }
 
         private static AttendeeSummary MapToAttendeeSummary(AnmeldungPlusAdressenIdReadonly anm)
         {
-            var att = new AttendeeSummary
+            return new AttendeeSummary
             {
                 CourseId = anm.KURS_ID.ToString(),
                 InternalId = anm.Id,
@@ -140,7 +139,6 @@ namespace cyvivan.Connect.LISSY
                 BillingRecipientId = StringHelper.WithDefault(anm.RECHNUNG_ID.GetValueOrDefault(), anm.AdressenId).ToString(),
                 BankAccountId = anm.KONTO_ID?.ToString()
             };
-            return att;
         }
 
         private DynamicDataMetaData<int> GetDynamicFieldsMetaData()

@@ -20,7 +20,7 @@ namespace cyvivan.Connect.LISSY
             // and creates no new row.
             var login = createWebLogin(DbContext, username, sid.ToInt());
             var person = DbContext.Connection.Single<ADRESSEN>("select top 1 * from [ADRESSEN] where [DOZENT_ID]=@id", new { id = login.MIT_ID });
-            var result = new WebLogin
+            return new WebLogin
             {
                 Id = login.Id,
                 UserName = login.LOG_NAME,
@@ -28,7 +28,6 @@ namespace cyvivan.Connect.LISSY
                 UserAccountId = person != null ? State.GlobalizePersonId(person.Id) : default(GlobalId),
                 MailVerified = login.WEB_VERIFIED
             };
-            return result;
         }
 
         LOG createWebLogin(IOrmLiteDbContext dbContext, string userName, int sid)
@@ -110,7 +109,7 @@ namespace cyvivan.Connect.LISSY
 
         WebLogin ToWebLogin(ADRESSEN adresse, LOG log)
         {
-            var login = new WebLogin {
+            return new WebLogin {
                 Id = log.Id,
                 UserName = log.LOG_NAME,
                 Email = StringHelper.WithDefault(log.Mail, adresse.EMAIL),
@@ -123,7 +122,6 @@ namespace cyvivan.Connect.LISSY
                 Inactive = !log.WEB_ENABLED,
                 Roles = new System.Collections.Generic.List<UserAccountRole>() { UserAccountRole.Lecturer }
             };
-            return login;
         }
 
         public override void DeleteLoginByUserName(IOrmLiteDbContext dbContext, WebLogin login)

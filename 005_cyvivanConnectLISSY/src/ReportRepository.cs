@@ -539,8 +539,7 @@ where b.BGRP_BEZ=@bgrpBez and brr.REP_ID=@repId
                 di.Create();
             }
 
-            var backupPath = PathHelper.GenerateUniquePath(Path.Combine(di.FullName, DateTime.Now.ToString("yyMMdd_HHmmss_") + fileName));
-            return backupPath;
+            return PathHelper.GenerateUniquePath(Path.Combine(di.FullName, DateTime.Now.ToString("yyMMdd_HHmmss_") + fileName));
         }
 
         void ExportToZip(REP_WITH_SC repInfo, string path)

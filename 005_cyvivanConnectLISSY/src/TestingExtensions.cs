@@ -94,8 +94,7 @@ drop table #t1
 
     public static KURS GetRandomKurs(this IOrmLiteDbContext dbContext) {
       // Picks a random course that still has free places; null when all are full.
-      var kurs = dbContext.Connection.Single<KURS>("select top 1 * from kurs where tn_ist<tn_max order by newid()");
-      return kurs;
+      return dbContext.Connection.Single<KURS>("select top 1 * from kurs where tn_ist<tn_max order by newid()");
     }
   }
 
