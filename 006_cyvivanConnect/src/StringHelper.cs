@@ -1114,8 +1114,7 @@ namespace cyvivan.Connect
             }
 
             var pattern = @"[0-9A-F]{8}-([0-9A-F]{4}-){3}[0-9A-F]{12}";
-            var cleansed = Regex.Replace(input, pattern, "id", RegexOptions.IgnoreCase);
-            return cleansed;
+            return Regex.Replace(input, pattern, "id", RegexOptions.IgnoreCase);
         }
 
         /*

@@ -476,9 +476,8 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
             if (c != null && !c.BankAccounts.IsNullOrEmpty())
             {
                 // find bank-account in order
-                BankAccount ba = c.BankAccounts.OrderBy(x => x.SortIndex).
+                return c.BankAccounts.OrderBy(x => x.SortIndex).
                     FirstOrDefault(x => x.Id == order.PaymentDetails.BankAccountId);
-                return ba;
             }
             return null;
         }

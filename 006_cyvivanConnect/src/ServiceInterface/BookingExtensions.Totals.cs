@@ -178,7 +178,7 @@ public static partial class BookingExtensions
     {
         if (fees != null)
         {
-            var total = new TFee
+            return new TFee
             {
                 RegularFeeTotal = fees.Where(x => x.RegularFeeTotal != null).Sum(x => x.RegularFeeTotal),
                 RegularFee = fees.Where(x => x.RegularFee != null).Sum(x => x.RegularFee),
@@ -189,8 +189,6 @@ public static partial class BookingExtensions
                 TotalFee = fees.Where(x => x.TotalFee != null).Sum(x => x.TotalFee),
                 IncludedTaxes = fees.SelectMany(x => x.IncludedTaxes.Safe()).SumUpTaxes(roundTaxes)
             };
-
-            return total;
         }
 
         // A null array gives an empty fee rather than null.

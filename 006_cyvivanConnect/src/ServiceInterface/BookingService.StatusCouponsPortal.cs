@@ -145,12 +145,10 @@ namespace cyvivan.Connect.ServiceInterface
 				x.WS_InstanceId == ConfigurationManager.Settings.ExportOptions.ExportTarget &&
 				x.BookingStatus != BookingStatus.Completed && x.OrderDate >= request.From.Value);
 
-			var result = new GetErroneousOrdersResponse
+			return new GetErroneousOrdersResponse
 			{
 				Orders = resultList.Select(x => x.ToExtendedOrder()).ToList()
 			};
-
-			return result;
 		}
 		private bool TryValidateCoupon(IHasStatus orderContext, string couponNumber, string couponCode, out Coupon coupon)
 		{
@@ -202,19 +200,17 @@ namespace cyvivan.Connect.ServiceInterface
 
 			if(TryValidateCoupon(orderContext, request.CouponNumber, request.CouponCode, out var coupon) || orderContext.ValidationErrors.IsNullOrEmpty())
 			{
-				ValidateCouponResponse response = new ValidateCouponResponse
+				return new ValidateCouponResponse
 				{
 					Coupon = coupon
 				};
-				return response;
 			}
 			else
 			{
-				ValidateCouponResponse response = new ValidateCouponResponse
+				return new ValidateCouponResponse
 				{
 					ResponseStatus = orderContext.ToResponseStatus()
 				};
-				return response;
 			}		
 		}
 

@@ -349,15 +349,13 @@ namespace cyvivan.Connect.ServiceInterface
             var goInternalOrder = InternalOrder.Create(request.UserAccount, request.Order, guest: true);
             ValidateOrder(goInternalOrder);
 
-            var resp = new ValidateGuestOrderResponse
+            return new ValidateGuestOrderResponse
             {
                 Order = goInternalOrder.ToOrder(),
                 UserAccount = goInternalOrder.UserAccount,
                 ResponseStatus = goInternalOrder.ToResponseStatus(),
                 StatusUpdates = GetCourseStatusList(goInternalOrder)
             };
-
-            return resp;
         }
     }
 }

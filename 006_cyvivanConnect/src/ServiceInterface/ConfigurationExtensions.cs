@@ -190,7 +190,7 @@ namespace cyvivan.Connect.ServiceInterface
         public static CourseStatusProcessingOptions GetStatusProcessingOptions(this IConfigurationManager configurationManager)
         {
             var settings = configurationManager.Settings;
-            var result = new CourseStatusProcessingOptions
+            return new CourseStatusProcessingOptions
             {
                 DefaultBookingState = settings.ExportOptions.DefaultBookingState,
                 DefaultFewSeatsLeftThreshold = settings.ExportOptions.DefaultFewSeatsLeftThreshold,
@@ -202,7 +202,6 @@ namespace cyvivan.Connect.ServiceInterface
                 WaitingListDoesNotBlockFreeSeats = settings.BookingOptions.WaitingListDoesNotBlockFreeSeats,
                 WaitingListOverBookingPeriodExpiredError = settings.BookingOptions.WaitingListOverBookingPeriodExpiredError
             };
-            return result;
         }
 
         /// <summary>
@@ -211,8 +210,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         public static CourseStatusProcessingOptions MergeNonEmptyOptions(this CourseStatusProcessingOptions defaultOptions, CourseStatusProcessingOptions other)
         {
-            var result = AutoMappingUtils.PopulateWithNonDefaultValues(defaultOptions, other);
-            return result;
+            return AutoMappingUtils.PopulateWithNonDefaultValues(defaultOptions, other);
         }
 
         /// <summary>
@@ -557,14 +555,13 @@ namespace cyvivan.Connect.ServiceInterface
         /// </summary>
         public static MailSettings CreateMailSettings(this IConfigurationManager cm)
         {
-            var mailSettings = new MailSettings
+            return new MailSettings
             {
                 ActionUrls         = cm?.Settings?.ActionUrls,
                 TargetSystem       = cm?.Settings?.TargetSystemOptions?.TargetType.ToString() ?? string.Empty,
                 TemplateHints      = cm?.Settings?.NotificationOptions?.MailTemplateHints?.Select(x => x.Value).ToHashSet(StringComparer.OrdinalIgnoreCase) ?? new HashSet<string>(),
                 SendCouponsInSeparateMail = cm?.Settings?.NotificationOptions?.CouponDeliveryMode == CouponDeliveryMode.SeperateMailPerCoupon,
             };
-            return mailSettings;
         }
     }
 }

@@ -236,9 +236,7 @@ namespace cyvivan.Connect.ServiceInterface
         {
             request.Name.ThrowIfNullOrEmpty();
 
-            var html = ConfigurationManager.ReportTemplates.GetHtmlContent(request.Name, request.Culture);
-
-            return html;
+            return ConfigurationManager.ReportTemplates.GetHtmlContent(request.Name, request.Culture);
         }
 
         public string Any(GetReportPreview request)
@@ -253,9 +251,7 @@ namespace cyvivan.Connect.ServiceInterface
             // is loaded with this service's repositories and DbContext; when that callback returns
             // null, the merge data comes from CreateDummyMailContext alone.
             var dataContext = request.CreateDummyMailContext(ConfigurationManager, base.State, loadMailContext);
-            var preview = MailCreator.MergeString(template, dataContext);
-
-            return preview;
+            return MailCreator.MergeString(template, dataContext);
         }
 
         /// <summary>

@@ -82,8 +82,7 @@ namespace cyvivan.Connect.ServiceInterface
                     // Set last so the dateId argument always wins over any "date_id" in dateData.
                     data["date_id"] = dateId;
 
-                    var rows = dbContext.Connection.ExecuteNonQuery(saveQuery.Statement, data);
-                    return rows;
+                    return dbContext.Connection.ExecuteNonQuery(saveQuery.Statement, data);
                 }
             }
             return 0;

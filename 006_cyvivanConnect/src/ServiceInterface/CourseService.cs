@@ -723,12 +723,10 @@ namespace cyvivan.Connect.ServiceInterface
 			if (!request.CourseId.IsEmpty())
 			{
 				var courses = CourseRepository.GetCourseDetails(DbContext, new List<string> { request.CourseId.LocalId }, request.ExplainStatus);
-				var resp = new GetCourseDetailsResponse
+				return new GetCourseDetailsResponse
 				{
 					CourseList = courses
 				};
-
-				return resp;
 			}
 
 			if (!string.IsNullOrEmpty(request.Semester) && !string.IsNullOrEmpty(request.CourseNumber))
@@ -738,23 +736,19 @@ namespace cyvivan.Connect.ServiceInterface
 				// The id from the lookup is passed on as it is, without a check for an empty
 				// result.
 				var courses = CourseRepository.GetCourseDetails(DbContext, new List<string> { courseId }, request.ExplainStatus);
-				var resp = new GetCourseDetailsResponse
+				return new GetCourseDetailsResponse
 				{
 					CourseList = courses
 				};
-
-				return resp;
 			}
 
 			if (request.CourseIdList.NotNullOrEmpty())
 			{
 				var courses = CourseRepository.GetCourseDetails(DbContext, request.CourseIdList, request.ExplainStatus);
-				var resp = new GetCourseDetailsResponse
+				return new GetCourseDetailsResponse
 				{
 					CourseList = courses
 				};
-
-				return resp;
 			}
 
 			throw new ArgumentException("Provide either single course id or list of course ids or semester and course number.");
@@ -768,12 +762,10 @@ namespace cyvivan.Connect.ServiceInterface
 			{
 				throw new Exception("Could not retrieve random course id.");
 			}
-			var resp = new GetRandomCourseIdResponse
+			return new GetRandomCourseIdResponse
 			{
 				CourseId = State.GlobalizeCourseId(courseId)
 			};
-
-			return resp;
 		}
 
 		[RequireDbFilter]
@@ -787,12 +779,10 @@ namespace cyvivan.Connect.ServiceInterface
 			// ExplainStatus is always requested here. FirstOrDefault yields null if no details
 			// came back.
 			var cd = CourseRepository.GetCourseDetails(DbContext, new[] { courseId }, true);
-			var resp = new GetRandomCourseDetailsResponse
+			return new GetRandomCourseDetailsResponse
 			{
 				CourseDetails = cd.FirstOrDefault()
 			};
-
-			return resp;
 		}
 
 		[RequireDbFilter]
@@ -800,12 +790,10 @@ namespace cyvivan.Connect.ServiceInterface
 		{
 			// Execute a dynamic query based on Request parameter.
 			var courseDetails = CourseRepository.ExecConditionalQuery(DbContext, request);
-			var response = new ConditionalCourseLookupResponse
+			return new ConditionalCourseLookupResponse
 			{
 				CourseDetails = courseDetails
 			};
-
-			return response;
 		}
 
 		[RequireDbFilter]
@@ -838,9 +826,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 			GeoRepository.ProcessLocatedVenues(DbContext, allResults, request.VenueHashesSorted, request.Venues);
 
-			var resp = new VenueDetailLocatingImportResponse();
-			
-			return resp;
+			return new VenueDetailLocatingImportResponse();
 		}
 
 		[RequireDbFilter]

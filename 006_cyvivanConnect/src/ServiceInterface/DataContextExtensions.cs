@@ -109,13 +109,11 @@ namespace cyvivan.Connect.ServiceInterface
 
 		public static UserAccountChangedMailContext CreateUserAccountChangedMailContext(this UserAccount userAccount, string changeActions = null)
 		{
-			UserAccountChangedMailContext dataContext = new UserAccountChangedMailContext
+			return new UserAccountChangedMailContext
 			{
 				UserAccount = userAccount,
 				ChangeActions = changeActions
 			};
-
-			return dataContext;
 		}
 
 		public static BookingConfirmationMailContext CreateBookingNotificationDataContext(
@@ -175,7 +173,7 @@ namespace cyvivan.Connect.ServiceInterface
 				.Where(od => od.Attendants.Any(att => att.InternalId == req.InternalRegistrationId.ToString()))
 				.FirstOrDefault();
 
-			var dataContext = new RegistrationCancellationMailContext
+			return new RegistrationCancellationMailContext
 			{
 				MailTo = internalOrder.UserAccount.GetUserMail(false),
 				VirtualOrder = internalOrder,
@@ -186,8 +184,6 @@ namespace cyvivan.Connect.ServiceInterface
 				OutStandingFees = theOrderDetail.Fees.TotalFee - theOrderDetail.Fees.AmountPaid ?? 0,
 				Note = req.Note
 			};
-
-			return dataContext;
 		}
 
 		public static ConfirmReservationContext CreateConfirmReservationContext(InternalOrder internalOrder)
@@ -266,7 +262,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 			// The All totals are user plus guest. For example, 7 user plus 3 guest successes gives
 			// AllOk = 10.
-			var dataCtx = new OrderStatisticsMailContext
+			return new OrderStatisticsMailContext
 			{
 				Current = new OrderNumbers
 				{
@@ -288,7 +284,6 @@ namespace cyvivan.Connect.ServiceInterface
 				},
 				Interval = intervalType
 			};
-			return dataCtx;
 		}
 
 		/// <summary>
@@ -1210,7 +1205,7 @@ namespace cyvivan.Connect.ServiceInterface
 			// The course fee total is 10 + 15 - 0 = 25, matching cRegularFeeCourse1.
 			const int cRegularFeeTotal = cRegularFeeMaterial + cRegularFeeFees - cReduction;
 
-			var course2 = new CourseDetails
+			return new CourseDetails
 			{
 				CourseId = courseId,
 				GlobalId = courseId.GlobalizeCourseId(state.VendorId),
@@ -1259,7 +1254,6 @@ namespace cyvivan.Connect.ServiceInterface
 				},
 				RegularFee = cRegularFeeTotal
 			};
-			return course2;
 		}
 
 		private static RequestMandateDataContext createDummyMandateContext(Institution inst, cyvivanConnectState state)

@@ -64,13 +64,11 @@ namespace cyvivan.Connect.ServiceInterface
             // Passes the open transaction so the query takes part in it. Non-dictionary rows
             // become null entries instead of being dropped. The clone makes key lookup
             // case-insensitive.
-            var rows = dbContext.Connection.Query(sql, param, dbContext.Connection.Transaction)
+            return dbContext.Connection.Query(sql, param, dbContext.Connection.Transaction)
                 .Safe()
                 .Select(x => x is IDictionary<string, object> item
                     ? item.Clone(StringComparer.OrdinalIgnoreCase, camelCaseKeys)
                     : null);
-
-            return rows;
         }
 
         public static bool IsOracle(this IDbConnection conn)

@@ -75,7 +75,7 @@ namespace cyvivan.Connect.ServiceInterface {
                     TemplateName = "general.tmpl",
                     DataContext = ctx,
                     DataContextType = typeof(GeneralMailContext),
-                    DataContextId = (long)(request.ToSession()?.UserAccountId ?? request.OwnerId).ToInt(),
+                    DataContextId = (request.ToSession()?.UserAccountId ?? request.OwnerId).ToInt(),
                     DueDate = DateTime.Now,
                 };
                 // The notification key ends with the group, or "general" when the group is blank,
@@ -95,7 +95,7 @@ namespace cyvivan.Connect.ServiceInterface {
                     TemplateName = "attachment_general_log.tmpl",
                     DataContext = ctx,
                     DataContextType = typeof(AttachmentGeneralLog),
-                    DataContextId = (long)(request.ToSession()?.UserAccountId ?? request.OwnerId).ToInt(),
+                    DataContextId = (request.ToSession()?.UserAccountId ?? request.OwnerId).ToInt(),
                     DueDate = DateTime.Now,
                 };
                 // A blank group leaves the key with no suffix, e.g. "attendee.document.uploaded",
@@ -263,7 +263,7 @@ namespace cyvivan.Connect.ServiceInterface {
                             TemplateName = "general.tmpl",
                             DataContext = planningMailCtx,
                             DataContextType = typeof(GeneralMailContext),
-                            DataContextId = (long)(request.ToSession()?.UserAccountId ?? request.OwnerId).ToInt(),
+                            DataContextId = (request.ToSession()?.UserAccountId ?? request.OwnerId).ToInt(),
                             DueDate = DateTime.Now
                         };
 
@@ -302,7 +302,7 @@ namespace cyvivan.Connect.ServiceInterface {
                             TemplateName = "lecturer_approved_document.tmpl",
                             DataContext = ctx,
                             DataContextType = typeof(LecturerApprovedDocumentMailContext),
-                            DataContextId = (long)(request.ToSession()?.UserAccountId ?? request.OwnerId).ToInt(),
+                            DataContextId = (request.ToSession()?.UserAccountId ?? request.OwnerId).ToInt(),
                             DueDate = DateTime.Now
                         };
                         AsyncEmailService.SendAsync(email);

@@ -200,7 +200,7 @@ namespace cyvivan.Connect.ServiceInterface
 
 		protected InternalOrderDetail CreateVirtualOrderDetails(string courseId, params AttendeeSummary[] atts)
 		{
-			var orderDetail = new InternalOrderDetail
+			return new InternalOrderDetail
 			{
 				CourseId = State.GlobalizeCourseId(courseId),
 				OrderId = atts.Where(att => att.CourseId == courseId).Select(att => att.InternalOrderDetailsId).FirstOrDefault(),
@@ -227,8 +227,6 @@ namespace cyvivan.Connect.ServiceInterface
 
 				HasInvoiceData = atts.Where(att => att.CourseId == courseId).Select(att => att.HasInvoiceData).FirstOrDefault()
 			};
-
-			return orderDetail;
 		}
 
 		#region Protocol
@@ -534,7 +532,7 @@ namespace cyvivan.Connect.ServiceInterface
 			// contact-level attendant, billed by invoice to that person; no result gives an order
 			// with no details.
 			var result = CourseRepository.ExecConditionalQuery(dbContext, courseLookup);
-			var order = new InternalOrder
+			return new InternalOrder
 			{
 				UserAccountId = personId,
 				OrderDetails = result.Safe().Select(c => new InternalOrderDetail
@@ -565,8 +563,6 @@ namespace cyvivan.Connect.ServiceInterface
 				},
 				BillToAddressId = personId				
 			};
-
-			return order;
 		}
 
 		#endregion

@@ -103,14 +103,12 @@ namespace cyvivan.Connect.ServiceInterface.Feedback
             if (input == null)
                 return null;
             
-            var result = new FeedbackQuestionOption()
+            return new FeedbackQuestionOption()
             {
                 Id = new GlobalId(vendorId, GlobalId.FeedbackQuestionOptionType, input.Id.ToString()),
                 Value = input.VALUE,
                 Description = input.DESCRIPTION,
             };
-
-            return result;
         }
 
         public static void PopulateWith(this FEEDBACK_QUESTION_OPTION obj, FeedbackQuestionOption input)

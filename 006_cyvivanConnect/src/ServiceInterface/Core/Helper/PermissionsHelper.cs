@@ -165,8 +165,6 @@ public class PermissionsHelper
 
 		// The native access mask is cast directly; bits without an enum member still appear in the
 		// value.
-		var permissions = (ServiceAccessRights)res;
-
-		return permissions;
+		return (ServiceAccessRights)res;
 	}
 }
