@@ -33,8 +33,7 @@ namespace cyvivan.Connect.ServiceModel
                 cs.Close();
                 var arrayOutput = ms.ToArray();
                 ms.Close();
-                var result = Convert.ToBase64String(arrayOutput);
-                return result;
+                return Convert.ToBase64String(arrayOutput);
             }
         }
 
@@ -57,8 +56,7 @@ namespace cyvivan.Connect.ServiceModel
                 {
                     cs.Write(arrayInput, 0, arrayInput.Length);
                     cs.Close();
-                    var result = new UnicodeEncoding().GetString(ms.ToArray());
-                    return result;
+                    return new UnicodeEncoding().GetString(ms.ToArray());
                 }
             }
         }

@@ -29,14 +29,13 @@ namespace cyvivan.Connect.ServiceModel
 			// An empty UserAccountId becomes null, so callers test HasValue rather than IsEmpty.
 			// Scope is the same list instance as in sessionData, not a copy. A null sessionData
 			// throws.
-			var summary = new SessionSummary
+			return new SessionSummary
 			{
 				ClientId = sessionData.ClientId,
 				Scope = sessionData.Scope,
 				UserAccountId = sessionData.UserAccountId.IsEmpty() ? (GlobalId?)null : sessionData.UserAccountId,
 				UserName = sessionData.UserName
 			};
-			return summary;
 		}
 	}
 }

@@ -229,7 +229,7 @@ namespace cyvivan.Connect.ServiceModel
         /// <returns>Deep Copy</returns>
         public RabbitMqConfig Clone()
         {
-            var result = new RabbitMqConfig
+            return new RabbitMqConfig
             {
                 Host = Host,
                 VirtualHost = VirtualHost,
@@ -248,8 +248,6 @@ namespace cyvivan.Connect.ServiceModel
                 DisableOneWayQueues = DisableOneWayQueues,
                 ProxyEnableIPv6 = ProxyEnableIPv6
             };
-
-            return result;
         }
     }
 

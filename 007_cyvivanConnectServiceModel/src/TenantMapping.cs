@@ -127,11 +127,9 @@ namespace cyvivan.Connect.ServiceModel
 		public TenantMapping Clone()
 		{
 			// speicher flachkopie
-			var x = MemberwiseClone() as TenantMapping;
-
 			// sicherstellen dass wir nicht null werden (kann eigentlich nie passieren weil diese klasse so weit flach ist)
 			// ReSharper disable once PossibleNullReferenceException
-			return x;
+			return MemberwiseClone() as TenantMapping;
 		}
 
 		#endregion
