@@ -24,8 +24,7 @@ namespace cyvivan.Connect.Updater
 
         public static string GetSubFolder(bool supressException, string parentFolder, params string[] subFolders)
         {
-            var fullpath = GetSubFolder(supressException, new[] { parentFolder }.Union(subFolders).ToArray());
-            return fullpath;
+            return GetSubFolder(supressException, new[] { parentFolder }.Union(subFolders).ToArray());
         }
 
         public static string GetSubFolder(bool supressException, params string[] folders)
@@ -156,7 +155,7 @@ namespace cyvivan.Connect.Updater
             Uri pathUri = new Uri(sourceDir + @"\");
             Uri folderUri = new Uri(Path.GetDirectoryName(fullRoot) + @"\");
 
-            return Path.Combine(Uri.UnescapeDataString(pathUri.MakeRelativeUri(folderUri).ToString()).Replace("/", @"\").ToString(), Path.GetFileName(fullRoot));
+            return Path.Combine(Uri.UnescapeDataString(pathUri.MakeRelativeUri(folderUri).ToString()).Replace("/", @"\"), Path.GetFileName(fullRoot));
         }
 
         public static string GetSHA256Checksum(string file)
