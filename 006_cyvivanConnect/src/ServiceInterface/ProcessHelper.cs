@@ -263,10 +263,7 @@ namespace cyvivan.Connect.ServiceInterface
                     }
                 }
                 // read and convert the response of the console app
-                using (var stream = process.StandardOutput)
-                {
-                    return JsonSerializer.DeserializeFromString<TResponse>(output.Result);
-                }
+                return JsonSerializer.DeserializeFromString<TResponse>(output.Result);
             }
         }
 
