@@ -23,9 +23,9 @@ namespace cyvivan.Connect.ServiceInterface
         [AuthenticateUserAccount(false, UserAccountRole.Admin, UserAccountRole.Lecturer, RequireMfaAuthentication = false)]
         public GetAvailableReportsResponse Any(GetAvailableReports request)
         {
-            // An unset role falls back to the first session role, so a caller holding several
-            // roles only sees that role's templates unless it names one.
-            if (request.Role == UserAccountRole.None && !request.Session.Roles.IsNullOrEmpty())
+            // An unset role, or one the caller does not hold, falls back to the first session role,
+            // so a caller holding several roles only sees that role's templates unless it names one.
+            if ((request.Role == UserAccountRole.None || !request.Session.HasRole(request.Role)) && !request.Session.Roles.IsNullOrEmpty())
                 request.Role = request.Session.Roles[0];
 
             return new GetAvailableReportsResponse
@@ -40,7 +40,7 @@ namespace cyvivan.Connect.ServiceInterface
         {
             request.ReportId.ThrowIfNullOrEmpty();
 
-            if (request.Role == UserAccountRole.None && !request.Session.Roles.IsNullOrEmpty())
+            if ((request.Role == UserAccountRole.None || !request.Session.HasRole(request.Role)) && !request.Session.Roles.IsNullOrEmpty())
                 request.Role = request.Session.Roles[0];
 
             // The lookup is scoped by role, so a template outside the caller's role comes back
