@@ -1697,7 +1697,11 @@ namespace weltanex.SqlTranslator
                                 }
                                 if (gc["ampm"].Value.ToUpper() == "PM")
                                 {
-                                    customDate.Hour = (customDate.Hour + 12) % 24;
+                                    customDate.Hour = customDate.Hour % 12 + 12;
+                                }
+                                else if (gc["ampm"].Value.ToUpper() == "AM")
+                                {
+                                    customDate.Hour = customDate.Hour % 12;
                                 }
                             }
                             
@@ -2384,11 +2388,11 @@ namespace weltanex.SqlTranslator
                                 break;
 
                             case "CURRENT DATE":
-                                node.NodeValue = "dbo.CURRENTDATE()";
+                                node.NodeValue = "TRUNC(SYSDATE)";
                                 break;
 
                             case "CURRENT TIME":
-                                node.NodeValue = "dbo.CURRENTTIME()";
+                                node.NodeValue = "SYSDATE";
                                 break;
                             
                             #endregion
