@@ -443,12 +443,12 @@ namespace cyvivan.Connect.Privoria
                 }
                 // Start and end are recalculated from the dates only when a row was really added
                 // or deleted; otherwise the submitted StartDate and EndDate are used. DAUER
-                // becomes the number of entries in Dates.
+                // becomes the number of entries in Dates that were not deleted.
                 if (newCourse.Dates.Any(d => d.DbChangeAction == DbChangeAction.inserted || d.DbChangeAction == DbChangeAction.deleted))
                 {
-                    miniDate = newCourse.Dates.Min(x => x.StartDate);
-                    maxiDate = newCourse.Dates.Max(x => x.EndDate);
-                    existingCourse.DAUER = (newCourse.Dates?.Count ?? 0).ToString();
+                    miniDate = newCourse.Dates.Where(x => x.DbChangeAction != DbChangeAction.deleted).Min(x => x.StartDate);
+                    maxiDate = newCourse.Dates.Where(x => x.DbChangeAction != DbChangeAction.deleted).Max(x => x.EndDate);
+                    existingCourse.DAUER = newCourse.Dates.Count(x => x.DbChangeAction != DbChangeAction.deleted).ToString();
                 }
             }
 
