@@ -18,7 +18,7 @@ namespace cyvivan.Connect.Privoria
 
 
 		/// <summary>
-		/// Maps a payment to the database payment code. Debit falls back to an empty code, bank
+		/// Maps a payment to the database payment code. Debit falls back to "L", bank
 		/// transfer to "Ü" and e-payment to "PP" when no code is configured; other methods and a
 		/// null payment get the configured fallback.
 		/// </summary>
@@ -30,7 +30,7 @@ namespace cyvivan.Connect.Privoria
 				// through and ends at the fallback code.
 				if (pd.PaymentMethod == PaymentMethod.debit && !bank.IsEmpty())
 				{
-					if (bookingOptions.DebitPaymentMethod.IsNullOrEmpty()) { return ""; }
+					if (bookingOptions.DebitPaymentMethod.IsNullOrEmpty()) { return "L"; }
 					return bookingOptions.DebitPaymentMethod;
 				}
 				else if (pd.PaymentMethod == PaymentMethod.banktransfer)
