@@ -72,10 +72,10 @@ namespace cyvivan.Connect.LISSY
       }
       else
       {
-        // Reactivation leaves HAUPT unchanged, so the main parameter only applies to newly created
-        // rows.
+        // Reactivation sets HAUPT from the main parameter, as for a newly created row.
         raumzuordnung.DATUM = DateTime.Now;
         raumzuordnung.STATUS = "Zugeordnet";
+        raumzuordnung.HAUPT = main.ToJN();
 
         db.Connection.Update(raumzuordnung);
       }
@@ -99,8 +99,8 @@ namespace cyvivan.Connect.LISSY
     /// <param name="roomId">TEILN-ID des Raumes</param>
     public static void RemoveRoom(this IOrmLiteDbContext db, int courseId, int roomId)
     {
-      // All assignments of the course are loaded, including already removed ones, so the main room
-      // search below can pick an inactive row.
+      // All assignments of the course are loaded, including already removed ones; the main room
+      // search below only picks an assigned row.
       var raumzuordnungen = db.Connection.Select<RAUM2KURS>(r => r.KURS_ID == courseId);
 
       // Aufhebung der Raum-Zuordnung
@@ -120,9 +120,9 @@ namespace cyvivan.Connect.LISSY
       // neuen Hauptraum ermitteln, falls der Hauptraum entfernt wurde
       if (!raumzuordnungen.Any(x => x.HAUPT == "J"))
       {
-        // Takes the first other row in query order, with no check on STATUS; if the course has
-        // only this one room, no main room remains.
-        raumzuordnung = raumzuordnungen.FirstOrDefault(x => x.VERRAUM_ID != roomId);
+        // Takes the first other assigned row in query order; if the course has no other assigned
+        // room, no main room remains.
+        raumzuordnung = raumzuordnungen.FirstOrDefault(x => x.VERRAUM_ID != roomId && x.STATUS == "Zugeordnet");
 
         if (raumzuordnung != null)
         {
