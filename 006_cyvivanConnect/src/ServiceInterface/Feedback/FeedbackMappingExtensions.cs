@@ -134,7 +134,7 @@ namespace cyvivan.Connect.ServiceInterface.Feedback
             }
             obj.Id = new GlobalId(vendorId, GlobalId.FeedbackResponseType, input.Id.ToString());
             obj.Target = new GlobalId(vendorId, GlobalId.CourseType, input.TARGET_ID);
-            obj.Sender = new GlobalId(vendorId, GlobalId.CourseType, input.SENDER_ID);
+            obj.Sender = new GlobalId(vendorId, GlobalId.PersonType, input.SENDER_ID);
             // MESSAGE_ID is nullable. With no message, the GlobalId gets a null local part instead
             // of throwing.
             obj.MessageId = new GlobalId(vendorId, GlobalId.EmailType, input.MESSAGE_ID?.ToString());
