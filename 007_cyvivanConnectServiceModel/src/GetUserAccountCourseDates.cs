@@ -10,5 +10,7 @@ namespace cyvivan.Connect.ServiceModel
     [MqRequest("user", false, 15000, 5)]
     public class GetUserAccountCourseDates : AuthenticatedRequest<GetUserAccountCourseDatesResponse>
     {
+        [DataMember]
+        public GlobalId UserAccountId { get; set; }
     }
 }
