@@ -206,11 +206,10 @@ namespace cyvivan.Connect.ServiceInterface
 								//	of lecturer sets the base data.
 								if (!lecturerList.ContainsKey(lecturer.PersonId.LocalId))
 								{
-									// This lecturer object is the same one held in the course's
-									// own list. Clearing the text here, and setting visibility
-									// below, also changes that course's entry in CourseDetails.
-									lecturer.CourseSpecificText = null;
-									lecturerList[lecturer.PersonId.LocalId] = lecturer;
+									// A copy, so clearing the text here and setting visibility
+									// below leave the course's own entry in CourseDetails as it is.
+									lecturerList[lecturer.PersonId.LocalId] = lecturer.CreateCopy();
+									lecturerList[lecturer.PersonId.LocalId].CourseSpecificText = null;
 								}
 
 								// A course that lists the same lecturer twice is added twice here.
