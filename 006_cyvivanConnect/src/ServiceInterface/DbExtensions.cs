@@ -114,8 +114,8 @@ namespace cyvivan.Connect.ServiceInterface
         /// <returns></returns>
         public static SqlParameterDic GetCourseIdsParameterDic<T>(this IOrmLiteDbContext dbContext, System.Collections.Generic.IEnumerable<T> list, bool suppressParamPrefix = false)
         {
-            // The keys carry the dialect prefix unless it is suppressed. With "@" and three ids
-            // the fragment is "@0,@1,@2".
+            // The keys carry the dialect prefix unless it is suppressed; the fragment always does.
+            // With "@" and three ids the fragment is "@0,@1,@2".
             var paramTemplate = dbContext.ConnectionFactory.DialectProvider.ParamString + "{0}";
             var sqlFragment = new SqlParameterDic();
             var p = 0;
@@ -128,7 +128,7 @@ namespace cyvivan.Connect.ServiceInterface
                 p++;
             }
 
-            sqlFragment.SqlFragment = sqlFragment.Keys.ConcatStrings(",", ",");
+            sqlFragment.SqlFragment = sqlFragment.Keys.Select(k => suppressParamPrefix ? string.Format(paramTemplate, k) : k).ConcatStrings(",", ",");
             return sqlFragment;
         }
 
