@@ -18,7 +18,7 @@ namespace cyvivan.Connect.ServiceInterface
         /// "QUERY_01_CourseDetails.sql" or "01_QUERY_CourseDetails.sql". Both branches reuse the
         /// group names, so later code reads type, index and name the same way.
         /// </summary>
-        private const string SQL_FILENAME_PATTERN = @"(((?<type>\w+)_(?<index>\d+)_(?<name>\w+))|((?<index>\d+)_(?<type>\w+)_(?<name>\w+))).sql$";
+        private const string SQL_FILENAME_PATTERN = @"(((?<type>\w+?)_(?<index>\d+)_(?<name>\w+))|((?<index>\d+)_(?<type>\w+?)_(?<name>\w+))).sql$";
         private const string SQL_PRESCRIPT_PATTERN = "PRE";
         private const string SQL_QUERY_PATTERN = "QUERY";
         private const string SQL_POSTSCRIPT_PATTERN = "POST";
@@ -190,22 +190,21 @@ namespace cyvivan.Connect.ServiceInterface
                                 log.Warn("Could not save sql template to fix hightlight spelling mistake.", ex);
                             }
                         }
-                        // These name checks sit inside the CourseDetails group and name block.
-                        // They only run for templates that passed both of those comparisons.
-                        if (result.RawTemplate.Name.IsIn(new string[] { "CourseFees", "CoursePaymentSchedules", "CourseOptionalItems" }) &&
-                            result.RawTemplate.Statement.Contains("as Vat") &&
-                             virtualFile.IsFile())
+                    }
+                    // These name checks run for every template, whatever its group and name.
+                    if (result.RawTemplate.Name.IsIn(new string[] { "CourseFees", "CoursePaymentSchedules", "CourseOptionalItems" }) &&
+                        result.RawTemplate.Statement.Contains("as Vat") &&
+                         virtualFile.IsFile())
+                    {
+                        try
                         {
-                            try
-                            {
-                                var correctContent = result.RawTemplate.Statement.Replace("as Vat", "as TaxRateId");
-                                result.RawTemplate.Statement = correctContent;
-                                System.IO.File.WriteAllText(virtualFile.RealPath, correctContent);
-                            }
-                            catch (Exception ex)
-                            {
-                                log.Warn("Could not save sql template to change VAT -> TaxRateId.", ex);
-                            }
+                            var correctContent = result.RawTemplate.Statement.Replace("as Vat", "as TaxRateId");
+                            result.RawTemplate.Statement = correctContent;
+                            System.IO.File.WriteAllText(virtualFile.RealPath, correctContent);
+                        }
+                        catch (Exception ex)
+                        {
+                            log.Warn("Could not save sql template to change VAT -> TaxRateId.", ex);
                         }
                     }
                     yield return result;
