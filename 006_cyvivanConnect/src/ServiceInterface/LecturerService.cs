@@ -576,7 +576,7 @@ namespace cyvivan.Connect.ServiceInterface
                                                       true);
          var billedCourse = billableCourses?.FirstOrDefault();
 
-         if (request.BilledCourseDates.IsNullOrEmpty() && billedCourse.CourseBillingMode != CourseBillingMode.Budget)
+         if (request.BilledCourseDates.IsNullOrEmpty())
             throw new ArgumentException(
                "Es wurden keine Termine zur Abrechnung übertragen.");
 
