@@ -309,7 +309,7 @@ namespace cyvivan.Connect.Privoria.Entities
                     var weiterAkt = new WeiterAnm
                     {
                         TYP = orderDetail.RegistrationMode.IsIn(new[] { RegistrationMode.Child }) ? "K" : "M",
-                        WEITERSTAMM = new Stammdaten(attendant.Person)
+                        WEITERSTAMM = attendant.Person == null ? null : new Stammdaten(attendant.Person)
                         {
                             BEMERKUNG = attendant.Note
                         }
