@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Backend.Tests.Jobs
 {
-    /// <summary>Cooperation courses and document exchange (jobs 38, 40) on a running Privoria service.</summary>
+    /// <summary>Course edits by staff, cooperation courses and document exchange (jobs 37, 38, 40) on a running Privoria service.</summary>
     [Collection(ServiceHostTests.Collection)]
     public class BookingStaffTests : IClassFixture<PrivoriaJobHost>
     {
@@ -30,6 +30,33 @@ namespace Backend.Tests.Jobs
         {
             using (var db = _host.Open())
                 return db.Scalar<int>(sql, args);
+        }
+
+        [Fact]
+        public void Job37_StaffDeletesTheFirstAndLastDatesAndTheCourseSpansTheRemainingOne()
+        {
+            using (var db = _host.Open())
+            {
+                db.ExecuteSql("insert into KURSE (NR, TITEL, TEIL_MAX, TEIL_AKT, BEGINN_DAT, ENDE_DAT, DAUER) values ('K3703', 'Töpfern', 8, 0, '2030-03-04', '2030-03-18', '3')");
+                foreach (var day in new[] { 4, 11, 18 })
+                    db.ExecuteSql("insert into KURSTAGE (ID, KNR, DATUM, ZEIT_BEG, ZEIT_ENDE) values (@id, 'K3703', @start, @start, @end)", new { id = 3700 + day, start = new DateTime(2030, 3, day, 18, 0, 0), end = new DateTime(2030, 3, day, 20, 0, 0) });
+            }
+            CourseDate Date(int day, DbChangeAction action) => new CourseDate { Id = 3700 + day, StartDate = new DateTime(2030, 3, day, 18, 0, 0), EndDate = new DateTime(2030, 3, day, 20, 0, 0), DbChangeAction = action };
+
+            _host.Call(new UpdateCourseDetails
+            {
+                Session = BookingJobHost.Session(BookingJobHost.Person(1), UserAccountRole.Branch),
+                Course = new CourseDetails
+                {
+                    CourseId = "K3703", GlobalId = BookingJobHost.Course("K3703"), Title = "Töpfern", MaxAttend = 8,
+                    Dates = new List<CourseDate> { Date(4, DbChangeAction.delete), Date(11, DbChangeAction.none), Date(18, DbChangeAction.delete) },
+                },
+            });
+
+            // Start, end and DAUER follow the date that is left, not the deleted ones.
+            Assert.Equal(1, Scalar("select count(*) from KURSTAGE where KNR = 'K3703'"));
+            using (var db = _host.Open())
+                Assert.Equal((new DateTime(2030, 3, 11), new DateTime(2030, 3, 11), "1"), (db.Scalar<DateTime>("select BEGINN_DAT from KURSE where NR = 'K3703'"), db.Scalar<DateTime>("select ENDE_DAT from KURSE where NR = 'K3703'"), db.Scalar<string>("select DAUER from KURSE where NR = 'K3703'")));
         }
 
         [Fact]
