@@ -229,6 +229,8 @@ namespace Backend.Tests.Jobs
             var order = OrderOf(user, course);
             order.PaymentDetails = new PaymentDetails { PaymentMethod = PaymentMethod.debit, BankAccountId = "2802" };
             _host.Call(new PlaceOrder { Session = BookingJobHost.Session(user), Order = order });
+            // No debit code is configured: the registration is stored as L, which reads back as debit.
+            Assert.Equal("L", Scalar<string>("select ZAHLART from BELEGUNG where KNR = 'K2802' and TNR = 2802"));
             // The stored order lost its account id; its confirmation mail still holds the account.
             using (var db = _host.Open())
                 db.ExecuteSql("update ITEM_ORDERS set PaymentDetails = '{PaymentMethod:debit,BankAccountId:0}' where OrderId = @id", new { id = order.OrderId });
