@@ -86,9 +86,8 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                             // compare position
                             ContactEntry oldPos = oldList.OrderBy(x => x.SortIndex).
                                                         FirstOrDefault(x => x.Type == oldEntry.Type);
-                            int oldSortIdx = oldPos.SortIndex;
-                            // The lowest-sorted stored entry of the same type and this entry swap
-                            // their sort indexes, as for an entry matched by value below.
+                            // The lowest-sorted stored entry of the same type is given this
+                            // entry's sort index.
                             if (oldPos.SortIndex != oldEntry.SortIndex)
                             {
                                 oldPos.SortIndex = oldEntry.SortIndex;
@@ -96,8 +95,6 @@ List<ContactEntry> oldList, List<ContactEntry> newList)
                                 {
                                     oldPos.DbChangeAction = DbChangeAction.update;
                                 }
-                                oldEntry.SortIndex = oldSortIdx;
-                                oldEntry.DbChangeAction = DbChangeAction.update;
                             }
                         }
                         // A deletion flag on the incoming entry wins over the Update set above,
