@@ -137,6 +137,16 @@ namespace Backend.Tests.Jobs
 
             Assert.Equal("Kulturverein", account.GetUserAccountPerson().LastName);
             Assert.Equal("Lesung im Park", Assert.Single(courses).Title);
+
+            // Saving the course with a room whose assignment was removed assigns it again as the main room (the course has no other).
+            var course = created.Course;
+            using (var db = _host.Open())
+                db.ExecuteSql("insert into RAUM2KURS (RAUM2KURS_ID, KURS_ID, VERRAUM_ID, STATUS, HAUPT) values (3902, @id, 3903, 'Zuordnung aufgehoben', 'N')", new { id = course.CourseId });
+            course.Venues = new List<CourseVenue> { new CourseVenue { VenueId = new GlobalId(BookingJobHost.Vendor, GlobalId.VenuesType, "3903") } };
+            _host.Call(new UpdateOrganizedCourse { Session = session, OrganizationId = organizer, Course = course });
+
+            using (var db = _host.Open())
+                Assert.Equal("Zugeordnet J", db.Scalar<string>("select concat(STATUS, ' ', HAUPT) from RAUM2KURS where RAUM2KURS_ID = 3902"));
         }
 
         /// <summary>Job 29: an organization login whose user name is no e-mail address gets its reset mail at the organization's e-mail; the link sets the password.</summary>
