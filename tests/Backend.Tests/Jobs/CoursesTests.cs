@@ -156,10 +156,12 @@ namespace Backend.Tests.Jobs
                 {
                     using (var platform = new Platform("mq:ExportResponseV2.inq"))
                     {
+                        List<CourseExportResponse> packages = null;
                         List<string> Export(ExportRequestBase<CourseExportResponse> request, ExportType type)
                         {
                             var call = Task.Run(() => Post<CourseExportResponse>(url, request));
-                            var (summary, packages) = platform.Import<CourseExportResponse>(new CourseImportApiResponse { Success = true, Message = "importiert" });
+                            CourseExportResponse summary;
+                            (summary, packages) = platform.Import<CourseExportResponse>(new CourseImportApiResponse { Success = true, Message = "importiert" });
                             Assert.Equal("importiert", call.Result.ApiResponse.Message);
                             Assert.Equal(type, summary.Type);
                             Assert.Equal(summary.ExportSize, packages.Count);
@@ -168,6 +170,9 @@ namespace Backend.Tests.Jobs
 
                         var full = new FullExport { ToMqServer = true, MqPackageSize = 1, ExportCategories = true, ExportCourses = true, ExportLecturers = true, ExportVenues = true };
                         Assert.Equal(new[] { "500:none", "600:none" }, Export(full, ExportType.Full));
+                        // The exported lecturer is visible with its visible course 500; the course's own lecturer entry stays as read.
+                        Assert.True(Assert.Single(packages.SelectMany(p => p.Lecturers ?? new List<Lecturer>())).Visible);
+                        Assert.False(Assert.Single(packages.SelectMany(p => p.CourseDetails ?? new List<CourseDetails>()).Single(c => c.CourseId == "500").Lecturers).Visible);
                         Assert.Equal(new[] { "500", "600" }, lissy.Db.Connection.Column<string>("select SID from ITEM_WEB_CHANGES where TABLENAME = 'CourseDetails' order by SID"));
 
                         // 600 changed after the export (a trigger stamps KURS.ModifiedDate to the second), 700 is new, 500 is as exported.
