@@ -35,6 +35,11 @@ namespace Backend.Tests.SqlTranslator
             "SELECT @DECODE(k.status, 1, 'offen', 'voll') FROM kurs k",
             "SELECT CASE k.[status] WHEN 1 THEN 'offen' ELSE 'voll' END FROM kurs k",
             "SELECT DECODE(k.status, 1, 'offen', 'voll') FROM kurs k")]
+        // Oracle has no dbo functions: CURRENT DATE is today's midnight, CURRENT TIME the moment
+        [InlineData(
+            "SELECT k.nr FROM sysadm.kurs k WHERE k.beginn >= CURRENT DATE AND k.ende > CURRENT TIME",
+            "SELECT k.[nr] FROM dbo.kurs k WHERE k.[beginn] >= dbo.CURRENTDATE() AND k.[ende] > dbo.CURRENTTIME()",
+            "SELECT k.nr FROM kurs k WHERE k.beginn >= TRUNC(SYSDATE) AND k.ende > SYSDATE")]
         public void SqlBaseStatementsBecomeSqlServerAndOracleSql(string sql, string sqlServer, string oracle)
         {
             Assert.Equal(sqlServer, new Translator().TranslateSql(sql));
