@@ -55,6 +55,12 @@ namespace Backend.Tests.SqlTranslator
             {
                 Assert.Equal("UPDATE dbo.kurs SET [beginn] = '2020-12-24T00:00:00.000' WHERE [nr] = 7",
                     new Translator().TranslateSql("UPDATE sysadm.kurs SET beginn = '24-DEC-2020' WHERE nr = 7"));
+
+                // 12 PM is noon and 12 AM midnight
+                Assert.Equal("UPDATE dbo.kurs SET [beginn] = '2020-12-24T12:30:00.000' WHERE [nr] = 7",
+                    new Translator().TranslateSql("UPDATE sysadm.kurs SET beginn = '24-DEC-2020 12:30 PM' WHERE nr = 7"));
+                Assert.Equal("UPDATE dbo.kurs SET [beginn] = '2020-12-24T00:30:00.000' WHERE [nr] = 7",
+                    new Translator().TranslateSql("UPDATE sysadm.kurs SET beginn = '24-DEC-2020 12:30 AM' WHERE nr = 7"));
             }
             finally
             {
