@@ -41,6 +41,11 @@ namespace Backend.Tests.Templates
             Assert.True(custom.IsCustom);
             Assert.Equal("select 'Anrede' as Type, 'Frau' as Value", custom.Statement);
             Assert.Equal(count, repository.GetAllQueries("Config").Count);
+
+            // an index-first name keeps its underscores after the type
+            File.WriteAllText(Path.Combine(dir.FullName, "01_QUERY_Course_Extra.sql"), "select 1 as Extra");
+            repository.Reset();
+            Assert.Equal("select 1 as Extra", repository.GetQuery("Config", "Course_Extra").Statement);
         }
 
         [Fact]
