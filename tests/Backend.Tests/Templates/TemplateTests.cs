@@ -46,6 +46,14 @@ namespace Backend.Tests.Templates
             File.WriteAllText(Path.Combine(dir.FullName, "01_QUERY_Course_Extra.sql"), "select 1 as Extra");
             repository.Reset();
             Assert.Equal("select 1 as Extra", repository.GetQuery("Config", "Course_Extra").Statement);
+
+            // the old alias Vat of a custom fee template is renamed to TaxRateId, in the file too
+            var courseDetails = Directory.CreateDirectory(Path.Combine(_programDir, "SqlTemplates", "CourseDetails", "LISSY", "MSSQL"));
+            var fees = Path.Combine(courseDetails.FullName, "QUERY_02_CourseFees.sql");
+            File.WriteAllText(fees, "select ERTRAG2KURS.ERTRAG2KURS_ID as Id, ERTRAG2KURS.MWST_SATZ as Vat from ERTRAG2KURS");
+            repository.Reset();
+            Assert.Equal("select ERTRAG2KURS.ERTRAG2KURS_ID as Id, ERTRAG2KURS.MWST_SATZ as TaxRateId from ERTRAG2KURS", repository.GetQuery("CourseDetails", "CourseFees").Statement);
+            Assert.Equal("select ERTRAG2KURS.ERTRAG2KURS_ID as Id, ERTRAG2KURS.MWST_SATZ as TaxRateId from ERTRAG2KURS", File.ReadAllText(fees));
         }
 
         [Fact]
