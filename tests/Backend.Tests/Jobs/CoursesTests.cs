@@ -388,6 +388,11 @@ namespace Backend.Tests.Jobs
                         var reports = Post<GetAvailableReportsResponse>(url, new GetAvailableReports(), admin).Reports;
                         Assert.Equal(new[] { "Kursblatt", "Kursliste" }, reports.Select(r => r.Name).OrderBy(x => x));
 
+                        // a lecturer naming the admin role still gets only the lecturers' reports, and not the admin one by id
+                        var lecturers = Post<GetAvailableReportsResponse>(url, new GetAvailableReports { Role = UserAccountRole.Admin }, lecturer).Reports;
+                        Assert.Equal(new[] { "Kursblatt" }, lecturers.Select(r => r.Name));
+                        Assert.Contains("ArgumentNullException", Assert.Throws<InvalidOperationException>(() => Post<GetReportResponse>(url, new GetReport { ReportId = "900", Role = UserAccountRole.Admin }, lecturer)).Message);
+
                         var report = reports.Single(r => r.Name == "Kursliste");
                         report.Filters = new List<ReportFilter> { new ReportFilter { Name = "Kurs-Nr.", Value = "241-100" } };
                         var text = PdfText(Post<PrintReportResponse>(url, new PrintReport { Report = report }, admin).Data);
