@@ -111,6 +111,25 @@ namespace Backend.Tests.Jobs
         }
 
         [Fact]
+        public void Job21_SupervisedOrderWritesTheXmlWithAFurtherAttendantWithoutPerson()
+        {
+            var (user, course) = Seed(2103);
+            var order = OrderOf(user, course);
+            // A further attendant that is none of the account's persons: a further registration without master data.
+            order.OrderDetails[0].Attendants.Add(new Attendant(BookingJobHost.Person(2199)));
+            // The XML goes to OrdersXml below the program folder, which keeps the files of earlier runs.
+            var folder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrdersXml");
+            var earlier = System.IO.Directory.Exists(folder) ? System.IO.Directory.GetFiles(folder) : new string[0];
+
+            _host.Call(new PlaceOneWayUserSupervisedOrder { Session = BookingJobHost.Session(user), Order = order });
+
+            var xml = Assert.Single(System.IO.Directory.GetFiles(folder).Except(earlier).Select(System.IO.File.ReadAllText), x => x.Contains("<KURSNUMMER>K2103</KURSNUMMER>"));
+            Assert.Contains("<WEITERANM>", xml);
+            Assert.Equal("Completed", Scalar<string>("select BookingStatus from ITEM_ORDERS where OrderId = @id", new { id = order.OrderId }));
+            Assert.DoesNotContain("error.booking.xml.course", Scalar<string>("select Protocols from ITEM_ORDERS where OrderId = @id", new { id = order.OrderId }));
+        }
+
+        [Fact]
         public void Job22_PortalOrdersAreSavedAsPortalRegistrations()
         {
             var (user, course) = Seed(2201);
