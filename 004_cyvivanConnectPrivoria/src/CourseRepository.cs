@@ -446,9 +446,10 @@ namespace cyvivan.Connect.Privoria
                 // becomes the number of entries in Dates that were not deleted.
                 if (newCourse.Dates.Any(d => d.DbChangeAction == DbChangeAction.inserted || d.DbChangeAction == DbChangeAction.deleted))
                 {
-                    miniDate = newCourse.Dates.Where(x => x.DbChangeAction != DbChangeAction.deleted).Min(x => x.StartDate);
-                    maxiDate = newCourse.Dates.Where(x => x.DbChangeAction != DbChangeAction.deleted).Max(x => x.EndDate);
-                    existingCourse.DAUER = newCourse.Dates.Count(x => x.DbChangeAction != DbChangeAction.deleted).ToString();
+                    var keptDates = newCourse.Dates.Where(x => x.DbChangeAction != DbChangeAction.deleted).ToList();
+                    miniDate = keptDates.Min(x => x.StartDate);
+                    maxiDate = keptDates.Max(x => x.EndDate);
+                    existingCourse.DAUER = keptDates.Count.ToString();
                 }
             }
 

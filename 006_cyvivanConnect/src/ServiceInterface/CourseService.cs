@@ -208,8 +208,9 @@ namespace cyvivan.Connect.ServiceInterface
 								{
 									// A copy, so clearing the text here and setting visibility
 									// below leave the course's own entry in CourseDetails as it is.
-									lecturerList[lecturer.PersonId.LocalId] = lecturer.CreateCopy();
-									lecturerList[lecturer.PersonId.LocalId].CourseSpecificText = null;
+									var exported = lecturer.CreateCopy();
+									exported.CourseSpecificText = null;
+									lecturerList[lecturer.PersonId.LocalId] = exported;
 								}
 
 								// A course that lists the same lecturer twice is added twice here.
