@@ -1130,11 +1130,11 @@ namespace weltanex.SqlTranslator
                                 if (tnSelect.children.Count == 1)
                                 {
                                     string selectValue = tnSelect.children[0].ToString();
-                                    if (selectValue.Contains("COUNT") ||
-                                        selectValue.Contains("SUM") ||
-                                        selectValue.Contains("AVG") ||
-                                        selectValue.Contains("MAX") ||
-                                        selectValue.Contains("MIN") ||
+                                    if (selectValue.Contains("COUNT(") ||
+                                        selectValue.Contains("SUM(") ||
+                                        selectValue.Contains("AVG(") ||
+                                        selectValue.Contains("MAX(") ||
+                                        selectValue.Contains("MIN(") ||
                                         selectValue.Contains("@MEDIAN") ||
                                         selectValue.Contains("@SDV"))
                                     {

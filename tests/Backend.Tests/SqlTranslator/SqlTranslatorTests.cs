@@ -40,6 +40,11 @@ namespace Backend.Tests.SqlTranslator
             "SELECT k.nr FROM sysadm.kurs k WHERE k.beginn >= CURRENT DATE AND k.ende > CURRENT TIME",
             "SELECT k.[nr] FROM dbo.kurs k WHERE k.[beginn] >= dbo.CURRENTDATE() AND k.[ende] > dbo.CURRENTTIME()",
             "SELECT k.nr FROM kurs k WHERE k.beginn >= TRUNC(SYSDATE) AND k.ende > SYSDATE")]
+        // a single column whose name holds MAX is no aggregate: the ORDER BY stays
+        [InlineData(
+            "SELECT k.MAXTN FROM sysadm.kurs k ORDER BY k.MAXTN",
+            "SELECT k.[MAXTN] FROM dbo.kurs k ORDER BY k.[MAXTN]",
+            "SELECT k.MAXTN FROM kurs k ORDER BY k.MAXTN")]
         public void SqlBaseStatementsBecomeSqlServerAndOracleSql(string sql, string sqlServer, string oracle)
         {
             Assert.Equal(sqlServer, new Translator().TranslateSql(sql));
