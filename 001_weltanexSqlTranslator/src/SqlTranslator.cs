@@ -1721,12 +1721,15 @@ namespace weltanex.SqlTranslator
                                     if (type == Tokens.select)
                                     {
                                         nodeFunc = targetTree.FindParent(root, node, Tokens.comparison);
-                                        foreach (TreeNode childNode in nodeFunc.children)
+                                        if (nodeFunc != null)
                                         {
-                                            if (childNode.NodeType == Tokens.colref)
+                                            foreach (TreeNode childNode in nodeFunc.children)
                                             {
-                                                colNode = childNode;
-                                                break;
+                                                if (childNode.NodeType == Tokens.colref)
+                                                {
+                                                    colNode = childNode;
+                                                    break;
+                                                }
                                             }
                                         }
                                     }
