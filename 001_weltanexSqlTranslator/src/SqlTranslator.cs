@@ -1753,19 +1753,19 @@ namespace weltanex.SqlTranslator
                                         }
                                     }
                                     
-                                    if (colNode != null)
+                                    if (colNode != null && Settings.DbStructure != null && Settings.DbStructure[colNode.NodeValue] != null)
                                     {
                                         TreeNodeCollection tables = new TreeNodeCollection();
                                         targetTree.FindAll(root, Tokens.tableref, ref tables);
                                         stmtNode = GetTable(colNode, tables);
 
-                                        if (Settings.DbStructure[colNode.NodeValue, stmtNode.NodeValue] == "datetime")
+                                        if (stmtNode != null && Settings.DbStructure[colNode.NodeValue, stmtNode.NodeValue] == "datetime")
                                         {
                                             node.NodeValue = "'" + customDate.ToString() + "'";
                                         }
                                     }
                                 }
-                                else if (type == Tokens.insert)
+                                else if (type == Tokens.insert && Settings.DbStructure != null)
                                 {
                                     // For INSERT, NodeInfo holds the literal's position in the
                                     // VALUES list. It selects the matching column, or the table

@@ -66,11 +66,23 @@ namespace Backend.Tests.SqlTranslator
                     new Translator().TranslateSql("UPDATE sysadm.kurs SET beginn = '24-DEC-2020 12:30 PM' WHERE nr = 7"));
                 Assert.Equal("UPDATE dbo.kurs SET [beginn] = '2020-12-24T00:30:00.000' WHERE [nr] = 7",
                     new Translator().TranslateSql("UPDATE sysadm.kurs SET beginn = '24-DEC-2020 12:30 AM' WHERE nr = 7"));
+
+                // a column of another table, or one the structure does not list, keeps its literal
+                Assert.Equal("UPDATE dbo.termin SET [beginn] = '24-DEC-2020' WHERE [nr] = 7",
+                    new Translator().TranslateSql("UPDATE sysadm.termin SET beginn = '24-DEC-2020' WHERE nr = 7"));
+                Assert.Equal("UPDATE dbo.kurs SET [ende] = '24-DEC-2020' WHERE [nr] = 7",
+                    new Translator().TranslateSql("UPDATE sysadm.kurs SET ende = '24-DEC-2020' WHERE nr = 7"));
             }
             finally
             {
                 Settings.DbStructure = null;
             }
+
+            // without a known structure the literals stay
+            Assert.Equal("UPDATE dbo.kurs SET [beginn] = '24-DEC-2020' WHERE [nr] = 7",
+                new Translator().TranslateSql("UPDATE sysadm.kurs SET beginn = '24-DEC-2020' WHERE nr = 7"));
+            Assert.Equal("INSERT INTO dbo.kurs ([nr], [beginn]) VALUES (1, '24-DEC-2020')",
+                new Translator().TranslateSql("INSERT INTO sysadm.kurs (nr, beginn) VALUES (1, '24-DEC-2020')"));
         }
 
         [Fact]
